@@ -1,0 +1,42 @@
+using SylaZa.Contracts.Collections;
+using SylaZa.Domain.Collections;
+using Jalronor.Sdk.Domain;
+using Jalronor.Sdk.Domain.Identifiers;
+
+namespace SylaZa.Application.Collections;
+
+/// <summary>The bounded language of the domain collections into that of the protocol.</summary>
+internal static class CollectionTranslation
+{
+    /// <summary>How a collection leads into the strip — with the requests it keeps.</summary>
+    public static CollectionSummary Summarized(Collection collection, int requests) => new()
+    {
+        Id = collection.Id.Value,
+        Name = collection.Name.Value,
+        Initials = collection.Initials,
+        Color = collection.Color switch
+        {
+            IdentityColor.Sky => CollectionColor.Sky,
+            IdentityColor.Ocean => CollectionColor.Ocean,
+            IdentityColor.Forest => CollectionColor.Forest,
+            IdentityColor.Jade => CollectionColor.Jade,
+            IdentityColor.Sunset => CollectionColor.Sunset,
+            IdentityColor.Brick => CollectionColor.Brick,
+            IdentityColor.Violet => CollectionColor.Violet,
+            IdentityColor.Rose => CollectionColor.Rose,
+            IdentityColor.Slate => CollectionColor.Slate,
+            _ => throw new ArgumentOutOfRangeException(nameof(collection), collection.Color, "The colour is not one of a collection."),
+        },
+        Requests = requests,
+    };
+
+    /// <summary>Which refusal of the domain an error code is.</summary>
+    public static CollectionRefusal Refusal(Error error) => error.Code switch
+    {
+        "renromex.collections.name_required" => CollectionRefusal.NameRequired,
+        "renromex.collections.name_too_long" => CollectionRefusal.NameTooLong,
+        "renromex.collections.name_taken" => CollectionRefusal.NameTaken,
+        "renromex.collections.not_found" => CollectionRefusal.NotFound,
+        _ => throw new ArgumentOutOfRangeException(nameof(error), error.Code, "The error is not one of a collection."),
+    };
+}

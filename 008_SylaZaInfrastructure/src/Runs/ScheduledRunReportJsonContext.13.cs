@@ -1,0 +1,15 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using SylaZa.Contracts.Runs;
+
+namespace SylaZa.Infrastructure.Runs;
+
+/// <summary>
+/// ScheduledRunReport を JSON にシリアライズするための Source Generation Context (NativeAOT friendly)。
+/// </summary>
+[JsonSourceGenerationOptions(
+	JsonSerializerDefaults.Web,
+	WriteIndented = true,
+	UseStringEnumConverter = true)]
+[JsonSerializable(typeof(ScheduledRunReport))]
+internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext;

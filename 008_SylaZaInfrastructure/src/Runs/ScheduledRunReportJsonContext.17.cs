@@ -1,0 +1,14 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+using SylaZa.Contracts.Requests;
+using SylaZa.Contracts.Runs;
+
+namespace SylaZa.Infrastructure.Runs;
+
+[JsonSourceGenerationOptions(
+    JsonSerializerDefaults.Web,
+    WriteIndented = true,
+    UseStringEnumConverter = true)]
+[JsonSerializable(typeof(ScheduledRunReport))]
+internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext;

@@ -1,0 +1,12 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using SylaZa.Contracts.Runs;
+namespace SylaZa.Infrastructure.Runs;
+
+/// <summary><see cref="ScheduledRunReport"/> レポートの JSON ソースジェネレーション文脈。</summary>
+[JsonSourceGenerationOptions(
+    JsonSerializerDefaults.Web,
+    WriteIndented = true,
+    UseStringEnumConverter = true)]
+[JsonSerializable(typeof(ScheduledRunReport))]
+internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext;

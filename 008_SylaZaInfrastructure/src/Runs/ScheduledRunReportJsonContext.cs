@@ -1,0 +1,9 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using SylaZa.Contracts.Runs;
+
+namespace SylaZa.Infrastructure.Runs;
+
+[JsonSourceGenerationOptions(JsonSerializerDefaults.Web, WriteIndented = true, UseStringEnumConverter = true)]
+[JsonSerializable(typeof(ScheduledRunReport))]
+internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext;

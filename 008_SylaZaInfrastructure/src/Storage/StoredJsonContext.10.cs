@@ -1,0 +1,23 @@
+using System.Text.Json.Serialization;
+using SylaZa.Domain.Collections;
+using SylaZa.Infrastructure.Collections;
+using SylaZa.Infrastructure.Cookies;
+using SylaZa.Infrastructure.Environments;
+using SylaZa.Infrastructure.GraphQl;
+using SylaZa.Infrastructure.History;
+using SylaZa.Infrastructure.Responses;
+using SylaZa.Infrastructure.Runs;
+
+namespace SylaZa.Infrastructure.Storage;
+
+[JsonSerializable(typeof(CollectionRecord[]))]
+[JsonSerializable(typeof(ContentRecord))]
+[JsonSerializable(typeof(CollectionDetails))]
+[JsonSerializable(typeof(GlobalsRecord))]
+[JsonSerializable(typeof(GraphQlSchemaRecord))]
+[JsonSerializable(typeof(CookieJarRecord))]
+[JsonSerializable(typeof(ResponseRecord))]
+[JsonSerializable(typeof(SentRequestRecord))]
+[JsonSerializable(typeof(RunSchedulesRecord))]
+[JsonSourceGenerationOptions(JsonSerializerDefaults.Web, WriteIndented = true)]
+internal sealed partial class StoredJsonContext : JsonSerializerContext;
