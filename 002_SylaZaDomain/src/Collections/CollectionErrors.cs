@@ -22,6 +22,10 @@ public static class CollectionErrors
 
     public const string NameTooLongCode = "renromex.collections.name_too_long";
 
+    public const string NameTakenCode = "renromex.collections.name_taken";
+
+    public const string NotFoundCode = "renromex.collections.not_found";
+
     /// <summary>
     /// The error that reports a name that is absent.
     /// </summary>
@@ -35,6 +39,22 @@ public static class CollectionErrors
     public static Error NameTooLong() => Name(
         NameTooLongCode,
         $"The name of a collection has at most {CollectionName.MaximumLength} characters.");
+
+    /// <summary>
+    /// The error that reports a name another collection already has, case ignored.
+    /// </summary>
+    public static Error NameTaken() => Name(
+        NameTakenCode,
+        "Another collection already has this name.");
+
+    /// <summary>
+    /// The error that reports a collection that is not kept.
+    /// </summary>
+    public static Error NotFound() => new()
+    {
+        Code = NotFoundCode,
+        Message = "The collection is not kept."
+    };
 
     /// <summary>
     /// Both name failures carry NameField as their only subject, so they point at the same field.

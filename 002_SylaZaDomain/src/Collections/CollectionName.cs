@@ -52,6 +52,26 @@ public sealed record CollectionName
     public string Value { get; }
 
     /// <summary>
+    /// The one or two letters that stand for the name: the first letters of its first two words,
+    /// or the first two of a name of one word, in upper case. "Pet store" gives "PS" and "Billing"
+    /// gives "BI".
+    /// </summary>
+    public string Initials
+    {
+        get
+        {
+            var words = Value.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            var letters = words.Length > 1
+                ? First(words[0]) + First(words[1])
+                : First(Value) + First(Value[First(Value).Length..].TrimStart());
+            return letters.ToUpperInvariant();
+
+            static string First(string text) =>
+                text.Length == 0 ? string.Empty : System.Globalization.StringInfo.GetNextTextElement(text);
+        }
+    }
+
+    /// <summary>
     /// This is private, so TryParse is the only way in. Value is therefore always trimmed and 1 to
     /// 60 characters long.
     /// </summary>

@@ -90,11 +90,3 @@ public sealed record StoredCookie
                 && (cookiePath.EndsWith('/') || path[cookiePath.Length] == '/'));
     }
 }
-
-public enum CookieSameSite
-{
-    Unspecified,
-    Strict,
-    Lax,
-    None,
-}

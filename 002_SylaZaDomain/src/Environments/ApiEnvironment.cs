@@ -1,5 +1,4 @@
 using Jalronor.Sdk.Domain;
-using Jalronor.Sdk.Domain.Validation;
 
 namespace SylaZa.Domain.Environments;
 

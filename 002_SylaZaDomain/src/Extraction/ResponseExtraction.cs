@@ -69,7 +69,7 @@ public sealed record ResponseExtraction
     /// of the other parts of a response does.
     /// </summary>
     public static bool HasSelector(ExtractionSource source) =>
-        source is ExtractionSource.Body or ExtractionSource.Header;
+        source is ExtractionSource.JsonBody or ExtractionSource.Header;
 
     /// <summary>
     /// True when <paramref name="name"/> is shaped for a variable name, through the variable's own

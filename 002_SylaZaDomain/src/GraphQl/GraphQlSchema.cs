@@ -137,15 +137,14 @@ public sealed class GraphQlSchema
             Kind = kind,
             Name = name,
             Description = StringOf(type, "description"),
+            // Each list comes out empty, never null, when the property is absent or not an array,
+            // whatever the type's kind.
+            Fields = Items(type, "fields").Select(FieldOf).OfType<GraphQlField>().ToList(),
+            InputFields = Items(type, "inputFields").Select(InputValueOf).OfType<GraphQlInputValue>().ToList(),
+            EnumValues = Items(type, "enumValues").Select(EnumValueOf).OfType<GraphQlEnumValue>().ToList(),
+            Interfaces = Items(type, "interfaces").Select(item => StringOf(item, "name")).OfType<string>().ToList(),
+            PossibleTypes = Items(type, "possibleTypes").Select(item => StringOf(item, "name")).OfType<string>().ToList(),
         };
-
-        // Each list comes out empty, never null, when the property is absent or not an array,
-        // whatever the type's kind.
-        named.Fields = Items(type, "fields").Select(FieldOf).OfType<GraphQlField>().ToList();
-        named.InputFields = Items(type, "inputFields").Select(InputValueOf).OfType<GraphQlInputValue>().ToList();
-        named.EnumValues = Items(type, "enumValues").Select(EnumValueOf).OfType<GraphQlEnumValue>().ToList();
-        named.Interfaces = Items(type, "interfaces").Select(item => StringOf(item, "name")).OfType<string>().ToList();
-        named.PossibleTypes = Items(type, "possibleTypes").Select(item => StringOf(item, "name")).OfType<string>().ToList();
         return named;
     }
 
@@ -173,13 +172,17 @@ public sealed class GraphQlSchema
             return null;
         }
 
-        var built = new GraphQlField { Name = name, Type = type };
-        built.Arguments = Items(field, "args").Select(InputValueOf).OfType<GraphQlInputValue>().ToList();
-        built.Description = StringOf(field, "description");
-        // Only a JSON true marks deprecation; a missing, null or string value counts as not
-        // deprecated.
-        built.IsDeprecated = field.TryGetProperty("isDeprecated", out var deprecated) && deprecated.ValueKind == JsonValueKind.True;
-        built.DeprecationReason = StringOf(field, "deprecationReason");
+        var built = new GraphQlField
+        {
+            Name = name,
+            Type = type,
+            Arguments = Items(field, "args").Select(InputValueOf).OfType<GraphQlInputValue>().ToList(),
+            Description = StringOf(field, "description"),
+            // Only a JSON true marks deprecation; a missing, null or string value counts as not
+            // deprecated.
+            IsDeprecated = field.TryGetProperty("isDeprecated", out var deprecated) && deprecated.ValueKind == JsonValueKind.True,
+            DeprecationReason = StringOf(field, "deprecationReason"),
+        };
         return built;
     }
 

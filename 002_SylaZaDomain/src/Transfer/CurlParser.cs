@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using SylaZa.Domain.Requests;
+using HttpMethod = SylaZa.Domain.Requests.HttpMethod;
 using Jalronor.Sdk.Domain;
 
 namespace SylaZa.Domain.Transfer;

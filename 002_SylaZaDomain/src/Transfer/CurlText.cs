@@ -1,5 +1,6 @@
 using SylaZa.Domain.Requests;
 using SylaZa.Domain.Sending;
+using HttpMethod = SylaZa.Domain.Requests.HttpMethod;
 
 namespace SylaZa.Domain.Transfer;
 

@@ -1,5 +1,6 @@
 using SylaZa.Domain.Environments;
 using SylaZa.Domain.Requests;
+using HttpMethod = SylaZa.Domain.Requests.HttpMethod;
 using Jalronor.Sdk.Domain;
 using Jalronor.Sdk.Domain.Identifiers;
 
@@ -336,7 +337,7 @@ public sealed class SpecificationMerge
         FolderId? folder = FolderNamed(name);
 
         return folder is null
-            ? _content.CreateFolder(Identifier.New<FolderId>(), name)
+            ? _content.CreateFolder(Identifier.New<FolderId>(), name, null)
             : Result.Success();
     }
 
@@ -346,7 +347,7 @@ public sealed class SpecificationMerge
     /// </summary>
     private FolderId? FolderNamed(string name) =>
         _content
-            .ChildrenOf()
+            .ChildrenOf(null)
             .OfType<Folder>()
             .FirstOrDefault(folder =>
                 string.Equals(folder.Name, name.Trim(), StringComparison.OrdinalIgnoreCase)

@@ -1,7 +1,7 @@
 namespace Jalronor.Sdk.Desktop.OAuth.Duende.Tokens;
 
 using Jalronor.Sdk.Desktop.Network;
-using Duende.IdentityModel.Client;
+using global::Duende.IdentityModel.Client;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

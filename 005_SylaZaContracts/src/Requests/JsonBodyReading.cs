@@ -1,5 +1,3 @@
-using Jalronor.Sdk.Application.Request;
-
 namespace SylaZa.Contracts.Requests;
 
 /// <summary>

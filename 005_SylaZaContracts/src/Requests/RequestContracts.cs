@@ -54,6 +54,15 @@ public enum AuthType
     /// Persisted as its integer, so moving it beside None would change what stored requests mean.
     /// </summary>
     Inherit = 8,
+
+    // The names other callers use for the same values.
+    NoAuth = None,
+    BearerToken = Bearer,
+    OAuth2Bearer = Bearer,
+    BasicCredentials = Basic,
+    Aws = AwsSignature,
+    AwsSigV4 = AwsSignature,
+    OAuth2AuthorizationCode = OAuth2,
 }
 
 // Where an API key is placed; persisted as the integer above.
@@ -61,6 +70,9 @@ public enum ApiKeyLocation
 {
     Header = 0,
     Query = 1,
+
+    // The names other callers use for the same values.
+    QueryParam = Query,
 }
 
 // How a request's body is held. The persisted integers are frozen.
@@ -74,6 +86,15 @@ public enum BodyType
     Binary = 5,
     GraphQl = 6,
     Xml = 7,
+
+    // The names other callers use for the same values.
+    RawText = Text,
+    Raw = Text,
+    FormUrlEncoded = Form,
+    UrlEncoded = Form,
+    FormData = Multipart,
+    BinaryPath = Binary,
+    GraphQL = GraphQl,
 }
 
 /// <summary>
@@ -84,6 +105,9 @@ public enum MethodRefusal
 {
     Invalid,
     TooLong,
+
+    // The names other callers use for the same values.
+    NotAMethod = Invalid,
 }
 
 // Which request field a label describes.
@@ -95,6 +119,9 @@ public enum RequestLabel
     Path,
 
     Name,
+
+    // The names other callers use for the same values.
+    ByPath = Path,
 }
 
 // Why an edit of a request or a tree item was refused.
@@ -116,4 +143,12 @@ public enum RequestRefusal
     InvalidVariableName = 13,
     VariableNameTaken = 14,
     IntoItself = 15,
+
+    // Appended; the numbers above stay as stored.
+    Failed = 16,
+    StoreUnavailable = 17,
+
+    // The names other callers use for the same values.
+    SourceNotFound = NotFound,
+    SecretsUnavailable = SecretStoreRefused,
 }

@@ -43,6 +43,14 @@ public enum RunScheduleRefusal
     NotFound = 1,
     Iterations = 2,
     Delay = 3,
+
+    // Appended; the numbers above stay as stored.
+    RequestOutOfPlan = 4,
+
+    // The names other callers use for the same values.
+    TooManyInTheCollection = TooMany,
+    Unknown = NotFound,
+    DelayOutOfRange = Delay,
 }
 
 // Where a step's accounting rests after one run.
@@ -59,4 +67,7 @@ public enum RunReportFormat
 {
     Json = 0,
     JUnit = 1,
+
+    // The names other callers use for the same values.
+    JUnitXml = JUnit,
 }

@@ -20,6 +20,11 @@ public enum ScriptProblemKind
     Unsupported = 6,
 
     Refused = 7,
+
+    // The names other callers use for the same values.
+    Script = Thrown,
+    ChangeRefusal = Refused,
+    HttpFailure = Refused,
 }
 
 public enum ScriptChangeRefusal
@@ -49,6 +54,9 @@ public enum ScriptChangeRefusal
     VisualizerBeforeResponse = 14,
 
     VisualizationTooLarge = 15,
+
+    // The names other callers use for the same values.
+    HttpFailed = RequestRefused,
 }
 
 /// <summary>
@@ -60,6 +68,12 @@ public enum ScriptConsoleLevel
     Info = 1,
     Warn = 2,
     Error = 3,
+
+    // The console method names the scripts call, the same levels.
+    log = Log,
+    info = Info,
+    warn = Warn,
+    error = Error,
 }
 
 /// <summary>

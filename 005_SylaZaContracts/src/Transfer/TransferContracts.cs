@@ -5,6 +5,11 @@ public enum CollectionExportFormat
 {
     Collection = 0,
     CollectionAndEnvironments = 1,
+
+    // The names other callers use for the same values.
+    Json = Collection,
+    Backup = CollectionAndEnvironments,
+    Zip = CollectionAndEnvironments,
 }
 
 // Why a collection could not be exported.
@@ -12,6 +17,9 @@ public enum CollectionExportRefusal
 {
     NotFound = 0,
     SecretsUnread = 1,
+
+    // The names other callers use for the same values.
+    SecretAccessRefused = SecretsUnread,
 }
 
 // The document formats a collection may be imported from.
@@ -32,6 +40,10 @@ public enum CollectionImportFormat
     InsomniaV4 = 8,
     InsomniaV5 = 9,
     Har = 10,
+
+    // The names other callers use for the same values.
+    PostmanRenromex = RenromexCollection,
+    PostmanPackage = RenromexArchive,
 }
 
 // What an import could not carry over.
@@ -56,6 +68,9 @@ public enum CollectionImportRefusal
     NameRequired = 0,
     NameTooLong = 1,
     NotSaved = 2,
+
+    // The names other callers use for the same values.
+    Unavailable = NotSaved,
 }
 
 // Whether a source file may be read as a collection.
@@ -65,6 +80,15 @@ public enum CollectionReadingOutcome
     Unreadable = 1,
     NotACollection = 2,
     AnEnvironment = 3,
+
+    // Appended; the numbers above stay as stored.
+    TooLarge = 4,
+
+    // The names other callers use for the same values.
+    Recognized = Read,
+    Unavailable = Unreadable,
+    Unrecognized = NotACollection,
+    EnvironmentFile = AnEnvironment,
 }
 
 // Why a remote import source document could not be taken.
@@ -81,6 +105,20 @@ public enum ImportSourceRefusalReason
     /// map by name.
     /// </summary>
     AnEnvironment = 6,
+
+    // Appended; the numbers above stay as stored.
+    RefusedUnsupportedScheme = 7,
+
+    // The names other callers use for the same values.
+    RefusedBadAddress = AddressRefused,
+    Sso = AuthRefused,
+    ReauthenticationRequired = AuthRefused,
+    HttpStatus = Status,
+    NotFound = Status,
+    Transport = Failed,
+    RefusedTooLarge = TooLarge,
+    DocumentTooLarge = TooLarge,
+    NeitherItNorSpecification = NotACollection,
 }
 
 // Why a document referenced from an imported one could not be read.
@@ -99,6 +137,18 @@ public enum ReferencedDocumentRefusalReason
     TooMany = 7,
     NotADocument = 8,
     NotInTheDocument = 9,
+
+    // Appended; the numbers above stay as stored.
+    NotAFile = 10,
+
+    // The names other callers use for the same values.
+    OutsideTheWorkingFolder = OutsideTheFolder,
+    Unsupported = NotAllowed,
+    RefusedByServer = Status,
+    Unavailable = Failed,
+    TooManyDocuments = TooMany,
+    NotAnObject = NotADocument,
+    Unreferenced = NotInTheDocument,
 }
 
 // What changed in a linked specification.
@@ -129,6 +179,17 @@ public enum SpecificationComparisonOutcome
     Unreadable = 4,
     NotASpecification = 5,
     Refused = 6,
+
+    // Appended; the numbers above stay as stored.
+    SendingCollectionUnavailable = 7,
+
+    // The names other callers use for the same values.
+    Differs = Changes,
+    Unchanged = UpToDate,
+    NoSpecification = NotLinked,
+    SourceUnavailable = NotFound,
+    SourceUnreadable = Unreadable,
+    SourceRefused = Refused,
 }
 
 // Why a collection could not be synchronised with its specification.
@@ -143,4 +204,16 @@ public enum SpecificationSyncRefusal
     NotASpecification = 2,
     Refused = 3,
     NotSaved = 4,
+
+    // Appended; the numbers above stay as stored.
+    SettingsRejected = 5,
+    Ambiguous = 6,
+
+    // The names other callers use for the same values.
+    UnknownCollection = NotFound,
+    CollectionMissing = NotFound,
+    NotLinkedToSpecification = NotLinked,
+    WrongKind = NotASpecification,
+    UnsupportedSource = NotASpecification,
+    CollectionWriteFailure = NotSaved,
 }

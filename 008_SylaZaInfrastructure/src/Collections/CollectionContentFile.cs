@@ -726,7 +726,7 @@ public sealed class CollectionContentFile(IAppDataFolder folder,
         {
             Type = ApiKeyType,
             Name = auth.KeyName,
-            In = auth.KeyPlacement == ApiKeyPlacement.InTheQuery ? InTheQuery : InTheHeader,
+            In = auth.KeyPlacement == ApiKeyPlacement.Query ? InTheQuery : InTheHeader,
             HasSecret = auth.SecretKept,
         },
         RequestAuthKind.Digest => new AuthRecord { Type = DigestType, User = auth.User, HasSecret = auth.SecretKept },
@@ -870,7 +870,7 @@ public sealed class CollectionContentFile(IAppDataFolder folder,
 
     /// <summary>The placement a record's location reads as</summary>
     private static ApiKeyPlacement PlacementOf(string written) =>
-        written is InTheQuery ? ApiKeyPlacement.InTheQuery : ApiKeyPlacement.InTheHeader;
+        written is InTheQuery ? ApiKeyPlacement.Query : ApiKeyPlacement.Header;
 
     /// <summary>One check as the file keeps it</summary>
     /// <remarks>Internal so every caller that writes checks shares the layout this file

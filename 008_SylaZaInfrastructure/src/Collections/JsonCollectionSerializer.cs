@@ -1,5 +1,3 @@
-using Jalronor.Sdk.Application.Collections;
-
 namespace SylaZa.Infrastructure.Collections;
 
 // MARK: - SylaZa internal projection contracts

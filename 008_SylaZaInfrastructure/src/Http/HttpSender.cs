@@ -243,7 +243,7 @@ internal sealed class HttpSender : IHttpSender
                 // redirect response itself is then returned as the result.
                 if (options.FollowRedirects
                     && RedirectOf(response, address) is { } target
-                    && RequestAddress.TryParse(target.AbsoluteUri, ref next, ref error))
+                    && RequestAddress.TryParse(target.AbsoluteUri, out next, out error))
                 {
                     // Checked before building the next hop. With a maximum of 5, the sixth
                     // redirect response is what fails, and five hops have already been followed.
@@ -437,20 +437,20 @@ internal sealed class HttpSender : IHttpSender
         HttpContent? content;
         switch (body.Kind)
         {
-            case RequestBodyKind.Standard:
-            case RequestBodyKind.PlainText:
-            case RequestBodyKind.XmlText:
-            case RequestBodyKind.JsonText:
+            case RequestBodyKind.GraphQl:
+            case RequestBodyKind.Text:
+            case RequestBodyKind.Xml:
+            case RequestBodyKind.Json:
                 content = new StringContent(body.SentText, Encoding.UTF8);
                 break;
-            case RequestBodyKind.UrlEncoded:
+            case RequestBodyKind.Form:
                 content = new FormUrlEncodedContent(body.SentFields);
                 break;
             // A file body with no path goes out as an empty body, not as a refusal.
-            case RequestBodyKind.File when body.Path.Length == 0:
+            case RequestBodyKind.Binary when body.Path.Length == 0:
                 content = new ByteArrayContent([]);
                 break;
-            case RequestBodyKind.File:
+            case RequestBodyKind.Binary:
                 var (file, stopped) = await FileAsync(body.Path, sizes, meter, cancellationToken).ConfigureAwait(false);
                 if (stopped is not null) return (null, null, stopped);
                 content = file!;

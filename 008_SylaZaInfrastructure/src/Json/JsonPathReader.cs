@@ -31,7 +31,7 @@ public sealed class JsonPathReader : IJsonPathReader
 
 		// Evaluation can return no match list; an empty one stands in so a valid query without
 		// matches returns true with no nodes.
-		found ??= NodeListBuilder.Create();
+		found ??= NodeListBuilder.Create([]);
 
 		selected.AddRange(found.Select(match => match.Value));
 

@@ -34,32 +34,32 @@ internal sealed record ResponseRecord
     public string ReasonPhrase { get; init; }
 
     /// <summary>The response's headers, in the order they were received.</summary>
-    public ResponseHeaderRecord[] Headers { get; init; }
+    public ResponseHeaderRecord[] Headers { get; set; }
 
     /// <summary>The media type the response's body declared, null when it declared none.</summary>
-    public string? ContentType { get; init; }
+    public string? ContentType { get; set; }
 
     /// <summary>How long the request took.</summary>
-    public TimeSpan Duration { get; init; }
+    public TimeSpan Duration { get; set; }
 
     /// <summary>The size of the body that was received, in bytes.</summary>
-    public long Size { get; init; }
+    public long Size { get; set; }
 
     /// <summary>The size of the body that was shown, in bytes.</summary>
-    public long? ShownSize { get; init; }
+    public long? ShownSize { get; set; }
 
     /// <summary>Whether the body was cut off before it was shown.</summary>
-    public bool Truncated { get; init; }
+    public bool Truncated { get; set; }
 
     /// <summary>Whether the server's certificate went unchecked.</summary>
-    public bool CertificateUnchecked { get; init; }
+    public bool CertificateUnchecked { get; set; }
 
     /// <summary>The outcome of each assertion the request ran.</summary>
-    public AssertionResultRecord[] Assertions { get; init; } = Array.Empty<AssertionResultRecord>();
+    public AssertionResultRecord[] Assertions { get; set; } = Array.Empty<AssertionResultRecord>();
 
     /// <summary>The response's own values that were kept as variables.</summary>
-    public KeptExtractionRecord[] Extractions { get; init; }
+    public KeptExtractionRecord[] Extractions { get; set; }
 
     /// <summary>The visualization of the response's body, or null when there was none.</summary>
-    public VisualizationRecord? Visualization { get; init; }
+    public VisualizationRecord? Visualization { get; set; }
 }

@@ -150,10 +150,10 @@ public sealed class RunReportWriter : IRunReportWriter
                 null, "failures", null, Number(cases.Count(step => step.Outcome == RunStepOutcome.Failed)))
                 .ConfigureAwait(false);
             await xml.WriteAttributeStringAsync(
-                null, "errors", null, Number(cases.Count(step => step.Outcome == RunStepOutcome.Errored)))
+                null, "errors", null, Number(cases.Count(step => step.Outcome == RunStepOutcome.Error)))
                 .ConfigureAwait(false);
             await xml.WriteAttributeStringAsync(
-                    null, "skipped", null, Number(cases.Count(step => step.Outcome == RunStepOutcome.Skipped)))
+                    null, "skipped", null, Number(cases.Count(step => step.Outcome == RunStepOutcome.Interrupted)))
                 .ConfigureAwait(false);
             // The suite time is the sum of its step durations, which can differ from the
             // wall-clock total on the root element.
@@ -230,7 +230,7 @@ public sealed class RunReportWriter : IRunReportWriter
                 await xml.WriteEndElementAsync().ConfigureAwait(false);
                 break;
 
-            case RunStepOutcome.Errored:
+            case RunStepOutcome.Error:
                 await xml.WriteStartElementAsync(null, "error", null).ConfigureAwait(false);
                 await xml.WriteAttributeStringAsync(
                     null, "message", null, step.Failure ?? string.Empty).ConfigureAwait(false);
@@ -238,7 +238,7 @@ public sealed class RunReportWriter : IRunReportWriter
                 await xml.WriteEndElementAsync().ConfigureAwait(false);
                 break;
 
-            case RunStepOutcome.Skipped:
+            case RunStepOutcome.Interrupted:
                 // Skipped steps are reported with the fixed message "Interrupted".
                 await xml.WriteStartElementAsync(null, "skipped", null).ConfigureAwait(false);
                 await xml.WriteAttributeStringAsync(null, "message", null, "Interrupted").ConfigureAwait(false);

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.IO;
 using SylaZa.Application.Runs;
+using SylaZa.Domain.Runs;
 using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Storage;
 using Jalronor.Sdk.Domain.Identifiers;

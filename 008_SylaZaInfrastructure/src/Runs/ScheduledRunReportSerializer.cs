@@ -27,6 +27,4 @@ public static class ScheduledRunReportSerializer
     }
 }
 
-[JsonSourceGenerationOptions(JsonSerializerDefaults.Web, WriteIndented = true, UseStringEnumConverter = true)]
-[JsonSerializable(typeof(ScheduledRunReport))]
 internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext;

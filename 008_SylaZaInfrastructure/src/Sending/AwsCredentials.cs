@@ -41,16 +41,17 @@ internal sealed class AwsCredentials : IAwsCredentials
             SessionToken = sessionToken.Length > 0 ? sessionToken : null,
         };
         var resolved = await _resolver
-            .ResolveAsync(settings, personal, isNetworkAvailable: true, cancellationToken)
+            .ResolveAsync(settings, personal, regionRequired: true, cancellationToken)
             .ConfigureAwait(false);
-        // Only the two known SDK refusals keep their meaning; any other refusal is reported as
-        // Unavailable, with the resolver's detail passed through.
+        // The SDK's refusals keep their meaning; any other refusal is reported as Unavailable,
+        // with the resolver's detail passed through.
         if (resolved.Refusal is { } refused)
         {
             return AwsCredentialsResolution.Refused(refused switch
             {
-                SdkRefusal.NoCredentialsConfigured => RenromexRefusal.NoneConfigured,
-                SdkRefusal.TemporaryCredentialsExpired => RenromexRefusal.Expired,
+                SdkRefusal.ProfileMissing => RenromexRefusal.ProfileMissing,
+                SdkRefusal.CredentialsMissing => RenromexRefusal.CredentialsMissing,
+                SdkRefusal.RegionMissing => RenromexRefusal.RegionMissing,
                 _ => RenromexRefusal.Unavailable,
             }, resolved.Detail);
         }

@@ -2,6 +2,7 @@ namespace SylaZa.Infrastructure.Transfer;
 
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using SylaZa.Contracts.Transfer;
 
 /// <summary>
@@ -20,6 +21,20 @@ internal sealed class CollectionLeftOut
             // sum; zero or negative counts leave no entry.
             _counts[kind] = _counts.GetValueOrDefault(kind) + count;
         }
+    }
+
+    /// <summary>
+    /// Counts what a Postman collection, folder or request carries that no collection file keeps:
+    /// each of its protocol profile behaviours, and each example response saved with it.
+    /// </summary>
+    public void Count(JsonElement holder)
+    {
+        if (holder.Property("protocolProfileBehavior") is { ValueKind: JsonValueKind.Object } behaviors)
+        {
+            Add(CollectionImportOmissionKind.ProtocolProfileBehaviors, behaviors.EnumerateObject().Count());
+        }
+
+        Add(CollectionImportOmissionKind.Examples, holder.Array("response").Count());
     }
 
     /// <summary>

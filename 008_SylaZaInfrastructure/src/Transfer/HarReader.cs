@@ -191,7 +191,7 @@ public sealed class HarReader : ICollectionFileReader
         if (space.Length != 2)
             return null;
         if (string.Equals(space[0], "Bearer", StringComparison.OrdinalIgnoreCase))
-            return new AuthDraft { Type = AuthType.OAuth2Bearer, Token = space[1] };
+            return new AuthDraft { Type = AuthType.Bearer, Token = space[1] };
 
         if (!string.Equals(space[0], "Basic", StringComparison.OrdinalIgnoreCase))
             return null;
@@ -226,13 +226,13 @@ public sealed class HarReader : ICollectionFileReader
         var text = PostmanJson.Text(posted, "text") ?? string.Empty;
         var params_ = PostmanJson.Array(posted, "params").ToList();
         if (media is "application/x-www-form-urlencoded")
-            return new BodyDraft { Type = BodyType.FormUrlEncoded, Form = params_.Count > 0 ? Rows(posted, "params") : Form(text) };
+            return new BodyDraft { Type = BodyType.Form, Form = params_.Count > 0 ? Rows(posted, "params") : Form(text) };
 
         // Uploaded file parts are left out; only named text fields become multipart rows.
         if (media.StartsWith("multipart/form-data", StringComparison.Ordinal))
             return new BodyDraft
             {
-                Type = BodyType.FormData,
+                Type = BodyType.Multipart,
                 Multipart = new List<MultipartRow>(params_.Where(IsField).Select(part => new MultipartRow
                 {
                     Name = PostmanJson.Text(part, "name"),
@@ -250,7 +250,7 @@ public sealed class HarReader : ICollectionFileReader
             return new BodyDraft { Type = BodyType.Json, Json = text };
         return media.Contains("xml", StringComparison.Ordinal)
             ? new BodyDraft { Type = BodyType.Xml, Xml = text }
-            : new BodyDraft { Type = BodyType.Raw, Text = text };
+            : new BodyDraft { Type = BodyType.Text, Text = text };
     }
 
     /// <summary>Whether a multipart part is a named field rather than an uploaded file.</summary>

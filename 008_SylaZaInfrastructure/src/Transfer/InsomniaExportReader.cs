@@ -98,10 +98,10 @@ public sealed class InsomniaExportReader : ICollectionFileReader
     private static readonly IReadOnlyDictionary<string, CollectionImportOmissionKind> LeftOutResources =
         new Dictionary<string, CollectionImportOmissionKind>(StringComparer.Ordinal)
         {
-            ["cookie_jar"] = CollectionImportOmissionKind.CookieJar,
-            ["api_spec"] = CollectionImportOmissionKind.ApiSpec,
-            ["unit_test"] = CollectionImportOmissionKind.UnitTest,
-            ["proto_file"] = CollectionImportOmissionKind.ProtoFolder,
+            ["cookie_jar"] = CollectionImportOmissionKind.CookieJars,
+            ["api_spec"] = CollectionImportOmissionKind.ApiSpecs,
+            ["unit_test"] = CollectionImportOmissionKind.UnitTests,
+            ["proto_file"] = CollectionImportOmissionKind.ProtoFiles,
         };
 
     /// <summary>Format 4 nests no children under a workspace, so they sit in one flat resource list keyed by <c>parentId</c>.</summary>
@@ -287,7 +287,7 @@ public sealed class InsomniaExportReader : ICollectionFileReader
         // A cookie jar is counted once, whatever it contains.
         if (PostmanJson.Property(root, "cookieJar") is { ValueKind: JsonValueKind.Object })
         {
-            templates.LeftOut.Add(CollectionImportOmissionKind.CookieJar);
+            templates.LeftOut.Add(CollectionImportOmissionKind.CookieJars);
         }
 
         var items = V5Items(PostmanJson.Array(root, "collection"), templates);
@@ -395,7 +395,7 @@ public sealed class InsomniaExportReader : ICollectionFileReader
         if (url.Length == 0)
         {
             // A request without an address cannot be kept; it is counted as left out.
-            templates.LeftOut.Add(CollectionImportOmissionKind.NoAddress);
+            templates.LeftOut.Add(CollectionImportOmissionKind.RequestsWithoutAddress);
             return null;
         }
         return new SavedRequest
@@ -429,7 +429,7 @@ public sealed class InsomniaExportReader : ICollectionFileReader
         var scripts = PostmanJson.Property(holder, "scripts") is { ValueKind: JsonValueKind.Object } block ? (JsonElement?)block : null;
         string?[] bodies = [PostmanJson.Text(holder, "preRequestScript"), PostmanJson.Text(holder, "afterResponseScript"), scripts is { } s ? PostmanJson.Text(s, "preRequest") : null, scripts is { } t ? PostmanJson.Text(t, "afterResponse") : null];
         // Blank or whitespace-only scripts add nothing, so the count here can be zero.
-        templates.LeftOut.Add(CollectionImportOmissionKind.TestScript, bodies.Count(script => !string.IsNullOrWhiteSpace(script)));
+        templates.LeftOut.Add(CollectionImportOmissionKind.Scripts, bodies.Count(script => !string.IsNullOrWhiteSpace(script)));
     }
 
     private static IReadOnlyList<RequestRow> Rows(JsonElement holder, string name, string request, InsomniaTemplates templates) =>
@@ -463,11 +463,11 @@ public sealed class InsomniaExportReader : ICollectionFileReader
             "application/x-www-form-urlencoded" => new BodyDraft { Type = BodyType.Form, Form = Rows(body, "params", name, templates) },
             "multipart/form-data" => new BodyDraft { Type = BodyType.Multipart, Multipart = Parts(body, name, templates) },
             "application/graphql" => GraphQl(text),
-            "application/octet-stream" => new BodyDraft { Type = BodyType.BinaryPath, BinaryPath = PostmanJson.Text(body, "fileName") ?? string.Empty },
+            "application/octet-stream" => new BodyDraft { Type = BodyType.Binary, BinaryPath = PostmanJson.Text(body, "fileName") ?? string.Empty },
             "" => text.Length is 0 ? BodyDraft.None : PostmanBodyReader.Raw(text, null),
             _ when mime.Contains("json", StringComparison.Ordinal) => new BodyDraft { Type = BodyType.Json, Json = text },
             _ when mime.Contains("xml", StringComparison.Ordinal) => new BodyDraft { Type = BodyType.Xml, Xml = text },
-            _ => new BodyDraft { Type = BodyType.RawText, Text = text },
+            _ => new BodyDraft { Type = BodyType.Text, Text = text },
         };
         // A form or multipart body without rows is no body at all.
         return result.Type switch
@@ -556,8 +556,8 @@ public sealed class InsomniaExportReader : ICollectionFileReader
             },
             "iam" => new AuthDraft
             {
-                Type = AuthType.Aws,
-                AwsSource = Jalronor.Sdk.Desktop.Credentials.AwsCredentialSource.Inline,
+                Type = AuthType.AwsSignature,
+                AwsSource = Jalronor.Sdk.Desktop.Credentials.AwsCredentialSource.AccessKey,
                 AwsAccessKeyId = Text("accessKeyId"),
                 AwsSecretKey = Text("secretAccessKey"),
                 AwsSessionToken = Text("sessionToken"),
@@ -574,8 +574,8 @@ public sealed class InsomniaExportReader : ICollectionFileReader
                     {
                         "client_credentials" => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.ClientCredentials,
                         "password" => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.Password,
-                        "implicit" => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.ImplicitCompat,
-                        _ => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.AuthorizationCodePkce,
+                        "implicit" => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.Implicit,
+                        _ => Jalronor.Sdk.Desktop.OAuth.Settings.OAuthFlow.AuthorizationCode,
                     },
                     AuthorizationEndpoint = TextOrNull("authorizationUrl"),
                     TokenEndpoint = TextOrNull("accessTokenUrl"),
@@ -583,8 +583,8 @@ public sealed class InsomniaExportReader : ICollectionFileReader
                     Scope = TextOrNull("scope"),
                     Audience = TextOrNull("audience"),
                     SecretPlacement = PostmanJson.IsTrue(auth, "credentialsInBody")
-                        ? Jalronor.Sdk.Desktop.OAuth.Settings.OAuthSecretPlacement.RequestBody
-                        : Jalronor.Sdk.Desktop.OAuth.Settings.OAuthSecretPlacement.BasicAuthorizationHeader,
+                        ? Jalronor.Sdk.Desktop.OAuth.Settings.OAuthSecretPlacement.Body
+                        : Jalronor.Sdk.Desktop.OAuth.Settings.OAuthSecretPlacement.Header,
                     Username = TextOrNull("username"),
                 },
                 OAuthClientSecret = Text("clientSecret"),
@@ -597,7 +597,7 @@ public sealed class InsomniaExportReader : ICollectionFileReader
         // Each unknown scheme is counted once per request or folder and replaced by None.
         AuthDraft Gone()
         {
-            templates.LeftOut.Add(CollectionImportOmissionKind.AuthenticationScheme);
+            templates.LeftOut.Add(CollectionImportOmissionKind.Authentications);
             return AuthDraft.None;
         }
     }

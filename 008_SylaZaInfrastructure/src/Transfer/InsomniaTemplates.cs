@@ -45,7 +45,7 @@ internal sealed partial class InsomniaTemplates
             // keeps its original text and is counted once per occurrence.
             if (Variable.IsValidName(name)) return "{{" + name + "}}";
 
-            LeftOut.Add(CollectionImportOmissionKind.UnresolvedReference, 1);
+            LeftOut.Add(CollectionImportOmissionKind.UnconvertedReferences, 1);
             return reference.Value;
         });
 

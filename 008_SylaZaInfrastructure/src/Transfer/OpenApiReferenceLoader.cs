@@ -91,7 +91,7 @@ internal sealed class OpenApiReferenceLoader(ReferencedDocuments documents,
         // as such.
         if (Parsed(content) is not JsonObject document)
         {
-            documents.Reject(address, ReferencedDocumentRefusalReason.NotAnObject);
+            documents.Reject(address, ReferencedDocumentRefusalReason.NotADocument);
             return Written(Empty());
         }
 

@@ -61,7 +61,7 @@ internal static class PostmanAuthReader
                     Type = AuthType.ApiKey,
                     KeyName = Value("key"),
                     KeyValue = Value("value"),
-                    KeyLocation = Value("in") == "query" ? ApiKeyLocation.QueryParam : ApiKeyLocation.Header,
+                    KeyLocation = Value("in") == "query" ? ApiKeyLocation.Query : ApiKeyLocation.Header,
                 };
             case "awsv4":
                 // The x-renromex block is optional; without it, or without its "aws" member, Aws falls
@@ -80,7 +80,7 @@ internal static class PostmanAuthReader
     {
         var draft = new AuthDraft
         {
-            Type = AuthType.AwsSigV4,
+            Type = AuthType.AwsSignature,
             // A block with no x-renromex source meant the shared chain; forcing ExplicitKeys here would
             // change what the request does on the next run.
             AwsSource = extras is { } e
@@ -89,16 +89,17 @@ internal static class PostmanAuthReader
             AwsProfile = extras is { } p ? PostmanJson.Text(p, "profile") ?? string.Empty : string.Empty,
         };
 
-        draft.AwsAccessKeyId = value("accessKey");
-        draft.AwsSecretKey = value("secretKey");
-        draft.AwsSessionToken = value("sessionToken");
-        draft.AwsRegion = value("region");
-        draft.AwsService = value("service");
-        // Body signing stays on unless x-renromex holds a literal false; a missing block, a missing
-        // property, a string "false" or any other value all keep it on.
-        draft.AwsSignBody = extras is not { } sb || PostmanJson.Property(sb, "signBody") is not { ValueKind: JsonValueKind.False };
-
-        return draft;
+        return draft with
+        {
+            AwsAccessKeyId = value("accessKey"),
+            AwsSecretKey = value("secretKey"),
+            AwsSessionToken = value("sessionToken"),
+            AwsRegion = value("region"),
+            AwsService = value("service"),
+            // Body signing stays on unless x-renromex holds a literal false; a missing block, a missing
+            // property, a string "false" or any other value all keep it on.
+            AwsSignBody = extras is not { } sb || PostmanJson.Property(sb, "signBody") is not { ValueKind: JsonValueKind.False },
+        };
     }
 
     /// <summary>
@@ -137,8 +138,8 @@ internal static class PostmanAuthReader
                 Scope = Optional(value("scope")),
                 Audience = Optional(extras is { } aud ? PostmanJson.Text(aud, "audience") : null),
                 SecretPlacement = value("client_authentication") == "header"
-                    ? OAuthSecretPlacement.BasicAuthHeader
-                    : OAuthSecretPlacement.FormBody,
+                    ? OAuthSecretPlacement.Header
+                    : OAuthSecretPlacement.Body,
                 Username = Optional(value("username")),
                 RedirectPort = extras is { } port && PostmanJson.Text(port, "redirectPort") is { } portText
                     && int.TryParse(portText, NumberStyles.None, CultureInfo.InvariantCulture, out var p2)
@@ -165,7 +166,7 @@ internal static class PostmanAuthReader
     private static OAuthFlow FlowOf(string grant) => grant switch
     {
         "client_credentials" => OAuthFlow.ClientCredentials,
-        "password_credentials" => OAuthFlow.ResourceOwnerPassword,
+        "password_credentials" => OAuthFlow.Password,
         "implicit" => OAuthFlow.Implicit,
         _ => OAuthFlow.AuthorizationCode,
     };

@@ -104,7 +104,7 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
 
             return collection is null
                 ? null
-                : collection.Value with { Format = CollectionImportFormat.PostmanPackage, Environments = environments };
+                : collection with { Format = CollectionImportFormat.RenromexArchive, Environments = environments };
         }
         catch (InvalidDataException)
         {
@@ -182,7 +182,7 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
         // A written renromex block wins over the schema; a schema naming v2.0 marks version 2.0, and
         // any other or missing schema is taken as 2.1.
         var format = renromex is not null
-            ? CollectionImportFormat.PostmanRenromex
+            ? CollectionImportFormat.RenromexCollection
             : info.Text("schema")?.Contains("v2.0", StringComparison.Ordinal) == true
                 ? CollectionImportFormat.PostmanV20
                 : CollectionImportFormat.PostmanV21;
@@ -225,7 +225,7 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
             }
             else
             {
-                left.Add(CollectionImportOmissionKind.Malformed, 1);
+                left.Add(CollectionImportOmissionKind.RequestsWithoutAddress, 1);
             }
         }
 
@@ -294,7 +294,7 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
         var draft = PostmanAuthReader.Read(auth, renromex, out var familiar);
         if (!familiar)
         {
-            left.Add(CollectionImportOmissionKind.UnsupportedAuthentication, 1);
+            left.Add(CollectionImportOmissionKind.Authentications, 1);
         }
 
         return draft;

@@ -85,14 +85,14 @@ public sealed class PostmanCollectionV1Reader : ICollectionFileReader
 
         // A null fallback is passed on to the shared reader so this method, not that reader,
         // decides the result when auth is absent.
-        var draft = PostmanAuthReader.Read(auth, absent: null, out var recognised);
-        if (!recognised) left.Add(CollectionImportOmissionKind.Auth);
+        var draft = PostmanAuthReader.Read(auth, null, out var recognised);
+        if (!recognised) left.Add(CollectionImportOmissionKind.Authentications);
         return draft;
     }
 
     // Pre-request and test scripts are not carried over; each one is counted.
     private static void CountEvents(JsonElement holder, CollectionLeftOut left) =>
-        left.Add(CollectionImportOmissionKind.Script,
+        left.Add(CollectionImportOmissionKind.Scripts,
                  PostmanJson.Array(holder, "events").Count(script => PostmanJson.Text(script, "listen") is "prerequest" or "test"));
 
     private static SavedRequest? Request(JsonElement request, CollectionLeftOut left)
@@ -100,9 +100,9 @@ public sealed class PostmanCollectionV1Reader : ICollectionFileReader
         CountEvents(request, left);
         // Besides events, a request may carry its scripts as plain text fields; each non-blank one
         // counts as one script, so a request with both fields set adds two.
-        left.Add(CollectionImportOmissionKind.Script,
+        left.Add(CollectionImportOmissionKind.Scripts,
             new[] { "preRequestScript", "tests" }.Count(script => !string.IsNullOrWhiteSpace(PostmanJson.Text(request, script))));
-        left.Add(CollectionImportOmissionKind.SavedResponse,
+        left.Add(CollectionImportOmissionKind.Examples,
                  PostmanJson.Array(request, "responses").Count());
 
         // A URL of only whitespace trims to empty and is treated as missing.
@@ -110,7 +110,7 @@ public sealed class PostmanCollectionV1Reader : ICollectionFileReader
         if (url.Length == 0)
         {
             // Nothing to run.
-            left.Add(CollectionImportOmissionKind.Request);
+            left.Add(CollectionImportOmissionKind.RequestsWithoutAddress);
             return null;
         }
 
@@ -160,12 +160,12 @@ public sealed class PostmanCollectionV1Reader : ICollectionFileReader
         var draft = PostmanJson.Text(request, "dataMode") switch
         {
             "raw" when PostmanJson.Text(request, "rawModeData") is { Length: > 0 } raw => PostmanBodyReader.Raw(raw, LanguageOf(headers)),
-            "urlencoded" => new BodyDraft { Type = BodyType.FormUrlEncoded, Form = Rows(request, "data") },
+            "urlencoded" => new BodyDraft { Type = BodyType.Form, Form = Rows(request, "data") },
             "params" => new BodyDraft { Type = BodyType.Multipart, Multipart = Parts(request) },
             "binary" => new BodyDraft { Type = BodyType.Binary },
             "graphql" when PostmanJson.Property(request, "graphqlModeData") is { ValueKind: JsonValueKind.Object } graphql => new BodyDraft
             {
-                Type = BodyType.GraphQL,
+                Type = BodyType.GraphQl,
                 GraphQlQuery = PostmanJson.Text(graphql, "query") ?? string.Empty,
                 GraphQlVariables = PostmanBodyReader.Variables(graphql),
             },
@@ -175,7 +175,7 @@ public sealed class PostmanCollectionV1Reader : ICollectionFileReader
         // array holds no object rows falls back to no body.
         return draft.Type switch
         {
-            BodyType.FormUrlEncoded when draft.Form.Count == 0 => BodyDraft.None,
+            BodyType.Form when draft.Form.Count == 0 => BodyDraft.None,
             BodyType.Multipart when draft.Multipart.Count == 0 => BodyDraft.None,
             _ => draft,
         };

@@ -58,7 +58,7 @@ public sealed class PostmanCollectionWriter : ICollectionFileWriter
 
         // At collection level, NoAuth is left out just like Inherit, since there is no parent to
         // inherit from.
-        if (collection.Settings.Auth.Type is not (AuthType.Inherit or AuthType.NoAuth))
+        if (collection.Settings.Auth.Type is not (AuthType.Inherit or AuthType.None))
         {
             Auth(writer, collection.Settings.Auth);
         }
@@ -334,7 +334,7 @@ public sealed class PostmanCollectionWriter : ICollectionFileWriter
             case BodyType.Text:
                 Raw(writer, body.Text, "text");
                 break;
-            case BodyType.UrlEncoded:
+            case BodyType.Form:
                 writer.WriteStartObject("body");
                 writer.WriteString("mode", "urlencoded");
                 writer.WriteStartArray("urlencoded");
@@ -516,7 +516,7 @@ public sealed class PostmanCollectionWriter : ICollectionFileWriter
                     ("value", auth.KeyValue),
                     ("in", auth.KeyLocation == ApiKeyLocation.Query ? "query" : "header"));
                 break;
-            case AuthType.AwsSigV4:
+            case AuthType.AwsSignature:
                 Kind(writer, "awsv4",
                     ("accessKey", auth.AwsAccessKeyId),
                     ("secretKey", auth.AwsSecretKey),
@@ -578,12 +578,12 @@ public sealed class PostmanCollectionWriter : ICollectionFileWriter
 
     /// <summary>Whether the scheme carries settings beyond what <c>auth</c> says.</summary>
     private static bool HasExtras(AuthDraft auth) =>
-        auth.Type is AuthType.AwsSigV4 or AuthType.OAuth2;
+        auth.Type is AuthType.AwsSignature or AuthType.OAuth2;
 
     /// <summary>Writes the scheme's settings the open file cannot express.</summary>
     private static void AuthExtras(Utf8JsonWriter writer, AuthDraft auth)
     {
-        if (auth.Type == AuthType.AwsSigV4)
+        if (auth.Type == AuthType.AwsSignature)
         {
             writer.WriteStartObject("aws");
             writer.WriteString("source", Named(auth.AwsSource.ToString()));

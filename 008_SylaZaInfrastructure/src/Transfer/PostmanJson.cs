@@ -7,19 +7,19 @@ internal static class PostmanJson
     /// <summary>
     /// Treats a JSON null the same as a missing property, and returns null for non-object elements.
     /// </summary>
-    public static JsonElement? Property(JsonElement element, string name) =>
+    public static JsonElement? Property(this JsonElement element, string name) =>
         element.ValueKind == JsonValueKind.Object
         && element.TryGetProperty(name, out var value)
         && value.ValueKind != JsonValueKind.Null
             ? value
             : null;
 
-    public static IEnumerable<JsonElement> Array(JsonElement element, string name) =>
+    public static IEnumerable<JsonElement> Array(this JsonElement element, string name) =>
         Property(element, name) is { ValueKind: JsonValueKind.Array } value
             ? value.EnumerateArray()
             : [];
 
-    public static string? Text(JsonElement element, string name) =>
+    public static string? Text(this JsonElement element, string name) =>
         Property(element, name) is { } value ? TextOf(value) : null;
 
     /// <summary>
@@ -37,14 +37,14 @@ internal static class PostmanJson
         _ => null,
     };
 
-    public static bool IsTrue(JsonElement element, string name) =>
+    public static bool IsTrue(this JsonElement element, string name) =>
         Property(element, name) is { ValueKind: JsonValueKind.True };
 
     /// <summary>
     /// The first-letter check stops numeric strings like "2" parsing as enum values, and IsDefined
     /// rejects combined or unknown values.
     /// </summary>
-    public static TEnum? Named<TEnum>(JsonElement element, string name)
+    public static TEnum? Named<TEnum>(this JsonElement element, string name)
         where TEnum : struct, Enum =>
         Text(element, name) is { Length: > 0 } text
         && char.IsLetter(text[0])

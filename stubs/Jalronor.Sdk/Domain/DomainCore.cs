@@ -10,9 +10,14 @@ public interface IDomainEvent
 public abstract class Entity<TId>
     where TId : notnull
 {
+    protected Entity()
+    {
+    }
+
     protected Entity(TId id) => Id = id;
 
-    public TId Id { get; protected set; }
+    /// <summary>The identity; derived types set it when they are built, through a constructor or an initializer.</summary>
+    public TId Id { get; protected init; }
 
     public override bool Equals(object? obj) =>
         obj is Entity<TId> other && other.GetType() == GetType() && EqualityComparer<TId>.Default.Equals(other.Id, Id);
@@ -25,6 +30,10 @@ public abstract class AggregateRoot<TId> : Entity<TId>
     where TId : notnull
 {
     private readonly List<IDomainEvent> _domainEvents = [];
+
+    protected AggregateRoot()
+    {
+    }
 
     protected AggregateRoot(TId id)
         : base(id)
