@@ -16,5 +16,7 @@ public enum SchemaErrorKind
     /// <summary>
     /// The kind for a broken rule that none of the values above names.
     /// </summary>
-    Other
+    Other,
+    Format,
+    Bounds
 }

@@ -15,5 +15,5 @@ public sealed record RunCheck
     public required bool Passed { get; init; }
 
     /// <summary>Why it failed, or nothing when it passed.</summary>
-    public string? Message { get; init; }
+    public string? Message { get; set; }
 }

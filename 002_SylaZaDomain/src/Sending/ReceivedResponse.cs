@@ -20,13 +20,13 @@ public sealed record ReceivedResponse
     /// respuesta puede repetir una cabecera — varios Set-Cookie del mismo servidor son lo normal
     /// — y un diccionario se tragaría todas salvo una, en silencio.
     /// </summary>
-    public required IReadOnlyList<HttpHeader> Headers { get; init; }
+    public required IReadOnlyList<HttpHeader> Headers { get; set; }
 
     /// <summary>
     /// Record equality compares this and Headers by buffer and instance, not content, so two
     /// equal-looking responses from different buffers are unequal.
     /// </summary>
-    public required ReadOnlyMemory<byte> Body { get; init; }
+    public required ReadOnlyMemory<byte> Body { get; set; }
 
     /// <summary>
     /// Si el cuerpo dejó de leerse en el tope de lectura.

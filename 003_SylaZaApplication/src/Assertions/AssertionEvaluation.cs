@@ -29,10 +29,10 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
         return [.. assertions.Where(assertion => assertion.Enabled && assertion.IsValid).Select(assertion => assertion.Target switch
         {
             AssertionTarget.Header => AssertionCheck.Header(assertion, response.Headers),
-            AssertionTarget.Body => OfTheBody(assertion, body.Value),
-            AssertionTarget.BodySchema => OfTheSchema(assertion, body.Value.Json, text),
-            AssertionTarget.BodyXml => OfTheXml(assertion, text.Value),
-            AssertionTarget.BodyText => AssertionCheck.Text(assertion, text.Value),
+            AssertionTarget.JsonBody => OfTheBody(assertion, body.Value),
+            AssertionTarget.JsonSchema => OfTheSchema(assertion, body.Value.Json, text),
+            AssertionTarget.XmlBody => OfTheXml(assertion, text.Value),
+            AssertionTarget.TextBody => AssertionCheck.Text(assertion, text.Value),
             _ => AssertionCheck.Numeric(assertion, response)
         })];
     }
@@ -42,11 +42,11 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
         // A body that fails to parse is reported as not JSON instead of letting every selector
         // fail.
         if (!body.Json)
-            return AssertionResult.Unevaluated(assertion, AssertionFailure.NotJson);
+            return AssertionResult.Unevaluated(assertion, AssertionFailure.BodyNotJson);
         // Selectors are trimmed, so surrounding whitespace typed by the user does not change the
         // match.
         if (!reader.TrySelect(body.Document, assertion.Selector.Trim(), out var values))
-            return AssertionResult.Unevaluated(assertion, AssertionFailure.Selector);
+            return AssertionResult.Unevaluated(assertion, AssertionFailure.InvalidJsonPath);
         return AssertionCheck.Json(assertion, values);
     }
 
@@ -54,9 +54,9 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
     {
         var selection = xml.Select(text, assertion.Selector.Trim());
         return !selection.Xml
-            ? AssertionResult.Unevaluated(assertion, AssertionFailure.NotXml)
+            ? AssertionResult.Unevaluated(assertion, AssertionFailure.BodyNotXml)
             : selection.Error is { } message
-                ? AssertionResult.Unevaluated(assertion, AssertionFailure.XPath) with { Message = message }
+                ? AssertionResult.Unevaluated(assertion, AssertionFailure.InvalidXPath) with { Message = message }
                 : AssertionCheck.Xml(assertion, selection.Values);
     }
 
@@ -70,13 +70,13 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
         // An empty or whitespace schema, or one that is not valid JSON, is rejected before the
         // validator sees it.
         if (string.IsNullOrWhiteSpace(expected) || RequestBodies.JsonError(expected) is not null)
-            return AssertionResult.Unevaluated(assertion, AssertionFailure.Schema);
+            return AssertionResult.Unevaluated(assertion, AssertionFailure.InvalidSchema);
         var failure = schemas.Inspect(expected);
         if (failure is not null)
-            return AssertionResult.Unevaluated(assertion, AssertionFailure.Schema) with { Message = failure.Message };
+            return AssertionResult.Unevaluated(assertion, AssertionFailure.InvalidSchema) with { Message = failure.Message };
         // The check evaluates JSON bodies against the JSON schema.
         if (!json)
-            return AssertionResult.Unevaluated(assertion, AssertionFailure.NotJson);
+            return AssertionResult.Unevaluated(assertion, AssertionFailure.BodyNotJson);
         // On a pass, the body and schema are never parsed again; the extra parses below run only
         // to describe failures.
         IReadOnlyList<SchemaFailure> failures = schemas.Evaluate(text.Value, expected);
@@ -114,7 +114,7 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
         BodyDiagnosticKind.Required => SchemaErrorKind.Required,
         BodyDiagnosticKind.Type => SchemaErrorKind.Type,
         BodyDiagnosticKind.Format => SchemaErrorKind.Format,
-        BodyDiagnosticKind.AdditionalProperties => SchemaErrorKind.AdditionalProperties,
+        BodyDiagnosticKind.AdditionalProperties => SchemaErrorKind.AdditionalProperty,
         BodyDiagnosticKind.Enum => SchemaErrorKind.Enum,
         BodyDiagnosticKind.Minimum => SchemaErrorKind.Minimum,
         BodyDiagnosticKind.Maximum => SchemaErrorKind.Maximum,

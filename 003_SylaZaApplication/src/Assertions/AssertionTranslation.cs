@@ -44,14 +44,14 @@ internal static class AssertionTranslation
         Assertion = ToContract(result.Assertion), Passed = result.Passed, Actual = result.Actual,
         Reason = result.Failure switch
         {
-            AssertionFailure.NotJson => AssertionReason.NotJson,
-            AssertionFailure.Selector => AssertionReason.Selector,
-            AssertionFailure.Ambiguous => AssertionReason.Ambiguous,
-            AssertionFailure.Schema => AssertionReason.Schema,
-            AssertionFailure.NotXml => AssertionReason.NotXml,
-            AssertionFailure.XPath => AssertionReason.XPath,
-            AssertionFailure.Disabled => AssertionReason.Disabled,
-            AssertionFailure.Invalid => AssertionReason.Invalid,
+            AssertionFailure.BodyNotJson => AssertionReason.BodyNotJson,
+            AssertionFailure.InvalidJsonPath => AssertionReason.InvalidJsonPath,
+            AssertionFailure.ExpectedNotNumber => AssertionReason.ExpectedNotNumber,
+            AssertionFailure.InvalidSchema => AssertionReason.InvalidSchema,
+            AssertionFailure.BodyNotXml => AssertionReason.BodyNotXml,
+            AssertionFailure.InvalidXPath => AssertionReason.InvalidXPath,
+            AssertionFailure.InvalidExpression => AssertionReason.InvalidExpression,
+            AssertionFailure.ExpressionTimedOut => AssertionReason.ExpressionTimedOut,
             _ => null
         },
         SchemaErrors = result.SchemaErrors.Count == 0 ? [] : [.. result.SchemaErrors.Select(ToContract)],
@@ -71,7 +71,7 @@ internal static class AssertionTranslation
             SchemaErrorKind.Required => BodyDiagnosticKind.Required,
             SchemaErrorKind.Type => BodyDiagnosticKind.Type,
             SchemaErrorKind.Format => BodyDiagnosticKind.Format,
-            SchemaErrorKind.AdditionalProperties => BodyDiagnosticKind.AdditionalProperties,
+            SchemaErrorKind.AdditionalProperty => BodyDiagnosticKind.AdditionalProperties,
             SchemaErrorKind.Enum => BodyDiagnosticKind.Enum,
             SchemaErrorKind.Minimum => BodyDiagnosticKind.Minimum,
             SchemaErrorKind.Maximum => BodyDiagnosticKind.Maximum,
@@ -89,10 +89,10 @@ internal static class AssertionTranslation
     public static AssertionTarget ToDomain(AssertionSubject subject) => subject switch
     {
         AssertionSubject.Header => AssertionTarget.Header,
-        AssertionSubject.JsonBody => AssertionTarget.Body,
-        AssertionSubject.JsonSchema => AssertionTarget.BodySchema,
-        AssertionSubject.Xml => AssertionTarget.BodyXml,
-        AssertionSubject.Text => AssertionTarget.BodyText,
+        AssertionSubject.JsonBody => AssertionTarget.JsonBody,
+        AssertionSubject.JsonSchema => AssertionTarget.JsonSchema,
+        AssertionSubject.XmlBody => AssertionTarget.XmlBody,
+        AssertionSubject.TextBody => AssertionTarget.TextBody,
         AssertionSubject.Duration => AssertionTarget.Duration,
         _ => AssertionTarget.Status
     };
@@ -105,11 +105,11 @@ internal static class AssertionTranslation
         AssertionComparison.NotEquals => AssertionOperator.NotEquals,
         AssertionComparison.Contains => AssertionOperator.Contains,
         AssertionComparison.Exists => AssertionOperator.Exists,
-        AssertionComparison.Empty => AssertionOperator.Empty,
-        AssertionComparison.Minimum => AssertionOperator.Minimum,
-        AssertionComparison.Maximum => AssertionOperator.Maximum,
-        AssertionComparison.Pattern => AssertionOperator.Pattern,
-        AssertionComparison.Array => AssertionOperator.ArrayOf,
+        AssertionComparison.NotExists => AssertionOperator.NotExists,
+        AssertionComparison.LessThan => AssertionOperator.LessThan,
+        AssertionComparison.GreaterThan => AssertionOperator.GreaterThan,
+        AssertionComparison.Matches => AssertionOperator.Matches,
+        AssertionComparison.NotContains => AssertionOperator.NotContains,
         _ => AssertionOperator.Equals
     };
 
@@ -119,10 +119,10 @@ internal static class AssertionTranslation
     public static AssertionSubject ToContract(AssertionTarget target) => target switch
     {
         AssertionTarget.Header => AssertionSubject.Header,
-        AssertionTarget.Body => AssertionSubject.JsonBody,
-        AssertionTarget.BodySchema => AssertionSubject.JsonSchema,
-        AssertionTarget.BodyXml => AssertionSubject.Xml,
-        AssertionTarget.BodyText => AssertionSubject.Text,
+        AssertionTarget.JsonBody => AssertionSubject.JsonBody,
+        AssertionTarget.JsonSchema => AssertionSubject.JsonSchema,
+        AssertionTarget.XmlBody => AssertionSubject.XmlBody,
+        AssertionTarget.TextBody => AssertionSubject.TextBody,
         AssertionTarget.Duration => AssertionSubject.Duration,
         _ => AssertionSubject.Status
     };
@@ -136,11 +136,11 @@ internal static class AssertionTranslation
         AssertionOperator.NotEquals => AssertionComparison.NotEquals,
         AssertionOperator.Contains => AssertionComparison.Contains,
         AssertionOperator.Exists => AssertionComparison.Exists,
-        AssertionOperator.Empty => AssertionComparison.Empty,
-        AssertionOperator.Minimum => AssertionComparison.Minimum,
-        AssertionOperator.Maximum => AssertionComparison.Maximum,
-        AssertionOperator.Pattern => AssertionComparison.Pattern,
-        AssertionOperator.ArrayOf => AssertionComparison.Array,
+        AssertionOperator.NotExists => AssertionComparison.NotExists,
+        AssertionOperator.LessThan => AssertionComparison.LessThan,
+        AssertionOperator.GreaterThan => AssertionComparison.GreaterThan,
+        AssertionOperator.Matches => AssertionComparison.Matches,
+        AssertionOperator.NotContains => AssertionComparison.NotContains,
         _ => AssertionComparison.Equals
     };
 }

@@ -2,6 +2,7 @@ using SylaZa.Contracts.Collections;
 using SylaZa.Domain.Collections;
 using Jalronor.Sdk.Domain;
 using Jalronor.Sdk.Domain.Identifiers;
+using ProjectColor = Jalronor.Sdk.Desktop.Projects.IdentityColor;
 
 namespace SylaZa.Application.Collections;
 
@@ -16,15 +17,15 @@ internal static class CollectionTranslation
         Initials = collection.Initials,
         Color = collection.Color switch
         {
-            IdentityColor.Sky => CollectionColor.Sky,
-            IdentityColor.Ocean => CollectionColor.Ocean,
-            IdentityColor.Forest => CollectionColor.Forest,
-            IdentityColor.Jade => CollectionColor.Jade,
-            IdentityColor.Sunset => CollectionColor.Sunset,
-            IdentityColor.Brick => CollectionColor.Brick,
-            IdentityColor.Violet => CollectionColor.Violet,
-            IdentityColor.Rose => CollectionColor.Rose,
-            IdentityColor.Slate => CollectionColor.Slate,
+            IdentityColor.Amber => ProjectColor.Amber,
+            IdentityColor.Rust => ProjectColor.Rust,
+            IdentityColor.Olive => ProjectColor.Olive,
+            IdentityColor.Grass => ProjectColor.Grass,
+            IdentityColor.Ocean => ProjectColor.Ocean,
+            IdentityColor.Sky => ProjectColor.Sky,
+            IdentityColor.Cobalt => ProjectColor.Cobalt,
+            IdentityColor.Violet => ProjectColor.Violet,
+            IdentityColor.Plum => ProjectColor.Plum,
             _ => throw new ArgumentOutOfRangeException(nameof(collection), collection.Color, "The colour is not one of a collection."),
         },
         Requests = requests,

@@ -38,7 +38,7 @@ internal sealed class GetCollectionHandler : IQueryHandler<GetCollection, Collec
 
         // The count comes from the collection's own content, read separately from the catalogue,
         // so a request count needs a second read per lookup.
-        var read = await _contents.ReadAsync(id, cancellationToken).ConfigureAwait(false);
+        var read = await _contents.ReadAsync(new(id.Value), cancellationToken).ConfigureAwait(false);
 
         // The summary pairs the catalogue entry with that count; the catalogue itself holds no
         // request count.

@@ -54,7 +54,7 @@ internal sealed class ListCollectionsHandler : IQueryHandler<ListCollections, Sa
 
     private async Task<int> RequestsOfAsync(CollectionId collection, CancellationToken cancellationToken)
     {
-        var read = await _contents.ReadAsync(collection, cancellationToken).ConfigureAwait(false);
+        var read = await _contents.ReadAsync(new(collection.Value), cancellationToken).ConfigureAwait(false);
 
         return read.Content.Requests.Count;
     }

@@ -56,7 +56,7 @@ internal sealed class RemoveCollectionHandler : ICommandHandler<RemoveCollection
         // stray secrets rather than a collection whose secrets are missing.
         foreach (var key in keys)
         {
-            await SecretAccess.DeleteAsync(_store, key, cancellationToken).ConfigureAwait(false);
+            await _store.DeleteAsync(key, cancellationToken).ConfigureAwait(false);
         }
 
         return CollectionChangeAnswer.Done();

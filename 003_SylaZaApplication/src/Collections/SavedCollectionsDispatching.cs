@@ -155,7 +155,7 @@ public static class SavedCollectionsDispatching
 	public static async Task<CollectionChangeAnswer> RecolorCollectionAsync(
 		this IDispatcher dispatcher,
 		Guid id,
-		IdentityColor? color,
+		Jalronor.Sdk.Desktop.Projects.IdentityColor? color,
 		CancellationToken cancellationToken)
 	{
 		// Nothing is read first, so an unknown id is only caught by the change not being done; a

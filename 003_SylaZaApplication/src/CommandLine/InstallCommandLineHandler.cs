@@ -1,5 +1,3 @@
-using SylaZa.Contracts.CommandLine;
-
 using Jalronor.Sdk.Application.Handlers;
 
 namespace SylaZa.Application.CommandLine;

@@ -1,5 +1,3 @@
-using SylaZa.Contracts.CommandLine;
-
 namespace SylaZa.Application.CommandLine;
 
 /// <summary>

@@ -29,7 +29,7 @@ internal static class CookieTranslation
             DomainSameSite.Lax => SameSitePolicy.Lax,
             DomainSameSite.Strict => SameSitePolicy.Strict,
             DomainSameSite.None => SameSitePolicy.None,
-            _ => SameSitePolicy.Unset,
+            _ => SameSitePolicy.Unspecified,
         },
     };
 
@@ -52,7 +52,7 @@ internal static class CookieTranslation
             SameSitePolicy.Lax => DomainSameSite.Lax,
             SameSitePolicy.Strict => DomainSameSite.Strict,
             SameSitePolicy.None => DomainSameSite.None,
-            _ => DomainSameSite.Unset,
+            _ => DomainSameSite.Unspecified,
         },
         Created = created,
     };

@@ -5,7 +5,6 @@ using SylaZa.Application.Requests;
 using SylaZa.Application.Responses;
 using SylaZa.Application.Sessions;
 using SylaZa.Application.GraphQl;
-using SylaZa.Application.Comparison;
 using SylaZa.Application.Schemas;
 using SylaZa.Application.Sending;
 using SylaZa.Application.Collections;

@@ -28,7 +28,7 @@ internal sealed class ExtractionReading {
 		return [.. extractions.Where(extraction => extraction.Enabled).Select(extraction => extraction.Source switch {
 			ExtractionSource.Header => ExtractionRead.Header(extraction, response.Headers),
 			ExtractionSource.Status => ExtractionRead.Status(extraction, response.StatusCode),
-			ExtractionSource.Text => ExtractionRead.Text(extraction, text.Value),
+			ExtractionSource.TextBody => ExtractionRead.Text(extraction, text.Value),
 			_ => OfTheBody(extraction, json.Value),
 		})];
 	}
@@ -37,12 +37,12 @@ internal sealed class ExtractionReading {
 	private ExtractionResult OfTheBody(ResponseExtraction extraction, (bool Read, JsonNode? Root) body) {
 		// A body that isn't JSON refuses the extraction rather than throwing, so the other
 		// extractions still produce results.
-		if (!body.Read) return ExtractionRead.Refused(extraction, ExtractionFailure.NotJson);
+		if (!body.Read) return ExtractionRead.Refused(extraction, ExtractionFailure.BodyNotJson);
 
 		// The selector is trimmed first, so surrounding spaces typed in the editor don't make an
 		// otherwise valid path fail to resolve.
 		return _reader.TrySelect(body.Root!, extraction.Selector.Trim(), out IReadOnlyList<JsonNode> matched)
 			? ExtractionRead.Json(extraction, matched)
-			: ExtractionRead.Refused(extraction, ExtractionFailure.Unresolved);
+			: ExtractionRead.Refused(extraction, ExtractionFailure.InvalidJsonPath);
 	}
 }

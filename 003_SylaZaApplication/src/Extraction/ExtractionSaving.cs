@@ -48,7 +48,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
         // NoCollectionOpen.
         if ( collectionId is not { } collection ) {
             foreach ( var at in read ) {
-                outcomes[at] = outcomes[at] with { Failure = ExtractionFailure.NoCollectionOpen };
+                outcomes[at] = outcomes[at] with { Failure = ExtractionFailure.NotSaved };
             }
 
             return new(outcomes, secrets);
@@ -68,7 +68,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
         // collection together with the request-scoped values.
         var environmentSaves = active is null
             ? []
-            : read.Where( at => results[at].Extraction.Destination is ExtractionDestination.Environment )
+            : read.Where( at => results[at].Extraction.Destination is ExtractionDestination.ActiveEnvironment )
                   .ToList();
         // Everything not routed to the environment, including environment-scoped values when no
         // environment is active, falls to the collection, so each taken index lands in exactly one
@@ -155,10 +155,10 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
             secrets,
             saved.Refusal switch {
                 null => null,
-                EnvironmentRefusal.NeedsKey => ExtractionFailure.NeedsKey,
-                _ => ExtractionFailure.WriteReplaced
+                EnvironmentRefusal.SecretStoreRefused => ExtractionFailure.SecretRefused,
+                _ => ExtractionFailure.NotSaved
             },
-            ExtractionDestination.Environment,
+            ExtractionDestination.ActiveEnvironment,
             saved.Refusal is null ? active.Name : null );
     }
 
@@ -195,7 +195,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
             .ConfigureAwait( false );
         // Any refusal of the edit reports WriteReplaced for every kept value; no environment name
         // applies here.
-        Told( outcomes, results, kept, secrets, saved.Refusal is null ? null : ExtractionFailure.WriteReplaced,
+        Told( outcomes, results, kept, secrets, saved.Refusal is null ? null : ExtractionFailure.NotSaved,
             ExtractionDestination.Collection, null );
     }
 
@@ -238,7 +238,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
                 existing = written.Count - 1;
             } else if ( written[existing].Secret && !secretsRead ) {
                 // A value is never appended beside a secret of the same name that could not be read.
-                outcomes[at] = outcomes[at] with { Failure = ExtractionFailure.NeedsKey };
+                outcomes[at] = outcomes[at] with { Failure = ExtractionFailure.SecretRefused };
                 // The slot is skipped from kept, so it is neither written nor folded into the
                 // later result.
                 continue;

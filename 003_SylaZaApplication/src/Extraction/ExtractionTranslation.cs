@@ -35,8 +35,8 @@ internal static class ExtractionTranslation {
         Selector = draft.Selector,
         Expression = draft.Expression,
         Variable = draft.Variable,
-        Destination = draft.Scope is ExtractionScope.Environment
-            ? ExtractionDestination.Environment
+        Destination = draft.Scope is ExtractionScope.ActiveEnvironment
+            ? ExtractionDestination.ActiveEnvironment
             : ExtractionDestination.Collection
     };
 
@@ -50,8 +50,8 @@ internal static class ExtractionTranslation {
         Selector = extraction.Selector,
         Expression = extraction.Expression,
         Variable = extraction.Variable,
-        Scope = extraction.Destination is ExtractionDestination.Environment
-            ? ExtractionScope.Environment
+        Scope = extraction.Destination is ExtractionDestination.ActiveEnvironment
+            ? ExtractionScope.ActiveEnvironment
             : ExtractionScope.Collection
     };
 
@@ -60,9 +60,9 @@ internal static class ExtractionTranslation {
     /// becomes Header.
     /// </summary>
     public static ExtractionSource ToDomain( ExtractionOrigin origin ) => origin switch {
-        ExtractionOrigin.Json => ExtractionSource.Json,
-        ExtractionOrigin.Xml => ExtractionSource.Xml,
-        ExtractionOrigin.Regex => ExtractionSource.Regex,
+        ExtractionOrigin.JsonBody => ExtractionSource.JsonBody,
+        ExtractionOrigin.Status => ExtractionSource.Status,
+        ExtractionOrigin.TextBody => ExtractionSource.TextBody,
         _ => ExtractionSource.Header
     };
 
@@ -70,9 +70,9 @@ internal static class ExtractionTranslation {
     /// Mirrors the origin mapping so Json, Xml and Regex round-trip; anything else becomes Header.
     /// </summary>
     public static ExtractionOrigin ToContract( ExtractionSource source ) => source switch {
-        ExtractionSource.Json => ExtractionOrigin.Json,
-        ExtractionSource.Xml => ExtractionOrigin.Xml,
-        ExtractionSource.Regex => ExtractionOrigin.Regex,
+        ExtractionSource.JsonBody => ExtractionOrigin.JsonBody,
+        ExtractionSource.Status => ExtractionOrigin.Status,
+        ExtractionSource.TextBody => ExtractionOrigin.TextBody,
         _ => ExtractionOrigin.Header
     };
 
@@ -87,7 +87,7 @@ internal static class ExtractionTranslation {
         Secret = kept.Secret,
         SavedIn = kept.SavedIn switch {
             ExtractionDestination.Collection => ExtractionScope.Collection,
-            ExtractionDestination.Environment => ExtractionScope.Environment,
+            ExtractionDestination.ActiveEnvironment => ExtractionScope.ActiveEnvironment,
             _ => null
         },
         EnvironmentName = kept.EnvironmentName,
@@ -99,15 +99,15 @@ internal static class ExtractionTranslation {
     /// InvalidSelector is renamed Selector.
     /// </summary>
     public static ExtractionReason ToContract( ExtractionFailure failure ) => failure switch {
-        ExtractionFailure.Empty => ExtractionReason.Empty,
-        ExtractionFailure.InvalidSelector => ExtractionReason.Selector,
-        ExtractionFailure.NotAbsolute => ExtractionReason.NotAbsolute,
-        ExtractionFailure.TooLarge => ExtractionReason.TooLarge,
-        ExtractionFailure.Unparsable => ExtractionReason.Unparsable,
-        ExtractionFailure.NoMatch => ExtractionReason.NoMatch,
-        ExtractionFailure.NoCollectionOpen => ExtractionReason.NoCollectionOpen,
-        ExtractionFailure.NeedsKey => ExtractionReason.NeedsKey,
-        ExtractionFailure.WriteReplaced => ExtractionReason.WriteReplaced,
-        _ => ExtractionReason.Rejected
+        ExtractionFailure.InvalidVariableName => ExtractionReason.InvalidVariableName,
+        ExtractionFailure.BodyNotJson => ExtractionReason.BodyNotJson,
+        ExtractionFailure.InvalidJsonPath => ExtractionReason.InvalidJsonPath,
+        ExtractionFailure.PathNotFound => ExtractionReason.PathNotFound,
+        ExtractionFailure.HeaderNotFound => ExtractionReason.HeaderNotFound,
+        ExtractionFailure.InvalidExpression => ExtractionReason.InvalidExpression,
+        ExtractionFailure.ExpressionNotMatched => ExtractionReason.ExpressionNotMatched,
+        ExtractionFailure.ExpressionTimedOut => ExtractionReason.ExpressionTimedOut,
+        ExtractionFailure.SecretRefused => ExtractionReason.SecretRefused,
+        _ => ExtractionReason.NotSaved
     };
 }

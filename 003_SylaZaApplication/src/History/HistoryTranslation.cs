@@ -56,15 +56,15 @@ internal static class HistoryTranslation
         // failed row always carrying one.
         var answer = sent.Response is null
             ? SendAnswer.Failed(FailureTranslation.ToContract(sent.Failure))
-            : SendAnswer.Received(
-                (ResponseTranslation.ToContract((sent.Response with { Body = body ?? [] }).ToReceived(), bodies, sent.Response.Id)
+            : SendAnswer.Received(ResponseTranslation.Counted(
+                ResponseTranslation.ToContract((sent.Response with { Body = body ?? [] }).ToReceived(), bodies, sent.Response.Id)
                     with
                 {
                     // Assertions and extractions are replaced after the response translation, so
                     // the stored results of that past send are the ones shown.
                     Assertions = [.. sent.Response.Assertions.Select(AssertionTranslation.ToContract)],
                     Extractions = [.. sent.Response.Extractions.Select(ExtractionTranslation.ToContract)],
-                }).Counted());
+                }));
         // The send time is the envelope's last run, so a request sent several times shows its
         // latest send.
         return new SentEntry

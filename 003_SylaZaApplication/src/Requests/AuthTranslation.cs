@@ -52,7 +52,7 @@ internal static class AuthTranslation
     /// </summary>
     public static Domain.Requests.ApiKeyPlacement ToDomain(ApiKeyLocation location) => location switch
     {
-        ApiKeyLocation.QueryParam => Domain.Requests.ApiKeyPlacement.QueryParam,
+        ApiKeyLocation.QueryParam => Domain.Requests.ApiKeyPlacement.Query,
         _ => Domain.Requests.ApiKeyPlacement.Header
     };
 
@@ -69,7 +69,7 @@ internal static class AuthTranslation
         {
             Type = WireAuthType.ApiKey,
             KeyName = auth.KeyName,
-            KeyLocation = auth.KeyPlacement == Domain.Requests.ApiKeyPlacement.QueryParam
+            KeyLocation = auth.KeyPlacement == Domain.Requests.ApiKeyPlacement.Query
                 ? ApiKeyLocation.QueryParam : ApiKeyLocation.Header,
             KeyValue = secret,
             SecretUnreadOf = unread ? WireAuthType.ApiKey : null

@@ -34,8 +34,8 @@ internal static class BodyTranslation
     public static BodyDraft ToContract(Domain.Requests.RequestBody body) => body.Kind switch
     {
         DomainBodyKind.Json => new BodyDraft { Type = WireBodyType.Json, Json = body.Text },
-        DomainBodyKind.PlainText => new BodyDraft { Type = WireBodyType.Text, Text = body.Text },
-        DomainBodyKind.FormUrlEncoded => new BodyDraft { Type = WireBodyType.Form, Form = RowTranslation.ToContract(body.Fields) },
+        DomainBodyKind.Text => new BodyDraft { Type = WireBodyType.Text, Text = body.Text },
+        DomainBodyKind.Form => new BodyDraft { Type = WireBodyType.Form, Form = RowTranslation.ToContract(body.Fields) },
         DomainBodyKind.Multipart => new BodyDraft { Type = WireBodyType.Multipart, Multipart = [.. body.Parts.Select(ToContract)] },
         DomainBodyKind.Binary => new BodyDraft { Type = WireBodyType.Binary, BinaryPath = body.Path, BinaryContentType = body.ContentType },
         DomainBodyKind.GraphQl => new BodyDraft { Type = WireBodyType.GraphQl, GraphQlQuery = body.Text, GraphQlVariables = body.Variables },

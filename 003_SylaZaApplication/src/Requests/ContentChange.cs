@@ -83,7 +83,7 @@ internal sealed class ContentChange(ISavedProjectsStore<CollectionDetails> colle
             Branches = folders.Select(folder => new TreeBranch
             {
                 Folder = folder,
-                Items = layout.Items(folder, [], unrestricted: false),
+                Items = layout.Items(folder, new HashSet<Guid>(), whole: false),
             }).ToList(),
             Places = layout.PlacesAround(placed, folders),
         };

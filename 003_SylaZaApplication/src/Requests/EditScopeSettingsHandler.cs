@@ -69,11 +69,11 @@ internal sealed class EditScopeSettingsHandler : ICommandHandler<EditScopeSettin
                 ScopeSettings? previous = content.SettingsOf(folder);
                 hadSecrets = previous?.HasSecrets == true;
                 hadAuthSecret = previous?.Auth.SecretKept == true;
-                wasOAuth2 = previous?.Auth.Kind == RequestAuthKind.OAuth2AuthorizationCode;
+                wasOAuth2 = previous?.Auth.Kind == RequestAuthKind.OAuth2;
 
                 return content.EditScopeSettings(folder, settings);
             },
-            secretCollectionId: null,
+            created: null,
             async cancelling =>
             {
                 // Unread secrets stay as stored. A failed write returns false and skips the

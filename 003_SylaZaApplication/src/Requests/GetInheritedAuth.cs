@@ -19,7 +19,7 @@ internal sealed class GetInheritedAuthHandler(ICollectionContentRepository conte
     {
         ArgumentNullException.ThrowIfNull(query);
 
-        var (content, _) = await _contents.ReadAsync(new(query.CollectionId), cancellationToken).ConfigureAwait(false);
+        var content = (await _contents.ReadAsync(new(query.CollectionId), cancellationToken).ConfigureAwait(false)).Content;
         // An unknown request id gives a null folder, which is passed on rather than treated as an
         // error.
         var folder = content.Requests.FirstOrDefault(request => request.Id.Value == query.RequestId)?.Folder;
@@ -30,7 +30,7 @@ internal sealed class GetInheritedAuthHandler(ICollectionContentRepository conte
 
         return new SylaZa.Contracts.Requests.InheritedAuthRow
         {
-            Auth = AuthTranslation.ToContract(auth.Auth),
+            Auth = AuthTranslation.ToContract(auth.Auth, secret: null, unread: false),
             FolderId = auth.Folder?.Value,
             FolderName = auth.FolderName,
         };

@@ -19,7 +19,7 @@ internal sealed class GetInheritedHeadersHandler(ICollectionContentRepository co
     {
         ArgumentNullException.ThrowIfNull(query);
 
-        var (content, _) = await _contents.ReadAsync(new(query.CollectionId), cancellationToken).ConfigureAwait(false);
+        var content = (await _contents.ReadAsync(new(query.CollectionId), cancellationToken).ConfigureAwait(false)).Content;
         // A request not found in the collection leaves the folder null, and inheritance is still
         // resolved from it.
         var folder = content.Requests.FirstOrDefault(request => request.Id.Value == query.RequestId)?.Folder;

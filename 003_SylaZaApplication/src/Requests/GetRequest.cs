@@ -50,6 +50,6 @@ internal sealed class GetRequestHandler : IQueryHandler<GetRequest, RequestAnswe
 
         // A secret that is not kept reads as an empty string and counts as read. secretsUnread is
         // set only when a kept secret could not be read.
-        return new RequestAnswer { Request = request.ToContract(secret, secretsUnread: !read) };
+        return new RequestAnswer { Request = SavedRequestTranslation.ToContract(request, secret, unread: !read) };
     }
 }

@@ -93,8 +93,8 @@ internal sealed class GetScopeSettingsHandler : IQueryHandler<GetScopeSettings, 
             Settings = new ScopeSettingsDraft
             {
                 Variables = EnvironmentTranslation.VariablesToContract(settings.Variables, values),
-                Headers = settings.Headers.ToContract(),
-                Auth = auth.ToContract(authSecret, secretsUnread: !authRead),
+                Headers = RowTranslation.ToContract(settings.Headers),
+                Auth = AuthTranslation.ToContract(auth, authSecret, unread: !authRead),
                 PreRequestScript = settings.PreRequestScript,
                 TestScript = settings.TestScript,
                 SecretsUnread = !read,

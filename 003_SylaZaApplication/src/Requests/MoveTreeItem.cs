@@ -31,7 +31,7 @@ internal sealed class MoveTreeItemHandler(
 		// answer can report both the old and new branches.
 		CollectionContent? changed = null;
 		Guid? before = null;
-		IOperationResult saved = await _change.MakeAsync(
+		TreeChangeAnswer saved = await _change.MakeAsync(
 			command.CollectionId,
 			content =>
 			{
@@ -41,10 +41,10 @@ internal sealed class MoveTreeItemHandler(
 				// passed on to Move as is.
 				return content.Move(command.ItemId, command.FolderId is { } folder ? new FolderId(folder) : null, command.Position);
 			},
-			expect: null,
+			created: null,
 			cancellationToken).ConfigureAwait(false);
 		// changed is assumed to be set here, that is, MakeAsync is taken to have run the change at
 		// least once before returning.
-		return ContentChange.WithTheBranches(saved, changed!, command.ItemId, new(command.ItemId), new(before));
+		return ContentChange.WithTheBranches(saved, changed!, command.ItemId, [command.ItemId], [before]);
 	}
 }

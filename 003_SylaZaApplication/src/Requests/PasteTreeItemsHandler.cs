@@ -73,10 +73,10 @@ internal sealed class PasteTreeItemsHandler(
 					// FirstOrDefault stops at the first failing move, so the items after it are
 					// not attempted, while the ones before it have already moved in this content.
 					return command.ItemIds
-					           .Select(item => content.Move(item, folder))
+					           .Select(item => content.Move(item, folder, null))
 					           .FirstOrDefault(result => result.IsFailure) ??
 					       Result.Success();
-				}, cancellationToken: cancellationToken)
+				}, created: null, cancellationToken: cancellationToken)
 			.ConfigureAwait(false);
 		// The first pasted item is the one the UI reveals; the captured old parents let their
 		// branches be reported as affected too.

@@ -58,7 +58,7 @@ internal sealed class RemoveFolderHandler(
             authenticated.AddRange(from folder in hasAuth where !content.Folders.Any(remaining=>remaining.Id==folder) select folder);
             withScopeToken.AddRange(from folder in oauth where !content.Folders.Any(remaining=>remaining.Id==folder) select folder);
             return result;
-        },beyond:null,before:async cancelling=>{
+        },created:null,beforeSaving:null,afterSaving:async cancelling=>{
             foreach(RequestId request in removed){
                 await SecretAccess.DeleteAsync(_secrets,collection,CollectionDetails.AuthSecretOf(request),cancelling).ConfigureAwait(false);
                 await _schemas.ForgetAsync(collection,request,cancelling).ConfigureAwait(false);

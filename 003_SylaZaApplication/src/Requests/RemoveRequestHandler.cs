@@ -44,14 +44,16 @@ internal sealed class RemoveRequestHandler : ICommandHandler<RemoveRequest, Tree
         var withToken = false;
         return _change.MakeAsync(
             command.CollectionId,
-            mutate: content =>
+            change: content =>
             {
                 // An id not in the collection gives null here, which leaves withToken false.
                 var request = content.Requests.FirstOrDefault(request => request.Id.Value == command.RequestId);
                 withToken = request != null && request.Auth.Kind == RequestAuthKind.OAuth2;
                 return content.RemoveRequest(new RequestId(command.RequestId));
             },
-            persist: async cancelling =>
+            created: null,
+            beforeSaving: null,
+            afterSaving: async cancelling =>
             {
                 // The auth secret is deleted whatever the auth kind; only the token secret depends
                 // on OAuth2.

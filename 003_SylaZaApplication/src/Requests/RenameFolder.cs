@@ -31,6 +31,7 @@ internal sealed class RenameFolderHandler : ICommandHandler<RenameFolder, TreeCh
         return _change.MakeAsync(
             command.CollectionId,
             content => content.RenameFolder(new FolderId(command.FolderId), command.Name),
+            created: null,
             cancellationToken: cancellationToken);
     }
 }

@@ -31,6 +31,7 @@ internal sealed class RenameRequestHandler : ICommandHandler<RenameRequest, Tree
         return _change.MakeAsync(
             command.CollectionId,
             content => content.RenameRequest(new RequestId(command.RequestId), command.Name),
+            created: null,
             cancellationToken: cancellationToken);
     }
 }

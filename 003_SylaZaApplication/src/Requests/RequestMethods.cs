@@ -1,5 +1,6 @@
 using SylaZa.Contracts.Requests;
 using SylaZa.Domain.Requests;
+using HttpMethod = SylaZa.Domain.Requests.HttpMethod;
 
 namespace SylaZa.Application.Requests;
 

@@ -66,8 +66,9 @@ internal sealed class SaveRequestHandler(
 
                 return Edited(content, id, command.Draft, auth, kept);
             },
-            stuffing: stuffing,
-            cleanup: auth.Type == SylaZa.Contracts.Requests.AuthType.OAuth2 ? null : cancelling => wasOAuth2 ? ForgetTheTokenAsync(command, cancelling) : Task.CompletedTask,
+            created: null,
+            beforeSaving: stuffing,
+            afterSaving: auth.Type == SylaZa.Contracts.Requests.AuthType.OAuth2 ? null : cancelling => wasOAuth2 ? ForgetTheTokenAsync(command, cancelling) : Task.CompletedTask,
             cancellationToken: cancellationToken);
     }
 

@@ -19,7 +19,7 @@ internal sealed class SavedCollectionContents(ISavedProjectsStore<CollectionDeta
     /// <summary>Whether the collection is one of the saved ones.</summary>
     public async Task<bool> IsSavedAsync(SavedProjectId collection, CancellationToken cancellationToken)
     {
-        SavedProjects<CollectionDetails> saved = await _collections.ReadAsync(cancellationToken).ConfigureAwait(false);
+        SavedProjectsReading<CollectionDetails> saved = await _collections.ReadAsync(cancellationToken).ConfigureAwait(false);
         // Matches by id only; the details are not compared.
         return saved.Projects.Any(each => each.Id == collection);
     }

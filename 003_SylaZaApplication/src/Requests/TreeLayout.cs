@@ -351,7 +351,7 @@ internal sealed class TreeLayout
         {
             if (child is Folder inner)
             {
-                (int innerHeight, int innerRequests) = MeasureOf(inner.Key);
+                (int innerHeight, int innerRequests) = MeasureOf(inner.Id.Value);
                 // Height is the tallest child folder plus one; requests add nothing to height, so
                 // a folder of only requests stands 1.
                 height = Math.Max(height, innerHeight);

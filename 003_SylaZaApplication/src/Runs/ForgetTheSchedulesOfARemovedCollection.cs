@@ -23,7 +23,7 @@ internal sealed class ForgetTheSchedulesOfARemovedCollection : IDomainEventHandl
         ArgumentNullException.ThrowIfNull(domainEvent);
         // A null schedule asks the scheduler to forget every schedule of the removed collection,
         // not one of them.
-        try { await _scheduler.ForgetAsync(domainEvent.Id.Value, schedule: null, cancellationToken).ConfigureAwait(false); }
+        try { await _scheduler.ForgetAsync(domainEvent.Id.Value, folders: null, cancellationToken).ConfigureAwait(false); }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { /* best-effort cleanup */ }
     }
 }

@@ -15,12 +15,12 @@ internal static class RunScheduleTranslation
     /// </summary>
     public static RunInterval ToDomain(RunScheduleInterval interval, TimeOnly dailyAt) => interval switch
     {
-        RunScheduleInterval.Every5Minutes => RunInterval.Of(TimeSpan.FromMinutes(5)),
-        RunScheduleInterval.Every15Minutes => RunInterval.Of(TimeSpan.FromMinutes(15)),
-        RunScheduleInterval.Every30Minutes => RunInterval.Of(TimeSpan.FromMinutes(30)),
-        RunScheduleInterval.Hourly => RunInterval.Of(TimeSpan.FromHours(1)),
-        RunScheduleInterval.Every6Hours => RunInterval.Of(TimeSpan.FromHours(6)),
-        RunScheduleInterval.Every12Hours => RunInterval.Of(TimeSpan.FromHours(12)),
+        RunScheduleInterval.FiveMinutes => RunInterval.Of(TimeSpan.FromMinutes(5)),
+        RunScheduleInterval.FifteenMinutes => RunInterval.Of(TimeSpan.FromMinutes(15)),
+        RunScheduleInterval.ThirtyMinutes => RunInterval.Of(TimeSpan.FromMinutes(30)),
+        RunScheduleInterval.OneHour => RunInterval.Of(TimeSpan.FromHours(1)),
+        RunScheduleInterval.SixHours => RunInterval.Of(TimeSpan.FromHours(6)),
+        RunScheduleInterval.TwelveHours => RunInterval.Of(TimeSpan.FromHours(12)),
         RunScheduleInterval.Daily => RunInterval.Daily(dailyAt),
         _ => throw new ArgumentOutOfRangeException(nameof(interval), interval, "The interval is not one a schedule runs at."),
     };
@@ -31,13 +31,13 @@ internal static class RunScheduleTranslation
     /// </summary>
     public static RunScheduleInterval ToContract(RunInterval interval) => interval.Every switch
     {
-        { } every when every.TotalMinutes == 5 => RunScheduleInterval.Every5Minutes,
-        { } every when every.TotalMinutes == 15 => RunScheduleInterval.Every15Minutes,
-        { } every when every.TotalMinutes == 30 => RunScheduleInterval.Every30Minutes,
-        { } every when every.TotalHours == 1 => RunScheduleInterval.Hourly,
-        { } every when every.TotalHours == 6 => RunScheduleInterval.Every6Hours,
+        { } every when every.TotalMinutes == 5 => RunScheduleInterval.FiveMinutes,
+        { } every when every.TotalMinutes == 15 => RunScheduleInterval.FifteenMinutes,
+        { } every when every.TotalMinutes == 30 => RunScheduleInterval.ThirtyMinutes,
+        { } every when every.TotalHours == 1 => RunScheduleInterval.OneHour,
+        { } every when every.TotalHours == 6 => RunScheduleInterval.SixHours,
         null => RunScheduleInterval.Daily,
-        _ => RunScheduleInterval.Every12Hours,
+        _ => RunScheduleInterval.TwelveHours,
     };
 
     /// <summary>The schedule as the wire names it.</summary>

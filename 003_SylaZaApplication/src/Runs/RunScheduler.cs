@@ -315,7 +315,7 @@ public sealed class RunScheduler : IDisposable
         var at = _clock.GetUtcNow();
         var collection = new SavedProjectId(command.CollectionId);
 
-        if (command.Action is ScheduleRunsAction.Save)
+        if (command.Action is ScheduleRunsAction.Create)
         {
             // At most 10 schedules per collection; the 11th save is refused before its plan is
             // checked.
@@ -547,7 +547,7 @@ public sealed class RunScheduler : IDisposable
                 steps.Add(step);
                 // Only the last step counts: a run is interrupted when its final step errored, not
                 // when an earlier one did.
-                interrupted = step.Outcome is RunStepOutcome.Errored;
+                interrupted = step.Outcome is Contracts.Runs.RunStepOutcome.Error;
             }
             // The first refusal is kept; later progress does not replace it.
             refusal ??= progress.Refusal;

@@ -25,8 +25,8 @@ internal static partial class RunTranslation
         {
             Contracts.Runs.RunStepOutcome.Passed => Domain.Runs.RunStepOutcome.Passed,
             Contracts.Runs.RunStepOutcome.Failed => Domain.Runs.RunStepOutcome.Failed,
-            Contracts.Runs.RunStepOutcome.NotSent => Domain.Runs.RunStepOutcome.NotSent,
-            _ => Domain.Runs.RunStepOutcome.TestError,
+            Contracts.Runs.RunStepOutcome.Error => Domain.Runs.RunStepOutcome.Error,
+            _ => Domain.Runs.RunStepOutcome.Interrupted,
         },
         StatusCode = step.Answer.Response?.StatusCode,
         Failure = step.Answer.Response is null ? FailureOf(step.Answer) : null,

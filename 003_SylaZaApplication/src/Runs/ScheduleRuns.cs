@@ -4,20 +4,8 @@ using SylaZa.Contracts.Runs;
 using SylaZa.Domain.Requests;
 using Jalronor.Sdk.Application.Commands;
 using Jalronor.Sdk.Application.Handlers;
-using Jalronor.Sdk.Domain.Results;
 
 namespace SylaZa.Application.Runs;
-
-/// <summary>
-/// Which direction a <see cref="ScheduleRuns"/> moves the collection's runs
-/// (<c>spec/requirements/r4/schedule-runs-dto.md</c>).
-/// </summary>
-[NotCountedAsFeature]
-public enum ScheduleRunsAction
-{
-    Schedule,
-    Delete,
-}
 
 /// <summary>
 /// Creates or deletes the period schedule of the collection's runs
@@ -60,7 +48,7 @@ public sealed record ScheduleRuns : ICommand<ScheduleRunsAnswer>
     {
         Name = string.Empty;
         // Day is the interval a command gets when the caller sets none.
-        Interval = RunScheduleInterval.Day;
+        Interval = RunScheduleInterval.Daily;
         // An empty set means no request is skipped; it is created per instance so commands never
         // share one set.
         Unchecked = new HashSet<Guid>();
@@ -76,7 +64,7 @@ public sealed record ScheduleRuns : ICommand<ScheduleRunsAnswer>
     public required Guid CollectionId { get; init; }
 
     /// <summary>
-    /// The schedule a <see cref="ScheduleRunsAction.Delete"/> removes.
+    /// The schedule a <see cref="ScheduleRunsAction.Remove"/> removes.
     /// </summary>
     public Guid? ScheduleId { get; init; }
 

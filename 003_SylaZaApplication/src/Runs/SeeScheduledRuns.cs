@@ -1,6 +1,5 @@
 using Jalronor.Sdk.Application.Commands;
 using Jalronor.Sdk.Application.Handlers;
-using Jalronor.Sdk.Domain.Results;
 
 namespace SylaZa.Application.Runs;
 

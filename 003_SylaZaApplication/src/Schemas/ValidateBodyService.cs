@@ -98,7 +98,7 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
             .Select(failure => (failure,
                 span: spans.TryGetValue(failure.Location, out (int Start, int End) span)
                     ? span
-                    : (0, 0)))
+                    : default))
             .OrderBy(each => each.span.Start)
             .ThenBy(each => each.span.End)
             .Take(MostDiagnostics)

@@ -8,7 +8,7 @@ namespace SylaZa.Application.Scripts;
 public static class ScriptProblems
 {
     /// <summary>The problem one failure names: a refused change, an unsupported feature, or an ordinary script error.</summary>
-    public static ScriptProblem Of(string message, string? feature, string? refusal, string? subject, int? line)
+    public static ScriptProblem Of(string message, string? feature, string? refusal, string? subject, int? line = null)
     {
         // Enum.TryParse also accepts numeric text, so the first character must be a letter;
         // IsDefined still rejects a combination of values that names no single refusal.

@@ -4,7 +4,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using SylaZa.Application.Cookies;
 using SylaZa.Application.Requests;
-using SylaZa.Application.Scripts.Changes;
 using SylaZa.Application.Sending;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Scripts;
@@ -179,7 +178,7 @@ internal sealed partial class ScriptSending(
     /// </summary>
     private static string TextOf(RequestBody body) => body.Kind switch
     {
-        RequestBodyKind.UrlEncoded => string.Join('&', body.SentFields.Select(field => Uri.EscapeDataString(field.Key) + "=" + Uri.EscapeDataString(field.Value))),
+        RequestBodyKind.Form => string.Join('&', body.SentFields.Select(field => Uri.EscapeDataString(field.Key) + "=" + Uri.EscapeDataString(field.Value))),
         RequestBodyKind.Multipart => string.Join('\n', body.SentParts.Select(part => part.Name + ": " + part.Value)),
         _ => body.SentText,
     };

@@ -65,13 +65,13 @@ internal sealed record ScriptSent
     /// A null line stays null; otherwise its copy carries the refusal as a script problem.
     /// </summary>
     public static ScriptSent Refused(string refusal, string subject,
-        ScriptSentRequest? line) =>
+        ScriptSentRequest? line = null) =>
         new()
         {
             Refusal = refusal,
             Subject = subject,
             Line = line is null
                 ? null
-                : line.Value with { Refusal = ScriptProblems.Of(null, null, refusal, subject) },
+                : line with { Refusal = ScriptProblems.Of(null, null, refusal, subject) },
         };
 }

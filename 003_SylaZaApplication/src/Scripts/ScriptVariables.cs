@@ -266,7 +266,7 @@ internal sealed class ScriptVariables(
             // A null folder names the collection's own settings rather than one of its folders.
             var answer = await dispatcher
                 .SendAsync(
-                    new EditScopeSettings(id, Folder: null, settings with { Variables = collectionVariables }),
+                    new EditScopeSettings(id, FolderId: null, settings with { Variables = collectionVariables }),
                     CancellationToken.None)
                 .ConfigureAwait(false);
 

@@ -15,17 +15,17 @@ internal static class FailureTranslation
 	{
 		Reason = failure.Kind switch
 		{
-			SendFailureKind.Refused => SendFailureReason.Refused,
+			SendFailureKind.HostNotFound => SendFailureReason.HostNotFound,
+			SendFailureKind.ConnectionRefused => SendFailureReason.ConnectionRefused,
+			SendFailureKind.TlsRejected => SendFailureReason.TlsRejected,
+			SendFailureKind.Certificate => SendFailureReason.Certificate,
 			SendFailureKind.TimedOut => SendFailureReason.TimedOut,
-			SendFailureKind.TooLarge => SendFailureReason.TooLarge,
-			SendFailureKind.Abandoned => SendFailureReason.Abandoned,
-			SendFailureKind.Unreachable => SendFailureReason.Unreachable,
-			SendFailureKind.Misconfigured => SendFailureReason.Misconfigured,
-			SendFailureKind.Aborted => SendFailureReason.Aborted,
-			SendFailureKind.TooManyRedirects => SendFailureReason.TooManyRedirects,
-			SendFailureKind.ClientCertificateRefused => SendFailureReason.ClientCertificateRefused,
-			SendFailureKind.CannotRead => SendFailureReason.CannotRead,
-			_ => SendFailureReason.Failed
+			SendFailureKind.Cancelled => SendFailureReason.Cancelled,
+			SendFailureKind.Other when failure.RedirectLimit is not null => SendFailureReason.TooManyRedirects,
+			SendFailureKind.ClientCertificate => SendFailureReason.ClientCertificate,
+			SendFailureKind.Authority => SendFailureReason.Authority,
+			SendFailureKind.Stalled => SendFailureReason.Stalled,
+			_ => SendFailureReason.Other
 		},
 		Host = failure.Host,
 		Port = failure.Port,

@@ -147,7 +147,7 @@ internal sealed class SendRequestHandler : ICommandHandler<SendRequest, SendAnsw
         // The method cannot be replaced here. The hook runs on the substituted draft and can
         // either return a changed draft or refuse with an answer whose problem and console have
         // the script's secrets masked.
-        var assembled = await _assembly.AssembleAsync(command.Draft, command.CollectionId, command.RequestId, allowReplacingMethod: false, afterChange, afterChange is null ? null : execution!.Value, inRun?.Data, readings, cancellationToken).ConfigureAwait(false);
+        var assembled = await _assembly.AssembleAsync(command.Draft, command.CollectionId, command.RequestId, markSecrets: false, afterChange, afterChange is null ? null : execution!.Value, inRun?.Data, readings, cancellationToken).ConfigureAwait(false);
         // Variables are saved right after the pre-request scripts, before sending, so a refused or
         // failed send still reports whether they changed.
         var variablesChanged = execution is not null && await execution.SaveAsync().ConfigureAwait(false);

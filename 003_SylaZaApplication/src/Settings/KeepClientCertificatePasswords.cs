@@ -2,6 +2,7 @@ using SylaZa.Domain.Settings;
 using Jalronor.Sdk.Application.Commands;
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop.Storage;
+using Jalronor.Sdk.Desktop.Connections.Tls;
 
 namespace SylaZa.Application.Settings;
 

@@ -54,7 +54,7 @@ internal sealed class NetworkSendOptions : ISendOptionsSource
         NetworkSettings network = _network.Current;
 
         //A password is only asked for where a configured proxy has a user name.
-        string? password = network.Proxy is { Mode: ProxyMode.Configured, User.Length: > 0 }
+        string? password = network.Proxy is { Mode: ProxyMode.Manual, User.Length: > 0 }
                                    ? await _password.ReadAsync(cancellationToken).ConfigureAwait(false)
                                    : null;
 

@@ -68,8 +68,8 @@ internal sealed class BuildCurlCommandHandler(OutgoingAssembly assembly, TimePro
         var mask = assembled.Mask;
         // Both forms are always written so that comparing them shows whether the revealed text
         // differs, that is, holds a secret.
-        var hidden = CurlText.Write(request, assembled.Basic, mask, hideSecrets: true);
-        var revealed = CurlText.Write(request, assembled.Basic, mask, hideSecrets: false);
+        var hidden = CurlText.Write(request, assembled.Basic, mask, hide: true);
+        var revealed = CurlText.Write(request, assembled.Basic, mask, hide: false);
         var address = request.Address.ToString();
 
         return new CurlCommand

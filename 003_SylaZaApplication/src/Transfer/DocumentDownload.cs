@@ -8,6 +8,7 @@ using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Transfer;
 using SylaZa.Domain.Requests;
 using SylaZa.Domain.Sending;
+using HttpMethod = SylaZa.Domain.Requests.HttpMethod;
 
 namespace SylaZa.Application.Transfer;
 
@@ -58,7 +59,7 @@ internal sealed class DocumentDownload(IHttpSender sender)
                     }
                     else
                     {
-                        if (!RequestAuth.IsValidKeyName(auth.KeyName, ApiKeyPlacement.HttpHeader))
+                        if (!RequestAuth.IsValidKeyName(auth.KeyName, ApiKeyPlacement.Header))
                             return null;
                         headers = ApiKey.Over(
                             headers,

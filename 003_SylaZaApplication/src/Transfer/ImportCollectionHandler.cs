@@ -124,7 +124,7 @@ internal sealed class ImportCollectionHandler : ICommandHandler<ImportCollection
         return CollectionImportAnswer.Refused(CollectionImportRefusal.Unavailable);
     }
 
-    private async Task<bool> KeepAsync(SavedProjectId id, IdentityColor? color, ImportedContent made, CancellationToken cancellationToken)
+    private async Task<bool> KeepAsync(SavedProjectId id, Jalronor.Sdk.Desktop.Projects.IdentityColor? color, ImportedContent made, CancellationToken cancellationToken)
     {
         // The recolour runs before any secret is written. A null colour leaves the project with
         // whatever colour it was added with.

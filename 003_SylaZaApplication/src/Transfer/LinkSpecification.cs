@@ -89,7 +89,7 @@ internal sealed class LinkSpecificationHandler : ICommandHandler<LinkSpecificati
         // The link time comes from the injected clock, so tests can fix it.
         already.LinkSpecification(SpecificationSource.Linked(
                 already, SpecificationTranslation.RequestsOf(command.Read), servers,
-                origin.Kind, origin.Reference, SpecificationTranslation.ToDomain(command.Read.Format),
+                origin.Origin, origin.Location, SpecificationTranslation.ToDomain(command.Read.Format),
                 _clock.GetUtcNow()));
 
         try

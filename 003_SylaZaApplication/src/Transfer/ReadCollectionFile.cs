@@ -3,6 +3,7 @@ using SylaZa.Application.Sending;
 using SylaZa.Contracts.Transfer;
 using SylaZa.Domain.Collections;
 using SylaZa.Domain.Requests;
+using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Application.Queries;
 using Jalronor.Sdk.Desktop.Files;
 

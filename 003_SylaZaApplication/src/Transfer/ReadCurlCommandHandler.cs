@@ -47,11 +47,11 @@ internal sealed class ReadCurlCommandHandler : IQueryHandler<ReadCurlCommand, Cu
     /// </summary>
     private static AuthDraft AuthOf(CurlAuthentication? auth) => auth?.Kind switch
     {
-        Domain.Requests.RequestAuthKind.BearerToken => new AuthDraft
+        Domain.Requests.RequestAuthKind.Bearer => new AuthDraft
         {
             Type = AuthType.BearerToken, Token = auth.Secret
         },
-        Domain.Requests.RequestAuthKind.BasicCredentials => new AuthDraft
+        Domain.Requests.RequestAuthKind.Basic => new AuthDraft
         {
             Type = AuthType.BasicCredentials, User = auth.User, Password = auth.Secret
         },
@@ -64,9 +64,9 @@ internal sealed class ReadCurlCommandHandler : IQueryHandler<ReadCurlCommand, Cu
             Type = AuthType.Digest, User = auth.User, Password = auth.Secret,
             Domain = auth.Domain
         },
-        Domain.Requests.RequestAuthKind.AwsSigV4 => new AuthDraft
+        Domain.Requests.RequestAuthKind.AwsSignature => new AuthDraft
         {
-            Type = AuthType.AwsSigV4, AwsSource = AwsCredentialSource.Typed,
+            Type = AuthType.AwsSigV4, AwsSource = AwsCredentialSource.AccessKey,
             AwsAccessKeyId = auth.User, AwsSecretKey = auth.Secret,
             AwsSessionToken = auth.SessionToken, AwsRegion = auth.Region, AwsService = auth.Service,
             AwsSignBody = auth.SignBody

@@ -9,15 +9,15 @@ namespace SylaZa.Application.Transfer;
 // OpenAPI and Postman between the transfer contract and the transfer language.
 internal static class SpecificationTranslation {
   public static bool IsASpecification(CollectionImportFormat format) {
-    return format is CollectionImportFormat.OpenApi3 or CollectionImportFormat.OpenApi31
-      or CollectionImportFormat.Postman;
+    return format is CollectionImportFormat.OpenApi30 or CollectionImportFormat.OpenApi31
+      or CollectionImportFormat.Swagger20;
   }
 
   public static SpecificationFormat ToDomain(CollectionImportFormat format) {
     return format switch {
-      CollectionImportFormat.OpenApi3 => SpecificationFormat.OpenApi3,
+      CollectionImportFormat.OpenApi30 => SpecificationFormat.OpenApi30,
       CollectionImportFormat.OpenApi31 => SpecificationFormat.OpenApi31,
-      CollectionImportFormat.Postman => SpecificationFormat.Postman,
+      CollectionImportFormat.Swagger20 => SpecificationFormat.Swagger20,
       _ => throw new ArgumentOutOfRangeException(nameof(format), format, "The format is not the one of a specification."),
     };
   }
@@ -31,9 +31,9 @@ internal static class SpecificationTranslation {
       Location = source.Location,
       IsAddress = source.Origin == SpecificationOrigin.Address,
       Format = source.Format switch {
-        SpecificationFormat.OpenApi3 => CollectionImportFormat.OpenApi3,
+        SpecificationFormat.OpenApi30 => CollectionImportFormat.OpenApi30,
         SpecificationFormat.OpenApi31 => CollectionImportFormat.OpenApi31,
-        _ => CollectionImportFormat.Postman,
+        _ => CollectionImportFormat.Swagger20,
       },
       SyncedAt = source.SyncedAt,
     };

@@ -96,7 +96,7 @@ public sealed record SavedCollections
 public sealed record SavedCollectionsChanged
 {
     /// <summary>The saved collections after the change.</summary>
-    public SavedCollections? Saved { get; init; }
+    public SavedCollections? Saved { get; set; }
 
     /// <summary>The id of the removed collection, or <c>null</c> when none was removed.</summary>
     public Guid? Removed { get; init; }

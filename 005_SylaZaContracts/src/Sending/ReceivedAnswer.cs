@@ -75,35 +75,35 @@ public sealed record ReceivedAnswer
     /// <summary>
     /// What each assertion found, in the arrangement's order. Empty when there are none.
     /// </summary>
-    public IReadOnlyList<AssertionOutcome> Assertions { get; init; } = [];
+    public IReadOnlyList<AssertionOutcome> Assertions { get; set; } = [];
 
     /// <summary>
     /// What each extraction got, in the arrangement's order. Empty when there are none.
     /// </summary>
-    public IReadOnlyList<ExtractionOutcome> Extractions { get; init; } = [];
+    public IReadOnlyList<ExtractionOutcome> Extractions { get; set; } = [];
 
     /// <summary>
     /// The cookies the site set on the way back. Empty for an answer without any.
     /// </summary>
-    public IReadOnlyList<CookieEntry> Cookies { get; init; } = [];
+    public IReadOnlyList<CookieEntry> Cookies { get; set; } = [];
 
     /// <summary>
     /// Each script's own check. Empty on an ordinary answer.
     /// </summary>
-    public IReadOnlyList<ScriptTestOutcome> Tests { get; init; } = [];
+    public IReadOnlyList<ScriptTestOutcome> Tests { get; set; } = [];
 
     /// <summary>
     /// What the scripts wrote down, in order. Empty when the scripts did not write any.
     /// </summary>
-    public IReadOnlyList<ScriptConsoleLine> Console { get; init; } = [];
+    public IReadOnlyList<ScriptConsoleLine> Console { get; set; } = [];
 
     /// <summary>
     /// What the response's visualization settled on, or null if the script did not visualize.
     /// </summary>
-    public ScriptVisualization? Visualization { get; init; }
+    public ScriptVisualization? Visualization { get; set; }
 
     /// <summary>
     /// The id this answer has in the history, for one that is kept.
     /// </summary>
-    public Guid? KeptId { get; init; }
+    public Guid? KeptId { get; set; }
 }

@@ -167,7 +167,7 @@ public sealed partial class CollectionsFile : ICollectionRepository
     }
 
     internal string ContentOf(CollectionId collection) =>
-        CollectionContentFile.PathIn(_folder.Path, collection);
+        CollectionContentFile.PathIn(_folder.Path, new(collection.Value));
 
     private async Task<StoredCollections> ReadAsync(CancellationToken cancellationToken)
     {

@@ -5,6 +5,7 @@ using SylaZa.Contracts.Scripts;
 using SylaZa.Contracts.Sending;
 using SylaZa.Contracts.History;
 using SylaZa.Domain.Runs;
+using RunStepOutcome = SylaZa.Contracts.Runs.RunStepOutcome;
 using Jalronor.Sdk.Desktop.Connections.Tls;
 using Microsoft.Extensions.Localization;
 

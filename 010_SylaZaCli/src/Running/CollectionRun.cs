@@ -293,7 +293,7 @@ internal sealed class CollectionRun
 		var read = await repository.ReadAsync(
 			new SavedProjectId(collection),
 			cancellationToken).ConfigureAwait(false);
-		var plan = RunPlan.Of(read.Content);
+		var plan = RunPlan.Of(read.Content, null);
 		if (_arguments.Folders.Count == 0)
 		{
 			return plan;

@@ -1,5 +1,6 @@
 using SylaZa.Application.Sending;
 using SylaZa.Domain.Settings;
+using Jalronor.Sdk.Desktop.Connections.Tls;
 using Jalronor.Sdk.Desktop.Storage;
 
 namespace SylaZa.Cli.Sending;

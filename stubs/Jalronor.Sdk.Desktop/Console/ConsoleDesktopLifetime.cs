@@ -9,7 +9,7 @@ namespace Jalronor.Sdk.Desktop.Console;
 /// ends the process as it would without them. <see cref="Quit"/> ends the lifetime: the guards are
 /// asked nothing more and Ctrl+C is left to the runtime again.
 /// </summary>
-public sealed class ConsoleDesktopLifetime : IDisposable
+public sealed class ConsoleDesktopLifetime : IDesktopLifetime, IDisposable
 {
     private readonly object _gate = new();
     private readonly List<Func<DesktopEnding, CancellationToken, Task<bool>>> _guards = [];
@@ -34,6 +34,13 @@ public sealed class ConsoleDesktopLifetime : IDisposable
             _guards.Add(guard);
         }
         return new Removal(this, guard);
+    }
+
+    /// <summary>Adds a guard that is not told of the lifetime ending meanwhile.</summary>
+    public IDisposable AddCloseGuard(Func<DesktopEnding, Task<bool>> guard)
+    {
+        ArgumentNullException.ThrowIfNull(guard);
+        return AddCloseGuard((ending, _) => guard(ending));
     }
 
     /// <summary>Ends the lifetime with the code the process returns.</summary>

@@ -15,4 +15,7 @@ public enum RecordFileFault
 
     /// <summary>A JSON line whose object or array never closes.</summary>
     UnclosedList,
+
+    /// <summary>A JSON line that is not JSON.</summary>
+    InvalidJson,
 }

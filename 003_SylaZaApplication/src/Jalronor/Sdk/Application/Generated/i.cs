@@ -5,7 +5,6 @@ namespace Jalronor.Sdk.Application.Generated
     using SylaZa.Contracts.Collections;
     using SylaZa.Domain.Collections;
     using SylaZa.Application.CommandLine;
-    using SylaZa.Contracts.CommandLine;
     using SylaZa.Application.Cookies;
     using SylaZa.Contracts.Cookies;
     using SylaZa.Application.Environments;
@@ -86,7 +85,7 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(IQueryHandler<ValidateGraphQl, IReadOnlyList<GraphQlProblem>>), typeof(SylaZa.Application.GraphQl.ValidateGraphQlHandler));
             services.AddTransient(typeof(IDomainEventHandler<SavedProjectRemoved>), typeof(SylaZa.Application.History.ForgetTheHistoryOfARemovedCollection));
             services.AddTransient(typeof(IQueryHandler<GetSendHistory, SendHistory>), typeof(SylaZa.Application.History.GetSendHistoryHandler));
-            services.AddTransient(typeof(IQueryHandler<GetSentEntry, SentEntry>), typeof(SylaZa.Application.History.GetSentEntryHandler));
+            services.AddTransient(typeof(IQueryHandler<GetSentEntry, SentEntry?>), typeof(SylaZa.Application.History.GetSentEntryHandler));
             services.AddTransient(typeof(ICommandHandler<RestoreFromHistory, TreeChangeAnswer>), typeof(SylaZa.Application.History.RestoreFromHistoryHandler));
             services.AddTransient(typeof(IQueryHandler<CheckScopeVariables, IReadOnlyList<ScopeVariableRefusal?>>), typeof(SylaZa.Application.Requests.CheckScopeVariablesHandler));
             services.AddTransient(typeof(ICommandHandler<CreateFolder, TreeChangeAnswer>), typeof(SylaZa.Application.Requests.CreateFolderHandler));
@@ -117,11 +116,11 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(IQueryHandler<SearchCollectionTree, TreeSearch>), typeof(SylaZa.Application.Requests.SearchCollectionTreeHandler));
             services.AddTransient(typeof(IDomainEventHandler<SavedProjectRemoved>), typeof(SylaZa.Application.Responses.ForgetTheResponsesOfARemovedCollection));
             services.AddTransient(typeof(IQueryHandler<GetHtmlPreviewDocument, HtmlPreviewDocument>), typeof(SylaZa.Application.Responses.GetHtmlPreviewDocumentHandler));
-            services.AddTransient(typeof(IQueryHandler<GetKeptResponse, KeptAnswer>), typeof(SylaZa.Application.Responses.GetKeptResponseHandler));
+            services.AddTransient(typeof(IQueryHandler<GetKeptResponse, KeptAnswer?>), typeof(SylaZa.Application.Responses.GetKeptResponseHandler));
             services.AddTransient(typeof(IQueryHandler<GetResponseBodyPage, ResponseBodyPage>), typeof(SylaZa.Application.Responses.GetResponseBodyPageHandler));
-            services.AddTransient(typeof(IQueryHandler<GetResponseImage, ResponseImage?>), typeof(SylaZa.Application.Responses.GetResponseImageHandler));
+            services.AddTransient(typeof(IQueryHandler<GetResponseImage, ResponseImage>), typeof(SylaZa.Application.Responses.GetResponseImageHandler));
             services.AddTransient(typeof(IQueryHandler<GetVisualizationDocument, byte[]>), typeof(SylaZa.Application.Responses.GetVisualizationDocumentHandler));
-            services.AddTransient(typeof(IQueryHandler<SaveResponseBody, ResponseBodyFile>), typeof(SylaZa.Application.Responses.SaveResponseBodyHandler));
+            services.AddTransient(typeof(IQueryHandler<SaveResponseBody, ResponseBodyFile?>), typeof(SylaZa.Application.Responses.SaveResponseBodyHandler));
             services.AddTransient(typeof(IQueryHandler<ExportRunReport>), typeof(SylaZa.Application.Runs.ExportRunReportHandler));
             services.AddTransient(typeof(ICommandHandler<ForgetRun>), typeof(SylaZa.Application.Runs.ForgetRunHandler));
             services.AddTransient(typeof(IDomainEventHandler<SavedProjectRemoved>), typeof(SylaZa.Application.Runs.ForgetTheSchedulesOfARemovedCollection));
@@ -129,7 +128,7 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(IQueryHandler<GetRunSteps, IReadOnlyList<RunStepResult>>), typeof(SylaZa.Application.Runs.GetRunStepsHandler));
             services.AddTransient(typeof(IQueryHandler<ListRunSchedules, IReadOnlyList<RunScheduleSummary>>), typeof(SylaZa.Application.Runs.ListRunSchedulesHandler));
             services.AddTransient(typeof(IQueryHandler<ListScheduledRuns, ScheduledRunsPage>), typeof(SylaZa.Application.Runs.ListScheduledRunsHandler));
-            services.AddTransient(typeof(IQueryHandler<OpenScheduledRunReport, OpenedRunReport>), typeof(SylaZa.Application.Runs.OpenScheduledRunReportHandler));
+            services.AddTransient(typeof(IQueryHandler<OpenScheduledRunReport, OpenedRunReport?>), typeof(SylaZa.Application.Runs.OpenScheduledRunReportHandler));
             services.AddTransient(typeof(IQueryHandler<PreviewIterationData, IterationDataPreview>), typeof(SylaZa.Application.Runs.PreviewIterationDataHandler));
             services.AddTransient(typeof(IQueryHandler<ReadScheduledRunReport, ScheduledRunReport>), typeof(SylaZa.Application.Runs.ReadScheduledRunReportHandler));
             services.AddTransient(typeof(IStreamCommandHandler<RunCollection, RunProgress>), typeof(SylaZa.Application.Runs.RunCollectionHandler));
@@ -140,7 +139,7 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(IStreamQueryHandler<WatchScheduledRunsEnded, ScheduledRunEnded>), typeof(SylaZa.Application.Runs.WatchScheduledRunsEndedHandler));
             services.AddTransient(typeof(IQueryHandler<SuggestProperties, BodySuggestions>), typeof(SylaZa.Application.Schemas.SuggestPropertiesHandler));
             services.AddTransient(typeof(IQueryHandler<ValidateBody, IReadOnlyList<BodyDiagnostic>>), typeof(SylaZa.Application.Schemas.ValidateBodyHandler));
-            services.AddTransient(typeof(IQueryHandler<CompleteScript, ScriptCompletion>), typeof(SylaZa.Application.Scripts.CompleteScriptHandler));
+            services.AddTransient(typeof(IQueryHandler<CompleteScript, ScriptCompletion?>), typeof(SylaZa.Application.Scripts.CompleteScriptHandler));
             services.AddTransient(typeof(IQueryHandler<FindVariables, IReadOnlyList<VariableFound>>), typeof(SylaZa.Application.Sending.FindVariablesHandler));
             services.AddTransient(typeof(IQueryHandler<GetOAuthClient, OAuthClientAnswer>), typeof(SylaZa.Application.Sending.GetOAuthClientHandler));
             services.AddTransient(typeof(IQueryHandler<GetVariablesInScope, VariablesInScope>), typeof(SylaZa.Application.Sending.GetVariablesInScopeHandler));
@@ -148,7 +147,7 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(ICommandHandler<IntrospectGraphQlSchema, IntrospectionAnswer>), typeof(SylaZa.Application.Sending.IntrospectGraphQlSchemaHandler));
             services.AddTransient(typeof(ICommandHandler<SendRequest, SendAnswer>), typeof(SylaZa.Application.Sending.SendRequestHandler));
             services.AddTransient(typeof(ICommandHandler<KeepWindowPlace>), typeof(SylaZa.Application.Sessions.KeepWindowPlaceHandler));
-            services.AddTransient(typeof(IQueryHandler<CheckClientCertificate, TlsReadingRefusal?>), typeof(SylaZa.Application.Settings.CheckClientCertificateHandler));
+            services.AddTransient(typeof(IQueryHandler<CheckClientCertificate, TlsReadingRefusal>), typeof(SylaZa.Application.Settings.CheckClientCertificateHandler));
             services.AddTransient(typeof(IQueryHandler<IsProxyPasswordKept, bool>), typeof(SylaZa.Application.Settings.IsProxyPasswordKeptHandler));
             services.AddTransient(typeof(ICommandHandler<KeepClientCertificatePasswords>), typeof(SylaZa.Application.Settings.KeepClientCertificatePasswordsHandler));
             services.AddTransient(typeof(ICommandHandler<KeepProxyPassword>), typeof(SylaZa.Application.Settings.KeepProxyPasswordHandler));
@@ -164,7 +163,7 @@ namespace Jalronor.Sdk.Application.Generated
             services.AddTransient(typeof(IQueryHandler<ImportEnvironment, EnvironmentImport>), typeof(SylaZa.Application.Transfer.ImportEnvironmentHandler));
             services.AddTransient(typeof(ICommandHandler<LinkSpecification, SpecificationSyncAnswer>), typeof(SylaZa.Application.Transfer.LinkSpecificationHandler));
             services.AddTransient(typeof(IQueryHandler<ReadCollectionFile, CollectionFileReading>), typeof(SylaZa.Application.Transfer.ReadCollectionFileHandler));
-            services.AddTransient(typeof(IQueryHandler<ReadCurlCommand, CurlImport?>), typeof(SylaZa.Application.Transfer.ReadCurlCommandHandler));
+            services.AddTransient(typeof(IQueryHandler<ReadCurlCommand, CurlImport>), typeof(SylaZa.Application.Transfer.ReadCurlCommandHandler));
         }
     }
 }

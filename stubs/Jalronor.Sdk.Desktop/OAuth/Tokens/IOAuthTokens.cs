@@ -1,0 +1,11 @@
+// Stand-in for the maker's SDK (Jalronor.Sdk.Desktop.OAuth.Tokens), not to be had: written from its callers.
+using Jalronor.Sdk.Desktop.OAuth.Settings;
+
+namespace Jalronor.Sdk.Desktop.OAuth.Tokens;
+
+/// <summary>Asks an identity provider for tokens.</summary>
+public interface IOAuthTokens
+{
+    /// <summary>Renews <paramref name="token"/> with its refresh token (RFC 6749, §6).</summary>
+    Task<OAuthTokenOutcome> RefreshAsync(OAuthClientSettings settings, OAuthSecrets secrets, OAuthToken token, CancellationToken cancellationToken);
+}
