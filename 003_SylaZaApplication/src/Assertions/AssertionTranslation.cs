@@ -128,8 +128,8 @@ internal static class AssertionTranslation
     };
 
     /// <summary>
-    /// Any operator not named here becomes Equals; the one rename, ArrayOf to Array, must match the
-    /// arm in the opposite direction.
+    /// Any operator not named here becomes Equals; each arm must match the arm in the opposite
+    /// direction.
     /// </summary>
     public static AssertionComparison ToContract(AssertionOperator @operator) => @operator switch
     {

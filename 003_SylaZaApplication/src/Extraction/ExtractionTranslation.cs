@@ -27,7 +27,7 @@ internal static class ExtractionTranslation {
         ];
 
     /// <summary>
-    /// Any scope other than Environment, including an undefined value, maps to Collection.
+    /// Any scope other than ActiveEnvironment, including an undefined value, maps to Collection.
     /// </summary>
     public static ResponseExtraction ToDomain( ExtractionDraft draft ) => new() {
         Enabled = draft.Enabled,
@@ -41,7 +41,7 @@ internal static class ExtractionTranslation {
     };
 
     /// <summary>
-    /// The reverse mapping; a destination other than Environment reads back as Collection, so
+    /// The reverse mapping; a destination other than ActiveEnvironment reads back as Collection, so
     /// unknown values round-trip to Collection.
     /// </summary>
     public static ExtractionDraft ToContract( ResponseExtraction extraction ) => new() {
@@ -56,7 +56,7 @@ internal static class ExtractionTranslation {
     };
 
     /// <summary>
-    /// Header is the fallback: an origin outside Json, Xml and Regex, including an undefined value,
+    /// Header is the fallback: an origin outside JsonBody, Status and TextBody, including an undefined value,
     /// becomes Header.
     /// </summary>
     public static ExtractionSource ToDomain( ExtractionOrigin origin ) => origin switch {
@@ -67,7 +67,7 @@ internal static class ExtractionTranslation {
     };
 
     /// <summary>
-    /// Mirrors the origin mapping so Json, Xml and Regex round-trip; anything else becomes Header.
+    /// Mirrors the origin mapping so JsonBody, Status and TextBody round-trip; anything else becomes Header.
     /// </summary>
     public static ExtractionOrigin ToContract( ExtractionSource source ) => source switch {
         ExtractionSource.JsonBody => ExtractionOrigin.JsonBody,
@@ -95,8 +95,7 @@ internal static class ExtractionTranslation {
     };
 
     /// <summary>
-    /// Failures without a contract counterpart, including undefined values, report Rejected;
-    /// InvalidSelector is renamed Selector.
+    /// Failures without a contract counterpart, including undefined values, report NotSaved.
     /// </summary>
     public static ExtractionReason ToContract( ExtractionFailure failure ) => failure switch {
         ExtractionFailure.InvalidVariableName => ExtractionReason.InvalidVariableName,
