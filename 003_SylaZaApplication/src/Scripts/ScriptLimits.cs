@@ -34,6 +34,7 @@ public sealed record ScriptLimits
     {
         Duration = ScriptRules.MaximumDuration,
         MemoryBytes = 64L * 1024 * 1024,
+        LibraryMemoryBytes = ScriptRules.MaximumLibraryMemoryBytes,
         Recursion = 256,
         ArrayLength = 1_000_000,
         SendingDuration = ScriptRules.MaximumSendingDuration,
