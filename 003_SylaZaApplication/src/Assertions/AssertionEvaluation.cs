@@ -114,7 +114,7 @@ internal sealed class AssertionEvaluation(IJsonPathReader reader, IXPathReader x
         BodyDiagnosticKind.Required => SchemaErrorKind.Required,
         BodyDiagnosticKind.Type => SchemaErrorKind.Type,
         BodyDiagnosticKind.Format => SchemaErrorKind.Format,
-        BodyDiagnosticKind.AdditionalProperties => SchemaErrorKind.AdditionalProperty,
+        BodyDiagnosticKind.AdditionalProperty => SchemaErrorKind.AdditionalProperty,
         BodyDiagnosticKind.Enum => SchemaErrorKind.Enum,
         BodyDiagnosticKind.Minimum => SchemaErrorKind.Minimum,
         BodyDiagnosticKind.Maximum => SchemaErrorKind.Maximum,

@@ -71,7 +71,7 @@ internal static class AssertionTranslation
             SchemaErrorKind.Required => BodyDiagnosticKind.Required,
             SchemaErrorKind.Type => BodyDiagnosticKind.Type,
             SchemaErrorKind.Format => BodyDiagnosticKind.Format,
-            SchemaErrorKind.AdditionalProperty => BodyDiagnosticKind.AdditionalProperties,
+            SchemaErrorKind.AdditionalProperty => BodyDiagnosticKind.AdditionalProperty,
             SchemaErrorKind.Enum => BodyDiagnosticKind.Enum,
             SchemaErrorKind.Minimum => BodyDiagnosticKind.Minimum,
             SchemaErrorKind.Maximum => BodyDiagnosticKind.Maximum,

@@ -47,12 +47,12 @@ internal sealed class DuplicateCollectionHandler : ICommandHandler<DuplicateColl
     {
         ArgumentNullException.ThrowIfNull(command);
 
-        // A null copy means the section refused to duplicate; it is answered as AlreadyExists, so
+        // A null copy means the section refused to duplicate; it is answered as NameTaken, so
         // the caller gets a refusal rather than an exception.
         var copy = await _duplicate.HandleAsync(new(command.Id), cancellationToken).ConfigureAwait(false);
         if (copy is null)
         {
-            return NewCollectionAnswer.Refused(CollectionRefusal.AlreadyExists);
+            return NewCollectionAnswer.Refused(CollectionRefusal.NameTaken);
         }
 
         try

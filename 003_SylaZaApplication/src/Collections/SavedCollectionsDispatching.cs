@@ -83,7 +83,7 @@ public static class SavedCollectionsDispatching
 		// The clash check and the add are separate dispatches, so two creates racing with one name
 		// can both pass it.
 		if (Taken(reading.Projects, parsed))
-			return NewCollectionAnswer.Refused(CollectionRefusal.Taken);
+			return NewCollectionAnswer.Refused(CollectionRefusal.NameTaken);
 
 		// A new collection starts with empty details and a fresh id, which is returned to the
 		// caller.
@@ -130,7 +130,7 @@ public static class SavedCollectionsDispatching
 			return CollectionChangeAnswer.Refused(CollectionRefusal.NotFound);
 
 		if (Taken(reading.Projects, parsed, id))
-			return CollectionChangeAnswer.Refused(CollectionRefusal.Taken);
+			return CollectionChangeAnswer.Refused(CollectionRefusal.NameTaken);
 
 		var change = await dispatcher.SendAsync(
 			new RenameSavedProject<CollectionDetails>(id, parsed.Value),

@@ -96,7 +96,7 @@ internal static class EnvironmentTranslation
         "renromex.environments.name_required" => EnvironmentRefusal.NameRequired,
         "renromex.environments.name_too_long" => EnvironmentRefusal.NameTooLong,
         "renromex.environments.name_taken" => EnvironmentRefusal.NameTaken,
-        "renromex.environments.invalid_variable_name" => EnvironmentRefusal.VariableNameInvalid,
+        "renromex.environments.invalid_variable_name" => EnvironmentRefusal.InvalidVariableName,
         "renromex.environments.variable_name_taken" => EnvironmentRefusal.VariableNameTaken,
         "renromex.requests.not_found" => EnvironmentRefusal.NotFound,
         _ => throw new ArgumentOutOfRangeException(nameof(error), error.Code, "The error is not one of an environment."),

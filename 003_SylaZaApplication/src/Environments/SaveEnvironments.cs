@@ -43,7 +43,7 @@ internal sealed class SaveEnvironmentsHandler(
         var collection = new SavedProjectId(command.CollectionId);
         if (!await _contents.IsSavedAsync(collection, cancellationToken).ConfigureAwait(false))
         {
-            return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.UnknownCollection);
+            return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.NotFound);
         }
 
         var content = await _contents.ReadAsync(collection, cancellationToken).ConfigureAwait(false);
@@ -67,7 +67,7 @@ internal sealed class SaveEnvironmentsHandler(
             var (ok, raw) = await CopiedSecretsAsync(collection, draft, cancellationToken).ConfigureAwait(false);
             if (!ok)
             {
-                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.CouldNotKeepTheSecrets);
+                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.SecretStoreRefused);
             }
 
             copies.Add((draft, raw));
@@ -80,7 +80,7 @@ internal sealed class SaveEnvironmentsHandler(
         {
             if (!await KeepTheSecretsAsync(collection, draft, before, cancellationToken).ConfigureAwait(false))
             {
-                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.CouldNotKeepTheSecrets);
+                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.SecretStoreRefused);
             }
         }
 
@@ -91,7 +91,7 @@ internal sealed class SaveEnvironmentsHandler(
             var key = CollectionDetails.EnvironmentSecretOf(new(environment.Id));
             if (!await SecretAccess.WriteAsync(_secrets, collection, key, raw, cancellationToken).ConfigureAwait(false))
             {
-                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.CouldNotKeepTheSecrets);
+                return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.SecretStoreRefused);
             }
         }
 

@@ -58,7 +58,7 @@ internal sealed class SaveGlobalVariablesHandler
         if (!(draft.SecretsUnread || await KeepTheSecretsAsync(draft, cancellationToken).ConfigureAwait(false)))
         {
             return EnvironmentsContract.EnvironmentChangeAnswer.Refused(
-                EnvironmentsContract.EnvironmentRefusal.SecretStoreUnavailable);
+                EnvironmentsContract.EnvironmentRefusal.SecretStoreRefused);
         }
 
         // The record is saved only after the secrets step has succeeded. If this save throws, the

@@ -38,7 +38,7 @@ internal sealed class SelectEnvironmentHandler : ICommandHandler<SelectEnvironme
         // An unknown collection is refused before its content is read.
         if (!await _contents.IsSavedAsync(collection, cancellationToken).ConfigureAwait(false))
         {
-            return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.UnknownCollection);
+            return EnvironmentChangeAnswer.Refused(EnvironmentRefusal.NotFound);
         }
 
         var content = await _contents.ReadAsync(collection, cancellationToken).ConfigureAwait(false);

@@ -50,7 +50,7 @@ internal sealed class SuggestGraphQlVariablesHandler : IQueryHandler<SuggestGrap
 			.Select(variable => new GraphQlSuggestion {
 				Label = variable.Name,
 				Insert = Application.Schemas.SuggestPropertiesHandler.KeyWritten(variable.Name, cursor),
-				Kind = GraphQlSuggestionKind.Property,
+				Kind = GraphQlSuggestionKind.Variable,
 				Type = variable.Type,
 			})];
 

@@ -43,7 +43,7 @@ internal sealed class RestoreFromHistoryHandler : ICommandHandler<RestoreFromHis
             new GetHistoryEntry<SentRequest>(RenromexHistory.ScopeOf(command.CollectionId), command.EntryId), cancellationToken).ConfigureAwait(false);
         if (entry is null)
         {
-            return TreeChangeAnswer.Refused(RequestRefusal.SourceNotFound);
+            return TreeChangeAnswer.Refused(RequestRefusal.NotFound);
         }
 
         var stored = await _contents.ReadAsync(new SavedProjectId(command.CollectionId), cancellationToken).ConfigureAwait(false);

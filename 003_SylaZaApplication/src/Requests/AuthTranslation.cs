@@ -24,7 +24,7 @@ internal static class AuthTranslation
                 draft.KeyName, ToDomain(draft.KeyLocation), secretKept),
             WireAuthType.Digest => RequestAuth.Digest(draft.User, secretKept),
             WireAuthType.Ntlm => RequestAuth.Ntlm(draft.User, draft.Domain, secretKept),
-            WireAuthType.Aws => RequestAuth.AwsSignature(
+            WireAuthType.AwsSignature => RequestAuth.AwsSignature(
                 draft.AwsSettings, draft.AwsService, draft.AwsSignBody, secretKept),
             WireAuthType.OAuth2 => RequestAuth.OAuth2(draft.OAuth, draft.OAuthPrefix, secretKept),
             WireAuthType.Inherit => RequestAuth.Inherit,
@@ -41,18 +41,18 @@ internal static class AuthTranslation
         WireAuthType.ApiKey => DomainAuthKind.ApiKey,
         WireAuthType.Digest => DomainAuthKind.Digest,
         WireAuthType.Ntlm => DomainAuthKind.Ntlm,
-        WireAuthType.Aws => DomainAuthKind.AwsSignature,
+        WireAuthType.AwsSignature => DomainAuthKind.AwsSignature,
         WireAuthType.OAuth2 => DomainAuthKind.OAuth2,
         WireAuthType.Inherit => DomainAuthKind.Inherit,
         _ => DomainAuthKind.None
     };
 
     /// <summary>
-    /// Only QueryParam is matched; every other location, including any added later, becomes Header.
+    /// Only Query is matched; every other location, including any added later, becomes Header.
     /// </summary>
     public static Domain.Requests.ApiKeyPlacement ToDomain(ApiKeyLocation location) => location switch
     {
-        ApiKeyLocation.QueryParam => Domain.Requests.ApiKeyPlacement.Query,
+        ApiKeyLocation.Query => Domain.Requests.ApiKeyPlacement.Query,
         _ => Domain.Requests.ApiKeyPlacement.Header
     };
 
@@ -70,7 +70,7 @@ internal static class AuthTranslation
             Type = WireAuthType.ApiKey,
             KeyName = auth.KeyName,
             KeyLocation = auth.KeyPlacement == Domain.Requests.ApiKeyPlacement.Query
-                ? ApiKeyLocation.QueryParam : ApiKeyLocation.Header,
+                ? ApiKeyLocation.Query : ApiKeyLocation.Header,
             KeyValue = secret,
             SecretUnreadOf = unread ? WireAuthType.ApiKey : null
         },
@@ -93,7 +93,7 @@ internal static class AuthTranslation
     private static AuthDraft Aws(RequestAuth auth, (string SecretKey, string SessionToken) secrets, bool unread)
         => new()
         {
-            Type = WireAuthType.Aws,
+            Type = WireAuthType.AwsSignature,
             AwsSource = auth.Aws.Source,
             AwsProfile = auth.Aws.Profile ?? string.Empty,
             AwsAccessKeyId = auth.Aws.AccessKeyId ?? string.Empty,
@@ -102,7 +102,7 @@ internal static class AuthTranslation
             AwsRegion = auth.Aws.Region ?? string.Empty,
             AwsService = auth.Service,
             AwsSignBody = auth.SignBody,
-            SecretUnreadOf = unread ? WireAuthType.Aws : null
+            SecretUnreadOf = unread ? WireAuthType.AwsSignature : null
         };
 
     /// <summary>

@@ -92,7 +92,7 @@ internal sealed class EditScopeSettingsHandler : ICommandHandler<EditScopeSettin
             {
                 // The token is dropped only when the scope stops using the authorization-code
                 // flow; keeping that flow keeps the token.
-                if (wasOAuth2 && auth.Type != AuthType.OAuth2AuthorizationCode)
+                if (wasOAuth2 && auth.Type != AuthType.OAuth2)
                     await ForgetTheTokenAsync(command, cancelling).ConfigureAwait(false);
             },
             cancellationToken);

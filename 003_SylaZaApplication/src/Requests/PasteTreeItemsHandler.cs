@@ -157,7 +157,7 @@ internal sealed class PasteTreeItemsHandler(
 		if (!await this._secrets.CopyAsync(from, to, copies.Made, cancellationToken)
 			    .ConfigureAwait(false))
 		{
-			return TreeChangeAnswer.Refused(RequestRefusal.SecretsUnavailable);
+			return TreeChangeAnswer.Refused(RequestRefusal.SecretStoreRefused);
 		}
 
 		// The target is saved before a cut removes anything from the source, so a failure in

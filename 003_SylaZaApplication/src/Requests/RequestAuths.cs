@@ -44,7 +44,7 @@ public static class RequestAuths
         {
             { Type: AuthType.ApiKey, KeyLocation: ApiKeyLocation.Header, KeyName.Length: > 0 } => [auth.KeyName],
             { Type: AuthType.Basic or AuthType.Bearer or AuthType.Digest or AuthType.OAuth2 or AuthType.Ntlm } => ["Authorization"],
-            { Type: AuthType.AwsSigV4 } => [.. Only(AwsSigV4Signer.WorkedOutHeaders, "Authorization")],
+            { Type: AuthType.AwsSignature } => [.. Only(AwsSigV4Signer.WorkedOutHeaders, "Authorization")],
             _ => Array.Empty<string>(),
         };
     }

@@ -151,12 +151,12 @@ public static class ScopeSettingsChecks
             return null;
         }
 
-        // A name that fails both checks reports InvalidName rather than DuplicateName.
+        // A name that fails both checks reports Invalid rather than Taken.
         if (!SylaZa.Application.Environments.EnvironmentChecks.IsValidVariableName(name))
         {
-            return ScopeVariableRefusal.InvalidName;
+            return ScopeVariableRefusal.Invalid;
         }
 
-        return counts.GetValueOrDefault(name) > 1 ? ScopeVariableRefusal.DuplicateName : null;
+        return counts.GetValueOrDefault(name) > 1 ? ScopeVariableRefusal.Taken : null;
     }
 }

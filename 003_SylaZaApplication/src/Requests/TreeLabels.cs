@@ -57,15 +57,15 @@ public static class TreeLabels
     }
 
     /// <summary>
-    /// The label <paramref name="item"/> is drawn with: its name, or under <c>ByPath</c>
+    /// The label <paramref name="item"/> is drawn with: its name, or under <c>Path</c>
     /// a request's path, the name when that has none.
     /// </summary>
     public static string LabelOf(SylaZa.Contracts.Requests.TreeItem item, SylaZa.Contracts.Requests.RequestLabel label)
     {
         ArgumentNullException.ThrowIfNull(item);
 
-        // Only requests under ByPath show a path. An address without one falls back to the name.
-        return item.Kind == SylaZa.Contracts.Requests.TreeItemKind.Request && label == SylaZa.Contracts.Requests.RequestLabel.ByPath
+        // Only requests under Path show a path. An address without one falls back to the name.
+        return item.Kind == SylaZa.Contracts.Requests.TreeItemKind.Request && label == SylaZa.Contracts.Requests.RequestLabel.Path
 
             ? PathOf(item.Url) ?? item.Name
 
@@ -87,12 +87,12 @@ public static class TreeLabels
         }
 
         // The title shows whichever of path and name the label does not.
-        return label != SylaZa.Contracts.Requests.RequestLabel.ByPath ? path : item.Name;
+        return label != SylaZa.Contracts.Requests.RequestLabel.Path ? path : item.Name;
     }
 
     /// <summary>
     /// The label <paramref name="sent"/> is drawn with beside its method: its name, or
-    /// under <c>ByPath</c> its address's path, the name when that has none; a blank
+    /// under <c>Path</c> its address's path, the name when that has none; a blank
     /// name falls back to the address.
     /// </summary>
     public static string LabelOfSent(SylaZa.Contracts.History.SentSummary sent, SylaZa.Contracts.Requests.RequestLabel label)
@@ -102,9 +102,9 @@ public static class TreeLabels
         // A blank name is replaced by the whole address before either label uses it.
         string name = string.IsNullOrWhiteSpace(sent.Name) ? sent.Address : sent.Name;
 
-        // Under ByPath, an address with no path shows the name, or the address when the name is
+        // Under Path, an address with no path shows the name, or the address when the name is
         // blank.
-        return label == SylaZa.Contracts.Requests.RequestLabel.ByPath ? PathOf(sent.Address) ?? name : name;
+        return label == SylaZa.Contracts.Requests.RequestLabel.Path ? PathOf(sent.Address) ?? name : name;
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ public static class TreeLabels
 
         // An address holding no path reads whole either way, so its title is the
         // whole address.
-        return label != SylaZa.Contracts.Requests.RequestLabel.ByPath || PathOf(sent.Address) is null || string.IsNullOrWhiteSpace(sent.Name)
+        return label != SylaZa.Contracts.Requests.RequestLabel.Path || PathOf(sent.Address) is null || string.IsNullOrWhiteSpace(sent.Name)
 
             ? sent.Address
             : sent.Name;

@@ -73,9 +73,9 @@ internal sealed class ExportRunReportHandler : IQueryHandler<ExportRunReport>
             Interrupted = query.Interrupted,
             Steps = [.. source.Select(RunTranslation.ToDomain)],
         };
-        // Any format other than JUnitXml falls through to JSON, so a newly added format value
+        // Any format other than JUnit falls through to JSON, so a newly added format value
         // would be written as JSON until it gets its own branch.
-        return query.Format == RunReportFormat.JUnitXml
+        return query.Format == RunReportFormat.JUnit
             ? _writer.WriteJUnitAsync(report, query.Destination, cancellationToken)
             : _writer.WriteJsonAsync(report, query.Destination, cancellationToken);
     }

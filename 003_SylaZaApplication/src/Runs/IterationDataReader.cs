@@ -104,7 +104,7 @@ internal sealed class IterationDataReader
             // reaches read; up to 10000 rows are accepted.
             if (++rows > 10000)
             {
-                return new IterationDataRefusal { Reason = IterationDataRefusalReason.TooMany };
+                return new IterationDataRefusal { Reason = IterationDataRefusalReason.TooManyRows };
             }
             read(row!, entry);
         }
@@ -119,7 +119,7 @@ internal sealed class IterationDataReader
         {
             // A record that cannot be decoded ends the scan with its line and fault instead of
             // being skipped.
-            return (null, new IterationDataRefusal { Reason = IterationDataRefusalReason.Undecodable, Line = entry.Line, Fault = fault });
+            return (null, new IterationDataRefusal { Reason = IterationDataRefusalReason.InvalidRecord, Line = entry.Line, Fault = fault });
         }
         List<KeyValuePair<string, System.Text.Json.JsonElement>>? pairs = null;
         if (entry.Cells is { } cells)
@@ -144,7 +144,7 @@ internal sealed class IterationDataReader
         string? name = pairs.Select(value => value.Key).FirstOrDefault(name => !IterationData.IsColumnName(name));
         return name is null
             ? (new IterationRow(pairs), null)
-            : (null, new IterationDataRefusal { Reason = IterationDataRefusalReason.ReservedColumnName, Column = name });
+            : (null, new IterationDataRefusal { Reason = IterationDataRefusalReason.InvalidColumn, Column = name });
     }
 
     /// <summary>A file with the .csv extension is read as CSV; any other as JSON Lines.</summary>
@@ -158,9 +158,9 @@ internal sealed class IterationDataReader
         {
             Reason = refusal switch
             {
-                MachineFileRefusal.OutsideRoots => IterationDataRefusalReason.OutsideRoots,
-                MachineFileRefusal.NotAFile => IterationDataRefusalReason.NotAFile,
-                _ => IterationDataRefusalReason.Missing,
+                MachineFileRefusal.OutsideRoots => IterationDataRefusalReason.Denied,
+                MachineFileRefusal.NotAFile => IterationDataRefusalReason.Unavailable,
+                _ => IterationDataRefusalReason.NotFound,
             },
         };
 }

@@ -320,7 +320,7 @@ public sealed class RunScheduler : IDisposable
             // At most 10 schedules per collection; the 11th save is refused before its plan is
             // checked.
             if (_schedules.Count(schedule => schedule.Collection == collection) >= 10)
-                return ScheduleRunsAnswer.Refused(RunScheduleRefusal.TooManyInTheCollection);
+                return ScheduleRunsAnswer.Refused(RunScheduleRefusal.TooMany);
 
             var plan = PlanOf(command);
             if (plan.Refusal() is { } refusal)
@@ -345,7 +345,7 @@ public sealed class RunScheduler : IDisposable
 
         var existing = _schedules.FirstOrDefault(each => each.Collection == collection && each.Id.Value == command.ScheduleId);
         if (existing is null)
-            return ScheduleRunsAnswer.Refused(RunScheduleRefusal.Unknown);
+            return ScheduleRunsAnswer.Refused(RunScheduleRefusal.NotFound);
 
         switch (command.Action)
         {

@@ -21,27 +21,27 @@ internal static class SchemaFailureKinds
         var (kind, allowed) = KindOf(failure, keyword, value);
         // The received type is given only for a type mismatch, and only when a value is found at
         // the failure's location.
-        return (kind, allowed, kind == BodyDiagnosticKind.TypeMismatch && value is { } present ? TypeOf(present) : null);
+        return (kind, allowed, kind == BodyDiagnosticKind.Type && value is { } present ? TypeOf(present) : null);
     }
 
     /// <summary>
     /// Each arm needs the keyword's value in the expected shape. A keyword that is missing or
-    /// misshapen falls through to Invalid with nothing allowed.
+    /// misshapen falls through to Other with nothing allowed.
     /// </summary>
     private static (BodyDiagnosticKind, IReadOnlyList<string>) KindOf(SchemaFailure failure, JsonElement? keyword, JsonElement? value) => (failure.Keyword, keyword) switch
     {
-        ("required", { ValueKind: JsonValueKind.Array } required) => (BodyDiagnosticKind.Missing, Missing(required, value)),
-        ("type", { ValueKind: JsonValueKind.String } allowed) => (BodyDiagnosticKind.TypeMismatch, new[] { allowed.GetString()! }),
-        ("type", { ValueKind: JsonValueKind.Array } allowed) => (BodyDiagnosticKind.TypeMismatch, allowed.EnumerateArray().Select(each => each.ToString()).ToList()),
-        ("enum", { ValueKind: JsonValueKind.Array } members) => (BodyDiagnosticKind.NotOneOf, members.EnumerateArray().Select(each => each.GetRawText()).ToList()),
-        ("const", { } expected) => (BodyDiagnosticKind.NotConst, new[] { expected.GetRawText() }),
-        ("minimum", { } limit) => (BodyDiagnosticKind.BelowMinimum, new[] { limit.GetRawText() }),
-        ("maximum", { } limit) => (BodyDiagnosticKind.AboveMaximum, new[] { limit.GetRawText() }),
-        ("minLength", { } limit) => (BodyDiagnosticKind.TooShort, new[] { limit.GetRawText() }),
-        ("maxLength", { } limit) => (BodyDiagnosticKind.TooLong, new[] { limit.GetRawText() }),
-        ("pattern", { ValueKind: JsonValueKind.String } pattern) => (BodyDiagnosticKind.NoMatch, new[] { pattern.GetString()! }),
-        ("", _) when IsOfExtraProperties(failure.SchemaLocation) && JsonPointers.Segments(failure.Location) is [.., var name] => (BodyDiagnosticKind.UnwantedProperty, new[] { name }),
-        _ => (BodyDiagnosticKind.Invalid, Array.Empty<string>()),
+        ("required", { ValueKind: JsonValueKind.Array } required) => (BodyDiagnosticKind.Required, Missing(required, value)),
+        ("type", { ValueKind: JsonValueKind.String } allowed) => (BodyDiagnosticKind.Type, new[] { allowed.GetString()! }),
+        ("type", { ValueKind: JsonValueKind.Array } allowed) => (BodyDiagnosticKind.Type, allowed.EnumerateArray().Select(each => each.ToString()).ToList()),
+        ("enum", { ValueKind: JsonValueKind.Array } members) => (BodyDiagnosticKind.Enum, members.EnumerateArray().Select(each => each.GetRawText()).ToList()),
+        ("const", { } expected) => (BodyDiagnosticKind.Const, new[] { expected.GetRawText() }),
+        ("minimum", { } limit) => (BodyDiagnosticKind.Minimum, new[] { limit.GetRawText() }),
+        ("maximum", { } limit) => (BodyDiagnosticKind.Maximum, new[] { limit.GetRawText() }),
+        ("minLength", { } limit) => (BodyDiagnosticKind.MinLength, new[] { limit.GetRawText() }),
+        ("maxLength", { } limit) => (BodyDiagnosticKind.MaxLength, new[] { limit.GetRawText() }),
+        ("pattern", { ValueKind: JsonValueKind.String } pattern) => (BodyDiagnosticKind.Pattern, new[] { pattern.GetString()! }),
+        ("", _) when IsOfExtraProperties(failure.SchemaLocation) && JsonPointers.Segments(failure.Location) is [.., var name] => (BodyDiagnosticKind.AdditionalProperty, new[] { name }),
+        _ => (BodyDiagnosticKind.Other, Array.Empty<string>()),
     };
 
     // The names a required list asks for that the value does not carry.

@@ -51,7 +51,7 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
         {
             return [new BodyDiagnostic
             {
-                Kind = BodyDiagnosticKind.Schema,
+                Kind = BodyDiagnosticKind.SchemaNotJson,
                 Message = "The schema is not JSON.",
                 Start = broke,
                 End = broke with { Column = broke.Column + 1 },
@@ -64,7 +64,7 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
             (JsonPosition start, JsonPosition end) = Marked(new JsonText(text), unusable.Location);
             return [new BodyDiagnostic
             {
-                Kind = BodyDiagnosticKind.SchemaUnusable,
+                Kind = BodyDiagnosticKind.InvalidSchema,
                 Message = unusable.Message,
                 Start = start,
                 End = end,

@@ -369,7 +369,7 @@ internal sealed class ScriptExecution
             : sent?.Failure?.Reason.ToString() ?? sent?.Refusal?.Refusal?.ToString() ?? string.Empty;
         Add(new ScriptConsoleLine
         {
-            Level = sent?.StatusCode is null ? ScriptConsoleLevel.error : ScriptConsoleLevel.log,
+            Level = sent?.StatusCode is null ? ScriptConsoleLevel.Error : ScriptConsoleLevel.Log,
             Text = $"→ {sent!.Method} {sent.Url} {status}".TrimEnd(),
             Origin = origin,
             Sent = sent
@@ -381,10 +381,10 @@ internal sealed class ScriptExecution
         {
             Level = level switch
             {
-                "info" => ScriptConsoleLevel.info,
-                "warn" => ScriptConsoleLevel.warn,
-                "error" => ScriptConsoleLevel.error,
-                _ => ScriptConsoleLevel.log
+                "info" => ScriptConsoleLevel.Info,
+                "warn" => ScriptConsoleLevel.Warn,
+                "error" => ScriptConsoleLevel.Error,
+                _ => ScriptConsoleLevel.Log
             },
             Text = text,
             Origin = origin

@@ -16,7 +16,7 @@ public static class ScriptProblems
         {
             return new ScriptProblem
             {
-                Kind = ScriptProblemKind.ChangeRefusal,
+                Kind = ScriptProblemKind.Refused,
                 Refusal = named,
                 Subject = string.IsNullOrEmpty(subject) ? null : subject,
                 Line = line,
@@ -31,6 +31,6 @@ public static class ScriptProblems
         }
 
         // Message may be null from the engine; an empty string is reported instead.
-        return new ScriptProblem { Kind = ScriptProblemKind.Script, Message = message ?? string.Empty, Line = line };
+        return new ScriptProblem { Kind = ScriptProblemKind.Thrown, Message = message ?? string.Empty, Line = line };
     }
 }

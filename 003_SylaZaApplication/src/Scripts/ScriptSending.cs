@@ -51,7 +51,7 @@ internal sealed partial class ScriptSending(
                 if (working.Set("body", Resolve(text)) is { } refusal) return ScriptSent.Refused(refusal, string.Empty, line);
                 break;
             case ("urlencoded", _, { } fields):
-                bodyIn = new BodyDraft { Type = BodyType.UrlEncoded, Form = [.. fields.Select(pair => new RequestRow { Name = Resolve(pair.name), Value = Resolve(pair.value), Enabled = true })] };
+                bodyIn = new BodyDraft { Type = BodyType.Form, Form = [.. fields.Select(pair => new RequestRow { Name = Resolve(pair.name), Value = Resolve(pair.value), Enabled = true })] };
                 break;
             case ("formdata", _, { } parts):
                 bodyIn = new BodyDraft { Type = BodyType.Multipart, Multipart = [.. parts.Select(pair => new MultipartRow { Name = Resolve(pair.name), Value = Resolve(pair.value), Enabled = true })] };
@@ -131,8 +131,8 @@ internal sealed partial class ScriptSending(
             {
                 Refusal = chained.Answer.Script?.Problem ?? new ScriptProblem
                 {
-                    Kind = ScriptProblemKind.HttpFailure,
-                    Refusal = ScriptChangeRefusal.HttpFailed,
+                    Kind = ScriptProblemKind.Refused,
+                    Refusal = ScriptChangeRefusal.RequestRefused,
                     Subject = saved,
                 },
             },

@@ -250,8 +250,8 @@ internal sealed class OutgoingAssembly
 			var reason = addressRefusal!.Code switch
 			{
 				"renromex.sending.address_required" => AddressRefusal.Required,
-				"renromex.sending.unsupported_scheme" => AddressRefusal.BadScheme,
-				_ => AddressRefusal.BadShape,
+				"renromex.sending.unsupported_scheme" => AddressRefusal.UnsupportedScheme,
+				_ => AddressRefusal.Invalid,
 			};
 			return refusal(SendAnswer.Refused(reason));
 		}
@@ -588,7 +588,7 @@ internal sealed class OutgoingAssembly
 		if (slot is null)
 		{
 			return (null, SendAnswer.OAuthTokenRefused(
-				OAuthTokenRefusalReason.NotSignedIn,
+				OAuthTokenRefusalReason.Missing,
 				null,
 				null));
 		}
@@ -601,7 +601,7 @@ internal sealed class OutgoingAssembly
 		catch (Exception exception) when (exception is not OperationCanceledException)
 		{
 			return (null, SendAnswer.OAuthTokenRefused(
-				OAuthTokenRefusalReason.SlotNotReadable,
+				OAuthTokenRefusalReason.TokenUnread,
 				null,
 				null));
 		}
@@ -609,7 +609,7 @@ internal sealed class OutgoingAssembly
 		if (token is null)
 		{
 			return (null, SendAnswer.OAuthTokenRefused(
-				OAuthTokenRefusalReason.NotSignedIn,
+				OAuthTokenRefusalReason.Missing,
 				null,
 				null));
 		}
@@ -639,7 +639,7 @@ internal sealed class OutgoingAssembly
 		if (!OAuthClientSettings.TryCreate(auth.OAuth, out var settings, out _))
 		{
 			return (null, SendAnswer.OAuthTokenRefused(
-				OAuthTokenRefusalReason.Incomplete,
+				OAuthTokenRefusalReason.ClientInvalid,
 				null,
 				null));
 		}
@@ -671,8 +671,8 @@ internal sealed class OutgoingAssembly
 		var failure = outcome.Failure!;
 		return (null, SendAnswer.OAuthTokenRefused(
 			failure.Refusal == OAuthRefusal.Refused
-				? OAuthTokenRefusalReason.Refused
-				: OAuthTokenRefusalReason.Unavailable,
+				? OAuthTokenRefusalReason.RenewalRefused
+				: OAuthTokenRefusalReason.RenewalUnreachable,
 			failure.Error,
 			failure.Description));
 	}
@@ -695,16 +695,16 @@ internal sealed class OutgoingAssembly
 			// Only the first refusal is reported; a reason not listed counts as a bad region.
 			var reason = sourceRefusals[0].Reason switch
 			{
-				Jalronor.Sdk.Desktop.Credentials.AwsCredentialRefusalReason.BadFileName => AwsRefusalReason.BadProfile,
-				Jalronor.Sdk.Desktop.Credentials.AwsCredentialRefusalReason.BadName => AwsRefusalReason.BadAccessKey,
-				_ => AwsRefusalReason.BadRegion,
+				Jalronor.Sdk.Desktop.Credentials.AwsCredentialRefusalReason.BadFileName => AwsRefusalReason.ProfileRequired,
+				Jalronor.Sdk.Desktop.Credentials.AwsCredentialRefusalReason.BadName => AwsRefusalReason.AccessKeyIdRequired,
+				_ => AwsRefusalReason.RegionInvalid,
 			};
 			return (null, SendAnswer.AwsSigningRefused(reason, null));
 		}
 
 		if (string.IsNullOrWhiteSpace(auth.AwsService))
 		{
-			return (null, SendAnswer.AwsSigningRefused(AwsRefusalReason.MissingService, null));
+			return (null, SendAnswer.AwsSigningRefused(AwsRefusalReason.ServiceRequired, null));
 		}
 
 		var resolution = await _aws.ResolveAsync(
@@ -743,7 +743,7 @@ internal sealed class OutgoingAssembly
 			if (string.IsNullOrWhiteSpace(path))
 			{
 				// A blank path is reported as missing without a disk read, and so is a null path.
-				return (sizes, SendAnswer.FileRefused(path, FileRefusalReason.Missing));
+				return (sizes, SendAnswer.FileRefused(path, FileRefusalReason.NotFound));
 			}
 
 			var read = await _files.InfoAsync(path, cancellationToken).ConfigureAwait(false);
@@ -763,7 +763,7 @@ internal sealed class OutgoingAssembly
 	internal static FileRefusalReason Reason(MachineFileRefusal refusal)
 		=> refusal switch
 		{
-			MachineFileRefusal.Missing => FileRefusalReason.Missing,
+			MachineFileRefusal.Missing => FileRefusalReason.NotFound,
 			MachineFileRefusal.NotAFile => FileRefusalReason.NotAFile,
 			_ => FileRefusalReason.TooLarge,
 		};

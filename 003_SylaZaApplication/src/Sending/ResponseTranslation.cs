@@ -39,7 +39,7 @@ internal static class ResponseTranslation
 				BodyKind.Html => ResponseBodyKind.Html,
 				BodyKind.Binary => ResponseBodyKind.Binary,
 				BodyKind.Image => ResponseBodyKind.Image,
-				_ => ResponseBodyKind.None,
+				_ => ResponseBodyKind.Empty,
 			},
 			BodyText = kept ? full[..Responses.ResponseBodies.EndOfPage(full, 65536)] : full,
 			BodyTextLength = kept ? full.Length : 0,

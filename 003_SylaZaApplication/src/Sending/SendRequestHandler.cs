@@ -79,7 +79,7 @@ internal sealed class SendRequestHandler : ICommandHandler<SendRequest, SendAnsw
         var sent = content.Content?.Requests.FirstOrDefault(each => each.Id.Value == request);
         if (sent is null)
         {
-            return new ChainedSend { Answer = SendAnswer.Refused(AddressRefusal.InvalidAddress) };
+            return new ChainedSend { Answer = SendAnswer.Refused(AddressRefusal.Invalid) };
         }
 
         return await SendAsync(new SendRequest(SavedDrafts.Of(sent)) { CollectionId = collection, RequestId = request }, depth, cancellationToken).ConfigureAwait(false);

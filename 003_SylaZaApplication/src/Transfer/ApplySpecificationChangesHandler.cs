@@ -44,13 +44,13 @@ internal sealed class ApplySpecificationChangesHandler(
 
         var id = new SavedProjectId(command.CollectionId);
         // Checked first so that reading an unsaved collection is never attempted.
-        if (!await _contents.IsSavedAsync(id, cancellationToken).ConfigureAwait(false)) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.CollectionMissing);
+        if (!await _contents.IsSavedAsync(id, cancellationToken).ConfigureAwait(false)) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotFound);
 
         var before = await _contents.ReadAsync(id, cancellationToken).ConfigureAwait(false);
         // A collection never bound to a specification cannot be synchronised, so it is refused
         // before the source format is checked.
-        if (before.Specification is null) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotLinkedToSpecification);
-        if (!SpecificationTranslation.IsASpecification(command.Read.Format)) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.UnsupportedSource);
+        if (before.Specification is null) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotLinked);
+        if (!SpecificationTranslation.IsASpecification(command.Read.Format)) return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotASpecification);
 
         // The merge works on this copy, which is what gets saved, while before keeps the pre-merge
         // requests for cleanup.
@@ -73,7 +73,7 @@ internal sealed class ApplySpecificationChangesHandler(
         try { await _contents.SaveAsync(stored, cancellationToken).ConfigureAwait(false); }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.CollectionWriteFailure);
+            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotSaved);
         }
 
         // Secrets, schemas and responses are cleared only after the save succeeds, so a failed

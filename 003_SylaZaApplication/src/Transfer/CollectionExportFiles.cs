@@ -21,9 +21,9 @@ public static class CollectionExportFiles
     public static string NameOf(string collectionName, CollectionExportFormat format)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(collectionName);
-        // Any format other than Zip falls through to the JSON collection name, so a newly added
+        // Any format other than CollectionAndEnvironments falls through to the JSON collection name, so a newly added
         // format is named as JSON until handled here.
-        return format == CollectionExportFormat.Zip
+        return format == CollectionExportFormat.CollectionAndEnvironments
             ? SuggestedFileName.From(collectionName.Trim() + ZipSuffix, ZipMediaType)
             : SuggestedFileName.From(collectionName.Trim() + CollectionSuffix, JsonMediaType);
     }

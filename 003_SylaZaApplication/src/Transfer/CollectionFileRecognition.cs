@@ -3,7 +3,7 @@ using SylaZa.Contracts.Transfer;
 namespace SylaZa.Application.Transfer;
 
 /// <summary>
-/// Result of recognising a file: when Outcome is Recognized, Collection holds what was read,
+/// Result of recognising a file: when Outcome is Read, Collection holds what was read,
 /// otherwise it stays null.
 /// </summary>
 public sealed record CollectionFileReading
@@ -42,10 +42,10 @@ internal static class CollectionRecognition
             var collection = await reader.ReadAsync(file, documents, cancellationToken).ConfigureAwait(false);
             if (collection is not null)
             {
-                return new CollectionFileReading { Outcome = CollectionReadingOutcome.Recognized, Collection = documents.Reported(collection) };
+                return new CollectionFileReading { Outcome = CollectionReadingOutcome.Read, Collection = documents.Reported(collection) };
             }
         }
 
-        return new CollectionFileReading { Outcome = environments.Read(content) is null ? CollectionReadingOutcome.Unrecognized : CollectionReadingOutcome.EnvironmentFile };
+        return new CollectionFileReading { Outcome = environments.Read(content) is null ? CollectionReadingOutcome.NotACollection : CollectionReadingOutcome.AnEnvironment };
     }
 }

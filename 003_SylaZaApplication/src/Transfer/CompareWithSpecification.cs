@@ -49,7 +49,7 @@ internal sealed class CompareWithSpecificationHandler : IQueryHandler<CompareWit
         var specification = collection.Specification;
         if (specification is null)
         {
-            return new SpecificationComparison { Outcome = SpecificationComparisonOutcome.NoSpecification };
+            return new SpecificationComparison { Outcome = SpecificationComparisonOutcome.NotLinked };
         }
 
         var source = SpecificationTranslation.ToContract(specification);
@@ -63,11 +63,11 @@ internal sealed class CompareWithSpecificationHandler : IQueryHandler<CompareWit
                 .ConfigureAwait(false);
             if (file.Collection is null)
             {
-                // Only an Unavailable reading counts as a missing source; every other outcome
+                // Only an Unreadable reading counts as a missing source; every other outcome
                 // without a collection counts as unreadable.
-                return Said(source, file.Outcome is CollectionReadingOutcome.Unavailable
-                    ? SpecificationComparisonOutcome.SourceUnavailable
-                    : SpecificationComparisonOutcome.SourceUnreadable);
+                return Said(source, file.Outcome is CollectionReadingOutcome.Unreadable
+                    ? SpecificationComparisonOutcome.NotFound
+                    : SpecificationComparisonOutcome.Unreadable);
             }
 
             read = file.Collection;
@@ -81,10 +81,10 @@ internal sealed class CompareWithSpecificationHandler : IQueryHandler<CompareWit
             {
                 // A single sign-on or re-authentication refusal is reported as unreadable without
                 // the refusal itself; any other missing collection, including one with no refusal,
-                // becomes SourceRefused carrying the refusal.
-                return reading.Refusal?.Reason is ImportSourceRefusalReason.Sso or ImportSourceRefusalReason.ReauthenticationRequired
-                    ? Said(source, SpecificationComparisonOutcome.SourceUnreadable)
-                    : new SpecificationComparison { Outcome = SpecificationComparisonOutcome.SourceRefused, Source = source, Refusal = reading.Refusal };
+                // becomes Refused carrying the refusal.
+                return reading.Refusal?.Reason is ImportSourceRefusalReason.AuthRefused
+                    ? Said(source, SpecificationComparisonOutcome.Unreadable)
+                    : new SpecificationComparison { Outcome = SpecificationComparisonOutcome.Refused, Source = source, Refusal = reading.Refusal };
             }
 
             read = reading.Collection;
@@ -94,21 +94,21 @@ internal sealed class CompareWithSpecificationHandler : IQueryHandler<CompareWit
         // compared, so it is reported as unreadable instead of producing a diff.
         if (!SpecificationTranslation.IsASpecification(read.Format))
         {
-            return Said(source, SpecificationComparisonOutcome.SourceUnreadable);
+            return Said(source, SpecificationComparisonOutcome.Unreadable);
         }
 
         // Compares the saved requests with the requests read from the source; an empty diff yields
-        // Unchanged with no request lists.
+        // UpToDate with no request lists.
         var diff = Domain.Transfer.SpecificationDiff.Of(collection, SpecificationTranslation.RequestsOf(read));
         if (diff.IsEmpty)
         {
-            return Said(source, SpecificationComparisonOutcome.Unchanged);
+            return Said(source, SpecificationComparisonOutcome.UpToDate);
         }
 
         var (added, changed, removed) = SpecificationTranslation.ToContract(diff, collection);
         return new SpecificationComparison
         {
-            Outcome = SpecificationComparisonOutcome.Differs,
+            Outcome = SpecificationComparisonOutcome.Changes,
             Source = source,
             Added = added,
             Changed = changed,

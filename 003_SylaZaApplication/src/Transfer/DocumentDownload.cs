@@ -115,7 +115,7 @@ internal sealed class DocumentDownload(IHttpSender sender)
             {
                 return Refused(new ImportSourceRefusal
                 {
-                    Reason = ImportSourceRefusalReason.Transport,
+                    Reason = ImportSourceRefusalReason.Failed,
                     Failure = FailureTranslation.ToContract(
                         attempt.Failure ?? SendFailure.Other(string.Empty)),
                 });
@@ -136,7 +136,7 @@ internal sealed class DocumentDownload(IHttpSender sender)
             if (response.StatusCode >= 300)
                 return Refused(new ImportSourceRefusal
                 {
-                    Reason = ImportSourceRefusalReason.HttpStatus,
+                    Reason = ImportSourceRefusalReason.Status,
                     StatusCode = response.StatusCode,
                     ReasonPhrase = response.ReasonPhrase,
                 });

@@ -122,7 +122,7 @@ internal sealed class ExportCollectionHandler(
 
         var stored = await _contents.ReadAsync(id, cancellationToken).ConfigureAwait(false);
         var content = stored.Content;
-        var withEnvironments = query.Format is CollectionExportFormat.Backup;
+        var withEnvironments = query.Format is CollectionExportFormat.CollectionAndEnvironments;
         // Without secret values nothing is read from the secret store at all, and every secret
         // field comes out empty through SecretsRead.None.
         var secretsAtOnce = query.WithSecretValues
@@ -132,7 +132,7 @@ internal sealed class ExportCollectionHandler(
         // destination yet, so no partial file is left behind.
         if (secretsAtOnce.Refused)
         {
-            return CollectionExportAnswer.Refused(CollectionExportRefusal.SecretAccessRefused);
+            return CollectionExportAnswer.Refused(CollectionExportRefusal.SecretsUnread);
         }
 
         var collection = new CollectionFile
@@ -165,7 +165,7 @@ internal sealed class ExportCollectionHandler(
             }
         }
 
-        if (query.Format is CollectionExportFormat.Backup)
+        if (query.Format is CollectionExportFormat.CollectionAndEnvironments)
         {
             await WriteTheArchiveAsync(
                 collection,
@@ -203,7 +203,7 @@ internal sealed class ExportCollectionHandler(
 
         // The collection claims its name first, so when an environment shares it, the environment
         // gets the numbered name.
-        var collectionName = Unique(taken, CollectionExportFiles.NameOf(collection.Name, CollectionExportFormat.Json));
+        var collectionName = Unique(taken, CollectionExportFiles.NameOf(collection.Name, CollectionExportFormat.Collection));
         var entry = archive.CreateEntry(collectionName);
         var data = await entry.OpenAsync(cancellationToken).ConfigureAwait(false);
         // Each entry's stream must be closed before the next entry is created, because a zip in

@@ -38,7 +38,7 @@ internal sealed class FetchImportSourceHandler(
         // A typed address that does not parse is refused rather than thrown, so the caller can
         // show the reason.
         if (!RequestAddress.TryParse(query.Address, out var address, out var parseError))
-            return Refused(ImportSourceRefusalReason.RefusedBadAddress);
+            return Refused(ImportSourceRefusalReason.AddressRefused);
         var request = DocumentDownload.Request(address, query.Auth);
         // A null request means the address's scheme cannot be downloaded, which is reported apart
         // from a malformed address.
@@ -67,19 +67,19 @@ internal sealed class FetchImportSourceHandler(
         // Only a parsable media type can mark a page; a missing or malformed content type falls
         // through to recognition.
         if (IsAPage(contentType))
-            return Refused(ImportSourceRefusalReason.NeitherItNorSpecification);
+            return Refused(ImportSourceRefusalReason.NotACollection);
         var reading = await CollectionRecognition.OfAsync(
             content, documents, _collections, _environments, cancellationToken
         ).ConfigureAwait(false);
         // Null means no reader recognised the bytes at all.
         if (reading is null)
-            return Refused(ImportSourceRefusalReason.NeitherItNorSpecification);
+            return Refused(ImportSourceRefusalReason.NotACollection);
         // A recognised but unread collection is refused as too large only when the outcome says
         // so; any other outcome reads as unrecognised.
         if (reading.Collection is not { } imported)
             return Refused(reading.Outcome == CollectionReadingOutcome.TooLarge
-                ? ImportSourceRefusalReason.RefusedTooLarge
-                : ImportSourceRefusalReason.NeitherItNorSpecification);
+                ? ImportSourceRefusalReason.TooLarge
+                : ImportSourceRefusalReason.NotACollection);
         // The address is the source of the imported collection and of each of
         // its workspaces, and the hash is of exactly the bytes this downloaded;
         // both overwrite whatever the reader put into either.

@@ -92,7 +92,7 @@ internal sealed class ImportCollectionHandler : ICommandHandler<ImportCollection
         catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)
         {
             // Adding failed, so no removal is attempted; the import is refused as unavailable.
-            return CollectionImportAnswer.Refused(CollectionImportRefusal.Unavailable);
+            return CollectionImportAnswer.Refused(CollectionImportRefusal.NotSaved);
         }
 
         // Where the content cannot be kept in full, the project is removed again.
@@ -121,7 +121,7 @@ internal sealed class ImportCollectionHandler : ICommandHandler<ImportCollection
         // again.
         await ForgetAsync(id).ConfigureAwait(false);
 
-        return CollectionImportAnswer.Refused(CollectionImportRefusal.Unavailable);
+        return CollectionImportAnswer.Refused(CollectionImportRefusal.NotSaved);
     }
 
     private async Task<bool> KeepAsync(SavedProjectId id, Jalronor.Sdk.Desktop.Projects.IdentityColor? color, ImportedContent made, CancellationToken cancellationToken)

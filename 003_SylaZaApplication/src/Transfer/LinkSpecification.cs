@@ -47,13 +47,13 @@ internal sealed class LinkSpecificationHandler : ICommandHandler<LinkSpecificati
         SavedProjectId saved = new(command.CollectionId);
 
         if (!await _contents.IsSavedAsync(saved, cancellationToken).ConfigureAwait(false))
-            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.UnknownCollection);
+            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotFound);
 
         if (!SpecificationTranslation.IsASpecification(command.Read.Format)
          || SpecificationTranslation.OriginOf(command.Read) is not { } origin)
         {
             // Only a specification can be linked, and where it came from has to be known.
-            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.WrongKind);
+            return SpecificationSyncAnswer.Refused(SpecificationSyncRefusal.NotASpecification);
         }
 
         // Works on a copy of what is stored, so a refusal or a failed save never changes the

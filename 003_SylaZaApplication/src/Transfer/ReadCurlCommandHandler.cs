@@ -49,11 +49,11 @@ internal sealed class ReadCurlCommandHandler : IQueryHandler<ReadCurlCommand, Cu
     {
         Domain.Requests.RequestAuthKind.Bearer => new AuthDraft
         {
-            Type = AuthType.BearerToken, Token = auth.Secret
+            Type = AuthType.Bearer, Token = auth.Secret
         },
         Domain.Requests.RequestAuthKind.Basic => new AuthDraft
         {
-            Type = AuthType.BasicCredentials, User = auth.User, Password = auth.Secret
+            Type = AuthType.Basic, User = auth.User, Password = auth.Secret
         },
         Domain.Requests.RequestAuthKind.Ntlm => new AuthDraft
         {
@@ -66,7 +66,7 @@ internal sealed class ReadCurlCommandHandler : IQueryHandler<ReadCurlCommand, Cu
         },
         Domain.Requests.RequestAuthKind.AwsSignature => new AuthDraft
         {
-            Type = AuthType.AwsSigV4, AwsSource = AwsCredentialSource.AccessKey,
+            Type = AuthType.AwsSignature, AwsSource = AwsCredentialSource.AccessKey,
             AwsAccessKeyId = auth.User, AwsSecretKey = auth.Secret,
             AwsSessionToken = auth.SessionToken, AwsRegion = auth.Region, AwsService = auth.Service,
             AwsSignBody = auth.SignBody

@@ -94,7 +94,7 @@ public sealed class ReferencedDocuments
         {
             // A relative address has no scheme to decide how to read it, and it is reported as
             // written.
-            return Refuse(address.OriginalString, ReferencedDocumentRefusalReason.Unsupported);
+            return Refuse(address.OriginalString, ReferencedDocumentRefusalReason.NotAllowed);
         }
         string key = KeyOf(address);
         if (!_seen.Add(key))
@@ -106,7 +106,7 @@ public sealed class ReferencedDocuments
         {
             "file" => await FileAsync(address, written, cancellationToken).ConfigureAwait(false),
             "http" or "https" => await DownloadAsync(address, cancellationToken).ConfigureAwait(false),
-            _ => Refuse(key, ReferencedDocumentRefusalReason.Unsupported)
+            _ => Refuse(key, ReferencedDocumentRefusalReason.NotAllowed)
         };
     }
 
@@ -128,7 +128,7 @@ public sealed class ReferencedDocuments
     {
         ArgumentNullException.ThrowIfNull(address);
         ArgumentNullException.ThrowIfNull(pointer);
-        Refuse(Shown(address) + "#" + pointer, ReferencedDocumentRefusalReason.Unreferenced);
+        Refuse(Shown(address) + "#" + pointer, ReferencedDocumentRefusalReason.NotInTheDocument);
     }
 
     internal ImportedCollection Reported(ImportedCollection collection)
@@ -140,14 +140,14 @@ public sealed class ReferencedDocuments
         if (_files is null || _paths is null || _realFolder is null)
         {
             // No folder to read against.
-            return Refuse(shown, ReferencedDocumentRefusalReason.Unsupported);
+            return Refuse(shown, ReferencedDocumentRefusalReason.NotAllowed);
         }
         string full = Path.GetFullPath(address.LocalPath);
         // A host, or a path outside the working folder.
         if (!(string.IsNullOrEmpty(address.Host) && _paths.Resolve(full)?.StartsWith(_realFolder, StringComparison.Ordinal) is true))
         {
             // The address the document asked for it by, not the path it was reached under.
-            return Refuse(written ?? shown, ReferencedDocumentRefusalReason.OutsideTheWorkingFolder);
+            return Refuse(written ?? shown, ReferencedDocumentRefusalReason.OutsideTheFolder);
         }
         // The limits are checked only once the address is known to be allowed, so a file outside
         // the folder is reported as outside rather than over budget.
@@ -206,7 +206,7 @@ public sealed class ReferencedDocuments
         if (!RequestAddress.TryParse(new UriBuilder(address) { Fragment = string.Empty }.Uri.AbsoluteUri, out RequestAddress? target, out _))
         {
             // Not an address the request could be sent to.
-            return Refuse(shown, ReferencedDocumentRefusalReason.Unsupported);
+            return Refuse(shown, ReferencedDocumentRefusalReason.NotAllowed);
         }
         // The credential of the file's own host, on that host only; another host is reached
         // anonymously, not with the same authority.
@@ -224,15 +224,15 @@ public sealed class ReferencedDocuments
             }
             return downloaded.Refusal switch
             {
-                { Reason: ImportSourceRefusalReason.NotFound } refusal => Refuse(new ReferencedDocumentRefusal
+                { Reason: ImportSourceRefusalReason.Status } refusal => Refuse(new ReferencedDocumentRefusal
                 {
-                    Address = shown, Reason = ReferencedDocumentRefusalReason.RefusedByServer,
+                    Address = shown, Reason = ReferencedDocumentRefusalReason.Status,
                     StatusCode = refusal.StatusCode, ReasonPhrase = refusal.ReasonPhrase
                 }),
-                { Reason: ImportSourceRefusalReason.DocumentTooLarge } => TooLarge(shown),
+                { Reason: ImportSourceRefusalReason.TooLarge } => TooLarge(shown),
                 _ => Refuse(new ReferencedDocumentRefusal
                 {
-                    Address = shown, Reason = ReferencedDocumentRefusalReason.Unavailable,
+                    Address = shown, Reason = ReferencedDocumentRefusalReason.Failed,
                     Failure = downloaded.Refusal?.Failure
                 })
             };
@@ -240,7 +240,7 @@ public sealed class ReferencedDocuments
         // Reached when the download gave nothing back at all.
         return Refuse(new ReferencedDocumentRefusal
         {
-            Address = shown, Reason = ReferencedDocumentRefusalReason.Unavailable,
+            Address = shown, Reason = ReferencedDocumentRefusalReason.Failed,
             Failure = downloaded?.Refusal?.Failure
         });
     }
@@ -251,7 +251,7 @@ public sealed class ReferencedDocuments
         // documents.
         if (_read.Count >= MaximumDocuments)
         {
-            Refuse(new ReferencedDocumentRefusal { Address = shown, Reason = ReferencedDocumentRefusalReason.TooManyDocuments, Limit = MaximumDocuments });
+            Refuse(new ReferencedDocumentRefusal { Address = shown, Reason = ReferencedDocumentRefusalReason.TooMany, Limit = MaximumDocuments });
             return true;
         }
         if (_bytes >= MaximumBytes)

@@ -16,8 +16,4 @@ public enum CollectionRefusal
     NameTooLong = 1,
     NameTaken = 2,
     NotFound = 3,
-
-    // The names other callers use for the same values.
-    Taken = NameTaken,
-    AlreadyExists = NameTaken,
 }

@@ -6,9 +6,6 @@ public enum EnvironmentImportOutcome
     Imported = 0,
     NotAnEnvironment = 1,
     Unreadable = 2,
-
-    // The names other callers use for the same values.
-    Environment = Imported,
 }
 
 // Bounds shared by every host.
@@ -36,10 +33,4 @@ public enum EnvironmentRefusal
     VariableNameTaken = 4,
     NotFound = 5,
     SecretStoreRefused = 6,
-
-    // The names other callers use for the same values.
-    VariableNameInvalid = InvalidVariableName,
-    UnknownCollection = NotFound,
-    CouldNotKeepTheSecrets = SecretStoreRefused,
-    SecretStoreUnavailable = SecretStoreRefused,
 }

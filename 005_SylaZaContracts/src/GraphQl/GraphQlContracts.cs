@@ -28,7 +28,4 @@ public enum GraphQlSuggestionKind
     Value = 2,
     Type = 3,
     Variable = 4,
-
-    // The names other callers use for the same values.
-    Property = Variable,
 }

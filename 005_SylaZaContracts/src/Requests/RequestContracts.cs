@@ -54,15 +54,6 @@ public enum AuthType
     /// Persisted as its integer, so moving it beside None would change what stored requests mean.
     /// </summary>
     Inherit = 8,
-
-    // The names other callers use for the same values.
-    NoAuth = None,
-    BearerToken = Bearer,
-    OAuth2Bearer = Bearer,
-    BasicCredentials = Basic,
-    Aws = AwsSignature,
-    AwsSigV4 = AwsSignature,
-    OAuth2AuthorizationCode = OAuth2,
 }
 
 // Where an API key is placed; persisted as the integer above.
@@ -70,9 +61,6 @@ public enum ApiKeyLocation
 {
     Header = 0,
     Query = 1,
-
-    // The names other callers use for the same values.
-    QueryParam = Query,
 }
 
 // How a request's body is held. The persisted integers are frozen.
@@ -86,15 +74,6 @@ public enum BodyType
     Binary = 5,
     GraphQl = 6,
     Xml = 7,
-
-    // The names other callers use for the same values.
-    RawText = Text,
-    Raw = Text,
-    FormUrlEncoded = Form,
-    UrlEncoded = Form,
-    FormData = Multipart,
-    BinaryPath = Binary,
-    GraphQL = GraphQl,
 }
 
 /// <summary>
@@ -105,9 +84,6 @@ public enum MethodRefusal
 {
     Invalid,
     TooLong,
-
-    // The names other callers use for the same values.
-    NotAMethod = Invalid,
 }
 
 // Which request field a label describes.
@@ -119,9 +95,6 @@ public enum RequestLabel
     Path,
 
     Name,
-
-    // The names other callers use for the same values.
-    ByPath = Path,
 }
 
 // Why an edit of a request or a tree item was refused.
@@ -147,8 +120,4 @@ public enum RequestRefusal
     // Appended; the numbers above stay as stored.
     Failed = 16,
     StoreUnavailable = 17,
-
-    // The names other callers use for the same values.
-    SourceNotFound = NotFound,
-    SecretsUnavailable = SecretStoreRefused,
 }

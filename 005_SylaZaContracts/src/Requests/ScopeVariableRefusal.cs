@@ -12,8 +12,4 @@ public enum ScopeVariableRefusal
     /// </summary>
     Invalid = 0,
     Taken = 1,
-
-    // The names other callers use for the same values.
-    InvalidName = Invalid,
-    DuplicateName = Taken,
 }

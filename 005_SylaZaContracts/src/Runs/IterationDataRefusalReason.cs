@@ -17,12 +17,4 @@ public enum IterationDataRefusalReason
     InvalidRecord = 6,
     NotAnObject = 7,
     InvalidColumn = 8,
-
-    // The names other callers use for the same values.
-    Missing = NotFound,
-    OutsideRoots = Denied,
-    NotAFile = Unavailable,
-    TooMany = TooManyRows,
-    Undecodable = InvalidRecord,
-    ReservedColumnName = InvalidColumn,
 }

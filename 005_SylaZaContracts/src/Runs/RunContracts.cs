@@ -46,11 +46,6 @@ public enum RunScheduleRefusal
 
     // Appended; the numbers above stay as stored.
     RequestOutOfPlan = 4,
-
-    // The names other callers use for the same values.
-    TooManyInTheCollection = TooMany,
-    Unknown = NotFound,
-    DelayOutOfRange = Delay,
 }
 
 // Where a step's accounting rests after one run.
@@ -67,7 +62,4 @@ public enum RunReportFormat
 {
     Json = 0,
     JUnit = 1,
-
-    // The names other callers use for the same values.
-    JUnitXml = JUnit,
 }

@@ -23,22 +23,6 @@ public enum BodyDiagnosticKind
     // Appended; the numbers above stay as stored.
     Format = 13,
     Bounds = 14,
-
-    // The names other callers use for the same values.
-    Missing = Required,
-    TypeMismatch = Type,
-    NotOneOf = Enum,
-    NotConst = Const,
-    UnwantedProperty = AdditionalProperty,
-    AdditionalProperties = AdditionalProperty,
-    BelowMinimum = Minimum,
-    AboveMaximum = Maximum,
-    TooShort = MinLength,
-    TooLong = MaxLength,
-    NoMatch = Pattern,
-    Invalid = Other,
-    Schema = SchemaNotJson,
-    SchemaUnusable = InvalidSchema,
 }
 
 public enum BodyDiagnosticSeverity

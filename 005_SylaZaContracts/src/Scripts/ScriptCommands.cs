@@ -20,11 +20,6 @@ public enum ScriptProblemKind
     Unsupported = 6,
 
     Refused = 7,
-
-    // The names other callers use for the same values.
-    Script = Thrown,
-    ChangeRefusal = Refused,
-    HttpFailure = Refused,
 }
 
 public enum ScriptChangeRefusal
@@ -54,9 +49,6 @@ public enum ScriptChangeRefusal
     VisualizerBeforeResponse = 14,
 
     VisualizationTooLarge = 15,
-
-    // The names other callers use for the same values.
-    HttpFailed = RequestRefused,
 }
 
 /// <summary>
@@ -68,12 +60,6 @@ public enum ScriptConsoleLevel
     Info = 1,
     Warn = 2,
     Error = 3,
-
-    // The console method names the scripts call, the same levels.
-    log = Log,
-    info = Info,
-    warn = Warn,
-    error = Error,
 }
 
 /// <summary>

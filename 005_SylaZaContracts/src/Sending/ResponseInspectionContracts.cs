@@ -22,9 +22,6 @@ public enum ResponseBodyKind
     Html = 5,
 
     Image = 6,
-
-    // The names other callers use for the same values.
-    None = Empty,
 }
 
 // Why a send failed. Values are persisted as integers.
@@ -52,10 +49,6 @@ public enum SendFailureReason
 
     // Appended; the numbers above stay as stored.
     TooManyRedirects = 10,
-
-    // The names other callers use for the same values.
-    UnknownHost = HostNotFound,
-    Timeout = TimedOut,
 }
 
 // Why a request's address was refused.
@@ -64,11 +57,6 @@ public enum AddressRefusal
     Required = 0,
     UnsupportedScheme = 1,
     Invalid = 2,
-
-    // The names other callers use for the same values.
-    BadScheme = UnsupportedScheme,
-    BadShape = Invalid,
-    InvalidAddress = Invalid,
 }
 
 // Where a variable's value comes from.
@@ -112,13 +100,6 @@ public enum OAuthTokenRefusalReason
 
     // The remembered grant carries no readable token.
     TokenUnread,
-
-    // The names other callers use for the same values.
-    NotSignedIn = Missing,
-    Incomplete = ClientInvalid,
-    Refused = RenewalRefused,
-    Unavailable = RenewalUnreachable,
-    SlotNotReadable = TokenUnread,
 }
 
 // Why an AWS Signature Version 4 request could not be signed.
@@ -147,12 +128,6 @@ public enum AwsRefusalReason
     RegionMissing,
 
     Unavailable,
-
-    // The names other callers use for the same values.
-    MissingService = ServiceRequired,
-    BadProfile = ProfileRequired,
-    BadAccessKey = AccessKeyIdRequired,
-    BadRegion = RegionInvalid,
 }
 
 // Why the assembled multipart form body could not be produced.
@@ -171,7 +146,4 @@ public enum FileRefusalReason
     // Appended; the numbers above stay as stored.
     NotAFile = 4,
     TooLarge = 5,
-
-    // The names other callers use for the same values.
-    Missing = NotFound,
 }

@@ -5,11 +5,6 @@ public enum CollectionExportFormat
 {
     Collection = 0,
     CollectionAndEnvironments = 1,
-
-    // The names other callers use for the same values.
-    Json = Collection,
-    Backup = CollectionAndEnvironments,
-    Zip = CollectionAndEnvironments,
 }
 
 // Why a collection could not be exported.
@@ -17,9 +12,6 @@ public enum CollectionExportRefusal
 {
     NotFound = 0,
     SecretsUnread = 1,
-
-    // The names other callers use for the same values.
-    SecretAccessRefused = SecretsUnread,
 }
 
 // The document formats a collection may be imported from.
@@ -40,10 +32,6 @@ public enum CollectionImportFormat
     InsomniaV4 = 8,
     InsomniaV5 = 9,
     Har = 10,
-
-    // The names other callers use for the same values.
-    PostmanRenromex = RenromexCollection,
-    PostmanPackage = RenromexArchive,
 }
 
 // What an import could not carry over.
@@ -68,9 +56,6 @@ public enum CollectionImportRefusal
     NameRequired = 0,
     NameTooLong = 1,
     NotSaved = 2,
-
-    // The names other callers use for the same values.
-    Unavailable = NotSaved,
 }
 
 // Whether a source file may be read as a collection.
@@ -83,12 +68,6 @@ public enum CollectionReadingOutcome
 
     // Appended; the numbers above stay as stored.
     TooLarge = 4,
-
-    // The names other callers use for the same values.
-    Recognized = Read,
-    Unavailable = Unreadable,
-    Unrecognized = NotACollection,
-    EnvironmentFile = AnEnvironment,
 }
 
 // Why a remote import source document could not be taken.
@@ -108,17 +87,6 @@ public enum ImportSourceRefusalReason
 
     // Appended; the numbers above stay as stored.
     RefusedUnsupportedScheme = 7,
-
-    // The names other callers use for the same values.
-    RefusedBadAddress = AddressRefused,
-    Sso = AuthRefused,
-    ReauthenticationRequired = AuthRefused,
-    HttpStatus = Status,
-    NotFound = Status,
-    Transport = Failed,
-    RefusedTooLarge = TooLarge,
-    DocumentTooLarge = TooLarge,
-    NeitherItNorSpecification = NotACollection,
 }
 
 // Why a document referenced from an imported one could not be read.
@@ -140,15 +108,6 @@ public enum ReferencedDocumentRefusalReason
 
     // Appended; the numbers above stay as stored.
     NotAFile = 10,
-
-    // The names other callers use for the same values.
-    OutsideTheWorkingFolder = OutsideTheFolder,
-    Unsupported = NotAllowed,
-    RefusedByServer = Status,
-    Unavailable = Failed,
-    TooManyDocuments = TooMany,
-    NotAnObject = NotADocument,
-    Unreferenced = NotInTheDocument,
 }
 
 // What changed in a linked specification.
@@ -182,14 +141,6 @@ public enum SpecificationComparisonOutcome
 
     // Appended; the numbers above stay as stored.
     SendingCollectionUnavailable = 7,
-
-    // The names other callers use for the same values.
-    Differs = Changes,
-    Unchanged = UpToDate,
-    NoSpecification = NotLinked,
-    SourceUnavailable = NotFound,
-    SourceUnreadable = Unreadable,
-    SourceRefused = Refused,
 }
 
 // Why a collection could not be synchronised with its specification.
@@ -208,12 +159,4 @@ public enum SpecificationSyncRefusal
     // Appended; the numbers above stay as stored.
     SettingsRejected = 5,
     Ambiguous = 6,
-
-    // The names other callers use for the same values.
-    UnknownCollection = NotFound,
-    CollectionMissing = NotFound,
-    NotLinkedToSpecification = NotLinked,
-    WrongKind = NotASpecification,
-    UnsupportedSource = NotASpecification,
-    CollectionWriteFailure = NotSaved,
 }

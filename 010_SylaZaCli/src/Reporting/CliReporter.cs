@@ -150,13 +150,13 @@ internal sealed class CliReporter
         string detail = (failure.Detail ?? string.Empty).TrimEnd('.', ' ');
         return failure.Reason switch
         {
-            SendFailureReason.UnknownHost => _text["Cli_StepFailure_HostNotFound", host],
+            SendFailureReason.HostNotFound => _text["Cli_StepFailure_HostNotFound", host],
             SendFailureReason.ConnectionRefused => _text["Cli_StepFailure_ConnectionRefused", host, failure.Port ?? 0],
             SendFailureReason.TlsRejected => _text["Cli_StepFailure_TlsRejected", host, detail],
             SendFailureReason.Certificate when failure.RootUntrusted =>
                 _text["Cli_StepFailure_Certificate_RootUntrusted", host],
             SendFailureReason.Certificate => _text["Cli_StepFailure_Certificate", host, detail],
-            SendFailureReason.Timeout => _text["Cli_StepFailure_TimedOut", Seconds(failure.After)],
+            SendFailureReason.TimedOut => _text["Cli_StepFailure_TimedOut", Seconds(failure.After)],
             SendFailureReason.Stalled => _text["Cli_StepFailure_Stalled", Seconds(failure.After)],
             SendFailureReason.Cancelled => _text["Cli_StepFailure_Cancelled"],
             SendFailureReason.ClientCertificate => _text[

@@ -180,7 +180,7 @@ internal sealed class CollectionRun
 					cancellationToken)
 				.ConfigureAwait(false);
 			if (imported.Outcome !=
-				EnvironmentImportOutcome.Environment)
+				EnvironmentImportOutcome.Imported)
 			{
 				await TellAsync(
 					"Cli_Error_NotAnEnvironment",
@@ -264,7 +264,7 @@ internal sealed class CollectionRun
 				new ImportEnvironment(path) { Globals = true },
 				cancellationToken)
 			.ConfigureAwait(false);
-		if (read.Outcome != EnvironmentImportOutcome.Environment)
+		if (read.Outcome != EnvironmentImportOutcome.Imported)
 		{
 			await TellAsync(
 				"Cli_Error_NotGlobals",

@@ -100,7 +100,7 @@ public sealed class SendRequestTests
             headers.GetProperty("authorization").GetString());
         Assert.True(headers.TryGetProperty("x-amz-date", out _));
         var unsigned = await app.Dispatcher.SendAsync(new SendRequest(draft with { Auth = draft.Auth with { AwsService = "" } }));
-        Assert.Equal(SylaZa.Contracts.Sending.AwsRefusalReason.MissingService, unsigned.AwsRefused!.Reason);
+        Assert.Equal(SylaZa.Contracts.Sending.AwsRefusalReason.ServiceRequired, unsigned.AwsRefused!.Reason);
         Assert.Single(server.Heard);
     }
 }
