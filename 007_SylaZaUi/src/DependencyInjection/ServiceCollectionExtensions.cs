@@ -163,9 +163,9 @@ public static class ServiceCollectionExtensions
         ArgumentNullException.ThrowIfNull(machine);
         ArgumentNullException.ThrowIfNull(licenseStore);
 
-        // The product name and an entitlement naming built from RenromexFeature.None are fixed here;
+        // The product name and an entitlement naming built from RenromexFeature.Workbench are fixed here;
         // only the stores and device lookups are given by the caller.
-        return services.AddProductAccess(configuration, Renromex, EntitlementNaming.Of(RenromexFeature.None),
+        return services.AddProductAccess(configuration, Renromex, EntitlementNaming.Of(RenromexFeature.Workbench),
             sessionStore, nonCommercialUse, machine, licenseStore);
     }
 }

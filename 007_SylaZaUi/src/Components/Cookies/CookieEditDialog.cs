@@ -1,5 +1,5 @@
 using System.Globalization;
-using SylaZa.Application.Cookies.CheckCookie;
+using SylaZa.Application.Cookies;
 using SylaZa.Contracts.Cookies;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Ui.Components.Forms;

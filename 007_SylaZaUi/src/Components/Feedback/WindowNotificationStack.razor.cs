@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
-using SylaZa.Application.Updates;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.Updates;
 

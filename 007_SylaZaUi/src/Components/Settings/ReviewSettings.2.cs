@@ -7,17 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Jalronor.Sdk.Application.Handlers;
 
-/// <summary>Reads a settings form and reports what a save should do.</summary>
-/// <param name="Network">The network form.</param>
-/// <param name="NetworkKept">The network settings as they stand.</param>
-/// <param name="Authorities">The authorities field.</param>
-/// <param name="AuthoritiesKept">The authorities setting as it stands.</param>
-/// <param name="Certificates">The client certificate rows.</param>
-/// <param name="CertificatesKept">The client certificates as they stand.</param>
-/// <param name="Forgotten">Whether held secrets are to be forgotten.</param>
-public sealed record ReviewSettings(NetworkDraft Network, NetworkSettings NetworkKept, string Authorities,
-    string AuthoritiesKept, IReadOnlyList<ClientCertificateRow> Certificates,
-    IReadOnlyList<ClientCertificateSettings> CertificatesKept, bool Forgotten) : IQuery<SettingsReview>;
+/// <summary>The query the handler below answers; its fields are declared in ReviewSettings.cs.</summary>
+internal sealed partial record ReviewSettings;
 
 /// <summary>Reads settings into a review.</summary>
 internal sealed class ReviewSettingsHandler : IQueryHandler<ReviewSettings, SettingsReview>

@@ -11,7 +11,7 @@ namespace SylaZa.Ui.Components.Settings;
 /// Takes the drafts and what's held rather than the panel.
 /// </summary>
 [NotCountedAsFeature]
-internal sealed record ReviewSettings(
+internal sealed partial record ReviewSettings(
     NetworkDraft Network,
     NetworkSettings NetworkKept,
     IReadOnlyList<ClientCertificateRow> Certificates,

@@ -3,7 +3,7 @@ namespace SylaZa.Ui.Screens.Account;
 using System;
 using System.Threading.Tasks;
 
-using SylaZa.Application.Updates;
+using Jalronor.Sdk.Desktop.Updates;
 using SylaZa.Ui.Components.Account;
 using SylaZa.Ui.Components.Feedback;
 using SylaZa.Ui.Components.Shell;

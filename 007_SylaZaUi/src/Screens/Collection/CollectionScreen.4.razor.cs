@@ -27,7 +27,6 @@ namespace SylaZa.Ui.Screens.Collection;
 
 /// <summary>The collection's screen: its requests as one tree, and whatever is open or unsaved
 /// about them.</summary>
-[Route("/collections/{Id:guid}")]
 public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 {
     private async Task<IReadOnlyList<TreeItem>> ItemsOfAsync(Guid? folder)

@@ -140,7 +140,6 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private IReadOnlyList<CollectionSummary>? _switchableOf;
     private IReadOnlyList<EnvironmentDraft>? _environmentChoicesOf;
     private const string NoMatchKey = "no-match";
-    private CollectionTreeNodes? _treeNodes;
     private TreeSearch? _found;
     private RequestLabel _foundBy;
     private ITimer? _searchPause;

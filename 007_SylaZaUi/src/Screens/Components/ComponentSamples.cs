@@ -681,9 +681,9 @@ public class ComponentSamples : ComponentBase
     /// </summary>
     private IReadOnlyList<CollectionSummary> Collections => _collections ??=
     [
-        Sample(Text["Components_Collection_Store"], IdentityColor.Blue, 3),
+        Sample(Text["Components_Collection_Store"], IdentityColor.Cobalt, 3),
         Sample(Text["Components_Collection_Payments"], IdentityColor.Amber, 1),
-        Sample(Text["Components_Collection_Catalogue"], IdentityColor.Slate, 0),
+        Sample(Text["Components_Collection_Catalogue"], IdentityColor.Ocean, 0),
     ];
 
     private IReadOnlyList<TreeItem> TreeItems => _treeItems ??=

@@ -325,7 +325,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         }
 
         // The window is shown only on the path that stays on the Welcome screen.
-        await Windows.ShowAsync();
+        await Windows.ShowAsync(null, null);
 
         // A return from a collection carries the row to reselect and whether that collection was
         // found gone. The gone flag raises the banner as soon as the list is laid out.
@@ -928,6 +928,50 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         if (!_removingNow)
         {
             _removing = null;
+        }
+    }
+
+    /// <summary>Removes the collection asked about, once a window elsewhere that shows it has closed, and selects
+    /// the row now at its place; a window that stays open or a drive that refuses is said in the alert.</summary>
+    private async Task RemoveAsync()
+    {
+        if (_removing is not { } removing || _removingNow)
+        {
+            return;
+        }
+
+        _removingNow = true;
+        _removeRefusal = null;
+        try
+        {
+            if (!await Windows.CloseTheWindowOfAsync(removing.Id))
+            {
+                _removeRefusal = new Said("Welcome_Remove_StillOpen", removing.Name);
+                return;
+            }
+
+            var shownBefore = Shown;
+            var at = shownBefore.ToList().FindIndex(row => row.Id == removing.Id);
+            var answer = await Dispatcher.RemoveCollectionAsync(removing.Id, CancellationToken.None);
+            _removingNow = false;
+            if (!answer.Changed)
+            {
+                await GoneAsync();
+                return;
+            }
+
+            _removing = null;
+            _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher);
+            _selected = TheRowAt(shownBefore, removing.Id, at);
+            await LayOutNowAsync();
+        }
+        catch (Exception cause) when (cause is IOException or UnauthorizedAccessException)
+        {
+            _removeRefusal = new Said("Welcome_Remove_Failed", removing.Name);
+        }
+        finally
+        {
+            _removingNow = false;
         }
     }
 
