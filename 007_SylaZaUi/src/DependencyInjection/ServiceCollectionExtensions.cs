@@ -76,7 +76,19 @@ public static class ServiceCollectionExtensions
         // twice.
         if (!services.Any(service => service.ServiceType == typeof(DesktopConfirmations)))
         {
-            services.AddDesktopConfirmations(RunConfirmations.Register);
+            services.AddDesktopConfirmations(confirmations =>
+            {
+                RunConfirmations.Register(confirmations);
+                confirmations
+                    .Skippable<SylaZa.Ui.Screens.Collection.CollectionScreen>(TreeConfirmations.Remove,
+                        title: "Collection_AskBeforeRemovingItems", detail: null, hint: null)
+                    .Skippable<SylaZa.Ui.Screens.Collection.CollectionScreen>(HistoryConfirmations.Clear,
+                        title: "Collection_AskBeforeClearingHistory", detail: null, hint: null)
+                    .Skippable<EnvironmentsDialog>(EnvironmentConfirmations.Remove,
+                        title: "EnvironmentsDialog_AskBeforeRemoving", detail: null, hint: null)
+                    .Skippable<EnvironmentsDialog>(EnvironmentConfirmations.ExportSecrets,
+                        title: "EnvironmentsDialog_AskBeforeExportingSecrets", detail: null, hint: null);
+            });
         }
 
         // Help topics count as present only when an instance registered as a HelpTopic has one of

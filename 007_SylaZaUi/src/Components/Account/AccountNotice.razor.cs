@@ -1,3 +1,4 @@
+using BannerKind = Jalronor.Sdk.Ui.Components.Feedback.BannerKind;
 using SylaZa.Ui.Components.Feedback;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

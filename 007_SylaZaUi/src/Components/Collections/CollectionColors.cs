@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Feedback;
 using SylaZa.Contracts.Collections;
 using SylaZa.Ui.Primitives.Feedback;
 

@@ -10,6 +10,7 @@ using Jalronor.Sdk.Ui.Components.Feedback;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Jalronor.Sdk.Ui.Components.Trees;

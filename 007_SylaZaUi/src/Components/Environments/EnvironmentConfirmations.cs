@@ -14,7 +14,7 @@ public static class EnvironmentConfirmations
     public static DesktopConfirmation Remove { get; } = new()
     {
         Key = "renromex.remove-environment",
-        Skipping = DesktopConfirmationSkipping.Offered,
+        Skipping = DesktopConfirmationSkipping.Allowed,
     };
 
     /// <summary>
@@ -23,6 +23,6 @@ public static class EnvironmentConfirmations
     public static DesktopConfirmation ExportSecrets { get; } = new()
     {
         Key = "renromex.export-secrets",
-        Skipping = DesktopConfirmationSkipping.Offered,
+        Skipping = DesktopConfirmationSkipping.Allowed,
     };
 }

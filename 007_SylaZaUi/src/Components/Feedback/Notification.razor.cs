@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Components.Feedback;
 using SylaZa.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Icons;
 using Microsoft.AspNetCore.Components;

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Components.Feedback;
 using Microsoft.AspNetCore.Components;
 
 namespace SylaZa.Ui.Components.Feedback;

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Components.Feedback;
 using System.Collections.Concurrent;
 
 namespace SylaZa.Ui.Components.Feedback;

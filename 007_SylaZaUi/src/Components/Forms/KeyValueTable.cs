@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Components.Forms;
 using SylaZa.Contracts.Requests;
 using SylaZa.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Feedback;

@@ -4,7 +4,7 @@ namespace SylaZa.Ui.Components.History;
 
 public static class HistoryConfirmations {
     /// <summary>
-    /// The key identifies this confirmation; skipping it lasts only for the current session.
+    /// The key identifies this confirmation; it may be skipped.
     /// </summary>
-    public static DesktopConfirmation Clear {get;} = new() { Key = "renromex.clear-history", Skipping = DesktopConfirmationSkipping.ThisSession};
+    public static DesktopConfirmation Clear {get;} = new() { Key = "renromex.clear-history", Skipping = DesktopConfirmationSkipping.Allowed};
 }

@@ -1,6 +1,7 @@
 using Jalronor.Sdk.Ui.Components.Trees;
 using SylaZa.Application.History;
 using SylaZa.Contracts.Requests;
+using TreeItem = Jalronor.Sdk.Ui.Components.Trees.TreeItem;
 using SylaZa.Contracts.History;
 using Jalronor.Sdk.Desktop.History;
 

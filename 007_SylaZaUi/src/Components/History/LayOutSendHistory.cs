@@ -15,6 +15,7 @@ using SylaZa.Application.History;
 using SylaZa.Application.Requests;
 using SylaZa.Contracts.History;
 using SylaZa.Contracts.Requests;
+using TreeItem = Jalronor.Sdk.Ui.Components.Trees.TreeItem;
 
 namespace SylaZa.Ui.Components.History;
 

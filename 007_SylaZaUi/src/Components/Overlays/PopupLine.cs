@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Feedback;
 using SylaZa.Ui.Primitives.Feedback;
 
 namespace SylaZa.Ui.Components.Overlays;

@@ -5,6 +5,7 @@ using SylaZa.Contracts.Assertions;
 using SylaZa.Contracts.Schemas;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Microsoft.AspNetCore.Components;

@@ -12,6 +12,7 @@ using Jalronor.Sdk.Ui.Components.Forms;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;

@@ -5,6 +5,7 @@ using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -12,6 +12,7 @@ using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Shell;
 using Jalronor.Sdk.Ui.Components.Trees;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
 using Microsoft.AspNetCore.Components;

@@ -1,6 +1,7 @@
 using System.Globalization;
 
 using SylaZa.Contracts.Requests;
+using TreeItem = Jalronor.Sdk.Ui.Components.Trees.TreeItem;
 using SylaZa.Contracts.Runs;
 
 using Microsoft.AspNetCore.Components;

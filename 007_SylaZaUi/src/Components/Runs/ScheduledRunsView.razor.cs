@@ -3,6 +3,7 @@ using SylaZa.Contracts.Runs;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
 using Jalronor.Sdk.Ui.Primitives.Tables;

@@ -6,7 +6,6 @@ using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Application.Queries;
 using Jalronor.Sdk.Desktop.Connections.Tls;
 using Jalronor.Sdk.Desktop.OAuth;
-using Jalronor.Sdk.Ui.Components.Commands;
 using Microsoft.AspNetCore.Components;
 
 namespace SylaZa.Ui.Components.Settings;

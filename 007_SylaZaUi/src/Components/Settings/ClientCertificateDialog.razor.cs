@@ -6,6 +6,7 @@ using Jalronor.Sdk.Desktop.Ui.Components.Connections;
 using Jalronor.Sdk.Ui.Components.Forms;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,5 +1,6 @@
 using SylaZa.Application.Settings;
 using SylaZa.Domain.Settings;
+using Jalronor.Sdk.Desktop.Connections.Tls;
 namespace SylaZa.Ui.Components.Settings;
 
 // The dialog's input.

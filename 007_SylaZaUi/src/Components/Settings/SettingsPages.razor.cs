@@ -17,6 +17,7 @@ using Jalronor.Sdk.Ui.Components.Forms;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
 using Jalronor.Sdk.Ui.Primitives.Inputs;

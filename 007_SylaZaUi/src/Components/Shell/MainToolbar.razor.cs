@@ -1,4 +1,5 @@
 using SylaZa.Ui.Primitives.Feedback;
+using Jalronor.Sdk.Ui.Primitives.Feedback;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -7,6 +7,7 @@ using Jalronor.Sdk.Desktop.Ui.Components.Help;
 using Jalronor.Sdk.Ui.Components.Editor;
 using SylaZa.Ui.Components.Responses;
 using Jalronor.Sdk.Ui.Primitives.Actions;
+using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Microsoft.AspNetCore.Components;

@@ -5,6 +5,7 @@ using Jalronor.Sdk.Application.Queries;
 using Jalronor.Sdk.Ui.Components.Trees;
 using SylaZa.Application.Transfer;
 using SylaZa.Contracts.Requests;
+using TreeItem = Jalronor.Sdk.Ui.Components.Trees.TreeItem;
 using SylaZa.Contracts.Transfer;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -13,6 +13,6 @@ public static class TreeConfirmations
     public static DesktopConfirmation Remove { get; } = new()
     {
         Key = "renromex.remove-item",
-        Skipping = DesktopConfirmationSkipping.Remembered
+        Skipping = DesktopConfirmationSkipping.Allowed
     };
 }

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Feedback;
 using SylaZa.Ui.Primitives.Icons;
 using Microsoft.AspNetCore.Components;
@@ -22,8 +23,8 @@ public sealed class ToolbarButton : ComponentBase
     /// Names the <b>role</b>, not the shape — <c>"new-tab"</c>, not <c>"plus"</c> — so a
     /// theme can swap the picture without the toolbar learning a new name.
     /// </remarks>
-    [Parameter, EditorRequired]
-    public required string Icon { get; set; }
+    [Parameter]
+    public string? Icon { get; set; }
 
     /// <summary>
     /// What the button says — the <c>aria-label</c> a screen reader reads, and the
@@ -66,6 +67,24 @@ public sealed class ToolbarButton : ComponentBase
     /// The guard sits here, not on the element: the native disabled attribute is never set, so the
     /// button stays focusable and its tooltip still shows, and only the callback is skipped.
     /// </summary>
+    /// <summary>Where the tooltip shows; null: where the tooltip puts it.</summary>
+    [Parameter] public TooltipPlacement? TooltipPlacement { get; set; }
+
+    /// <summary>For a button that opens a menu: whether the menu is open (aria-expanded); null: it opens none.</summary>
+    [Parameter] public bool? Expanded { get; set; }
+
+    /// <summary>Whether the button opens a menu: it says so (aria-haspopup) and draws a chevron.</summary>
+    [Parameter] public bool Dropdown { get; set; }
+
+    /// <summary>Whether the label is written beside the icon, not only told.</summary>
+    [Parameter] public bool ShowsLabel { get; set; }
+
+    /// <summary>Other attributes (data-action, aria-keyshortcuts...), put on the native button.</summary>
+    [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? Attributes { get; set; }
+
+    /// <summary>The native button, for a popup that opens from it and gives the focus back to it.</summary>
+    public ElementReference Element { get; private set; }
+
     private Task Take() => Disabled ? Task.CompletedTask : OnClick.InvokeAsync();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -75,23 +94,42 @@ public sealed class ToolbarButton : ComponentBase
         builder.OpenComponent<Tooltip>(0);
         builder.AddComponentParameter(1, "Text", Label);
         builder.AddComponentParameter(2, "Shortcut", Shortcut);
-        builder.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
+        builder.AddComponentParameter(3, "Placement", TooltipPlacement);
+        builder.AddAttribute(4, "ChildContent", (RenderFragment)(content =>
         {
-            content.OpenElement(4, "button");
-            content.AddAttribute(5, "type", "button");
-            content.AddAttribute(6, "class", "toolbar-button");
-            content.AddAttribute(7, "aria-label", Label);
+            content.OpenElement(5, "button");
+            content.AddMultipleAttributes(6, Attributes);
+            content.AddAttribute(7, "type", "button");
+            content.AddAttribute(8, "class", "toolbar-button");
+            content.AddAttribute(9, "aria-label", Label);
             // A null value makes Blazor omit the attribute entirely, so an enabled button carries
             // no aria-disabled rather than "false".
-            content.AddAttribute(8, "aria-disabled", Disabled ? "true" : null);
+            content.AddAttribute(10, "aria-disabled", Disabled ? "true" : null);
+            content.AddAttribute(11, "aria-haspopup", Dropdown ? "menu" : null);
+            content.AddAttribute(12, "aria-expanded", Expanded is { } expanded ? (expanded ? "true" : "false") : null);
             // Bound through Take, never straight to OnClick, so the Disabled check runs on every
             // click.
-            content.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Take));
-            // Sequence 10 is skipped; numbers need only rise within this fragment, and changing
-            // them between builds forces a rebuild instead of a diff.
-            content.OpenComponent<Icons.Icon>(11);
-            content.AddComponentParameter(12, "Name", Icon);
-            content.CloseComponent();
+            content.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Take));
+            content.AddElementReferenceCapture(21, button => Element = button);
+            if (!string.IsNullOrEmpty(Icon))
+            {
+                content.OpenComponent<Icons.Icon>(14);
+                content.AddComponentParameter(15, "Name", Icon);
+                content.CloseComponent();
+            }
+            if (ShowsLabel)
+            {
+                content.OpenElement(16, "span");
+                content.AddAttribute(17, "class", "toolbar-button-label");
+                content.AddContent(18, Label);
+                content.CloseElement();
+            }
+            if (Dropdown)
+            {
+                content.OpenComponent<Icons.Icon>(19);
+                content.AddComponentParameter(20, "Name", "general/chevronDown");
+                content.CloseComponent();
+            }
             content.CloseElement();
         }));
         builder.CloseComponent();

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

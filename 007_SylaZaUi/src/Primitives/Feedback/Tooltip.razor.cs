@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Actions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -33,6 +34,10 @@ public sealed class Tooltip : ComponentBase, IDisposable
     public string? Shortcut { get; set; }
 
     /// <summary>The control being named - the icon, the button, the wordmark. Required.</summary>
+    /// <summary>Where the tip shows beside the control; null: above.</summary>
+    [Parameter]
+    public TooltipPlacement? Placement { get; set; }
+
     [Parameter, EditorRequired]
     public required RenderFragment ChildContent { get; set; }
 
@@ -119,6 +124,7 @@ public sealed class Tooltip : ComponentBase, IDisposable
             builder.OpenElement(9, "span");
             builder.AddAttribute(10, "class", "tooltip");
             builder.AddAttribute(11, "role", "tooltip");
+            builder.AddAttribute(18, "data-placement", Placement?.ToString().ToLowerInvariant());
 
             builder.OpenElement(12, "span");
             builder.AddAttribute(13, "class", "tooltip-text");

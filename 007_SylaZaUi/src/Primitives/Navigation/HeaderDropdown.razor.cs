@@ -1,5 +1,6 @@
 namespace SylaZa.Ui.Primitives.Navigation;
 
+using Jalronor.Sdk.Ui.Primitives.Feedback;
 using SylaZa.Ui.Primitives.Feedback;
 using Microsoft.AspNetCore.Components;
 

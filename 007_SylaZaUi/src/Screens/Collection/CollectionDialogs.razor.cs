@@ -17,7 +17,6 @@ using SylaZa.Ui.Components.Transfer;
 using Jalronor.Sdk.Desktop.Ui.Components.Confirmations;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Trees;
-using Jalronor.Sdk.Ui.Primitives;
 using Jalronor.Sdk.Ui.Primitives.Actions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

@@ -308,7 +308,7 @@ public sealed partial class CollectionScreen
   private void Renamed(Guid id)
   {
     if (Find(id) is not { } renamed) return;
-    Update(id, request => request.Renamed(renamed.Name));
+    Update(id, request => Renamed(request, renamed));
   }
 
   private void Leave(Action leave)

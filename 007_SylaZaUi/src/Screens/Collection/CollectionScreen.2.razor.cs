@@ -26,7 +26,6 @@ using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Components.Trees;
-using Jalronor.Sdk.Ui.Primitives;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -151,8 +150,8 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     /// <summary>The nodes of the tree with the favorites on top, and the keys expanded among them; the last
     /// result is handed out again as long as nothing it was built from has changed.</summary>
-    private (IReadOnlyList<TreeItem> Nodes, IReadOnlySet<string> Expanded) WithTheFavorites(
-        IReadOnlyList<TreeItem> nodes, IReadOnlyList<Guid> cut)
+    private (IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> Nodes, IReadOnlySet<string> Expanded) WithTheFavorites(
+        IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> nodes, IReadOnlyList<Guid> cut)
     {
         if (TreeNodes.FavoritesOf(_model, _favorites.Ids, !_favorites.Closed, Text["Collection_Favorites"].Value,
                 _treeState.Expanded, cut, _requestLabel) is not { } favorites)

@@ -356,7 +356,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     };
 
     /// <summary>The request's method first in its line - none for a folder.</summary>
-    private static RenderFragment? BeforeOf(TreeItem item) =>
+    private static RenderFragment? BeforeOf(SylaZa.Contracts.Requests.TreeItem item) =>
         item.Method is { } method ? MethodOf(method, true) : null;
 
     /// <summary>How the request's line is known to the tree.</summary>

@@ -13,7 +13,7 @@ public sealed partial class CollectionScreen
     /// Opens one request with the headers and auth it inherits. A request
     /// that is gone is reported and the tree read again.
     /// </summary>
-    private async Task LoadRequestAsync(Guid id)
+    private async Task ReadAndOpenAsync(Guid id)
     {
         RequestAnswer answer = await Dispatcher.QueryAsync(new GetRequest(Id, id));
         SavedRequest? request = answer.Request;
@@ -60,7 +60,7 @@ public sealed partial class CollectionScreen
     /// Fills in the scheduling dialog for editing an existing schedule,
     /// keeping the requests it leaves out unchecked.
     /// </summary>
-    private async Task WithFreshOrderAsync(RunScheduleSummary schedule)
+    private async Task EditTheScheduleAsync(RunScheduleSummary schedule)
     {
         IReadOnlyList<TreeItem> items = await ItemsOfAsync(schedule.FolderId);
         ScheduleAsked asked = new()
@@ -88,7 +88,7 @@ public sealed partial class CollectionScreen
     /// collection still has it, otherwise on a history tab of its own. An
     /// entry that cannot be found tells the history list that it changed.
     /// </summary>
-    private async Task OpenSentAsync(Guid entry)
+    private async Task OpenFromTheHistoryAsync(Guid entry)
     {
         SentEntry? found = await Dispatcher.QueryAsync(new GetSentEntry(Id, entry));
         if (found is null)

@@ -16,7 +16,6 @@ using Jalronor.Sdk.Desktop.Ui;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
 using Jalronor.Sdk.Ui.Components.Overlays;
-using Jalronor.Sdk.Ui.Text;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using System.Text.Json;

@@ -17,7 +17,7 @@ public sealed partial class CollectionScreen
     /// Reads what a restored tab shows: a saved request with what its parents pass down and any kept
     /// response, or the settings of a folder or of the collection.
     /// </summary>
-    async Task<OpenRequest?> ReadAsync(RenromexTab tab)
+    async Task<OpenRequest?> ReopenAsync(RenromexTab tab)
     {
         switch (tab.Kind)
         {
@@ -81,7 +81,7 @@ public sealed partial class CollectionScreen
     }
 
     /// <summary>Rereads the collection after a sync, closing what it removed and refreshing what it changed.</summary>
-    public async Task SyncAsync(SpecificationSyncAnswer answer)
+    public async Task SyncedAsync(SpecificationSyncAnswer answer)
     {
         _syncing = null;
 

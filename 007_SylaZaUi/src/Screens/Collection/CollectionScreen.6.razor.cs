@@ -22,23 +22,16 @@ using SylaZa.Ui.IO;
 using SylaZa.Ui.Localization;
 using SylaZa.Ui.Projects;
 using SylaZa.Ui.Settings;
-using Jalronor.Sdk.ApiClient.PropertyResources;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.OAuth;
 using Jalronor.Sdk.Desktop.Ui.Components;
 using Jalronor.Sdk.Desktop.Ui.Components.Editor;
-using Jalronor.Sdk.Desktop.Ui.IO;
-using Jalronor.Sdk.Desktop.Ui.Menus;
-using Jalronor.Sdk.Desktop.Ui.Prompts;
-using Jalronor.Sdk.Desktop.Ui.Shell;
 
 using Jalronor.Sdk.Localization;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Overlays;
-using Jalronor.Sdk.Ui.Components.Regions;
 using Jalronor.Sdk.Ui.Components.Shell;
 using Jalronor.Sdk.Ui.Components.Trees;
-using Jalronor.Sdk.Ui.Prompts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
@@ -181,7 +174,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     public required string Name { get; init; }
 
-    public required IReadOnlyList<TreeItem> Items { get; init; }
+    public required IReadOnlyList<SylaZa.Contracts.Requests.TreeItem> Items { get; init; }
 
     public required RunRequestsLayout Requests { get; init; }
   }
@@ -192,7 +185,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     public required string Name { get; init; }
 
-    public required IReadOnlyList<TreeItem> Items { get; init; }
+    public required IReadOnlyList<SylaZa.Contracts.Requests.TreeItem> Items { get; init; }
 
     public required RunRequestsLayout Requests { get; init; }
 

@@ -124,7 +124,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 	private static ScheduleEnvironment SolidStates(EnvironmentDraft environment) => new(environment.Id, environment.Name);
 
 	/// <summary>Project icon of a collection.</summary>
-	private static RenderFragment IconOf(CollectionSummary collection) => builder =>
+	private static RenderFragment Logo(CollectionSummary collection) => builder =>
 	{
 		// Sequence numbers must stay fixed across renders so the diff can match frames; the other
 		// builders here keep their own ranges.

@@ -466,7 +466,7 @@ public sealed partial class CollectionScreen
     /// What a search found, laid out as tree lines, or a single placeholder when nothing matched; kept as
     /// long as the search and what is cut stay the same.
     /// </summary>
-    private IReadOnlyList<TreeItem> FoundNodes(TreeSearch found, IReadOnlyList<Guid> cut)
+    private IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> FoundNodes(TreeSearch found, IReadOnlyList<Guid> cut)
     {
         // The placeholder or found lines are reused while the same search result and the same cut
         // list are in hand, so the tree does not redraw on every pass.

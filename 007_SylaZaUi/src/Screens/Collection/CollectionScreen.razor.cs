@@ -60,7 +60,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private bool _exportingTheCollection;
     private const string FavoriteLine = "favorite";
     private const string UnfavoriteLine = "unfavorite";
-    private (TreeItem, IReadOnlyList<TreeItem>, IReadOnlySet<string>, IReadOnlySet<string>, IReadOnlyList<TreeItem>, IReadOnlySet<string>)? _withTheFavorites;
+    private (Jalronor.Sdk.Ui.Components.Trees.TreeItem, IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem>, IReadOnlySet<string>, IReadOnlySet<string>, IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem>, IReadOnlySet<string>)? _withTheFavorites;
     internal const string ClearHistoryTitleKey = "Collection_History_ClearTitle";
     private int _historyVersion;
     private bool _clearingHistory;
@@ -90,7 +90,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private string? _version;
     private Guid? _treeOf;
     private bool _newOpen;
-    private TreeMenuRequest? _menu;
+    private Jalronor.Sdk.Ui.Components.Trees.TreeMenuRequest? _menu;
     private TreePlace? _renaming;
     private bool _renamingNow;
     private Said? _renameRefusal;
@@ -145,8 +145,8 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private ITimer? _searchPause;
     private CancellationTokenSource? _searching;
     private (int, string)? _followed;
-    private (IReadOnlyList<TreeItem>, IReadOnlySet<string>)? _rowsOf;
-    private (TreeSearch, IReadOnlyList<Guid>, IReadOnlyList<TreeItem>)? _foundOf;
+    private (IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem>, IReadOnlySet<string>)? _rowsOf;
+    private (TreeSearch, IReadOnlyList<Guid>, IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem>)? _foundOf;
     private CollectionTreePanel? _treePanel;
 
     [Inject]
@@ -425,7 +425,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     internal bool NewOpen => _newOpen;
     internal string NewId => _newId;
-    internal TreeMenuRequest? Menu => _menu;
+    internal Jalronor.Sdk.Ui.Components.Trees.TreeMenuRequest? Menu => _menu;
     internal TreePlace? Renaming => _renaming;
     internal bool RenamingNow => _renamingNow;
     internal Said? RenameRefusal => _renameRefusal;

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Primitives.Inputs;
 using SylaZa.Ui.Components.Overlays;
 using SylaZa.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
