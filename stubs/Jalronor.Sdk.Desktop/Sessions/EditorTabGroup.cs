@@ -5,6 +5,9 @@ namespace Jalronor.Sdk.Desktop.Sessions;
 public sealed record EditorTabGroup<T>
     where T : IEditorSessionTab
 {
+    /// <summary>A group with no tabs.</summary>
+    public static EditorTabGroup<T> Empty { get; } = new();
+
     public IReadOnlyList<T> Tabs { get; init; } = [];
 
     /// <summary>The key of the tab showing; null when the group has none.</summary>
@@ -22,6 +25,9 @@ public sealed record EditorTabGroup<T>
                 : kept.Length > 0 ? kept[0].Key : null,
         };
     }
+
+    /// <summary>This group with the tab added after its last, keeping the selection.</summary>
+    public EditorTabGroup<T> Opened(T tab) => Of([.. Tabs, tab], Selected);
 
     public bool Equals(EditorTabGroup<T>? other) =>
         other is not null

@@ -42,7 +42,7 @@ public sealed class AccountMenu : ComponentBase
     /// <summary>
     /// In the demo host both lines stay visible but disabled, with a hint saying why.
     /// </summary>
-    private bool InTheDemo => Host == DesktopHostKind.TheDemo;
+    private bool InTheDemo => Host == DesktopHostKind.Demo;
 
     private string? Unavailable =>
         InTheDemo ? Text["AccountMenu_UnavailableInTheDemo"].Value : null;

@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Desktop.Ui.Components.Projects;
 using SylaZa.Contracts.Collections;
 using SylaZa.Ui.Components.Overlays;
 using SylaZa.Ui.Primitives.Feedback;
@@ -77,7 +78,7 @@ public sealed class CollectionListItem : ComponentBase
         builder.AddComponentParameter(12, "Initials", Collection.Initials);
         // Throws for a colour outside the collection colours, so an unknown value fails the render
         // rather than showing a wrong colour.
-        builder.AddComponentParameter(13, "Color", CollectionColors.Of(Collection.Color));
+        builder.AddComponentParameter(13, "Color", IdentityColors.ToProjectColor(Collection.Color));
         builder.CloseComponent();
         builder.AddMarkupContent(14, "\n    ");
         builder.OpenElement(15, "span");

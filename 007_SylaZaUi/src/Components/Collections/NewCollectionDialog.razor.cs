@@ -1,3 +1,5 @@
+using Jalronor.Sdk.Ui.Components.Overlays;
+using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Application.Collections;
 using SylaZa.Contracts.Collections;
 using SylaZa.Ui.Components.Forms;
@@ -53,10 +55,10 @@ public sealed class NewCollectionDialog : ComponentBase
     /// refusal the server gave earlier.
     /// </summary>
     private string? Refusal =>
-        (TooLong ? CollectionRefusal.TooLong : _refused) switch
+        (TooLong ? CollectionRefusal.NameTooLong : _refused) switch
         {
-            CollectionRefusal.Empty => Text["NewCollection_NameRequired"].Value,
-            CollectionRefusal.TooLong => Text["NewCollection_NameTooLong", 60].Value,
+            CollectionRefusal.NameRequired => Text["NewCollection_NameRequired"].Value,
+            CollectionRefusal.NameTooLong => Text["NewCollection_NameTooLong", 60].Value,
             CollectionRefusal.NameTaken => Text["NewCollection_NameTaken"].Value,
             _ => null,
         };

@@ -1,3 +1,5 @@
+using Jalronor.Sdk.Ui.Components.Overlays;
+using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Application.Collections;
 using SylaZa.Contracts.Collections;
 using SylaZa.Ui.Components.Forms;
@@ -63,10 +65,10 @@ public sealed class RenameCollectionDialog : ComponentBase
     /// returned earlier.
     /// </summary>
     private string? Refusal =>
-        (TooLong ? CollectionRefusal.TooLong : _refused) switch
+        (TooLong ? CollectionRefusal.NameTooLong : _refused) switch
         {
-            CollectionRefusal.Empty => Text["RenameCollection_NameRequired"].Value,
-            CollectionRefusal.TooLong => Text["RenameCollection_NameTooLong", 60].Value,
+            CollectionRefusal.NameRequired => Text["RenameCollection_NameRequired"].Value,
+            CollectionRefusal.NameTooLong => Text["RenameCollection_NameTooLong", 60].Value,
             CollectionRefusal.NameTaken => Text["RenameCollection_NameTaken"].Value,
             _ => null,
         };
@@ -119,7 +121,7 @@ public sealed class RenameCollectionDialog : ComponentBase
 
         // A deleted collection cannot be fixed by editing the name, so the parent closes out
         // instead of showing an error.
-        if (answer.Refusal == CollectionRefusal.Gone)
+        if (answer.Refusal == CollectionRefusal.NotFound)
         {
             await OnGone.InvokeAsync();
             return;

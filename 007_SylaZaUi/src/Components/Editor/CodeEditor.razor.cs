@@ -2,6 +2,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 
+using Jalronor.Sdk.Ui.Components.Editor;
+
 namespace SylaZa.Ui.Components.Editor;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using SylaZa.Application.Environments;
 using SylaZa.Contracts.Environments;
 using SylaZa.Ui.Components.Responses;
-using SylaZa.Ui.Resources;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.Confirmations;
@@ -149,9 +148,9 @@ public sealed partial class EnvironmentsDialog : IAsyncDisposable {
             // the current selection.
             if (_refused is { } refused) {
                 switch (refused) {
-                    case EnvironmentRefusal.Gone:
+                    case EnvironmentRefusal.NotFound:
                         return "EnvironmentsDialog_Gone";
-                    case EnvironmentRefusal.SecretsRefused:
+                    case EnvironmentRefusal.SecretStoreRefused:
                         return "EnvironmentsDialog_SecretsRefused";
                 }
             }

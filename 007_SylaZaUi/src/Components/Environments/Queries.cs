@@ -135,11 +135,11 @@ internal sealed class CheckEnvironmentsHandler : IQueryHandler<CheckEnvironments
     private static Said? NameRefusalOf(EnvironmentDraft environment, IReadOnlyList<string> earlier) =>
         EnvironmentChecks.NameRefusal(environment.Name, earlier) switch
         {
-            EnvironmentRefusal.Empty => new Said("EnvironmentsDialog_NameRequired"),
-            EnvironmentRefusal.Oversized => new Said(
+            EnvironmentRefusal.NameRequired => new Said("EnvironmentsDialog_NameRequired"),
+            EnvironmentRefusal.NameTooLong => new Said(
                 "EnvironmentsDialog_NameTooLong",
                 60),
-            EnvironmentRefusal.Taken => new Said("EnvironmentsDialog_NameTaken", environment.Name.Trim()),
+            EnvironmentRefusal.NameTaken => new Said("EnvironmentsDialog_NameTaken", environment.Name.Trim()),
             _ => null
         };
 

@@ -99,7 +99,7 @@ public sealed partial class ScheduledRunNotices : ComponentBase, IDisposable
                 Title = Text[title, ended.Name, ended.Run.NotPassed, ended.Run.Requests],
                 Links =
                 [
-                    new NotificationLink
+                    new Jalronor.Sdk.Ui.Components.Feedback.NotificationLink
                     {
                         Label = Text["ScheduledRunNotices_ViewReport"],
                         OnClick = open,

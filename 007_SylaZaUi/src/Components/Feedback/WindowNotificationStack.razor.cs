@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Ui.Components.Feedback;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Jalronor.Sdk.Desktop;
@@ -60,7 +61,7 @@ public sealed partial class WindowNotificationStack : ComponentBase, IDisposable
     private WindowNotification NotificationOf(UpdateOffer offer) => Host switch
     {
         // The demo host has no running program to replace, so the offer is shown with its command disabled.
-        DesktopHostKind.ProductionDemo => new WindowNotification
+        DesktopHostKind.Demo => new WindowNotification
         {
             Id = TheOffer,
             Kind = NotificationKind.Info,

@@ -82,10 +82,11 @@ public static class RenromexHelp
     public static string? OfImport(CollectionImportFormat format) =>
         format switch
         {
-            CollectionImportFormat.Postman or CollectionImportFormat.PostmanEnvironment or CollectionImportFormat.RenromexEnvironment => ImportPostman,
-            CollectionImportFormat.Insomnia or CollectionImportFormat.InsomniaEnvironment => ImportInsomnia,
-            CollectionImportFormat.HttpArchive => ImportHar,
-            CollectionImportFormat.OpenApi or CollectionImportFormat.OpenApiYaml or CollectionImportFormat.Yaml => ImportOpenApi,
+            CollectionImportFormat.PostmanV1 or CollectionImportFormat.PostmanV20 or CollectionImportFormat.PostmanV21
+                or CollectionImportFormat.RenromexCollection or CollectionImportFormat.RenromexArchive => ImportPostman,
+            CollectionImportFormat.InsomniaV4 or CollectionImportFormat.InsomniaV5 => ImportInsomnia,
+            CollectionImportFormat.Har => ImportHar,
+            CollectionImportFormat.Swagger20 or CollectionImportFormat.OpenApi30 or CollectionImportFormat.OpenApi31 => ImportOpenApi,
             _ => null,
         };
 

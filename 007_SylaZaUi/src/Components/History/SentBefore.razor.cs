@@ -5,7 +5,6 @@ using Jalronor.Sdk.Ui.Primitives.Icons;
 using SylaZa.Contracts.History;
 using SylaZa.Ui.Components.Requests;
 using SylaZa.Ui.Components.Responses;
-using SylaZa.Ui.Resources;
 
 namespace SylaZa.Ui.Components.History;
 

@@ -161,7 +161,7 @@ public sealed class RequestAssertionsEditor : ComponentBase
     private string SelectorPlaceholder(AssertionSubject subject) => subject switch
     {
         AssertionSubject.Header => Text["RequestAssertions_Selector_Header"],
-        AssertionSubject.XPath => Text["RequestAssertions_Selector_XmlBody"],
+        AssertionSubject.XmlBody => Text["RequestAssertions_Selector_XmlBody"],
         _ => Text["RequestAssertions_Selector_JsonBody"],
     };
 
@@ -203,7 +203,7 @@ public sealed class RequestAssertionsEditor : ComponentBase
             Subject = subject,
             Comparison = comparison,
             Selector = AssertionRules.HasSelector(subject) ? current.Selector : string.Empty,
-            Expected = (current.Subject == AssertionSubject.Body) == (subject == AssertionSubject.Body)
+            Expected = (current.Subject == AssertionSubject.JsonSchema) == (subject == AssertionSubject.JsonSchema)
                 ? current.Expected
                 : string.Empty,
         };
@@ -375,7 +375,7 @@ public sealed class RequestAssertionsEditor : ComponentBase
         {
             // A body check has no selector; its cell offers the schema dialog instead and returns
             // so no text field follows.
-            if (shown.Subject == AssertionSubject.Body)
+            if (shown.Subject == AssertionSubject.JsonSchema)
             {
                 cell.OpenElement(0, "span");
                 cell.AddAttribute(1, "class", "assertion-link");
@@ -397,7 +397,7 @@ public sealed class RequestAssertionsEditor : ComponentBase
                 cell.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string>(this, typed => ChangeAsync(at, current => current with { Selector = typed })));
                 cell.AddComponentParameter(9, "Label", Text["RequestAssertions_Selector"].Value);
                 cell.AddComponentParameter(10, "Placeholder", SelectorPlaceholder(shown.Subject));
-                cell.AddComponentParameter(11, "Monospace", shown.Subject is AssertionSubject.JsonPath or AssertionSubject.XPath);
+                cell.AddComponentParameter(11, "Monospace", shown.Subject is AssertionSubject.JsonBody or AssertionSubject.XmlBody);
                 cell.AddComponentParameter(12, "Cell", true);
                 cell.CloseComponent();
             }
@@ -424,7 +424,7 @@ public sealed class RequestAssertionsEditor : ComponentBase
         builder.AddComponentParameter(13, "Class", "assertion-cell assertion-expected");
         builder.AddComponentParameter(14, "ChildContent", (RenderFragment)(cell =>
         {
-            if (shown.Subject == AssertionSubject.Body)
+            if (shown.Subject == AssertionSubject.JsonSchema)
             {
                 // Copying is offered only when there is a non-blank body sample to copy, so the
                 // link never pastes an empty schema.

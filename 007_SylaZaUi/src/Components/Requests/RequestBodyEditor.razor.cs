@@ -769,7 +769,7 @@ public sealed partial class RequestBodyEditor : ComponentBase, IDisposable
     /// Why files cannot be picked on this host; null where they can.
     /// </summary>
     private string? FileUnavailable
-        => Host == DesktopHostKind.Web ? Text["RequestBody_FileUnavailable"].Value : null;
+        => Host == DesktopHostKind.Demo ? Text["RequestBody_FileUnavailable"].Value : null;
 
     /// <summary>
     /// Completes inside the body's own json, against the schema. Null when the body is not json,

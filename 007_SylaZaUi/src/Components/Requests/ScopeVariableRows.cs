@@ -76,7 +76,7 @@ internal static class ScopeVariableRows {
             // with the fixed argument 100.
             result[index] = refusal switch {
                 ScopeVariableRefusal.Invalid => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableInvalid", 100]},
-                ScopeVariableRefusal.Duplicate => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableTaken", rows[index].Name]},
+                ScopeVariableRefusal.Taken => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableTaken", rows[index].Name]},
 
                 _ => KeyValueCheck.None
             };

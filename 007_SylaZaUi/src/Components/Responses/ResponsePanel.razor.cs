@@ -806,12 +806,12 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
             new("ResponsePanel_Failure_TlsRejected", failure.Host ?? string.Empty, (failure.Detail ?? string.Empty).TrimEnd('.', ' ')),
 
         // A root nobody trusts is said plainly, by whether only the chosen authorities were asked.
-        SendFailureReason.CertificateUntrusted when failure.RootUntrusted == true =>
+        SendFailureReason.Certificate when failure.RootUntrusted == true =>
             new(failure.AuthoritiesOnly == true
                 ? "ResponsePanel_Failure_Certificate_RootNotAmongTheAuthorities"
                 : "ResponsePanel_Failure_Certificate_RootTrustedByNone"),
 
-        SendFailureReason.CertificateUntrusted =>
+        SendFailureReason.Certificate =>
             new("ResponsePanel_Failure_Certificate", (failure.Detail ?? string.Empty).TrimEnd('.', ' ')),
 
         SendFailureReason.TimedOut =>
@@ -822,12 +822,12 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
         SendFailureReason.Stalled =>
             new("ResponsePanel_Failure_Stalled", Size(failure.Received ?? 0), (failure.After ?? TimeSpan.Zero).TotalSeconds),
 
-        SendFailureReason.RedirectLimitReached when failure.RedirectLimit is { } limit =>
+        SendFailureReason.TooManyRedirects when failure.RedirectLimit is { } limit =>
             new("ResponsePanel_Failure_TooManyRedirects", limit),
 
-        SendFailureReason.ClientCertificateInvalid => ClientCertificateFailureOf(failure),
+        SendFailureReason.ClientCertificate => ClientCertificateFailureOf(failure),
 
-        SendFailureReason.CertificateAuthorityInvalid => AuthorityFailureOf(failure),
+        SendFailureReason.Authority => AuthorityFailureOf(failure),
 
         _ => null,
     };
@@ -844,7 +844,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
     /// <summary>Whether the shown response's body shows in the code editor.</summary>
     bool InTheEditor(ReceivedAnswer response) => response.BodyKind switch
     {
-        ResponseBodyKind.Json or ResponseBodyKind.Document or ResponseBodyKind.Text => true,
+        ResponseBodyKind.Json or ResponseBodyKind.Xml or ResponseBodyKind.Text => true,
 
         // The preview stands in place of the editor for a supported body.
         ResponseBodyKind.Html => !Previewed(response),
@@ -909,7 +909,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
     /// empty.
     /// </summary>
     void Notify(string message) =>
-        ((NotificationCentre)Notifications).Show(new NotificationItem
+        Notifications.Show(new NotificationItem
         {
             Key = string.Empty,
             Message = message,
@@ -1140,7 +1140,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
 
         // A schema check that failed says how many errors it found; the panel's list carries the
         // whole of them under this line.
-        if (outcome.Assertion.Subject == AssertionSubject.Schema)
+        if (outcome.Assertion.Subject == AssertionSubject.JsonSchema)
             return outcome.SchemaErrors.Count switch
             {
                 0 => null,
@@ -1153,7 +1153,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
         return outcome.Actual switch
         {
             null => new Said("ResponsePanel_Assertion_ActualNone"),
-            { } actual when outcome.Assertion.Subject == AssertionSubject.ResponseTime =>
+            { } actual when outcome.Assertion.Subject == AssertionSubject.Duration =>
                 new Said("ResponsePanel_Assertion_ActualMilliseconds", actual),
             { } actual => new Said("ResponsePanel_Assertion_Actual", actual),
         };

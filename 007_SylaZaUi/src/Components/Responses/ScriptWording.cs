@@ -80,8 +80,8 @@ public sealed class ScriptWording
         ScriptProblemKind.Recursion => new Said("ScriptWording_Recursion", 256),
         ScriptProblemKind.Unsupported when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", UnsupportedOf(problem), at),
         ScriptProblemKind.Unsupported => UnsupportedOf(problem),
-        ScriptProblemKind.HostChangeRefused when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", ChangeRefusalOf(problem), at),
-        ScriptProblemKind.HostChangeRefused => ChangeRefusalOf(problem),
+        ScriptProblemKind.Refused when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", ChangeRefusalOf(problem), at),
+        ScriptProblemKind.Refused => ChangeRefusalOf(problem),
         _ when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", problem.Message, at),
         _ => null,
     };
@@ -104,8 +104,8 @@ public sealed class ScriptWording
             ScriptChangeRefusal.InvalidHeaderName => new Said("ScriptWording_Refusal_InvalidHeaderName", action),
             ScriptChangeRefusal.HeaderLineBreak => new Said("ScriptWording_Refusal_HeaderLineBreak", action),
             ScriptChangeRefusal.BodyTooLarge => new Said("ScriptWording_Refusal_BodyTooLarge", 5),
-            ScriptChangeRefusal.BodyNotLatin1 => new Said("ScriptWording_Refusal_NotLatin1"),
-            ScriptChangeRefusal.BodyNotBase64 => new Said("ScriptWording_Refusal_NotBase64"),
+            ScriptChangeRefusal.NotLatin1 => new Said("ScriptWording_Refusal_NotLatin1"),
+            ScriptChangeRefusal.NotBase64 => new Said("ScriptWording_Refusal_NotBase64"),
             ScriptChangeRefusal.TooManyRequests => new Said("ScriptWording_Refusal_TooManyRequests", 20),
             ScriptChangeRefusal.RequestNotFound => new Said("ScriptWording_Refusal_RequestNotFound", action),
             ScriptChangeRefusal.ChainTooDeep => new Said("ScriptWording_Refusal_ChainTooDeep", 3),
@@ -167,7 +167,7 @@ public sealed class ScriptWording
     {
         ScriptProblemKind.Syntax => new Said("ScriptWording_SyntaxDetail", problem.Message),
         ScriptProblemKind.Unsupported => UnsupportedOf(problem),
-        ScriptProblemKind.HostChangeRefused => ChangeRefusalOf(problem),
+        ScriptProblemKind.Refused => ChangeRefusalOf(problem),
         ScriptProblemKind.Timeout or ScriptProblemKind.SendingTimeout
             or ScriptProblemKind.Memory or ScriptProblemKind.Recursion
             => Saying(problem) ?? (object)problem.Message,

@@ -86,7 +86,7 @@ public sealed class CollectionRun
             Count++;
 
             // Only the newest row answers whether the run was left pending.
-            _lastInterrupted = step.Outcome == RunStepOutcome.Pending;
+            _lastInterrupted = step.Outcome == RunStepOutcome.Interrupted;
         }
 
         // The data refuses the run once; the first refusal stays.

@@ -2,7 +2,6 @@ using System.Globalization;
 using SylaZa.Application.Runs;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Runs;
-using SylaZa.Ui.Resources;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.Files;
@@ -40,7 +39,7 @@ public sealed partial class RunDialog : ComponentBase, IDisposable
     private readonly string _environmentId = $"run-dialog-environment-{Guid.NewGuid():N}";
     private readonly string _intervalId = $"run-dialog-interval-{Guid.NewGuid():N}";
     private readonly string _timeId = $"run-dialog-time-{Guid.NewGuid():N}";
-    private RunScheduleInterval _interval = RunScheduleInterval.Manual;
+    private RunScheduleInterval _interval = RunScheduleInterval.Daily;
     private string _time = new TimeOnly(9, 0).ToString("HH:mm", CultureInfo.InvariantCulture);
     private RunRequestsLayout _requests = RunRequestsLayout.Empty;
     private IReadOnlyList<RunRequestsChange> _changes = [];
@@ -86,7 +85,7 @@ public sealed partial class RunDialog : ComponentBase, IDisposable
     [Inject] private TimeProvider Clock { get; set; }
     [CascadingParameter] private DesktopHostKind Host { get; set; }
 
-    private string DataUnavailable => Host == DesktopHostKind.Web ? Text["RunDialog_Data_Unavailable"] : null;
+    private string DataUnavailable => Host == DesktopHostKind.Demo ? Text["RunDialog_Data_Unavailable"] : null;
 
     private string DataError => _dataError;
 
@@ -150,6 +149,12 @@ public sealed partial class RunDialog : ComponentBase, IDisposable
     private TimeOnly? DailyAt => TimeOnly.TryParseExact(_time.Trim(), ["HH:mm", "H:mm"],
         CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed) ? parsed : null;
     private string TimeError => DailyAt is null ? Text["RunDialog_ScheduleTime_Invalid"].Value : null;
+    /// <summary>
+    /// Whether the fields make a run: requests checked, iterations and delay in bounds (a refused
+    /// or loading data file gives no iterations), and a daily schedule's time read.
+    /// </summary>
+    private bool CanSubmit => _requests.Checked > 0 && Iterations is not null && Delay is not null
+        && (Scheduling is null || _interval != RunScheduleInterval.Daily || DailyAt is not null);
     private IReadOnlyList<DropdownOption> IntervalOptions
     {
         get

@@ -15,6 +15,7 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
+using SylaZa.Ui.Primitives.Icons;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -253,8 +254,8 @@ public sealed class RunReportView : ComponentBase
     /// <summary>Why a send failed, in words.</summary>
     private string FailureOf(FailedAnswer failure) => failure.Reason switch
     {
-        SendFailureReason.NameNotResolved => Text["RunReportView_HostNotFound", failure.Host ?? string.Empty],
-        SendFailureReason.NoConnection => Text["RunReportView_ConnectionRefused", failure.Host ?? string.Empty, failure.Port.GetValueOrDefault()],
+        SendFailureReason.HostNotFound => Text["RunReportView_HostNotFound", failure.Host ?? string.Empty],
+        SendFailureReason.ConnectionRefused => Text["RunReportView_ConnectionRefused", failure.Host ?? string.Empty, failure.Port.GetValueOrDefault()],
         SendFailureReason.TimedOut => Text["RunReportView_TimedOut", (failure.After ?? TimeSpan.Zero).TotalSeconds],
         _ => failure.Message is { Length: > 0 } message
             ? Text["RunReportView_NoResponse_Message", message]

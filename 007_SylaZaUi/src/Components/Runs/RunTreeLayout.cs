@@ -125,12 +125,12 @@ internal sealed class RunTreeLayout
                 Worst = step.Outcome;
         }
 
-        /// <summary><c>Failed</c> out-ranks <c>Aborted</c>: a failed step sets the branch's icon over an aborted one.</summary>
+        /// <summary><c>Failed</c> out-ranks <c>Error</c>: a failed step sets the branch's icon over one that got no response.</summary>
         private static int Rank(RunStepOutcome outcome) => outcome switch
         {
             RunStepOutcome.Failed => 3,
-            RunStepOutcome.Aborted => 2,
-            RunStepOutcome.Skipped => 1,
+            RunStepOutcome.Error => 2,
+            RunStepOutcome.Interrupted => 1,
             _ => 0
         };
     }

@@ -6,6 +6,7 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
+using SylaZa.Ui.Primitives.Icons;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -55,8 +55,14 @@ internal sealed record NetworkDraft
     public string Stored { get; init; } = string.Empty;
 
     /// <summary>Whether the address names a URL the proxy helpers accept.</summary>
-    public bool AddressIsValid => Mode != ProxyMode.Custom
+    public bool AddressIsValid => Mode != ProxyMode.Manual
         || ProxySettings.IsValidAddress(Address);
+
+    /// <summary>Whether the redirect limit field holds a count from 0 to 50.</summary>
+    public bool MaximumIsValid => ParsedMaximum is not null;
+
+    /// <summary>Whether the stored-body limit field holds a megabyte count in range.</summary>
+    public bool StoredIsValid => ParsedStored is not null;
 
     /// <summary>The stored-body limit in bytes, if the field holds a megabyte count in range.</summary>
     private long? ParsedStored =>

@@ -37,9 +37,9 @@ internal sealed class ReviewSettingsHandler : IQueryHandler<ReviewSettings, Sett
             MaximumValid = network.MaximumIsValid,
             StoredValid = network.StoredIsValid,
             CertificatesChanged = toSave,
+            // Hosts lists one entry per row in row order, duplicates included.
+            Hosts = [.. query.Certificates.Select(row => row.Certificate.Host)],
         };
-        // Hosts lists one entry per row in row order, duplicates included.
-        review.Hosts = [.. query.Certificates.Select(row => row.Certificate.Host)];
         return Task.FromResult(review);
     }
 }

@@ -20,6 +20,7 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using SylaZa.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
+using SylaZa.Ui.Primitives.Icons;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Microsoft.AspNetCore.Components;
@@ -96,7 +97,7 @@ public sealed class SettingsPages : ComponentBase
     // The demo host has no certificates to edit, and says so. Null where the
     // editor is available.
     private string? CertificatesUnavailableKey =>
-        Host == DesktopHostKind.Preview ? "SettingsPages_Certificates_UnavailableInTheDemo" : null;
+        Host == DesktopHostKind.Demo ? "SettingsPages_Certificates_UnavailableInTheDemo" : null;
 
     /// <summary>
     /// This is null outside the demo. Callers use null to mean "the editor is available".
@@ -801,7 +802,7 @@ public sealed class SettingsPages : ComponentBase
                     groupBuilder.OpenElement(23, "span");
                     groupBuilder.AddAttribute(24, "class", "command-line-installed");
                     groupBuilder.OpenComponent<Hint>(25);
-                    groupBuilder.AddComponentParameter(26, nameof(Hint.Status), HintStatus.Confirmed);
+                    groupBuilder.AddComponentParameter(26, nameof(Hint.Status), HintStatus.None);
                     groupBuilder.AddComponentParameter(27, nameof(Hint.Text), Text["SettingsPages_CommandLine_Installed"].Value);
                     groupBuilder.CloseComponent();
                     groupBuilder.CloseElement();
@@ -811,7 +812,7 @@ public sealed class SettingsPages : ComponentBase
                     groupBuilder.OpenElement(28, "span");
                     groupBuilder.AddAttribute(29, "class", "command-line-failed");
                     groupBuilder.OpenComponent<Hint>(30);
-                    groupBuilder.AddComponentParameter(31, nameof(Hint.Status), HintStatus.Rejected);
+                    groupBuilder.AddComponentParameter(31, nameof(Hint.Status), HintStatus.Error);
                     groupBuilder.AddComponentParameter(32, nameof(Hint.Text), Text["SettingsPages_CommandLine_Failed"].Value);
                     groupBuilder.CloseComponent();
                     groupBuilder.CloseElement();
@@ -827,7 +828,7 @@ public sealed class SettingsPages : ComponentBase
                     groupBuilder.AddAttribute(34, "class", "command-line-administrator");
                     groupBuilder.OpenComponent<Hint>(35);
                     groupBuilder.AddComponentParameter(36, "data-message", "SettingsPages_CommandLine_Administrator");
-                    groupBuilder.AddComponentParameter(37, nameof(Hint.Status), HintStatus.Unresolved);
+                    groupBuilder.AddComponentParameter(37, nameof(Hint.Status), HintStatus.Warning);
                     groupBuilder.AddComponentParameter(38, nameof(Hint.Text), Text["SettingsPages_CommandLine_Administrator"].Value);
                     groupBuilder.CloseComponent();
                     groupBuilder.AddMarkupContent(39, "\r\n                                ");

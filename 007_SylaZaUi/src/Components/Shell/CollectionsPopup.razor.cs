@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Desktop.Ui.Components.Projects;
 using SylaZa.Ui.Components.Collections;
 using SylaZa.Ui.Components.Overlays;
 using SylaZa.Ui.Primitives.Icons;
@@ -62,7 +63,7 @@ public sealed class CollectionsPopup : ComponentBase
                 Id = collection.Id.ToString("N", System.Globalization.CultureInfo.InvariantCulture),
                 Label = collection.Name,
                 ProjectInitials = collection.Initials,
-                ProjectColor = CollectionColors.Of(collection.Color),
+                ProjectColor = IdentityColors.ToProjectColor(collection.Color),
                 Checked = collection.Id == Open
             }));
 

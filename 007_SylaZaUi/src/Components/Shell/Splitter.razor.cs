@@ -6,6 +6,8 @@ using Microsoft.AspNetCore.Components.Web;
 
 using Microsoft.JSInterop;
 
+using Jalronor.Sdk.Ui.Components.Shell;
+
 namespace SylaZa.Ui.Components.Shell;
 
 /// <summary>

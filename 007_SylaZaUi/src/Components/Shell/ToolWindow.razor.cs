@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
+using Jalronor.Sdk.Ui.Components.Shell;
+
 namespace SylaZa.Ui.Components.Shell;
 
 /// <summary>

@@ -31,7 +31,7 @@ public sealed partial class CollectionExportDialog : ComponentBase
 
     /// <summary>
     /// The default value of the enum is the first format selected when the dialog opens; Kind gives
-    /// .zip only for WithEnvironments and .json for every other value.
+    /// .zip only for CollectionAndEnvironments and .json for every other value.
     /// </summary>
     private CollectionExportFormat _format;
     /// <summary>
@@ -69,7 +69,7 @@ public sealed partial class CollectionExportDialog : ComponentBase
     /// Il tipo di file da salvare, che segue il formato scelto: <c>.json</c> per la collezione sola,
     /// <c>.zip</c> per l&apos;archivio con gli ambienti.
     /// </summary>
-    private FileKind Kind => _format != CollectionExportFormat.WithEnvironments
+    private FileKind Kind => _format != CollectionExportFormat.CollectionAndEnvironments
         ? new FileKind(Text["CollectionExportDialog_CollectionKind"], [".json"])
         : new FileKind(Text["CollectionExportDialog_ZipKind"], [".zip"]);
 
@@ -112,7 +112,7 @@ public sealed partial class CollectionExportDialog : ComponentBase
                     // the text as a message, and the dialog stays open.
                     if (answer.Refusal is { } refusal)
                     {
-                        throw new FileSavingRefusedException(refusal == CollectionExportRefusal.Gone
+                        throw new FileSavingRefusedException(refusal == CollectionExportRefusal.NotFound
                             ? Text["CollectionExportDialog_Gone"]
                             : Text["CollectionExportDialog_SecretsUnread"]);
                     }

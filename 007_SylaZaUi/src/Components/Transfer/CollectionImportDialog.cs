@@ -160,7 +160,7 @@ public sealed class CollectionImportDialog : ComponentBase
     /// one up — or one too long to keep on disc. Null while there is none.
     private string? NameRefusal => _nameRefusal switch
     {
-        CollectionImportRefusal.MissingName => "CollectionImportDialog_NameRequired",
+        CollectionImportRefusal.NameRequired => "CollectionImportDialog_NameRequired",
         CollectionImportRefusal.NameTooLong => "CollectionImportDialog_NameTooLong",
         _ => null
     };
@@ -305,11 +305,11 @@ public sealed class CollectionImportDialog : ComponentBase
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_Scripts_One" : "CollectionImportDialog_LeftOut_Scripts_Many", omission.Count],
         CollectionImportOmissionKind.Authentications =>
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_Authentications_One" : "CollectionImportDialog_LeftOut_Authentications_Many", omission.Count],
-        CollectionImportOmissionKind.Settings =>
+        CollectionImportOmissionKind.ProtocolProfileBehaviors =>
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_Settings_One" : "CollectionImportDialog_LeftOut_Settings_Many", omission.Count],
         CollectionImportOmissionKind.Examples =>
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_Examples_One" : "CollectionImportDialog_LeftOut_Examples_Many", omission.Count],
-        CollectionImportOmissionKind.References =>
+        CollectionImportOmissionKind.UnconvertedReferences =>
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_References_One" : "CollectionImportDialog_LeftOut_References_Many", omission.Count],
         CollectionImportOmissionKind.CookieJars =>
             Text[omission.Count == 1 ? "CollectionImportDialog_LeftOut_CookieJars_One" : "CollectionImportDialog_LeftOut_CookieJars_Many", omission.Count],
@@ -346,13 +346,13 @@ public sealed class CollectionImportDialog : ComponentBase
     /// </summary>
     private string FailureOf(SylaZa.Contracts.Sending.FailedAnswer? failure) => failure?.Reason switch
     {
-        SylaZa.Contracts.Sending.SendFailureReason.UnknownHost =>
+        SylaZa.Contracts.Sending.SendFailureReason.HostNotFound =>
             Text["CollectionImportDialog_Refused_Failed_HostNotFound", failure.Host ?? string.Empty].Value,
-        SylaZa.Contracts.Sending.SendFailureReason.CouldNotConnect =>
+        SylaZa.Contracts.Sending.SendFailureReason.ConnectionRefused =>
             Text["CollectionImportDialog_Refused_Failed_ConnectionRefused", failure.Host ?? string.Empty, failure.Port ?? 0].Value,
         SylaZa.Contracts.Sending.SendFailureReason.TimedOut or SylaZa.Contracts.Sending.SendFailureReason.Cancelled =>
             Text["CollectionImportDialog_Refused_Failed_TimedOut"].Value,
-        SylaZa.Contracts.Sending.SendFailureReason.UnusableCertificate =>
+        SylaZa.Contracts.Sending.SendFailureReason.Certificate =>
             Text["CollectionImportDialog_Refused_Failed_Certificate", failure.Host ?? string.Empty].Value,
         _ => failure?.Message ?? failure?.Detail ?? Text["CollectionImportDialog_Refused_Failed_Other"].Value
     };

@@ -219,9 +219,9 @@ public sealed class CurlImportDialog : ComponentBase, IDisposable
 
             if (created.CreatedId is not { } id)
             {
-                // A ParentNotFolder refusal gets its own message. Any other refusal falls back to
+                // A NotFound refusal (the folder is gone) gets its own message. Any other refusal falls back to
                 // the general not-created message.
-                _refusal = new Said(created.Refusal == RequestRefusal.ParentNotFolder
+                _refusal = new Said(created.Refusal == RequestRefusal.NotFound
                     ? "CurlImportDialog_Gone"
                     : "CurlImportDialog_NotCreated");
 

@@ -23,7 +23,7 @@ public sealed partial class ImportFromAddressDialog : ComponentBase, IDisposable
     {
         AuthType.None,
         AuthType.Basic,
-        AuthType.BearerToken,
+        AuthType.Bearer,
         AuthType.ApiKey,
     };
 
@@ -52,18 +52,18 @@ public sealed partial class ImportFromAddressDialog : ComponentBase, IDisposable
     /// <summary>What was wrong with the attempt, in the dialog's own words.</summary>
     private Said? Refused => _refusal?.Reason switch
     {
-        ImportSourceRefusalReason.NotAnAddress => new Said("ImportFromAddressDialog_AddressRefused"),
-        ImportSourceRefusalReason.AuthenticationRefused => new Said("ImportFromAddressDialog_AuthRefused"),
+        ImportSourceRefusalReason.AddressRefused => new Said("ImportFromAddressDialog_AddressRefused"),
+        ImportSourceRefusalReason.AuthRefused => new Said("ImportFromAddressDialog_AuthRefused"),
         ImportSourceRefusalReason.Status => new Said("ImportFromAddressDialog_Status", _refusal.StatusCode ?? 0, _refusal.ReasonPhrase ?? string.Empty),
         ImportSourceRefusalReason.Failed when _refusal.Failure is { } failed => new Said("ImportFromAddressDialog_Failed", FailureOf(failed)),
         ImportSourceRefusalReason.TooLarge when _refusal is { LimitMegabytes: var megabytes } => new Said("ImportFromAddressDialog_TooLarge", megabytes ?? 0),
-        ImportSourceRefusalReason.EnvironmentEmpty => new Said("ImportFromAddressDialog_AnEnvironment"),
+        ImportSourceRefusalReason.AnEnvironment => new Said("ImportFromAddressDialog_AnEnvironment"),
         null => null,
         _ => new Said("ImportFromAddressDialog_NotACollection"),
     };
 
     /// <summary>An address refusal is shown on the field rather than in the hint below it.</summary>
-    private bool AddressRefused => _refusal?.Reason is ImportSourceRefusalReason.NotAnAddress;
+    private bool AddressRefused => _refusal?.Reason is ImportSourceRefusalReason.AddressRefused;
 
     /// <summary>The reason a failed attempt failed, exposed on the hint.</summary>
     private SendFailureReason? FailureReason => _refusal is { Reason: ImportSourceRefusalReason.Failed, Failure: { } failure } ? failure.Reason : null;
@@ -157,8 +157,8 @@ public sealed partial class ImportFromAddressDialog : ComponentBase, IDisposable
     {
         SendFailureReason.HostNotFound => Text["ImportFromAddressDialog_Failed_HostNotFound", failure.Host ?? string.Empty].Value,
         SendFailureReason.ConnectionRefused => Text["ImportFromAddressDialog_Failed_ConnectionRefused", failure.Host ?? string.Empty, failure.Port ?? 0].Value,
-        SendFailureReason.Timeout or SendFailureReason.ExecutionTimeout => Text["ImportFromAddressDialog_Failed_TimedOut"].Value,
-        SendFailureReason.CertificateError => Text["ImportFromAddressDialog_Failed_Certificate", failure.Host ?? string.Empty].Value,
+        SendFailureReason.TimedOut or SendFailureReason.Stalled => Text["ImportFromAddressDialog_Failed_TimedOut"].Value,
+        SendFailureReason.Certificate => Text["ImportFromAddressDialog_Failed_Certificate", failure.Host ?? string.Empty].Value,
         _ => failure.Message ?? failure.Detail ?? Text["ImportFromAddressDialog_Failed_Other"].Value,
     };
 }

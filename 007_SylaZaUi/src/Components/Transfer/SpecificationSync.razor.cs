@@ -53,7 +53,7 @@ public sealed class SpecificationSync : ComponentBase
     // On the web host the file line stays listed but is marked unavailable.
     private IReadOnlyList<PopupCell> LinkLines =>
     [
-        new PopupLine { Key = FromFileLine, Label = Text["SpecificationSync_FromFile"], Unavailable = Host == DesktopHostKind.Web ? Text["SpecificationSync_FileUnavailableInTheDemo"].Value : null },
+        new PopupLine { Key = FromFileLine, Label = Text["SpecificationSync_FromFile"], Unavailable = Host == DesktopHostKind.Demo ? Text["SpecificationSync_FileUnavailableInTheDemo"].Value : null },
         new PopupLine { Key = FromAddressLine, Label = Text["SpecificationSync_FromAddress"] },
     ];
 
@@ -116,7 +116,7 @@ public sealed class SpecificationSync : ComponentBase
         // A cancelled pick ends the whole flow rather than going back to the menu.
         if (path is null) { await CloseAsync(); return; }
 
-        var read = await Dispatcher.QueryAsync(new ReadCollectionFile(path, ReadAsCollection: false));
+        var read = await Dispatcher.QueryAsync(new ReadCollectionFile(path));
         if (read.Collection is not { } imported)
         {
             // Only an unreadable file names the file in the notice. Any other read failure is
@@ -146,7 +146,7 @@ public sealed class SpecificationSync : ComponentBase
         _stage = Stage.Syncing;
     }
 
-    private void Refuse(string why) => Notifications.Show(new NotificationItem { Key = "", Kind = NotificationKind.Failure, Title = Text["SpecificationSync_NotLinked"], Text = why });
+    private void Refuse(string why) => Notifications.Show(new NotificationItem { Key = "", Kind = NotificationKind.Error, Title = Text["SpecificationSync_NotLinked"], Text = why });
 
     // Leaving the menu closes the flow only while the menu is what is showing; later stages close through their own dialogs.
     private Task LeaveTheMenuAsync() => _stage is not Stage.Choosing ? Task.CompletedTask : CloseAsync();

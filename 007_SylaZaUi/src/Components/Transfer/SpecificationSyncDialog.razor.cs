@@ -189,7 +189,7 @@ public sealed partial class SpecificationSyncDialog : ComponentBase
             {
                 // The changes were not kept; the dialog stays open so
                 // the caller is not shown as having changed when it has not.
-                _applyRefusal = outcome.Refusal is SpecificationSyncRefusal.Failed
+                _applyRefusal = outcome.Refusal is SpecificationSyncRefusal.NotSaved
                     ? Text["SpecificationSyncDialog_NotSaved"]
                     : Text["SpecificationSyncDialog_ApplyRefused"];
             }
@@ -212,9 +212,9 @@ public sealed partial class SpecificationSyncDialog : ComponentBase
         SpecificationChangeKind.QueryRemoved => Text["SpecificationSyncDialog_Detail_QueryRemoved", detail.Name ?? string.Empty],
         SpecificationChangeKind.HeaderAdded => Text["SpecificationSyncDialog_Detail_HeaderAdded", detail.Name ?? string.Empty],
         SpecificationChangeKind.HeaderRemoved => Text["SpecificationSyncDialog_Detail_HeaderRemoved", detail.Name ?? string.Empty],
-        SpecificationChangeKind.PathAdded => Text["SpecificationSyncDialog_Detail_PathAdded", detail.Name ?? string.Empty],
-        SpecificationChangeKind.PathRemoved => Text["SpecificationSyncDialog_Detail_PathRemoved", detail.Name ?? string.Empty],
-        SpecificationChangeKind.BodyType => Text["SpecificationSyncDialog_Detail_BodySchema"],
+        SpecificationChangeKind.PathParameterAdded => Text["SpecificationSyncDialog_Detail_PathAdded", detail.Name ?? string.Empty],
+        SpecificationChangeKind.PathParameterRemoved => Text["SpecificationSyncDialog_Detail_PathRemoved", detail.Name ?? string.Empty],
+        SpecificationChangeKind.BodySchema => Text["SpecificationSyncDialog_Detail_BodySchema"],
         _ => Text["SpecificationSyncDialog_Detail_Auth", detail.Before ?? string.Empty, detail.After ?? string.Empty],
     };
 
@@ -233,15 +233,15 @@ public sealed partial class SpecificationSyncDialog : ComponentBase
     /// <summary>The blank state's reason, stated in this culture.</summary>
     private string Refusal => _comparison switch
     {
-        { Outcome: SpecificationComparisonOutcome.NotLinkedToAFile } => Text["SpecificationSyncDialog_NotLinked"],
+        { Outcome: SpecificationComparisonOutcome.NotLinked } => Text["SpecificationSyncDialog_NotLinked"],
         { Outcome: SpecificationComparisonOutcome.NotFound } => Text["SpecificationSyncDialog_NotFound"],
         { Outcome: SpecificationComparisonOutcome.NotASpecification } => Text["SpecificationSyncDialog_NotASpecification"],
         { Source: { } source, Outcome: SpecificationComparisonOutcome.Unreadable } => Text["SpecificationSyncDialog_Unreadable", source.Location],
-        { Refusal: { Reason: ImportSourceRefusalReason.RemoteStatus } refusal } =>
+        { Refusal: { Reason: ImportSourceRefusalReason.Status } refusal } =>
             Text["SpecificationSyncDialog_Status", refusal.StatusCode ?? 0, refusal.ReasonPhrase ?? string.Empty].Value.TrimEnd(),
         { Refusal: { Reason: ImportSourceRefusalReason.TooLarge } refusal } =>
             Text["SpecificationSyncDialog_TooLarge", refusal.LimitMegabytes ?? 0],
-        { Refusal: { Reason: ImportSourceRefusalReason.Authentication } } =>
+        { Refusal: { Reason: ImportSourceRefusalReason.AuthRefused } } =>
             Text["SpecificationSyncDialog_AuthRefused"],
         _ => Text["SpecificationSyncDialog_Failed"],
     };

@@ -1,3 +1,5 @@
+using Jalronor.Sdk.Ui.Components.Overlays;
+using Jalronor.Sdk.Ui.Primitives.Actions;
 using Jalronor.Sdk.Application.Dispatching;
 using SylaZa.Ui.Components.Forms;
 using SylaZa.Ui.Components.Overlays;
@@ -78,11 +80,11 @@ public sealed class RenameTreeItemDialog : ComponentBase
         get
         {
             // Trimmed only for the check; the untrimmed text is what gets dispatched. Example: "
-            // " counts as 0 and is Invalid; 101 characters in a folder are TooLong, but fine for a
+            // " counts as 0 and is NameRequired; 101 characters in a folder are NameTooLong, but fine for a
             // request.
             var trimmed = _written.Trim().Length;
-            return trimmed == 0 ? RequestRefusal.Invalid
-                : trimmed > Maximum ? RequestRefusal.TooLong
+            return trimmed == 0 ? RequestRefusal.NameRequired
+                : trimmed > Maximum ? RequestRefusal.NameTooLong
                 : null;
         }
     }
@@ -95,8 +97,8 @@ public sealed class RenameTreeItemDialog : ComponentBase
     /// (<see cref="_refused"/>); <c>null</c> while there is nothing to say.</summary>
     private string? Refusal => (Typed ?? _refused) switch
     {
-        RequestRefusal.Invalid => Text["RenameTreeItem_NameRequired"],
-        RequestRefusal.TooLong => Text["RenameTreeItem_NameTooLong", Maximum],
+        RequestRefusal.NameRequired => Text["RenameTreeItem_NameRequired"],
+        RequestRefusal.NameTooLong => Text["RenameTreeItem_NameTooLong", Maximum],
         _ => null,
     };
 

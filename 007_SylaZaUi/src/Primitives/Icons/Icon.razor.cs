@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
+using Jalronor.Sdk.Ui.Primitives.Icons;
+
 namespace SylaZa.Ui.Primitives.Icons;
 
 /// <summary>

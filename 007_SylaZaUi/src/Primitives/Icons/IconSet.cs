@@ -2,6 +2,8 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
+using Jalronor.Sdk.Ui.Primitives.Icons;
+
 namespace SylaZa.Ui.Primitives.Icons;
 
 /// <summary>

@@ -41,7 +41,7 @@ public sealed partial class CollectionScreen
             )
           : Task.FromResult(new IntrospectionAnswer
           {
-            Refusal = new IntrospectionRefusal { Reason = IntrospectionRefusalReason.NotFound }
+            Refusal = new IntrospectionRefusal { Reason = IntrospectionRefusalReason.NotSent }
           }),
         Validate = (query, cancellationToken) =>
           Dispatcher.QueryAsync(new ValidateGraphQl(query, collection, id), cancellationToken),
@@ -153,12 +153,7 @@ public sealed partial class CollectionScreen
       case null:
         // Only the chosen body and auth variants are kept in the saved draft.
         var saved = saving.Draft with { Body = saving.Draft.Body.Chosen, Auth = saving.Draft.Auth.Chosen };
-        Update(id, request =>
-        {
-          var normalized = request.Edited(saved);
-          // Normalized() is applied only when the tab was not marked modified at update time.
-          return request.Modified ? normalized : normalized.Normalized();
-        });
+        Update(id, request => SavedFrom(request, saving, saved));
         await ReadTheTreeAsync();
         return true;
       case RequestRefusal.AddressTooLong:
@@ -167,10 +162,10 @@ public sealed partial class CollectionScreen
       case RequestRefusal.InvalidMethod:
         RefuseTheMethod(saving.Draft, Text["Collection_RequestNotSaved"]);
         return false;
-      case RequestRefusal.InvalidHeader:
+      case RequestRefusal.InvalidHeaderName:
         RefuseTheHeaders(id, saving.Draft, Text["Collection_RequestNotSaved"]);
         return false;
-      case RequestRefusal.InvalidBody:
+      case RequestRefusal.BodyTooLarge:
         RefuseTheBody(Text["Collection_RequestNotSaved"]);
         return false;
       case RequestRefusal.BodySchemaTooLarge:
@@ -185,10 +180,6 @@ public sealed partial class CollectionScreen
         return false;
       case RequestRefusal.InvalidApiKeyName:
         Warn(Text["Collection_RequestNotSaved"], new Said("Collection_InvalidApiKeyName"));
-        ShowTheAuth(id);
-        return false;
-      case RequestRefusal.InvalidJwtClaims:
-        Update(id, request => request.WithTheJwtClaimsRefused());
         ShowTheAuth(id);
         return false;
       // Any other refusal is treated as the request having been removed; the tree is reread to

@@ -1,26 +1,21 @@
-using SylaZa.Contracts.Directory;
 using SylaZa.Contracts.History;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Sending;
 using SylaZa.Contracts.Sessions;
-using SylaZa.Domain.Content;
-using SylaZa.Ui.Shell;
-using SylaZa.Application.Directories;
-using SylaZa.Application.Favorites;
 using SylaZa.Application.History;
 using SylaZa.Application.Layout;
 using SylaZa.Application.Requests;
+using SylaZa.Application.Responses;
 using SylaZa.Application.Sending;
-using SylaZa.Application.Translations;
 using SylaZa.Ui.Components.Requests;
-using SylaZa.Ui.Components.Requests.Screens;
 using SylaZa.Ui.Components.Responses;
-using SylaZa.Ui.Components.Variables;
 using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.History;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Ui.Components.Editor;
 using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
+using Jalronor.Sdk.Desktop.Ui.Components.Files;
 using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
@@ -180,7 +175,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         // Ordinal, to match the keys compared elsewhere.
         var expanded = new HashSet<string>(_treeState.ExpandedKeys, StringComparer.Ordinal);
         expanded.UnionWith(opened);
-        IReadOnlyList<TreeItem> all = [root, .. nodes];
+        IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> all = [root, .. nodes];
         _withTheFavorites = (root, nodes, _treeState.ExpandedKeys, opened, all, expanded);
         return (all, expanded);
     }
@@ -432,6 +427,37 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     /// put the slot for now.</summary>
     internal void ShowTheResponseInTheArea(int group, int area) => _responseAreas[group] = area;
 
+    [Inject]
+    private DesktopFileSaving FileSaving { get; set; } = null!;
+
+    /// <summary>The response a tab shows, by the id it is kept under, and whether it is one out of the history;
+    /// null when none is kept.</summary>
+    private static (Guid Response, bool FromHistory)? ShownResponseOf(OpenRequest tab) =>
+        tab.FromHistory is { } shown ? (shown.Entry, true)
+        : tab.Answer?.Response?.KeptId is { } kept ? (kept, false)
+        : null;
+
+    /// <summary>Saves the body of the response a tab shows as a file, where the person chooses; a body no longer
+    /// kept saves nothing.</summary>
+    internal Func<Task> SaveTheResponseOf(OpenRequest tab) => async () =>
+    {
+        if (ShownResponseOf(tab) is not { } shown) return;
+        var file = await Dispatcher.QueryAsync(new SaveResponseBody(Id, tab.Id, shown.Response)
+        {
+            FromHistory = shown.FromHistory,
+            Unnamed = UnnamedResponse,
+        });
+        if (file is null) return;
+        await FileSaving.SaveAsync(file.Name, FileKind.Any, file.Write, CancellationToken.None);
+    };
+
+    /// <summary>Reads the image of the response a tab shows, for its preview; null when no response is kept.</summary>
+    internal Func<CancellationToken, Task<ResponseImage?>>? ImageOf(OpenRequest tab) =>
+        ShownResponseOf(tab) is { } shown
+            ? async cancellationToken => await Dispatcher.QueryAsync(
+                new GetResponseImage(Id, tab.Id, shown.Response) { FromHistory = shown.FromHistory }, cancellationToken)
+            : null;
+
     /// <summary>The measurements of the groups that closed, so that the ones left keep theirs and a group
     /// brought back shows its response in the size that group had before, rather than in one read a moment
     /// stale from before it was closed; the first response of all measures its own.</summary>
@@ -623,7 +649,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
                 scopes.Add(tab.Id);
                 // The folders list runs parallel to the scopes list, with null for any settings
                 // tab that isn't a folder's. The answer is read back by the same index.
-                folders.Add(tab.Kind is RenromexTabKind.FolderSettings ? tab.Id : null);
+                folders.Add(tab.Kind is RenromexTabKind.Folder ? tab.Id : null);
             }
             else
             {
@@ -680,6 +706,6 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     internal void BackToTheLast(Guid id)
     {
-        Update(id, tab => tab with { Error = null });
+        Update(id, BelowBackdrop);
     }
 }

@@ -79,7 +79,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         catch (Exception problem)
         {
             answer = SendAnswer.Failed(
-                new FailedAnswer { Reason = SendFailureReason.Unexpected, Message = problem.Message });
+                new FailedAnswer { Reason = SendFailureReason.Other, Message = problem.Message });
         }
         finally
         {
@@ -141,22 +141,16 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
             ShowTheAuth(id);
             return;
         }
-        // A refused secret shows no warning. It clears the values kept for the tab and opens the
-        // auth editor, so the user enters them again.
+        // A refused secret shows no warning. It marks the tab's auth refused and opens the auth
+        // editor, so the user enters the secrets again.
         if (answer.SecretRefused)
         {
-            Update(id, sending => sending with { SecretValues = null });
+            Update(id, TheAuthTab);
             ShowTheAuth(id);
             return;
         }
         // The answer came back: the tab shows it
-        Update(id, change => change with
-        {
-            Response = answer.Response,
-            Failure = answer.Failure,
-            Sent = answer.Sent,
-            RecordId = answer.RecordId ?? change.RecordId
-        });
+        Update(id, change => Answered(change, sending, answer));
         HistoryChanged();
         // The variables are reread only after the tab has been updated and the history redrawn, so
         // a failed reread cannot keep the answer off the screen.
@@ -217,7 +211,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         FileRefusalReason.NotFound => new Said("Collection_FileNotFound", file.Path),
         FileRefusalReason.Denied => new Said("Collection_FileDenied", file.Path),
         FileRefusalReason.Changed => new Said("Collection_FileChanged", file.Path),
-        _ when Host == DesktopHostKind.Browser => new Said("Collection_FileUnavailableInTheDemo"),
+        _ when Host == DesktopHostKind.Demo => new Said("Collection_FileUnavailableInTheDemo"),
         _ => new Said("Collection_FileUnavailable", file.Path)
     };
 
@@ -448,7 +442,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         var answer = await Dispatcher.SendAsync(new SelectEnvironment(Id, environment));
         // A missing collection is only reported. The environments and marks are still reread, so
         // the toolbar matches what is left.
-        if (answer.Refusal is EnvironmentRefusal.CollectionMissing)
+        if (answer.Refusal is EnvironmentRefusal.NotFound)
         {
             // The collection file vanished: that one no longer has anything to select
             Notifications.Show(new NotificationItem

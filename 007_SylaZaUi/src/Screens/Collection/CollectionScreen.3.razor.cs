@@ -1,12 +1,10 @@
 using SylaZa.Ui.Components.Requests;
 using SylaZa.Ui.Components.Responses;
 using SylaZa.Ui.Components.Runs;
-using SylaZa.Ui.Components.Schedules;
 using SylaZa.Application.Collections;
 using SylaZa.Application.Requests;
 using SylaZa.Contracts.Collections;
 using SylaZa.Contracts.Requests;
-using SylaZa.Contracts.Schedules;
 using Jalronor.Sdk.Application.Commands;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Ui.Components.Feedback;
@@ -90,8 +88,8 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     /// </summary>
     internal IReadOnlyList<PopupCell> NewLines =>
     [
-        new PopupLine { Key = NewRequestLine, Label = Text["Collection_New_Request"], Icon = "general/add" },
-        new PopupLine { Key = NewFolderLine, Label = Text["Collection_New_Folder"], Icon = "nodes/folder" },
+        new PopupLine { Key = NewRequestLine, Label = Text["Collection_NewRequest"], Icon = "general/add" },
+        new PopupLine { Key = NewFolderLine, Label = Text["Collection_NewFolder"], Icon = "nodes/folder" },
     ];
 
     /// <summary>
@@ -411,7 +409,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         await ChangedAsync(answer, Text["Collection_Move_Refused"]);
         // Any refusal other than the item being gone can leave the tree stale, so it is read
         // again; a gone item has already been shown by ChangedAsync.
-        if (answer.Refusal is not (null or RequestRefusal.Gone))
+        if (answer.Refusal is not (null or RequestRefusal.NotFound))
         {
             await ReadTheTreeAsync();
         }
@@ -495,7 +493,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
             await CreatedAsync(naming, created);
             return;
         }
-        if (answer.Refusal == RequestRefusal.Gone)
+        if (answer.Refusal == RequestRefusal.NotFound)
         {
             _naming = null;
             Notifications.Show(new NotificationItem

@@ -63,21 +63,22 @@ public sealed partial class CollectionScreen
     private async Task EditTheScheduleAsync(RunScheduleSummary schedule)
     {
         IReadOnlyList<TreeItem> items = await ItemsOfAsync(schedule.FolderId);
+
+        // LeftOut keeps the requests the schedule skipped unchecked in the fresh layout, while
+        // requests added since are laid out too.
+        var requests = await Dispatcher.QueryAsync(
+            new LayOutRunRequests(items)
+            {
+                LeftOut = schedule.Unchecked,
+            });
         ScheduleAsked asked = new()
         {
             Folder = schedule.FolderId,
             Name = schedule.Name,
             Items = items,
+            Requests = requests,
+            Edited = schedule,
         };
-
-        // LeftOut keeps the requests the schedule skipped unchecked in the fresh layout, while
-        // requests added since are laid out too.
-        asked.Requests = await Dispatcher.QueryAsync(
-            new LayOutRunRequests(items)
-            {
-                LeftOut = schedule.Unchecked,
-            });
-        asked.Edited = schedule;
         _scheduling = asked;
         // The dialog is drawn here at once, since this path sets the dialog after the awaits.
         DrawTheDialogs();

@@ -4,7 +4,6 @@ using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Runs;
 using SylaZa.Contracts.Sessions;
 using SylaZa.Ui.Components.Collections;
-using SylaZa.Ui.Components.Envs;
 using SylaZa.Ui.Components.Requests;
 using SylaZa.Ui.Components.Runs;
 using Jalronor.Sdk.Application;
@@ -468,7 +467,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         _scheduling = null;
         var change = await Dispatcher.SendAsync(new ScheduleRuns()
         {
-            Action = asked.Edited is null ? ScheduleRunsAction.Create : ScheduleRunsAction.Update,
+            Action = asked.Edited is null ? ScheduleRunsAction.Create : ScheduleRunsAction.Change,
             CollectionId = Id,
             ScheduleId = asked.Edited?.Id,
             FolderId = asked.Folder,

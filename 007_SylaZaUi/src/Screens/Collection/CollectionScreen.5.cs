@@ -38,7 +38,7 @@ public sealed partial class CollectionScreen
             // A folder tab is read only while its folder is still in the tree; otherwise it falls
             // to the default and gives null.
             case RenromexTabKind.Folder when Find(tab.Id) is { Kind: TreeItemKind.Folder }:
-            case RenromexTabKind.Settings when tab.Id == Id:
+            case RenromexTabKind.Collection when tab.Id == Id:
                 // A null scope asks for the settings of the whole collection.
                 var scope = tab.Kind is RenromexTabKind.Folder ? (Guid?)tab.Id : null;
 

@@ -1,27 +1,15 @@
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
-using SylaZa.Application.Authentication;
 using SylaZa.Application.Collections;
 using SylaZa.Application.Environments;
-using SylaZa.Application.Localization;
 using SylaZa.Application.Requests;
-using SylaZa.Application.Requests.Parameters;
 using SylaZa.Application.Runs;
-using SylaZa.Contracts.Authentication;
 using SylaZa.Contracts.Collections;
 using SylaZa.Contracts.Requests;
-using SylaZa.Contracts.Requests.Auth;
-using SylaZa.Contracts.Requests.Parameters;
 using SylaZa.Contracts.Runs;
-using SylaZa.Domain.Localization.ValueObjects;
-using SylaZa.Domain.Requests.ValueObjects;
 using SylaZa.Ui.Components.Requests;
 using SylaZa.Ui.Components.Runs;
 using SylaZa.Ui.Components.Trees;
-using SylaZa.Ui.IO;
-using SylaZa.Ui.Localization;
-using SylaZa.Ui.Projects;
-using SylaZa.Ui.Settings;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.OAuth;
 using Jalronor.Sdk.Desktop.Ui.Components;
@@ -130,7 +118,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
   /// Pushes the current open state out to the toolbar and path, and re-renders the whole component
   /// only when the open item differs from the one last drawn.
   /// </summary>
-  private void RedrawOpen()
+  private void CollectionChanged(object? sender, EventArgs e)
   {
     var open = Session.Open;
     // Updates with an identity function only when the session's open item is this screen's Id; for
@@ -142,6 +130,46 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     // method is reached from another thread.
     if (Session.Open?.Id != _drawnOpen) InvokeAsync(StateHasChanged);
   }
+
+  /// <summary>
+  /// Takes in what the workspace's tabs and groups are now: what the tabs closed held is let go, and
+  /// the split, the path and the session follow.
+  /// </summary>
+  private void EditorChanged()
+  {
+    _openStale = true;
+    StopTheSendingsOfTheTabsClosed();
+    ReleaseTheSchemasOfTheTabsClosed();
+    ForgetTheAreasOfTheGroupsGone();
+    KeepTheEditorSplit();
+    DrawThePath();
+    SessionChanged();
+  }
+
+  /// <summary>Takes the saved collections as they are after a change, for the switcher.</summary>
+  private Task TakeTheCollectionsAsync(SavedCollectionsChanged change)
+  {
+    // A change that carries no reading is read again.
+    if (change.Saved is not { } saved) return ReadTheCollectionsAsync();
+    _collections = saved.Collections;
+    DrawTheToolbar();
+    return Task.CompletedTask;
+  }
+
+  /// <summary>Redraws the region that watches the toolbar.</summary>
+  private void DrawTheToolbar() => _toolbarDrawn.Update(drawn => drawn + 1);
+
+  /// <summary>Redraws the collection's tool window.</summary>
+  private void DrawTheTree() => _treeDrawn.Update(drawn => drawn + 1);
+
+  /// <summary>Redraws the history's tool window.</summary>
+  private void DrawTheHistory() => _historyDrawn.Update(drawn => drawn + 1);
+
+  /// <summary>Redraws the run's tool window.</summary>
+  private void DrawTheRun() => _runDrawn.Update(drawn => drawn + 1);
+
+  /// <summary>Sets the path of the focused tab anew, for the regions that watch it.</summary>
+  private void DrawThePath() => _path.Set(Breadcrumb);
 
   internal sealed record CurlImporting
   {

@@ -1,3 +1,4 @@
+using ProjectIcon = SylaZa.Ui.Primitives.Feedback.ProjectIcon;
 using Jalronor.Sdk.Application.Queries;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Ui.Components.Editor;
@@ -167,7 +168,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 		builder.AddAttribute(30, "data-message", message);
 		builder.AddAttribute(31, "data-count", _notReopened);
 		builder.OpenComponent<Banner>(33);
-		builder.AddComponentParameter(34, nameof(Banner.Kind), BannerKind.Information);
+		builder.AddComponentParameter(34, nameof(Banner.Kind), BannerKind.Info);
 		builder.AddComponentParameter(35, nameof(Banner.Text), Text[message, _notReopened].Value);
 		// Closing the banner sets the count to zero, which hides it on the next render.
 		builder.AddComponentParameter(36, nameof(Banner.OnClose), EventCallback.Factory.Create(this, () => { _notReopened = 0; }));

@@ -442,7 +442,7 @@ public sealed partial class CollectionScreen
     {
         if (!_model.Read) return;
         var cut = Clipboard.CutIn(Id);
-        IReadOnlyList<TreeItem> nodes;
+        IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> nodes;
         IReadOnlySet<string> expanded;
         if (Searching && _found is { } found)
         {
@@ -471,9 +471,9 @@ public sealed partial class CollectionScreen
         // The placeholder or found lines are reused while the same search result and the same cut
         // list are in hand, so the tree does not redraw on every pass.
         if (_foundOf is var (forFound, forCut, forNodes) && ReferenceEquals(forFound, found) && ReferenceEquals(forCut, cut)) return forNodes;
-        IReadOnlyList<TreeItem> nodes = found.Items.Count > 0
+        IReadOnlyList<Jalronor.Sdk.Ui.Components.Trees.TreeItem> nodes = found.Items.Count > 0
             ? TreeNodes.Of(found, cut, _foundBy)
-            : new[] { new TreeItem { Key = NoMatchKey, Label = Text["Collection_Search_NoMatch"], Placeholder = true } };
+            : new[] { new Jalronor.Sdk.Ui.Components.Trees.TreeItem { Key = NoMatchKey, Label = Text["Collection_Search_NoMatch"], Placeholder = true } };
         _foundOf = (found, cut, nodes);
         return nodes;
     }

@@ -1,4 +1,5 @@
 using SylaZa.Application.Requests;
+using SylaZa.Application.Transfer;
 using SylaZa.Application.Schemas;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Schemas;
@@ -115,6 +116,17 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     internal EventCallback<string> CurlImportOf(Guid id) =>
         EventCallback.Factory.Create<string>(this, text => ImportCurlAsync(id, text));
 
+    /// <summary>
+    /// Reads the curl text typed into a request and takes what it carries into the tab's draft; text
+    /// that does not read as curl changes nothing.
+    /// </summary>
+    private async Task ImportCurlAsync(Guid id, string text)
+    {
+        var read = await Dispatcher.QueryAsync(new ReadCurlCommand(text));
+        if (read.Draft is not { } imported) return;
+        Update(id, request => request.Edited(WithImported(request.Draft, imported)));
+    }
+
     /// <summary>Wire a panel in as one is drawn.</summary>
     internal void Entered(CollectionTabPanel panel) => _panels.Add(panel);
 
@@ -204,7 +216,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private RenderFragment? BeforeTheName(OpenRequest tab) => tab.Kind switch
     {
         RenromexTabKind.Request => MethodOf(tab.Draft.Method),
-        RenromexTabKind.CollectionSettings => (tab.Collection ?? Session.Open) is { } collection ? Logo(collection) : null,
+        RenromexTabKind.Collection => (tab.Collection ?? Session.Open) is { } collection ? Logo(collection) : null,
         _ => null,
     };
 
@@ -319,7 +331,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         await OpenSettingsAsync(folder);
         // Runs after the open, so the tab is there whether it was just made or was already open;
         // the collection itself is keyed by Id when folder is null.
-        Update(folder ?? Id, tab => tab.ExposingTheFirstAuthentication());
+        Update(folder ?? Id, ShowInputs);
     }
 
     private OpenRequest SettingsTab(Guid? folder, ScopeSettingsDraft settings, ScopeSettingsDraft? kept = null)
@@ -327,11 +339,11 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         if (folder is { } id)
         {
             // The folder's name is read from where the tree holds it, the root's from the collection.
-            return OpenRequest.OfSettings(id, RenromexTabKind.FolderSettings, Find(id)?.Name ?? string.Empty, settings, kept);
+            return OpenRequest.OfSettings(id, RenromexTabKind.Folder, Find(id)?.Name ?? string.Empty, settings, kept);
         }
 
         // The settings of the collection itself, named like it, with the collection pinned in.
-        return OpenRequest.OfSettings(Id, RenromexTabKind.CollectionSettings, Session.Open?.Name ?? string.Empty, settings, kept) with { Collection = Session.Open };
+        return OpenRequest.OfSettings(Id, RenromexTabKind.Collection, Session.Open?.Name ?? string.Empty, settings, kept) with { Collection = Session.Open };
     }
 
     /// <summary>Put edited settings into the tab they were opened in.</summary>
@@ -353,21 +365,18 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
         var answer = await Dispatcher.SendAsync(new EditScopeSettings(
             Id,
-            saving.Kind is RenromexTabKind.FolderSettings ? saving.Id : null,
+            saving.Kind is RenromexTabKind.Folder ? saving.Id : null,
             saving.Settings));
 
-        // Script and schema refusals show the same notice and focus as a draft found invalid
+        // Variable name refusals show the same notice and focus as a draft found invalid
         // above; a refusal not named here is taken to mean the folder is gone.
         if (answer.Refusal is { } refusal)
         {
             switch (refusal)
             {
                 // The host refused the draft itself.
-                case RequestRefusal.ScriptInvalid:
-                case RequestRefusal.ScriptVerificationUnavailable:
-                case RequestRefusal.SchemaMissing:
-                case RequestRefusal.SchemaUnreadable:
-                case RequestRefusal.SchemaInvalid:
+                case RequestRefusal.InvalidVariableName:
+                case RequestRefusal.VariableNameTaken:
                     RefuseTheSettings(saving.Id, validity);
                     return false;
 
@@ -381,7 +390,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
                     });
                     return false;
 
-                case RequestRefusal.SecretsRefused:
+                case RequestRefusal.Failed:
                     Notifications.Show(new NotificationItem
                     {
                         Key = string.Empty,
@@ -434,7 +443,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         Notifications.Show(new NotificationItem
         {
             Key = string.Empty,
-            Kind = NotificationKind.Information,
+            Kind = NotificationKind.Info,
             Title = Text["Collection_SettingsGone_Title"],
             Text = Text["Collection_SettingsGone_Text"],
         });

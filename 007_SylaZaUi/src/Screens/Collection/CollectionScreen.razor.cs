@@ -15,6 +15,7 @@ using SylaZa.Contracts.Collections;
 using SylaZa.Contracts.Cookies;
 using SylaZa.Contracts.Environments;
 using SylaZa.Contracts.Requests;
+using SylaZa.Contracts.Sending;
 using SylaZa.Contracts.Sessions;
 using SylaZa.Contracts.Transfer;
 using SylaZa.Application.Cookies;
@@ -272,7 +273,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         // stay where they were.
         if (cut && from == Id) {
             foreach (var item in items) {
-                answer = await Dispatcher.SendAsync(new MoveTreeItem(Id, item, folder));
+                answer = await Dispatcher.SendAsync(new MoveTreeItem(Id, item, folder, null));
                 if (!answer.Changed) { break; }
             }
             // The answer points at the first clipboard item so the tree follows it. This relies on
@@ -299,7 +300,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         if (answer.Refusal is { } refusal) {
             var said = refusal switch {
                 RequestRefusal.TooDeep => new Said("Collection_TooDeep", 6),
-                RequestRefusal.SecretsNotCopied => new Said("Collection_SecretsNotCopied"),
+                RequestRefusal.SecretStoreRefused => new Said("Collection_SecretsNotCopied"),
                 RequestRefusal.IntoItself => new Said("Collection_IntoItself"),
                 _ => new Said("Collection_Gone_Text")
             };
@@ -307,14 +308,14 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
                 Key = string.Empty,
                 Message = said.Key,
                 Kind = NotificationKind.Warning,
-                Title = refusal == RequestRefusal.Gone
+                Title = refusal == RequestRefusal.NotFound
                     ? Text["Collection_Gone_Title"]
                     : refused,
                 Text = said.In(Text)
             });
             // Gone means the item no longer exists, so the tree is reread to drop it. Other
             // refusals leave the tree as it is.
-            if (refusal == RequestRefusal.Gone) { await ReadTheTreeAsync(); }
+            if (refusal == RequestRefusal.NotFound) { await ReadTheTreeAsync(); }
             return;
         }
         // An answer without branches does not carry the changed tree, so the whole tree is read
@@ -384,19 +385,36 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         await CopyAsync(id, draft, copy);
     }
 
+    /// <summary>What a request that could not be put together says: in words, and by its keys.</summary>
+    private (string Text, string? Message) RefusalOf(SendAnswer refused, RequestDraft draft) {
+        var why = refused switch {
+            { InvalidMethod: true } => new Said("Collection_InvalidMethod", draft.Method.Name),
+            { InvalidHeaderName: { } header } => new Said("Collection_InvalidHeaderName", header),
+            { BodyTooLarge: true } => new Said("Collection_BodyTooLarge", 5),
+            { InvalidGraphQlVariables: { } at } => new Said("Collection_InvalidGraphQlVariables", at.Line, at.Column),
+            { File: { } file } => FileRefusalSaying(file),
+            { InvalidBasicUser: true } => new Said("Collection_InvalidBasicUser"),
+            { InvalidApiKeyName: true } => new Said("Collection_InvalidApiKeyName"),
+            { AwsRefused: { } aws } => AwsRefusalSaying(aws),
+            { OAuthRefused: { } oauth } => OAuthRefusalSaying(oauth),
+            _ => new Said("Collection_RequestNotAssembled"),
+        };
+        return (why.In(Text), Said.KeysOf(why));
+    }
+
     private async Task CopyAsync(Guid id, RequestDraft draft, RequestCopy copy) {
         var answer = await Dispatcher.QueryAsync(new BuildCurlCommand(
             Id, id, draft, copy == RequestCopy.CurlWithoutSecrets));
         var address = copy == RequestCopy.Address;
-        // A refusal names the file and section it came from. Nothing is copied in that case.
+        // A refusal says why the request could not be put together. Nothing is copied in that case.
         if (answer.Refused is { } refused) {
-            var (file, sectionTitle) = RefusalOf(refused, draft);
+            var (said, keys) = RefusalOf(refused, draft);
             Notifications.Show(new NotificationItem {
                 Key = string.Empty,
                 Kind = NotificationKind.Error,
                 Title = address ? Text["Collection_AddressNotCopied"] : Text["Collection_CurlNotCopied"],
-                Text = file,
-                Message = sectionTitle
+                Text = said,
+                Message = keys
             });
             return;
         }

@@ -131,6 +131,52 @@ internal sealed class CollectionTreeNodes
     /// </summary>
     public void Forget() { _made.Clear(); _laidOut.Clear(); _favoritesMade.Clear(); _group = null; _favoritesExpanded = ImmutableHashSet<string>.Empty; }
 
+    /// <summary>
+    /// Builds, or hands back unchanged, the favorites section pinned above the tree, with the keys
+    /// shown open inside it; <c>null</c> when no favorite is in the collection any more.
+    /// </summary>
+    /// <param name="model">The collection being shown.</param>
+    /// <param name="favorites">The favorite ids, in the order they were added.</param>
+    /// <param name="open">Whether the section itself is open.</param>
+    /// <param name="title">What the section is titled.</param>
+    /// <param name="expanded">The ids of the opened folders.</param>
+    /// <param name="cut">The ids waiting to be cut.</param>
+    /// <param name="label">What a request is titled after.</param>
+    public (Jalronor.Sdk.Ui.Components.Trees.TreeItem Root, IReadOnlySet<string> Opened)? FavoritesOf(
+        CollectionTreeModel model, IReadOnlyList<Guid> favorites, bool open, string title,
+        IReadOnlySet<Guid> expanded, IReadOnlyList<Guid> cut, RequestLabel label)
+    {
+        var keys = new HashSet<string>(StringComparer.Ordinal);
+        var shown = new List<Jalronor.Sdk.Ui.Components.Trees.TreeItem>(favorites.Count);
+        foreach (var favorite in favorites)
+        {
+            // The item is read from the branch of its parent, where the model keeps it.
+            if (model.Find(favorite) is not { } place) continue;
+            var parent = place.Ancestors.Count > 0 ? place.Ancestors[^1] : (Guid?)null;
+            if (model.BranchOf(parent)?.FirstOrDefault(item => item.Id == favorite) is not { } found) continue;
+            shown.Add(FavoriteNode(model, favorite, found, cut.Contains(favorite), expanded, cut, label, keys));
+        }
+
+        if (shown.Count == 0)
+        {
+            _group = null;
+            return null;
+        }
+
+        if (open) keys.Add(FavoritesKey);
+        // The same children, title and node come back while every favorite node is the same
+        // instance, so the tree sees an unchanged section.
+        var children = _group is { children: { } before } && before.SequenceEqual(shown, ReferenceEqualityComparer.Instance)
+            ? before
+            : shown;
+        var node = _group is { } kept && kept.favorite == title && ReferenceEquals(kept.children, children)
+            ? kept.node
+            : new Jalronor.Sdk.Ui.Components.Trees.TreeItem { Key = FavoritesKey, Label = title, Icon = "nodes/star", Children = children };
+        _group = (title, children, node);
+        if (!keys.SetEquals(_favoritesExpanded)) _favoritesExpanded = keys;
+        return (node, _favoritesExpanded);
+    }
+
     /// <summary>Builds, or hands back unchanged, one node inside a favorites section.</summary>
     /// <param name="favorite">The favorite the section is for.</param>
     /// <param name="item">The item the node stands for.</param>

@@ -31,7 +31,7 @@ public sealed record OpenRequest : IEditorTab, IEditorSessionTab
   public required string Title { get; init; }
 
   /// <summary>
-  /// What this tab is of. Anything but a <see cref="RenromexTabKind.Document"/> tab
+  /// What this tab is of. Anything but a <see cref="RenromexTabKind.Request"/> tab
   /// is settings: <see cref="Saved"/> and <see cref="Draft"/> stay a blank
   /// request and <see cref="Settings"/> is what gets edited.
   /// </summary>
@@ -54,7 +54,7 @@ public sealed record OpenRequest : IEditorTab, IEditorSessionTab
   /// <summary>
   /// Whether this tab is settings rather than a request.
   /// </summary>
-  public bool IsSettings => Kind != RenromexTabKind.Document;
+  public bool IsSettings => Kind != RenromexTabKind.Request;
 
   /// <summary>The settings as last saved — the baseline of the settings' dirty bit.</summary>
   public ScopeSettingsDraft SavedSettings { get; init; } = ScopeSettingsDraft.None;
@@ -274,8 +274,8 @@ public sealed record OpenRequest : IEditorTab, IEditorSessionTab
   public static OpenRequest OfSettings(
     Guid id, RenromexTabKind kind, string title, ScopeSettingsDraft settings, ScopeSettingsDraft? kept = null)
   {
-    // A Document tab is a request, so it must be opened with Of.
-    ArgumentOutOfRangeException.ThrowIfEqual(kind, RenromexTabKind.Document);
+    // A request tab must be opened with Of.
+    ArgumentOutOfRangeException.ThrowIfEqual(kind, RenromexTabKind.Request);
 
     // Settings tabs carry a blank request so Saved and Draft are never null.
     var blank = new RequestDraft { Method = RequestMethod.Get, Url = string.Empty };

@@ -396,7 +396,7 @@ public class ComponentSamples : ComponentBase
         {
             builder.OpenComponent<ToolWindow>(5);
             builder.AddComponentParameter(6, "Title", Text["Components_ToolWindow_Title"].Value);
-            builder.AddComponentParameter(7, "Placement", ToolWindowPlacement.Left);
+            builder.AddComponentParameter(7, "Placement", ToolWindowPlacement.Start);
             // The cast makes the parameter an int? to match the tool window's size.
             builder.AddComponentParameter(8, "Size", (int?)300);
             builder.AddAttribute(9, "Actions", (RenderFragment)(actions =>
@@ -863,7 +863,7 @@ public class ComponentSamples : ComponentBase
         {
             Name = "json",
             CaptionKey = "Components_Response_Json",
-            Answer = Sample(200, "OK", ResponseBodyKind.Content, Text["Components_Response_JsonBody"]),
+            Answer = Sample(200, "OK", ResponseBodyKind.Json, Text["Components_Response_JsonBody"]),
         },
 
         // A response with content that is not JSON, an error the server still returns.
@@ -911,7 +911,7 @@ public class ComponentSamples : ComponentBase
         {
             Name = "sending",
             CaptionKey = "Components_Response_Sending",
-            Answer = Sample(200, "OK", ResponseBodyKind.Content, Text["Components_Response_JsonBody"]),
+            Answer = Sample(200, "OK", ResponseBodyKind.Json, Text["Components_Response_JsonBody"]),
             Sending = true,
         },
 
@@ -923,7 +923,7 @@ public class ComponentSamples : ComponentBase
             CaptionKey = "Components_Response_Failed",
             Answer = SendAnswer.Failed(new FailedAnswer
             {
-                Reason = SendFailureReason.NotFound,
+                Reason = SendFailureReason.HostNotFound,
                 Host = "api.example.invalid",
             }),
         },
@@ -956,7 +956,7 @@ public class ComponentSamples : ComponentBase
     {
         StatusCode = code,
         ReasonPhrase = phrase,
-        Headers = SampleHeaders,
+        Headers = SampleHeaders.Items,
         BodyKind = kind,
         BodyText = body,
         ShownSize = body?.Length ?? (kind == ResponseBodyKind.Binary ? 18 * 1024 : 0),
@@ -976,8 +976,8 @@ public class ComponentSamples : ComponentBase
         // A tab with an address gets a sample response; one without is refused, so that the
         // editor points at the missing address.
         _tabs[at] = string.IsNullOrWhiteSpace(_tabs[at].Draft.Url)
-            ? _tabs[at] with { Refusal = AddressRefusal.Missing }
-            : _tabs[at] with { Answer = Sample(200, "OK", ResponseBodyKind.Content, Text["Components_Response_JsonBody"]), Refusal = null };
+            ? _tabs[at] with { Refusal = AddressRefusal.Required }
+            : _tabs[at] with { Answer = Sample(200, "OK", ResponseBodyKind.Json, Text["Components_Response_JsonBody"]), Refusal = null };
         // The tab bar's items and the current tab are snapshots of _tabs, so they must be rebuilt
         // after every change to the list or the editor keeps showing the old record.
         LayOutTheTabs();

@@ -1,16 +1,15 @@
+using Banner = Jalronor.Sdk.Ui.Components.Feedback.Banner;
 using System;
 using System.Collections.Generic;
 using SylaZa.Application.Collections;
 using SylaZa.Application.Runs;
 using SylaZa.Application.Transfer;
 using SylaZa.Contracts.Collections;
-using SylaZa.Contracts.Platform;
 using SylaZa.Contracts.Runs;
 using SylaZa.Contracts.Transfer;
 using SylaZa.Domain;
 using SylaZa.Ui.Components.Collections;
 using SylaZa.Ui.Components.Feedback;
-using SylaZa.Ui.Components.Hosts;
 using SylaZa.Ui.Components.Responses;
 using SylaZa.Ui.Components.Runs;
 using SylaZa.Ui.Components.Shell;
@@ -309,10 +308,10 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         // Startup is taken only once per session. The list pattern matches only when at least one
         // collection is to be reopened. With none, the screen falls through and shows its own
         // window.
-        if (Session.TakeStartup() && await CollectionsToReopenAsync() is [var openedFirst, .. var openedAfter])
+        if (Session.TakeStartup() && await Windows.TakeTheReopeningAsync() is [var openedFirst, ..] reopened)
         {
             // The rest get windows of their own; the first opens here.
-            foreach (var opened in openedAfter)
+            foreach (var opened in reopened.Skip(1))
             {
                 await Windows.OpenInANewWindowAsync(opened);
             }
@@ -639,19 +638,19 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
 
         switch (reading.Outcome)
         {
-            case CollectionReadingOutcome.Collection:
+            case CollectionReadingOutcome.Read:
                 _imported = reading.Collection;
                 break;
 
-            case CollectionReadingOutcome.Workspace:
-                // A workspace file is refused with an extra detail. Other non-collection files get
+            case CollectionReadingOutcome.AnEnvironment:
+                // An environment file is refused with an extra detail. Other non-collection files get
                 // only the message.
                 _importRefusal = new(
                     new Said("Welcome_Import_NotACollection"),
                     new Said("Welcome_Import_AnEnvironment"));
                 break;
 
-            case CollectionReadingOutcome.SomethingElse:
+            case CollectionReadingOutcome.NotACollection:
                 _importRefusal = new(
                     new Said("Welcome_Import_NotACollection"),
                     null);
@@ -685,7 +684,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
     {
         // On success the collection opens in this window. On refusal the dialog stays open for
         // another name.
-        var answer = await NamingAsync(() => SavedCollectionsDispatching.CreateCollectionAsync(Dispatcher, name));
+        var answer = await NamingAsync(() => SavedCollectionsDispatching.CreateCollectionAsync(Dispatcher, name, CancellationToken.None));
 
         if (answer.CreatedId is { } created)
         {
@@ -703,13 +702,13 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
     /// <summary>Renames the collection; a gone one says so and refreshes the list, another refusal is shown under the box.</summary>
     private async Task RenameAsync(CollectionSummary renaming, string name)
     {
-        var answer = await NamingAsync(() => SavedCollectionsDispatching.RenameCollectionAsync(Dispatcher, renaming.Id, name));
+        var answer = await NamingAsync(() => SavedCollectionsDispatching.RenameCollectionAsync(Dispatcher, renaming.Id, name, CancellationToken.None));
 
         if (answer.Refusal is { } refusal)
         {
             // A missing file is not a problem with the typed name. It closes the rename dialog and
             // raises the gone banner instead of showing a hint under the box.
-            if (refusal == CollectionRefusal.FileGone)
+            if (refusal == CollectionRefusal.NotFound)
             {
                 await GoneAsync();
             }
@@ -866,7 +865,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
 
         try
         {
-            answer = await SavedCollectionsDispatching.DuplicateCollectionAsync(Dispatcher, original.Id);
+            answer = await SavedCollectionsDispatching.DuplicateCollectionAsync(Dispatcher, original.Id, CancellationToken.None);
         }
         catch (Exception cause) when (cause is IOException or UnauthorizedAccessException)
         {
@@ -898,7 +897,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
     private async Task RecolorAsync(CollectionSummary collection, IdentityColor? color)
     {
         // An unchanged result is taken to mean the collection was found gone.
-        if (!(await SavedCollectionsDispatching.RecolorCollectionAsync(Dispatcher, collection.Id, color)).Changed)
+        if (!(await SavedCollectionsDispatching.RecolorCollectionAsync(Dispatcher, collection.Id, color, CancellationToken.None)).Changed)
         {
             await GoneAsync();
 
@@ -908,7 +907,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         // A successful recolour clears the gone banner and keeps the collection selected. Unlike a
         // rename, it keeps the search as it was.
         _gone = false;
-        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher);
+        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher, CancellationToken.None);
         _selected = collection.Id;
         await LayOutNowAsync();
     }
@@ -962,7 +961,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
             }
 
             _removing = null;
-            _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher);
+            _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher, CancellationToken.None);
             _selected = TheRowAt(shownBefore, removing.Id, at);
             await LayOutNowAsync();
         }
@@ -981,7 +980,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
     {
         _renaming = null;
         _gone = false;
-        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher);
+        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher, CancellationToken.None);
         // The search is cleared so the renamed, imported, synced or duplicated collection cannot
         // be filtered out of the list that gets the focus.
         _search = string.Empty;
@@ -998,7 +997,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         // Both dialogs close because either may have been about the vanished collection.
         _removing = null;
         _gone = true;
-        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher);
+        _saved = await SavedCollectionsDispatching.ListCollectionsAsync(Dispatcher, CancellationToken.None);
         await LayOutNowAsync();
     }
 
@@ -1066,7 +1065,7 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         }));
         builder.AddAttribute(29, "Overlays", (RenderFragment)(overlays =>
         {
-            overlays.OpenComponent<WindowNotifications>(30);
+            overlays.OpenComponent<Jalronor.Sdk.Desktop.Ui.Components.Feedback.WindowNotifications>(30);
             overlays.AddComponentParameter(31, "Product", Text["Welcome_ProductName"].Value);
             overlays.CloseComponent();
             overlays.OpenComponent<ScheduledRunNotices>(33);
