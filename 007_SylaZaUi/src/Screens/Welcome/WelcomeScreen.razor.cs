@@ -350,12 +350,12 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         {
             _version = await version;
 
-            // Changes that arrive before this point are dropped by the callback above. The latest
-            // of them is still taken, because LastAsync hands over the newest reading.
-            _listing = true;
-            // Passing the last reading instead of the first means a change that raced the first
-            // reading still ends up on screen.
+            // Changes that arrive before the first reading is laid out are dropped by the callback
+            // above (the first reading reaches it too), so the start alone lays it out and the first
+            // render shows it. Passing the last reading instead of the first means a change that
+            // raced the first reading still ends up on screen.
             await TakeAsync(await followed.LastAsync(leaving));
+            _listing = true;
         }
         catch (OperationCanceledException) when (leaving.IsCancellationRequested)
         {

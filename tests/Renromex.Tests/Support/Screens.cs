@@ -1,0 +1,26 @@
+using System.Text.RegularExpressions;
+using Bunit;
+
+namespace Renromex.Tests.Support;
+
+/// <summary>Renders the app's screens with bUnit over the services the app's own start composed: what bUnit
+/// does not give itself (navigation, the JS runtime) comes from one window's services of <see cref="DesktopApp"/>.</summary>
+internal static partial class Screens
+{
+    public static BunitContext Of(DesktopApp app)
+    {
+        var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Renderer.SetRendererInfo(new Microsoft.AspNetCore.Components.RendererInfo("Server", true));
+        context.Services.AddFallbackServiceProvider(app.Services);
+        return context;
+    }
+
+    /// <summary>The keys a screen shows as they are, for want of their string (not counting attributes such as
+    /// <c>data-message</c>, which name keys on purpose).</summary>
+    public static IReadOnlyList<string> KeysShownIn(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> rendered) =>
+        [.. Key().Matches(rendered.Nodes.Select(node => node.TextContent).Aggregate(string.Empty, string.Concat)).Select(match => match.Value)];
+
+    [GeneratedRegex(@"\b[A-Z][A-Za-z]+_[A-Z][A-Za-z0-9_]+\b")]
+    private static partial Regex Key();
+}
