@@ -77,7 +77,7 @@ internal static class RunScheduleTranslation
 
     /// <summary>The refusal a domain rule gives, named for the client to name the problem as its own.</summary>
     public static RunScheduleRefusal RefusalOf(Jalronor.Sdk.Domain.Error refusal) =>
-        refusal == RunErrors.DelayOutOfRange
-        ? RunScheduleRefusal.Delay
+        refusal == RunErrors.DelayOutOfRange ? RunScheduleRefusal.Delay
+        : refusal == RunErrors.IterationsOutOfRange ? RunScheduleRefusal.Iterations
         : RunScheduleRefusal.RequestOutOfPlan;
 }

@@ -184,7 +184,7 @@ internal sealed class DocumentDownload(IHttpSender sender)
     }
 
     /// <summary>
-    /// A refusal has empty Content, so callers must test Refusal before reading bytes.
+    /// A refusal has no Content, which is how callers tell it from a document.
     /// </summary>
     private static DownloadedDocument Refused(ImportSourceRefusal refusal) => new()
     {
@@ -196,7 +196,7 @@ internal sealed class DocumentDownload(IHttpSender sender)
 // response never carries a spec.
 internal sealed record DownloadedDocument
 {
-    public byte[] Content { get; init; } = [];
+    public byte[]? Content { get; init; }
 
     public string? ContentType { get; init; }
 

@@ -28,19 +28,24 @@ public sealed class SavedProject<T> : AggregateRoot<SavedProjectId>
     /// <summary>When the project was first saved.</summary>
     public DateTimeOffset CreatedAt { get; init; }
 
-    /// <summary>The first letters of the first two words of the name, or the first two of a one-word name, in upper case.</summary>
+    /// <summary>The first letters of the first two words of the name, or the first two of a one-word name, in upper case;
+    /// a word's leading marks (brackets, quotes) are skipped.</summary>
     public string Initials
     {
         get
         {
-            string value = Name.Value;
-            string[] words = value.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            string[] spaced = Name.Value.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = [.. spaced.Select(word => word[word.TakeWhile(IsMark).Count()..]).Where(word => word.Length > 0)];
+            words = words.Length > 0 ? words : spaced;
+            string value = string.Join(' ', words);
             string letters = words.Length > 1
                 ? First(words[0]) + First(words[1])
                 : First(value) + First(value[First(value).Length..].TrimStart());
             return letters.ToUpperInvariant();
 
             static string First(string text) => text.Length == 0 ? string.Empty : StringInfo.GetNextTextElement(text);
+
+            static bool IsMark(char letter) => !char.IsLetterOrDigit(letter) && !char.IsSurrogate(letter);
         }
     }
 

@@ -124,6 +124,14 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
         foreach (var favorite in _favorites.Ids)
         {
+            // A favorite is drawn from its folder's branch, so that branch is read even while the
+            // folder is closed in the tree.
+            if (Find(favorite) is { Ancestors: [.., var folder] } && _model.BranchOf(folder) is null)
+            {
+                var model = _model;
+                model.Take(await Dispatcher.QueryAsync(new GetTreeBranch(Id, folder) { Expanded = expanded }), expanded);
+            }
+
             // Only expanded folder favorites whose branch hasn't been read yet are queried, so
             // each await here reads a branch that is actually missing.
             if (expanded.Contains(favorite) && _model.BranchOf(favorite) is null &&

@@ -599,6 +599,8 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         // A selection whose place no longer exists is dropped; Guid.Empty only stands in for no
         // selection when the tree is searched.
         _treeState.Restore(restored, Find(kept.Selected ?? Guid.Empty) is null ? null : kept.Selected);
+        // The favourites restored are drawn from branches the tree may not have read.
+        await KeepTheFavoritesThereAsync();
         LayOutTheTree();
 
         // The kept tabs reopen as one editor per request: a request kept in several tabs is read

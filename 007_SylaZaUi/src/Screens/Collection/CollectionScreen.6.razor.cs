@@ -144,6 +144,9 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     KeepTheEditorSplit();
     DrawThePath();
     SessionChanged();
+    // The centre shows the editor or, with no tab open, the hint: going from one to the other
+    // redraws the screen.
+    if (_workspace.IsEmpty != _drawnEmpty) InvokeAsync(StateHasChanged);
   }
 
   /// <summary>Takes the saved collections as they are after a change, for the switcher.</summary>

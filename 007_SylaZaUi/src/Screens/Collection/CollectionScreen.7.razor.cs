@@ -195,6 +195,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 			ShowTheRestoreBanner(builder);
 
 			// An empty workspace shows the hint instead of the editor.
+			_drawnEmpty = _workspace.IsEmpty;
 			if (!_workspace.IsEmpty)
 			{
 				builder.OpenElement(37, "div");

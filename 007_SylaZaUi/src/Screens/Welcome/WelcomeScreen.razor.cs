@@ -307,8 +307,8 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
 
         // Startup is taken only once per session. The list pattern matches only when at least one
         // collection is to be reopened. With none, the screen falls through and shows its own
-        // window.
-        if (Session.TakeStartup() && await Windows.TakeTheReopeningAsync() is [var openedFirst, ..] reopened)
+        // window. Prerendering takes nothing: only the interactive render reopens, as it opens collections.
+        if (RendererInfo.IsInteractive && Session.TakeStartup() && await Windows.TakeTheReopeningAsync() is [var openedFirst, ..] reopened)
         {
             // The rest get windows of their own; the first opens here.
             foreach (var opened in reopened.Skip(1))
@@ -797,7 +797,12 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
         // filtered out, the choice does nothing.
         await LaidOutAsync();
 
-        if (MenuCollection is not { } collection)
+        // The menu closes whichever line was chosen; its request is kept for the lines that open where it was.
+        var collection = MenuCollection;
+        var menu = _menu;
+        _menu = null;
+
+        if (collection is null || menu is null)
         {
             return;
         }
@@ -827,9 +832,8 @@ public sealed partial class WelcomeScreen : ComponentBase, IAsyncDisposable
                 break;
 
             case SpecificationLine:
-                // MenuCollection is non-null only while _menu is set, so _menu is present here.
                 // The sync overlay opens from the same place as the menu.
-                _syncing = new(collection.Id, _menuSpecification is null, _menu!.Origin);
+                _syncing = new(collection.Id, _menuSpecification is null, menu.Origin);
 
                 break;
 
