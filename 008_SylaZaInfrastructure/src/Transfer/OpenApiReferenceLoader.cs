@@ -264,6 +264,11 @@ internal sealed class OpenApiReferenceLoader(ReferencedDocuments documents,
 
         var working = Empty();
         working["components"] = registry;
+        // OpenAPI 3.0 has no components.pathItems: a working document holding path items is read as 3.1, which has.
+        if (registry["pathItems"] is not null)
+        {
+            working["openapi"] = "3.1.1";
+        }
         return working;
     }
 

@@ -27,6 +27,9 @@ public static class DesktopAppHostingExtensions
         ArgumentNullException.ThrowIfNull(options);
         builder.Services.TryAddSingleton(new DesktopAppRoot(typeof(TRoot), options));
         builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+        // The app runs from its build output here, in any environment: its static web assets (the
+        // framework's script, SylaZa.Ui's and the kit's files) are found where the build says they are.
+        builder.Web.WebHost.UseStaticWebAssets();
         return builder;
     }
 

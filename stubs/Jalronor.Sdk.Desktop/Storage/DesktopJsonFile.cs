@@ -121,7 +121,7 @@ public sealed class DesktopJsonFile<T> : IAsyncDisposable, IDisposable
         _pendingWriters?.Track(behind);
     }
 
-    /// <summary>Deletes the document; it reads as the fallback after.</summary>
+    /// <summary>Deletes the document, if one was written (its folder may not be there yet); it reads as the fallback after.</summary>
     public async Task DeleteAsync(CancellationToken cancellationToken)
     {
         await _disk.WaitAsync(cancellationToken).ConfigureAwait(false);
@@ -133,7 +133,10 @@ public sealed class DesktopJsonFile<T> : IAsyncDisposable, IDisposable
                 _loaded = true;
                 _written = ++_version;
             }
-            File.Delete(FullPath);
+            if (File.Exists(FullPath))
+            {
+                File.Delete(FullPath);
+            }
         }
         finally
         {

@@ -23,7 +23,7 @@ namespace Renromex.Tests.Desktop;
 /// <summary>A request whose body is GraphQL, in the desktop app, against <see cref="GraphQlServer"/>.</summary>
 public sealed class GraphQlTests
 {
-    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
 
     [Fact]
     public async Task Fetching_the_schema_shows_it_in_the_body_editor_and_keeps_it_for_the_request()

@@ -1,8 +1,12 @@
 using System.Text.Json;
 using AngleSharp.Dom;
 using Bunit;
-using Bunit.Rendering;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Renromex.Tests.Support;
 using SylaZa.Application.Collections;
 using SylaZa.Application.Environments;
@@ -195,6 +199,23 @@ public sealed class RequestEditorTests
     }
 
     [Fact]
+    public async Task Digest_auth_answers_the_server_s_challenge_with_the_user_it_names()
+    {
+        await using var server = await DigestServer.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, $"{server.Address}/guarded");
+        Section(screen, "auth");
+
+        var answer = await SendWithAsync(screen, "Digest", ("user", "ann"), ("password", "pw"));
+
+        Assert.StartsWith("Digest username=\"ann\"", answer.GetProperty("authorization").GetString());
+        Assert.Equal([false, true], server.Answered);
+    }
+
+    [Fact]
     public async Task An_assertion_that_fails_shows_what_was_received()
     {
         await using var server = await LocalServer.StartAsync();
@@ -241,6 +262,29 @@ public sealed class RequestEditorTests
         Assert.Equal(("size", "7"), (variable.Name, variable.Value));
     }
 
+    [Fact]
+    public async Task A_test_script_run_after_the_response_shows_its_results_and_its_console()
+    {
+        await using var server = await LocalServer.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, $"{server.Address}/echo/scripted");
+        Section(screen, "scripts");
+        Do(screen, ".request-scripts [data-value=after]", after => after.Click());
+        Do(screen, ".request-scripts-editor[data-state=after] textarea", script => script.Input(
+            "console.log('got', pm.response.code); pm.test('is 200', () => pm.response.to.have.status(200)); pm.test('is 404', () => pm.response.to.have.status(404));"));
+
+        Do(screen, "[data-action=send]", send => send.Click());
+        screen.WaitForAssertion(() => Assert.Equal("200", screen.Find(".response-status").GetAttribute("data-status")), Patience);
+        var tests = screen.Find(".request-editor-response [role=tab][id$=-tests]");
+        Assert.Equal(("1", "2"), (tests.GetAttribute("data-passed"), tests.GetAttribute("data-total")));
+        Do(screen, ".request-editor-response [role=tab][id$=-console]", console => console.Click());
+
+        screen.WaitForAssertion(() => Assert.Contains("got 200", screen.Find(".request-editor-response").TextContent), Patience);
+    }
+
     /// <summary>A new collection holding one request of that name.</summary>
     private static async Task<Guid> CollectionWithAsync(DesktopApp app, string request)
     {
@@ -284,8 +328,9 @@ public sealed class RequestEditorTests
     private static void Press(IRenderedComponent<CollectionScreen> screen, string label) =>
         Do(screen, () => screen.FindAll("button").First(button => button.TextContent.Trim() == label).Click());
 
-    /// <summary>Finds the element and acts on it as a user does, once it is there; the screen redraws on its own
-    /// (answers arrive in the background), so an element found just before a redraw is found again.</summary>
+    /// <summary>Finds the element and acts on it as a user does, once it is there. The screen redraws on its own
+    /// (answers arrive in the background), so the element is found and acted on in one go on the renderer's
+    /// dispatcher, where no redraw comes between the two.</summary>
     private static void Do(IRenderedComponent<CollectionScreen> screen, string selector, Action<IElement> act) =>
         Do(screen, () => act(screen.Find(selector)));
 
@@ -296,10 +341,10 @@ public sealed class RequestEditorTests
         {
             try
             {
-                act();
+                screen.InvokeAsync(act).GetAwaiter().GetResult();
                 return;
             }
-            catch (Exception missed) when (missed is UnknownEventHandlerIdException or ElementNotFoundException or InvalidOperationException && DateTime.UtcNow < until)
+            catch (Exception missed) when (missed is ElementNotFoundException or InvalidOperationException && DateTime.UtcNow < until)
             {
                 Thread.Sleep(50);
             }
@@ -338,5 +383,54 @@ public sealed class RequestEditorTests
         screen.WaitForAssertion(() => Assert.NotEqual(before, ResponseBodyOf(screen)), Patience);
         await Task.CompletedTask;
         return JsonDocument.Parse(ResponseBodyOf(screen)).RootElement.Clone();
+    }
+}
+
+/// <summary>A server on 127.0.0.1 that asks for Digest credentials and, once given them, answers with the header it was sent.</summary>
+internal sealed class DigestServer : IAsyncDisposable
+{
+    private readonly Microsoft.AspNetCore.Builder.WebApplication _app;
+
+    private DigestServer(Microsoft.AspNetCore.Builder.WebApplication app) => _app = app;
+
+    public string Address { get; private set; } = string.Empty;
+
+    /// <summary>For each request heard, whether it carried Digest credentials.</summary>
+    public List<bool> Answered { get; } = [];
+
+    public static async Task<DigestServer> StartAsync()
+    {
+        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateSlimBuilder();
+        builder.Logging.ClearProviders();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        var app = builder.Build();
+        var server = new DigestServer(app);
+        app.MapGet("/guarded", (Microsoft.AspNetCore.Http.HttpContext context) =>
+        {
+            string authorization = context.Request.Headers.Authorization.ToString();
+            bool answered = authorization.StartsWith("Digest ", StringComparison.Ordinal);
+            lock (server.Answered)
+            {
+                server.Answered.Add(answered);
+            }
+
+            if (answered)
+            {
+                return Microsoft.AspNetCore.Http.Results.Json(new { authorization });
+            }
+
+            context.Response.Headers.WWWAuthenticate = "Digest realm=\"shop\", nonce=\"n-1\", qop=\"auth\", algorithm=MD5";
+            return Microsoft.AspNetCore.Http.Results.StatusCode(401);
+        });
+        await app.StartAsync();
+        server.Address = app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>()
+            .Features.GetRequiredFeature<Microsoft.AspNetCore.Hosting.Server.Features.IServerAddressesFeature>().Addresses.First().TrimEnd('/');
+        return server;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await _app.StopAsync();
+        await _app.DisposeAsync();
     }
 }

@@ -93,6 +93,27 @@ public sealed class WelcomeTests
     }
 
     [Fact]
+    public async Task Renaming_a_collection_removed_meanwhile_says_it_is_gone_and_lists_what_is_left()
+    {
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = (await app.Dispatcher.CreateCollectionAsync("Shop", default)).CreatedId!.Value;
+        await app.Dispatcher.CreateCollectionAsync("Other", default);
+        await using var screens = Screens.Of(app);
+        var welcome = RenderTheList(screens);
+        await ChooseAsync(welcome, "rename");
+
+        // Another window removes it while the name is typed.
+        await app.Dispatcher.RemoveCollectionAsync(shop, default);
+        await welcome.Find("input[data-field=name]").InputAsync(new() { Value = "Store" });
+        await welcome.Find("button[data-action=submit]").ClickAsync(new());
+
+        welcome.WaitForElement("[data-state=gone]", Patience);
+        Assert.Empty(welcome.FindAll("[role=dialog]"));
+        Assert.Equal(["Other"], Names(welcome));
+        Assert.False(welcome.Find("input.welcome-frame-search").HasAttribute("disabled"));
+    }
+
+    [Fact]
     public async Task Recolouring_a_collection_from_its_menu_draws_and_keeps_the_chosen_colour()
     {
         string folder = DesktopApp.NewFolder();
@@ -180,6 +201,22 @@ public sealed class WelcomeTests
 
         Assert.Equal("Other", Assert.Single(await SavedAfterARestartAsync(folder)).Name);
         Assert.False(File.Exists(content));
+    }
+
+    [Fact]
+    public async Task A_collection_that_never_kept_content_is_removed_without_a_failure()
+    {
+        await using var app = await DesktopApp.StartAsync();
+        await app.Dispatcher.CreateCollectionAsync("Shop", default);
+        await using var screens = Screens.Of(app);
+        var welcome = RenderTheList(screens);
+
+        await ChooseAsync(welcome, "remove");
+        await welcome.Find("[role=alertdialog] button[data-action=remove]").ClickAsync(new());
+
+        welcome.WaitForElement("[data-state=empty]", Patience);
+        Assert.Empty(welcome.FindAll("[role=alertdialog]"));
+        Assert.Empty((await app.Dispatcher.ListCollectionsAsync(default)).Collections);
     }
 
     [Fact]

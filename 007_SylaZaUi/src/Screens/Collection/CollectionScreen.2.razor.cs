@@ -214,8 +214,11 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         }
 
         // The favorites root is the only key with this name. When it is missing from the tree's
-        // keys, the favorites are closed.
-        var closed = !keys.Contains("favorites");
+        // keys, the favorites are closed - unless the root was not drawn at all, as with no
+        // favorites yet, when nothing opened or shut it.
+        var closed = drawn.Contains("favorites") || keys.Contains("favorites")
+            ? !keys.Contains("favorites")
+            : _favorites.Closed;
 
         if (closed != _favorites.Closed)
         {

@@ -355,7 +355,7 @@ public sealed class CollectionTabPanel : ComponentBase, IDisposable
         {
             divider.OpenComponent<Splitter>(94);
             divider.AddComponentParameter(95, "Label", Text["Collection_Response_Resize"].Value);
-            divider.AddComponentParameter(96, "Orientation", SplitterOrientation.Vertical);
+            divider.AddComponentParameter(96, "Orientation", SplitterOrientation.Horizontal);
             divider.AddComponentParameter(97, "Side", SplitterSide.End);
             divider.AddComponentParameter(98, "Size", Owner.ResponseSizeIn(group));
             divider.AddComponentParameter(99, "Limits", Owner.ResponseLimitsIn(group));
