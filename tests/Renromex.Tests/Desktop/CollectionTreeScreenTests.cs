@@ -28,11 +28,11 @@ public sealed class CollectionTreeScreenTests
         await using var screens = Screens.Of(app);
         var screen = Open(screens, shop);
 
-        Assert.Equal(["Orders", "Health"], Labels(screen));
+        screen.WaitForAssertion(() => Assert.Equal(["Orders", "Health"], Labels(screen)), Long);
         On(screen, () => Row(screen, "Orders").QuerySelector(".tree-chevron")!, chevron => chevron.Click());
-        screen.WaitForAssertion(() => Assert.Equal(["Orders", "List orders", "Health"], Labels(screen)));
+        screen.WaitForAssertion(() => Assert.Equal(["Orders", "List orders", "Health"], Labels(screen)), Long);
         On(screen, () => Row(screen, "Orders").QuerySelector(".tree-chevron")!, chevron => chevron.Click());
-        screen.WaitForAssertion(() => Assert.Equal(["Orders", "Health"], Labels(screen)));
+        screen.WaitForAssertion(() => Assert.Equal(["Orders", "Health"], Labels(screen)), Long);
     }
 
     [Fact]
@@ -87,13 +87,13 @@ public sealed class CollectionTreeScreenTests
         On(screen, "[data-action=new]", element => element.Click());
         On(screen, "[role=menuitem][data-key=new-folder]", element => element.Click());
         On(screen, "form.name-dialog input", element => element.Input("   "));
-        screen.WaitForAssertion(() => Assert.Equal("Enter a name.", screen.Find(".name-dialog-refusal").TextContent.Trim()));
+        screen.WaitForAssertion(() => Assert.Equal("Enter a name.", screen.Find(".name-dialog-refusal").TextContent.Trim()), Long);
         On(screen, "form.name-dialog input", element => element.Input(new string('x', 101)));
-        screen.WaitForAssertion(() => Assert.Contains("100", screen.Find(".name-dialog-refusal").TextContent));
+        screen.WaitForAssertion(() => Assert.Contains("100", screen.Find(".name-dialog-refusal").TextContent), Long);
         Assert.True(screen.Find("form.name-dialog [data-action=submit]").HasAttribute("disabled"));
         On(screen, "form.name-dialog [data-action=cancel]", element => element.Click());
 
-        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll("form.name-dialog")));
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll("form.name-dialog")), Long);
         Assert.Single((await app.Dispatcher.QueryAsync(new GetCollectionTree(shop) { Whole = true })).Items);
     }
 
@@ -109,11 +109,11 @@ public sealed class CollectionTreeScreenTests
         screen.WaitForAssertion(() => Assert.Contains("Health", screen.Find(".editor-tabs").TextContent), Long);
 
         Choose(screen, "Health", "rename");
-        Assert.Equal("Health", screen.Find("form.name-dialog input").GetAttribute("value"));
+        screen.WaitForAssertion(() => Assert.Equal("Health", screen.Find("form.name-dialog input").GetAttribute("value")), Long);
         Name(screen, "Ping");
 
         screen.WaitForAssertion(() => Assert.Equal(["Ping"], Labels(screen)), Long);
-        screen.WaitForAssertion(() => Assert.Contains("Ping", screen.Find(".editor-tabs").TextContent));
+        screen.WaitForAssertion(() => Assert.Contains("Ping", screen.Find(".editor-tabs").TextContent), Long);
     }
 
     [Fact]
@@ -128,9 +128,9 @@ public sealed class CollectionTreeScreenTests
         var screen = Open(screens, shop);
 
         Choose(screen, "Orders", "remove");
-        Assert.Equal("Collection_RemoveFolderOfOne_Title", screen.Find(".remove-alert").GetAttribute("data-message"));
+        screen.WaitForAssertion(() => Assert.Equal("Collection_RemoveFolderOfOne_Title", screen.Find(".remove-alert").GetAttribute("data-message")), Long);
         On(screen, ".remove-alert [data-action=cancel]", element => element.Click());
-        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".remove-alert")));
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".remove-alert")), Long);
         Assert.Equal(["Orders", "Health"], Labels(screen));
         Choose(screen, "Orders", "remove");
         On(screen, ".remove-alert [data-action=confirm]", element => element.Click());
@@ -153,8 +153,8 @@ public sealed class CollectionTreeScreenTests
         On(screen, () => Row(screen, "Orders"), row => row.DragEnter());
         On(screen, () => Row(screen, "Orders"), row => row.Drop());
 
-        screen.WaitForAssertion(() => Assert.Equal(["Orders", "Health"], Labels(screen)), Long);
-        Assert.Equal(2, Level(Row(screen, "Health")));
+        screen.WaitForAssertion(() => Assert.Equal(2, Level(Row(screen, "Health"))), Long);
+        Assert.Equal(["Orders", "Health"], Labels(screen));
         Assert.Equal([orders], (await app.Dispatcher.QueryAsync(new GetCollectionTree(shop) { Whole = true })).Places[health].Ancestors);
     }
 
@@ -193,7 +193,7 @@ public sealed class CollectionTreeScreenTests
 
         On(screen, () => Row(screen, "Health"), row => row.Click());
         Keys(screen, "x");
-        screen.WaitForAssertion(() => Assert.Equal("true", Row(screen, "Health").GetAttribute("data-muted")));
+        screen.WaitForAssertion(() => Assert.Equal("true", Row(screen, "Health").GetAttribute("data-muted")), Long);
         On(screen, () => Row(screen, "Orders"), row => row.Click());
         Keys(screen, "v");
 
@@ -390,6 +390,8 @@ public sealed class CollectionTreeScreenTests
         }
 
         screen.WaitForAssertion(() => Assert.NotEmpty(screen.FindAll("[role=tree], .collection-tree-empty")), Long);
+        // Until the window has opened the collection (its kept session taken in), a splash covers it.
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".splash-hold")), Long);
         return screen;
     }
 

@@ -291,7 +291,8 @@ public sealed class RunsTests
     }
 
     /// <summary>Registers the test's clock before <c>MauiProgram</c>'s own registrations, whose TryAdd then keep it:
-    /// MauiProgram takes no registrations of a caller's, but the web host it runs on takes hosting startups.</summary>
+    /// MauiProgram takes no registrations of a caller's, but the web host it runs on takes hosting startups. The
+    /// startup stays named for the whole test run; an app started without a clock of this flow is left as it is.</summary>
     internal sealed class ClockOfTheTest : IHostingStartup
     {
         private static readonly AsyncLocal<TimeProvider?> Clock = new();
