@@ -240,7 +240,7 @@ public sealed class CollectionTreeScreenTests
     }
 
     [Fact]
-    public async Task A_request_added_to_the_favourites_stays_there_while_its_folder_is_shut_and_leaves_them_when_taken_out()
+    public async Task A_request_added_to_the_favourites_stays_there_while_its_folder_is_shut_and_the_window_reopens_and_leaves_them_when_taken_out()
     {
         await using var app = await DesktopApp.StartAsync();
         Guid shop = await CollectionAsync(app, "Shop");
@@ -254,6 +254,9 @@ public sealed class CollectionTreeScreenTests
         Choose(screen, "List orders", "favorite");
         screen.WaitForAssertion(() => Assert.Equal(["Favorites", "List orders", "Orders", "List orders"], Labels(screen)), Long);
         On(screen, "[data-action=collapse-all]", element => element.Click());
+        screen.WaitForAssertion(() => Assert.Equal(["Favorites", "List orders", "Orders"], Labels(screen)), Long);
+        await screens.DisposeComponentsAsync();
+        screen = Open(screens, shop);
         screen.WaitForAssertion(() => Assert.Equal(["Favorites", "List orders", "Orders"], Labels(screen)), Long);
         Choose(screen, "List orders", "unfavorite");
 
@@ -317,12 +320,12 @@ public sealed class CollectionTreeScreenTests
         On(screen, () => screen.FindAll(".scope-settings [role=tab]").Single(tab => tab.TextContent.Contains("Headers")), tab => tab.Click());
         On(screen, ".scope-settings tr.key-value-table-new input.key-value-table-name", element => element.Input("X-Team"));
         On(screen, ".scope-settings tr[data-row='0'] input[aria-label=Value]", element => element.Input("core"));
+        // Ctrl+S, as the window's script hands it to the screen.
         await screen.Instance.ShortcutAsync("s");
         screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".editor-tab[data-modified=True]")), Long);
         Assert.Equal("core", Assert.Single((await app.Dispatcher.QueryAsync(new GetScopeSettings(shop, null))).Settings!.Headers).Value);
 
         On(screen, () => Row(screen, "Health"), row => row.DoubleClick());
-        screen.WaitForAssertion(() => Assert.NotEmpty(screen.FindAll("[role=tabpanel]:not([hidden]) .request-line, [role=tabpanel]:not([hidden]) [role=tab]")), Long);
         Section(screen, "headers");
         screen.WaitForAssertion(() => Assert.Contains("X-Team", Shown(screen).QuerySelector("tr.key-value-table-fixed")!.TextContent), Long);
         Assert.Null(Shown(screen).QuerySelector("tr.key-value-table-fixed")!.GetAttribute("style"));

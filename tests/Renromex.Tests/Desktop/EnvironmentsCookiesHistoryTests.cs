@@ -171,7 +171,13 @@ public sealed class EnvironmentsCookiesHistoryTests
         On(window, "form.file-saving", element => element.Submit());
 
         window.WaitForAssertion(() => Assert.True(File.Exists(exported)), Patience);
-        string file = await File.ReadAllTextAsync(exported);
+        string? file = null;
+        for (var attempt = 0; file is null; attempt++)
+        {
+            // The file shows before the saving has let go of it.
+            try { file = await File.ReadAllTextAsync(exported); }
+            catch (IOException) when (attempt < 50) { await Task.Delay(100); }
+        }
         Assert.Contains("\"Production\"", file);
         Assert.Contains("https://api.example.com", file);
         Assert.DoesNotContain("k-1", file);
@@ -193,9 +199,12 @@ public sealed class EnvironmentsCookiesHistoryTests
         On(screen, ".environments input[data-field=name]", element => element.Input("Local"));
         screen.WaitForAssertion(() => Assert.Equal("EnvironmentsDialog_NameTaken", NameRefusal(screen)), Patience);
         Assert.Contains("An environment named \"Local\" already exists.", screen.Find(".environments-form").TextContent);
+        int focused = FocusesAsked(screens);
         Press(screen, "OK");
 
-        screen.WaitForAssertion(() => Assert.NotEmpty(screen.FindAll(".environments")), Patience);
+        // A refused OK puts the focus on the name it refuses, and the dialog stays.
+        screen.WaitForAssertion(() => Assert.True(FocusesAsked(screens) > focused), Patience);
+        Assert.NotEmpty(screen.FindAll(".environments"));
         Assert.Single((await app.Dispatcher.QueryAsync(new ListEnvironments(shop))).Environments);
     }
 
@@ -478,15 +487,14 @@ public sealed class EnvironmentsCookiesHistoryTests
     /// <summary>Chooses "Manage environments" in the toolbar's environment chooser.</summary>
     private static void ManageTheEnvironments<T>(IRenderedComponent<T> screen) where T : IComponent
     {
-        try { screen.WaitForElement(".header-choice > button", Patience); } catch { File.WriteAllText($"/tmp/j17-fail-{Guid.NewGuid():N}.html", screen.Markup); throw; }
         screen.WaitForAssertion(() =>
         {
             if (screen.FindAll(".header-choice [role=menuitem]").Count == 0)
             {
-                On(screen, ".header-choice > button", element => element.Click());
+                Screens.Retry(() => screen.Find(".header-choice > button").Click());
             }
 
-            On(screen, ".header-choice [role=menuitem]", element => element.Click());
+            Screens.Retry(() => screen.Find(".header-choice [role=menuitem]").Click());
         }, Patience);
         screen.WaitForElement(".environments", Patience);
     }
@@ -528,6 +536,9 @@ public sealed class EnvironmentsCookiesHistoryTests
 
     private static IReadOnlyList<string> EnvironmentsListed(IRenderedComponent<IComponent> screen) =>
         [.. screen.FindAll(".environments-item").Select(item => item.TextContent.Trim())];
+
+    private static int FocusesAsked(BunitContext screens) =>
+        screens.JSInterop.Invocations.Count(invocation => invocation.Identifier == "Blazor._internal.domWrapper.focus");
 
     private static string? NameRefusal(IRenderedComponent<CollectionScreen> screen) =>
         screen.Find(".environments input[data-field=name]").GetAttribute("data-refusal");

@@ -63,15 +63,15 @@ public sealed class SettingsTests
         var window = screens.Render<DesktopWindowRoot>();
 
         OpenTheSettings(window, "network");
-        window.Find("input[data-field=validate-certificates]").Change(false);
-        window.Find("input[data-field=proxy-mode][value=manual]").Change(true);
-        window.WaitForElement("input[data-field=proxy-address]").Input("http://127.0.0.1:3128");
-        window.Find("input[data-field=proxy-user]").Input("alice");
-        window.Find("input[data-field=proxy-password]").Input("s3cret");
-        window.Find("input[data-field=proxy-bypass]").Input("localhost, *.internal");
-        window.Find("input[data-field=follow-redirects]").Change(false);
-        window.Find("input[data-field=maximum-redirects]").Input("3");
-        window.Find("input[data-field=stored-megabytes]").Input("20");
+        Screens.Retry(() => window.Find("input[data-field=validate-certificates]").Change(false));
+        Screens.Retry(() => window.Find("input[data-field=proxy-mode][value=manual]").Change(true));
+        Screens.Retry(() => window.WaitForElement("input[data-field=proxy-address]").Input("http://127.0.0.1:3128"));
+        Screens.Retry(() => window.Find("input[data-field=proxy-user]").Input("alice"));
+        Screens.Retry(() => window.Find("input[data-field=proxy-password]").Input("s3cret"));
+        Screens.Retry(() => window.Find("input[data-field=proxy-bypass]").Input("localhost, *.internal"));
+        Screens.Retry(() => window.Find("input[data-field=follow-redirects]").Change(false));
+        Screens.Retry(() => window.Find("input[data-field=maximum-redirects]").Input("3"));
+        Screens.Retry(() => window.Find("input[data-field=stored-megabytes]").Input("20"));
         ApplyTheSettings(window);
 
         NetworkSettings kept = await app.Dispatcher.QueryAsync(new GetDesktopSettingsSection<NetworkSettings>());
@@ -84,11 +84,14 @@ public sealed class SettingsTests
         Assert.DoesNotContain("s3cret", await File.ReadAllTextAsync(Path.Combine(app.Folder, "settings.json")));
 
         OpenTheSettings(window, "network");
-        window.WaitForAssertion(() => Assert.Equal("http://127.0.0.1:3128", window.Find("input[data-field=proxy-address]").GetAttribute("value")));
-        Assert.Equal("alice", window.Find("input[data-field=proxy-user]").GetAttribute("value"));
-        Assert.Equal("SettingsPages_Network_Password_Kept", window.Find("input[data-field=proxy-password]").GetAttribute("data-hint"));
-        Assert.Equal("3", window.Find("input[data-field=maximum-redirects]").GetAttribute("value"));
-        Assert.Equal("20", window.Find("input[data-field=stored-megabytes]").GetAttribute("value"));
+        window.WaitForAssertion(() =>
+        {
+            Assert.Equal("http://127.0.0.1:3128", window.Find("input[data-field=proxy-address]").GetAttribute("value"));
+            Assert.Equal("alice", window.Find("input[data-field=proxy-user]").GetAttribute("value"));
+            Assert.Equal("SettingsPages_Network_Password_Kept", window.Find("input[data-field=proxy-password]").GetAttribute("data-hint"));
+            Assert.Equal("3", window.Find("input[data-field=maximum-redirects]").GetAttribute("value"));
+            Assert.Equal("20", window.Find("input[data-field=stored-megabytes]").GetAttribute("value"));
+        });
     }
 
     [Fact]
@@ -99,11 +102,11 @@ public sealed class SettingsTests
         var window = screens.Render<DesktopWindowRoot>();
 
         OpenTheSettings(window, "network");
-        window.Find("input[data-field=proxy-mode][value=manual]").Change(true);
-        window.WaitForElement("input[data-field=proxy-address]").Input("not an address");
-        window.Find("input[data-field=maximum-redirects]").Input("99");
-        window.Find("input[data-field=stored-megabytes]").Input("1");
-        window.Find(".settings-dialog [data-action=ok]").Click();
+        Screens.Retry(() => window.Find("input[data-field=proxy-mode][value=manual]").Change(true));
+        Screens.Retry(() => window.WaitForElement("input[data-field=proxy-address]").Input("not an address"));
+        Screens.Retry(() => window.Find("input[data-field=maximum-redirects]").Input("99"));
+        Screens.Retry(() => window.Find("input[data-field=stored-megabytes]").Input("1"));
+        Screens.Retry(() => window.Find(".settings-dialog [data-action=ok]").Click());
 
         window.WaitForAssertion(() =>
         {
@@ -197,13 +200,13 @@ public sealed class SettingsTests
         var window = screens.Render<DesktopWindowRoot>();
 
         OpenTheSettings(window, "certificates");
-        window.WaitForElement("button[data-action=add-certificate]").Click();
+        Screens.Retry(() => window.WaitForElement("button[data-action=add-certificate]").Click());
         var dialog = window.WaitForElement("form.dialog");
         dialog.QuerySelector("input[data-field=host]")!.Input(server.HostAndPort);
-        window.Find("form.dialog .tls-fields input[id$=-keystore]").Change(material.KeystoreFile);
-        window.Find("form.dialog .tls-fields input[type=checkbox]").Change(true);
-        window.WaitForElement("form.dialog .tls-fields input[type=password]").Change(TestCertificates.KeystorePassword);
-        window.Find("form.dialog [data-action=ok]").Click();
+        Screens.Retry(() => window.Find("form.dialog .tls-fields input[id$=-keystore]").Change(material.KeystoreFile));
+        Screens.Retry(() => window.Find("form.dialog .tls-fields input[type=checkbox]").Change(true));
+        Screens.Retry(() => window.WaitForElement("form.dialog .tls-fields input[type=password]").Change(TestCertificates.KeystorePassword));
+        Screens.Retry(() => window.Find("form.dialog [data-action=ok]").Click());
         window.WaitForAssertion(() => Assert.Contains(material.KeystoreFile, window.Find(".client-certificates").TextContent));
         Assert.Empty(window.FindAll("form.dialog"));
         ApplyTheSettings(window);
@@ -233,16 +236,16 @@ public sealed class SettingsTests
         Assert.Contains($"{notACertificate} holds no certificate", window.Find(".certificate-authorities").TextContent);
 
         // A keystore its password does not open.
-        window.Find("button[data-action=add-certificate]").Click();
-        window.WaitForElement("form.dialog input[data-field=host]").Input("127.0.0.1");
-        window.Find("form.dialog .tls-fields input[id$=-keystore]").Change(material.KeystoreFile);
-        window.Find("form.dialog .tls-fields input[type=checkbox]").Change(true);
-        window.WaitForElement("form.dialog .tls-fields input[type=password]").Change("wrong");
-        window.Find("form.dialog [data-action=ok]").Click();
+        Screens.Retry(() => window.Find("button[data-action=add-certificate]").Click());
+        Screens.Retry(() => window.WaitForElement("form.dialog input[data-field=host]").Input("127.0.0.1"));
+        Screens.Retry(() => window.Find("form.dialog .tls-fields input[id$=-keystore]").Change(material.KeystoreFile));
+        Screens.Retry(() => window.Find("form.dialog .tls-fields input[type=checkbox]").Change(true));
+        Screens.Retry(() => window.WaitForElement("form.dialog .tls-fields input[type=password]").Change("wrong"));
+        Screens.Retry(() => window.Find("form.dialog [data-action=ok]").Click());
         window.WaitForAssertion(() => Assert.Contains(
             $"Unreadable: {material.KeystoreFile}",
             window.Find("form.dialog .tls-refusal[data-field=Password]").TextContent));
-        window.Find("form.dialog [data-action=cancel]").Click();
+        Screens.Retry(() => window.Find("form.dialog [data-action=cancel]").Click());
 
         window.WaitForAssertion(() => Assert.Empty(window.FindAll("form.dialog")));
         Assert.True(window.Find(".settings-dialog [data-action=apply]").HasAttribute("disabled"));
@@ -261,7 +264,7 @@ public sealed class SettingsTests
             await using var screens = ScreensOf(first);
             var screen = screens.Render<CollectionScreen>(parameters => parameters.Add(shown => shown.Id, shop));
             screen.WaitForAssertion(() => Assert.Equal("true", screen.Find("button[data-tool-window=collection]").GetAttribute("aria-pressed")), TimeSpan.FromSeconds(5));
-            screen.Find("button[data-tool-window=history]").Click();
+            Screens.Retry(() => screen.Find("button[data-tool-window=history]").Click());
             screen.WaitForAssertion(() => Assert.Equal("true", screen.Find("button[data-tool-window=history]").GetAttribute("aria-pressed")));
             // The frame shows the change before it hands it to be kept; the app stops once it has.
             var arrangements = first.Services.GetRequiredService<IWindowArrangements>();
@@ -300,25 +303,25 @@ public sealed class SettingsTests
     /// <summary>Opens the settings from the app bar's menu, on <paramref name="page"/>.</summary>
     private static void OpenTheSettings(IRenderedComponent<DesktopWindowRoot> window, string page)
     {
-        window.WaitForElement(".settings-menu > button").Click();
-        window.WaitForElement("[data-action=settings]").Click();
-        window.WaitForElement($".settings-dialog li[data-page={page}]").Click();
+        Screens.Retry(() => window.WaitForElement(".settings-menu > button").Click());
+        Screens.Retry(() => window.WaitForElement("[data-action=settings]").Click());
+        Screens.Retry(() => window.WaitForElement($".settings-dialog li[data-page={page}]").Click());
         window.WaitForElement($".settings-dialog section[data-page={page}]");
     }
 
     /// <summary>Presses OK and waits for the dialog to close once the pages are applied.</summary>
     private static void ApplyTheSettings(IRenderedComponent<DesktopWindowRoot> window)
     {
-        window.Find(".settings-dialog [data-action=ok]").Click();
+        Screens.Retry(() => window.Find(".settings-dialog [data-action=ok]").Click());
         window.WaitForAssertion(() => Assert.Empty(window.FindAll(".settings-dialog")), TimeSpan.FromSeconds(5));
     }
 
     /// <summary>Adds an authority the way a person does: the Add button, then the path in the file dialog.</summary>
     private static void PickAnAuthority(IRenderedComponent<DesktopWindowRoot> window, string file)
     {
-        window.WaitForElement("button[data-action=add-authority]").Click();
-        window.WaitForElement("#file-picking-path").Input(file);
-        window.Find("form.file-picking").Submit();
+        Screens.Retry(() => window.WaitForElement("button[data-action=add-authority]").Click());
+        Screens.Retry(() => window.WaitForElement("#file-picking-path").Input(file));
+        Screens.Retry(() => window.Find("form.file-picking").Submit());
         window.WaitForAssertion(() => Assert.Empty(window.FindAll("form.file-picking")));
     }
 

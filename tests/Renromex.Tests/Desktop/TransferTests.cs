@@ -35,15 +35,15 @@ public sealed class TransferTests
         await using var screens = WindowOf(app);
         var window = screens.Render<DesktopWindowRoot>();
 
-        window.WaitForElement("button[aria-label=Import]").Click();
-        window.WaitForElement("[data-key='import:file']").Click();
-        window.WaitForElement("#file-picking-path").Input(file);
-        window.Find("form.file-picking").Submit();
+        Screens.Retry(() => window.WaitForElement("button[aria-label=Import]").Click());
+        Screens.Retry(() => window.WaitForElement("[data-key='import:file']").Click());
+        Screens.Retry(() => window.WaitForElement("#file-picking-path").Input(file));
+        Screens.Retry(() => window.Find("form.file-picking").Submit());
 
         window.WaitForAssertion(() => Assert.Equal("1", window.Find("[data-field=requests]").GetAttribute("data-value")));
         Assert.Equal(nameof(CollectionImportFormat.PostmanV21), window.Find("[data-field=format]").GetAttribute("data-value"));
         Assert.Equal(nameof(CollectionImportOmissionKind.Examples), window.Find("[data-state=left-out] li").GetAttribute("data-kind"));
-        window.Find("button[data-action=import]").Click();
+        Screens.Retry(() => window.Find("button[data-action=import]").Click());
 
         window.WaitForAssertion(() => Assert.Contains("Shop", window.Find("[role=listbox]").TextContent));
         var shop = Assert.Single((await app.Dispatcher.ListCollectionsAsync(default)).Collections);
@@ -60,10 +60,10 @@ public sealed class TransferTests
         await using var screens = WindowOf(app);
         var window = screens.Render<DesktopWindowRoot>();
 
-        window.WaitForElement("button[aria-label=Import]").Click();
-        window.WaitForElement("[data-key='import:file']").Click();
-        window.WaitForElement("#file-picking-path").Input(file);
-        window.Find("form.file-picking").Submit();
+        Screens.Retry(() => window.WaitForElement("button[aria-label=Import]").Click());
+        Screens.Retry(() => window.WaitForElement("[data-key='import:file']").Click());
+        Screens.Retry(() => window.WaitForElement("#file-picking-path").Input(file));
+        Screens.Retry(() => window.Find("form.file-picking").Submit());
 
         var refused = window.WaitForElement("[data-state=import-refused]");
         Assert.Equal(("Welcome_Import_NotACollection", "Welcome_Import_AnEnvironment"), (refused.GetAttribute("data-refusal"), refused.GetAttribute("data-detail")));
@@ -221,11 +221,11 @@ public sealed class TransferTests
         await using var screens = WindowOf(app);
         var window = screens.Render<DesktopWindowRoot>();
 
-        window.WaitForElement("button[aria-label=More]").Click();
-        window.WaitForElement("[data-key=export]").Click();
-        window.WaitForElement("button[data-action=export]").Click();
-        window.WaitForElement("#file-saving-path").Input(saved);
-        window.Find("form.file-saving").Submit();
+        Screens.Retry(() => window.WaitForElement("button[aria-label=More]").Click());
+        Screens.Retry(() => window.WaitForElement("[data-key=export]").Click());
+        Screens.Retry(() => window.WaitForElement("button[data-action=export]").Click());
+        Screens.Retry(() => window.WaitForElement("#file-saving-path").Input(saved));
+        Screens.Retry(() => window.Find("form.file-saving").Submit());
         window.WaitForAssertion(() => Assert.Empty(window.FindAll("form")));
 
         var read = (await app.Dispatcher.QueryAsync(new ReadCollectionFile(saved))).Collection!;
@@ -287,14 +287,14 @@ public sealed class TransferTests
         await using var screens = WindowOf(app);
         var window = screens.Render<DesktopWindowRoot>();
 
-        window.WaitForElement("button[aria-label=More]").Click();
-        window.WaitForElement("[data-key=specification]").Click();
+        Screens.Retry(() => window.WaitForElement("button[aria-label=More]").Click());
+        Screens.Retry(() => window.WaitForElement("[data-key=specification]").Click());
         window.WaitForElement("[data-state=changes]");
         string[] groups = [.. window.FindAll("[role=treeitem][aria-level='1'] .tree-label").Select(label => label.TextContent.Trim())];
         Assert.Equal(["Added (1)", "Changed (1)", "Removed (1)"], groups);
         Assert.Equal(SpecificationChangeKind.QueryAdded.ToString(), window.Find("[data-state=details] li").GetAttribute("data-kind"));
         window.FindAll("[role=treeitem][aria-level='1']")[2].QuerySelector("input[type=checkbox]")!.Change(true);
-        window.Find("button[data-action=apply]").Click();
+        Screens.Retry(() => window.Find("button[data-action=apply]").Click());
 
         window.WaitForAssertion(() => Assert.Empty(window.FindAll("form.dialog")));
         Assert.Equal(

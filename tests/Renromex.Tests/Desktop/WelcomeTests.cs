@@ -28,13 +28,13 @@ public sealed class WelcomeTests
         await using var screens = Screens.Of(app);
         var welcome = RenderTheList(screens);
 
-        await welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = " CAFE " });
+        await Screens.RetryAsync(() => welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = " CAFE " }));
         welcome.WaitForAssertion(() => Assert.Equal(["Café orders"], Names(welcome)), Patience);
 
-        await welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = "zzz" });
+        await Screens.RetryAsync(() => welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = "zzz" }));
         welcome.WaitForAssertion(() => Assert.Contains("No collection matches \"zzz\".", welcome.Find("[data-state=no-result]").TextContent), Patience);
 
-        await welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = "" });
+        await Screens.RetryAsync(() => welcome.Find("input.welcome-frame-search").InputAsync(new() { Value = "" }));
         welcome.WaitForAssertion(() => Assert.Equal(["Shop", "Billing", "Café orders"], Names(welcome)), Patience);
     }
 
@@ -48,8 +48,8 @@ public sealed class WelcomeTests
             var welcome = screens.Render<WelcomeScreen>();
             welcome.WaitForElement("[data-state=empty]", Patience);
 
-            await welcome.Find(".welcome-frame-bar button.button").ClickAsync(new());
-            await welcome.Find("button[data-action=submit]").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find(".welcome-frame-bar button.button").ClickAsync(new()));
+            await Screens.RetryAsync(() => welcome.Find("button[data-action=submit]").ClickAsync(new()));
 
             var name = welcome.Find("input[data-field=name]");
             Assert.Equal("CollectionNameDialog_NameRequired", name.GetAttribute("data-refusal"));
@@ -57,7 +57,7 @@ public sealed class WelcomeTests
             Assert.Empty((await app.Dispatcher.ListCollectionsAsync(default)).Collections);
 
             await name.InputAsync(new() { Value = "Shop" });
-            await welcome.Find("button[data-action=submit]").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("button[data-action=submit]").ClickAsync(new()));
 
             welcome.WaitForAssertion(() => Assert.Equal("Shop", welcome.Find("li[role=option] .project-list-name").TextContent), Patience);
             Guid shop = Assert.Single((await app.Dispatcher.ListCollectionsAsync(default)).Collections).Id;
@@ -82,7 +82,7 @@ public sealed class WelcomeTests
             var name = welcome.Find("input[data-field=name]");
             Assert.Equal("Shop", name.GetAttribute("value"));
             await name.InputAsync(new() { Value = "Store" });
-            await welcome.Find("button[data-action=submit]").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("button[data-action=submit]").ClickAsync(new()));
 
             welcome.WaitForAssertion(() => Assert.Equal("Store", welcome.Find("li[role=option] .project-list-name").TextContent), Patience);
             Assert.Empty(welcome.FindAll("[role=dialog]"));
@@ -104,8 +104,8 @@ public sealed class WelcomeTests
 
         // Another window removes it while the name is typed.
         await app.Dispatcher.RemoveCollectionAsync(shop, default);
-        await welcome.Find("input[data-field=name]").InputAsync(new() { Value = "Store" });
-        await welcome.Find("button[data-action=submit]").ClickAsync(new());
+        await Screens.RetryAsync(() => welcome.Find("input[data-field=name]").InputAsync(new() { Value = "Store" }));
+        await Screens.RetryAsync(() => welcome.Find("button[data-action=submit]").ClickAsync(new()));
 
         welcome.WaitForElement("[data-state=gone]", Patience);
         Assert.Empty(welcome.FindAll("[role=dialog]"));
@@ -125,7 +125,7 @@ public sealed class WelcomeTests
             string before = welcome.Find("li[role=option] > span").GetAttribute("style")!;
 
             await ChooseAsync(welcome, "color");
-            await welcome.Find("[data-key='color:Ocean']").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("[data-key='color:Ocean']").ClickAsync(new()));
 
             welcome.WaitForAssertion(() => Assert.NotEqual(before, welcome.Find("li[role=option] > span").GetAttribute("style")), Patience);
             Assert.Empty(welcome.FindAll("[role=menu]"));
@@ -150,10 +150,13 @@ public sealed class WelcomeTests
 
             await ChooseAsync(welcome, "duplicate");
 
-            welcome.WaitForAssertion(() => Assert.Equal(2, welcome.FindAll("li[role=option]").Count), Patience);
-            var copy = welcome.Find("li[role=option][aria-selected=true]");
-            Assert.Equal("Shop (copy)", copy.QuerySelector(".project-list-name")!.TextContent);
-            Assert.Equal("1 request", copy.QuerySelector(".project-list-detail")!.TextContent);
+            welcome.WaitForAssertion(() =>
+            {
+                Assert.Equal(2, welcome.FindAll("li[role=option]").Count);
+                var copy = welcome.Find("li[role=option][aria-selected=true]");
+                Assert.Equal("Shop (copy)", copy.QuerySelector(".project-list-name")!.TextContent);
+                Assert.Equal("1 request", copy.QuerySelector(".project-list-detail")!.TextContent);
+            }, Patience);
         }
 
         await using var again = await DesktopApp.StartAsync(folder);
@@ -185,12 +188,12 @@ public sealed class WelcomeTests
 
             await ChooseAsync(welcome, "remove");
             Assert.Contains("Remove Shop?", welcome.Find("[role=alertdialog]").TextContent);
-            await welcome.Find("[role=alertdialog] button[data-action=cancel]").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("[role=alertdialog] button[data-action=cancel]").ClickAsync(new()));
             Assert.Empty(welcome.FindAll("[role=alertdialog]"));
             Assert.Equal(2, (await app.Dispatcher.ListCollectionsAsync(default)).Collections.Count);
 
             await ChooseAsync(welcome, "remove");
-            await welcome.Find("[role=alertdialog] button[data-action=remove]").ClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("[role=alertdialog] button[data-action=remove]").ClickAsync(new()));
 
             welcome.WaitForAssertion(() => Assert.Equal("Other", welcome.Find("li[role=option] .project-list-name").TextContent), Patience);
             Assert.Single(welcome.FindAll("li[role=option]"));
@@ -212,7 +215,7 @@ public sealed class WelcomeTests
         var welcome = RenderTheList(screens);
 
         await ChooseAsync(welcome, "remove");
-        await welcome.Find("[role=alertdialog] button[data-action=remove]").ClickAsync(new());
+        await Screens.RetryAsync(() => welcome.Find("[role=alertdialog] button[data-action=remove]").ClickAsync(new()));
 
         welcome.WaitForElement("[data-state=empty]", Patience);
         Assert.Empty(welcome.FindAll("[role=alertdialog]"));
@@ -230,7 +233,7 @@ public sealed class WelcomeTests
             await using var screens = Screens.Of(app);
             var welcome = RenderTheList(screens);
 
-            await welcome.Find("li[role=option]").DoubleClickAsync(new());
+            await Screens.RetryAsync(() => welcome.Find("li[role=option]").DoubleClickAsync(new()));
 
             var navigation = screens.Services.GetRequiredService<NavigationManager>();
             Assert.EndsWith($"/collections/{shop}", navigation.Uri);
@@ -274,8 +277,8 @@ public sealed class WelcomeTests
     /// <summary>Opens the first row's menu from its "more" button and chooses a line.</summary>
     private static async Task ChooseAsync(IRenderedComponent<WelcomeScreen> welcome, string line)
     {
-        await welcome.Find("li[role=option] button[aria-label=More]").ClickAsync(new());
-        await welcome.WaitForElement($"[role=menu] [data-key='{line}']", Patience).ClickAsync(new());
+        await Screens.RetryAsync(() => welcome.Find("li[role=option] button[aria-label=More]").ClickAsync(new()));
+        await Screens.RetryAsync(() => welcome.WaitForElement($"[role=menu] [data-key='{line}']", Patience).ClickAsync(new()));
     }
 
     private static async Task<IReadOnlyList<CollectionSummary>> SavedAfterARestartAsync(string folder)

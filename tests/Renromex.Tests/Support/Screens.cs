@@ -21,6 +21,41 @@ internal static partial class Screens
     public static IReadOnlyList<string> KeysShownIn(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> rendered) =>
         [.. Key().Matches(rendered.Nodes.Select(node => node.TextContent).Aggregate(string.Empty, string.Concat)).Select(match => match.Value)];
 
+    /// <summary>Finds an element and acts on it, again when the screen redrew between the finding and the acting
+    /// (the app redraws on its own: a reading arrives, a tab opens).</summary>
+    public static void Retry(Action act)
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                act();
+                return;
+            }
+            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 50)
+            {
+                Thread.Sleep(20);
+            }
+        }
+    }
+
+    /// <inheritdoc cref="Retry"/>
+    public static async Task RetryAsync(Func<Task> act)
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                await act();
+                return;
+            }
+            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 50)
+            {
+                await Task.Delay(20);
+            }
+        }
+    }
+
     [GeneratedRegex(@"\b[A-Z][A-Za-z]+_[A-Z][A-Za-z0-9_]+\b")]
     private static partial Regex Key();
 }

@@ -109,6 +109,8 @@ public sealed class Tooltip : ComponentBase, IDisposable
     {
         builder.OpenElement(0, "span");
         builder.AddAttribute(1, "class", "tooltip-anchor");
+        // With no stylesheet here, the tip is placed by these styles: over the page, not in the line.
+        builder.AddAttribute(19, "style", "position:relative;display:inline-block");
         builder.AddAttribute(2, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, Wait));
         builder.AddAttribute(3, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, Hide));
         // Pressing the control hides the tip, so it does not sit over what the press opens.
@@ -125,6 +127,7 @@ public sealed class Tooltip : ComponentBase, IDisposable
             builder.AddAttribute(10, "class", "tooltip");
             builder.AddAttribute(11, "role", "tooltip");
             builder.AddAttribute(18, "data-placement", Placement?.ToString().ToLowerInvariant());
+            builder.AddAttribute(20, "style", "position:absolute;left:0;top:100%;z-index:1500;white-space:nowrap;pointer-events:none;padding:.1em .4em;background:InfoBackground;color:InfoText;border:1px solid GrayText");
 
             builder.OpenElement(12, "span");
             builder.AddAttribute(13, "class", "tooltip-text");
