@@ -74,12 +74,15 @@ internal sealed class FetchImportSourceHandler(
         // Null means no reader recognised the bytes at all.
         if (reading is null)
             return Refused(ImportSourceRefusalReason.NotACollection);
-        // A recognised but unread collection is refused as too large only when the outcome says
-        // so; any other outcome reads as unrecognised.
+        // A recognised but unread collection is refused as too large or as an environment when the
+        // outcome says so (mapped by name); any other outcome reads as unrecognised.
         if (reading.Collection is not { } imported)
-            return Refused(reading.Outcome == CollectionReadingOutcome.TooLarge
-                ? ImportSourceRefusalReason.TooLarge
-                : ImportSourceRefusalReason.NotACollection);
+            return Refused(reading.Outcome switch
+            {
+                CollectionReadingOutcome.TooLarge => ImportSourceRefusalReason.TooLarge,
+                CollectionReadingOutcome.AnEnvironment => ImportSourceRefusalReason.AnEnvironment,
+                _ => ImportSourceRefusalReason.NotACollection
+            });
         // The address is the source of the imported collection and of each of
         // its workspaces, and the hash is of exactly the bytes this downloaded;
         // both overwrite whatever the reader put into either.

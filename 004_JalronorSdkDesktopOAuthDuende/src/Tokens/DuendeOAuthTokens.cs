@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 /// Asks the identity provider for tokens through Duende.IdentityModel, on the named client
 /// <see cref="DesktopOAuthBuilderExtensions.HttpClientName"/>.
 /// </summary>
-internal sealed class DuendeOAuthTokens : IOAuthTokens
+internal sealed partial class DuendeOAuthTokens : IOAuthTokens
 {
     private readonly IHttpClientFactory _http;
     private readonly TimeProvider _clock;

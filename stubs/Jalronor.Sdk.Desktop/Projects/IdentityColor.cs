@@ -1,7 +1,7 @@
 // Stand-in for the maker's SDK (Jalronor.Sdk.Desktop.Projects), not to be had: written from its callers.
 namespace Jalronor.Sdk.Desktop.Projects;
 
-/// <summary>The colour a saved project is drawn in. Amber is the default.</summary>
+/// <summary>The colour a saved project is drawn in.</summary>
 public enum IdentityColor
 {
     Amber,

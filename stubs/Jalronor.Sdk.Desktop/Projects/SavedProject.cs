@@ -22,8 +22,10 @@ public sealed class SavedProject<T> : AggregateRoot<SavedProjectId>
     /// <summary>The colour the person chose; null when none was (or it was muted).</summary>
     public IdentityColor? ChosenColor { get; init; }
 
-    /// <summary>The colour the project is drawn in: the chosen one, else the default.</summary>
-    public IdentityColor Color => ChosenColor ?? IdentityColor.Amber;
+    /// <summary>The colour the project is drawn in: the chosen one, else one worked out from its id, so that
+    /// projects differ and each keeps its colour across restarts.</summary>
+    public IdentityColor Color => ChosenColor
+        ?? (IdentityColor)(Id.Value.ToByteArray().Sum(part => part) % Enum.GetValues<IdentityColor>().Length);
 
     /// <summary>When the project was first saved.</summary>
     public DateTimeOffset CreatedAt { get; init; }

@@ -683,11 +683,11 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
     string PartOf(ReceivedAnswer response) => PartSaying(response).In(Text);
 
     /// <summary>
-    /// A body cut short names what was kept against the whole. Otherwise the note names what is
-    /// shown and what is left. For example, 1000 of 3000 bytes shown leaves 2000.
+    /// A body cut short names what was kept; the whole size is not known then. Otherwise the note
+    /// names what is shown and what is left. For example, 1000 of 3000 bytes shown leaves 2000.
     /// </summary>
     Said PartSaying(ReceivedAnswer response) => response.Truncated
-        ? new("ResponsePanel_CutOff", Size(response.ShownSize), Size(response.Size))
+        ? new("ResponsePanel_CutOff", Size(response.ShownSize))
         : new("ResponsePanel_Truncated", Size(response.ShownSize), Size(response.Size - response.ShownSize));
 
     // A body past the most the editor shows says so, and names the save that keeps all of it.
@@ -701,7 +701,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
         ? response.Size <= response.ShownSize
             ? new("ResponsePanel_MostShown", Size(MostShownBytes), Size(response.ShownSize))
             : new("ResponsePanel_MostShown_Truncated", Size(MostShownBytes), Size(response.Size), Size(response.ShownSize))
-        : new("ResponsePanel_MostShown_CutOff", Size(MostShownBytes), Size(response.Size), Size(response.ShownSize));
+        : new("ResponsePanel_MostShown_CutOff", Size(MostShownBytes), Size(response.ShownSize));
 
     string Duration(TimeSpan duration) => DurationSaying(duration).In(Text);
 

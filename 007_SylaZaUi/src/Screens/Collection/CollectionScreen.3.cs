@@ -101,6 +101,11 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
             RefuseTheMethod(sending.Draft, Text["Collection_RequestNotSent"]);
             return;
         }
+        if (answer.InvalidHeaderName is { } header)
+        {
+            Warn(Text["Collection_RequestNotSent"], new Said("Collection_InvalidHeaderName", header));
+            return;
+        }
         if (answer.BodyTooLarge)
         {
             RefuseTheBody(Text["Collection_RequestNotSent"]);

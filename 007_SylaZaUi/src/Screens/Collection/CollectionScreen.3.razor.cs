@@ -426,6 +426,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     /// <summary>Asks for the name of what was chosen from New.</summary>
     internal void ChooseNew(string key)
     {
+        CloseNew();
         switch (key)
         {
             case NewRequestLine:
