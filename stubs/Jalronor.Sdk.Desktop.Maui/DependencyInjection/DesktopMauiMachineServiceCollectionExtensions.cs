@@ -4,6 +4,7 @@
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.Files;
+using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Maui.Files;
 using Jalronor.Sdk.Desktop.Maui.Windows;
 using Jalronor.Sdk.Desktop.Storage;
@@ -43,6 +44,7 @@ public static class DesktopMauiMachineServiceCollectionExtensions
 
         services.TryAddSingleton<BrowserTabWindows>();
         services.TryAddSingleton<IDesktopWindows>(provider => provider.GetRequiredService<BrowserTabWindows>());
+        services.TryAddSingleton<IDesktopQuitting>(provider => provider.GetRequiredService<BrowserTabWindows>());
         services.TryAddScoped<BrowserTabWindow>();
         services.TryAddScoped<IDesktopWindow>(provider => provider.GetRequiredService<BrowserTabWindow>());
         services.TryAddEnumerable(ServiceDescriptor.Scoped<CircuitHandler, WindowCircuitHandler>());

@@ -26,7 +26,10 @@ public static class DesktopAppHostingExtensions
         ArgumentNullException.ThrowIfNull(builder);
         ArgumentNullException.ThrowIfNull(options);
         builder.Services.TryAddSingleton(new DesktopAppRoot(typeof(TRoot), options));
-        builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+        // A window ends when its tab goes: a tab's connection that drops is not waited for (the default is minutes),
+        // so the window and what it shows are let go within seconds.
+        builder.Services.AddRazorComponents().AddInteractiveServerComponents(
+            circuits => circuits.DisconnectedCircuitRetentionPeriod = TimeSpan.FromSeconds(3));
         // The app runs from its build output here, in any environment: its static web assets (the
         // framework's script, SylaZa.Ui's and the kit's files) are found where the build says they are.
         builder.Web.WebHost.UseStaticWebAssets();

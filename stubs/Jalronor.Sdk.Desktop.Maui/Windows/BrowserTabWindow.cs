@@ -51,17 +51,9 @@ internal sealed class BrowserTabWindow : IDesktopWindow, IDisposable
     /// (the browser closes only tabs the app opened; any other is left showing, though the window is closed).</summary>
     public async Task<bool> RequestCloseAsync(CancellationToken cancellationToken)
     {
-        Func<DesktopEnding, CancellationToken, Task<bool>>[] guards;
-        lock (_gate)
+        if (!await AllowsAsync(DesktopEnding.WindowClosing, cancellationToken).ConfigureAwait(false))
         {
-            guards = [.. _guards];
-        }
-        foreach (var guard in guards)
-        {
-            if (!await guard(DesktopEnding.WindowClosing, cancellationToken).ConfigureAwait(false))
-            {
-                return false;
-            }
+            return false;
         }
 
         _windows.Remove(this);
@@ -80,6 +72,24 @@ internal sealed class BrowserTabWindow : IDesktopWindow, IDisposable
     }
 
     public void Dispose() => _windows.Remove(this);
+
+    /// <summary>Asks the close guards, in the order they were added, whether the window may end for <paramref name="ending"/>.</summary>
+    internal async Task<bool> AllowsAsync(DesktopEnding ending, CancellationToken cancellationToken)
+    {
+        Func<DesktopEnding, CancellationToken, Task<bool>>[] guards;
+        lock (_gate)
+        {
+            guards = [.. _guards];
+        }
+        foreach (var guard in guards)
+        {
+            if (!await guard(ending, cancellationToken).ConfigureAwait(false))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
 
     internal Task OpenTabAsync(string route, CancellationToken cancellationToken) =>
         _js.InvokeVoidAsync("open", route, "_blank").AsTask().WaitAsync(cancellationToken);

@@ -1,11 +1,13 @@
 // Stand-in for the maker's SDK (Jalronor.Sdk.Desktop.Maui), not to be had: written from its callers.
 // A window of the app is a tab of a browser on this machine, served by the same host.
+using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Windows;
+using Microsoft.Extensions.Hosting;
 
 namespace Jalronor.Sdk.Desktop.Maui.Windows;
 
 /// <summary>The app's windows: the browser tabs showing it, each with its own scope of services.</summary>
-internal sealed class BrowserTabWindows : IDesktopWindows
+internal sealed class BrowserTabWindows(IHostApplicationLifetime host) : IDesktopWindows, IDesktopQuitting
 {
     /// <summary>The window whose tab the work under way came from.</summary>
     private static readonly AsyncLocal<BrowserTabWindow?> Current = new();
@@ -48,6 +50,26 @@ internal sealed class BrowserTabWindows : IDesktopWindows
         BrowserTabWindow from = Current.Value is { Connected: true } current ? current
             : LastConnected() ?? throw new InvalidOperationException("No tab of the app is open to open another from.");
         return from.OpenTabAsync(route, cancellationToken);
+    }
+
+    /// <summary>Asks each window's close guards in turn (each shows its question in its own tab); when all allow,
+    /// the host stops, which tells the app's lifetime guards.</summary>
+    public async Task<bool> QuitAsync(CancellationToken cancellationToken)
+    {
+        BrowserTabWindow[] windows;
+        lock (_gate)
+        {
+            windows = [.. _open];
+        }
+        foreach (var window in windows)
+        {
+            if (!await window.AllowsAsync(DesktopEnding.Quit, cancellationToken).ConfigureAwait(false))
+            {
+                return false;
+            }
+        }
+        host.StopApplication();
+        return true;
     }
 
     public void SetTitle(DesktopWindowId window, string title) => Find(window)?.Retitle(title);

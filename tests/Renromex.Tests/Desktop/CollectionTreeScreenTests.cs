@@ -65,6 +65,7 @@ public sealed class CollectionTreeScreenTests
         screen.WaitForAssertion(() => Assert.Contains("Health", screen.Find(".editor-tabs").TextContent), Long);
         On(screen, "[data-action=new]", element => element.Click());
         On(screen, "[role=menuitem][data-key=new-folder]", element => element.Click());
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".popup")), Long);
         Name(screen, "Orders");
         screen.WaitForAssertion(() => Assert.Contains("Orders", Labels(screen)), Long);
         Choose(screen, "Orders", "new", "new-request");

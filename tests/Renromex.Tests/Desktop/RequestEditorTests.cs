@@ -138,6 +138,24 @@ public sealed class RequestEditorTests
     }
 
     [Fact]
+    public async Task A_header_name_the_sender_refuses_is_said_and_nothing_goes_out()
+    {
+        await using var server = await LocalServer.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, $"{server.Address}/echo/refused");
+        Section(screen, "headers");
+
+        Do(screen, ".key-value-table-new .key-value-table-name", name => name.Input("Bad Name"));
+        Do(screen, "[data-action=send]", send => send.Click());
+
+        screen.WaitForAssertion(() => Assert.Contains("\"Bad Name\" is not a valid header name.", screen.Find(".window-notifications").TextContent), Patience);
+        Assert.Empty(server.Heard);
+    }
+
+    [Fact]
     public async Task A_request_saved_and_sent_shows_its_answer_which_comes_back_when_it_is_opened_again()
     {
         await using var server = await LocalServer.StartAsync();

@@ -199,7 +199,8 @@ public sealed class TransferTests
     [InlineData("/gone.json", ImportSourceRefusalReason.Status, 404)]
     [InlineData("/big.json", ImportSourceRefusalReason.TooLarge, null)]
     [InlineData("/notes.txt", ImportSourceRefusalReason.NotACollection, null)]
-    public async Task An_address_is_refused_when_it_is_none_answers_an_error_is_too_large_or_holds_no_collection(
+    [InlineData("/local.json", ImportSourceRefusalReason.AnEnvironment, null)]
+    public async Task An_address_is_refused_when_it_is_none_answers_an_error_is_too_large_or_holds_no_collection_or_an_environment(
         string address, ImportSourceRefusalReason reason, int? status)
     {
         await using var app = await DesktopApp.StartAsync();
@@ -421,6 +422,7 @@ public sealed class TransferTests
                   "item": [ { "name": "Orders", "item": [ { "name": "List orders", "request": { "method": "GET", "url": "https://shop.test/orders" } } ] } ] }
                 """, "application/json"));
             app.MapGet("/notes.txt", () => Results.Text("just some notes", "text/plain"));
+            app.MapGet("/local.json", () => Results.Text("""{ "name": "Local", "values": [ { "key": "base", "value": "http://127.0.0.1", "enabled": true } ], "_postman_variable_scope": "environment" }""", "application/json"));
             app.MapGet("/big.json", () => Results.Bytes(new byte[(FetchImportSource.MaximumMegabytes + 1) * 1024 * 1024], "application/json"));
             await app.StartAsync();
             string address = app.Services.GetRequiredService<IServer>().Features.GetRequiredFeature<IServerAddressesFeature>().Addresses.First();
