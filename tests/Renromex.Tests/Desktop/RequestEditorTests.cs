@@ -234,6 +234,49 @@ public sealed class RequestEditorTests
     }
 
     [Fact]
+    public async Task An_OAuth_token_got_by_client_credentials_in_the_editor_is_kept_and_sent()
+    {
+        await using var server = await LocalServer.StartAsync();
+        await using var provider = await TokenServer.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, $"{server.Address}/echo/auth");
+        Section(screen, "auth");
+        OAuthClient(screen, provider.Address + "/token", "app", "s3cret");
+
+        Do(screen, "[data-action=get-token]", button => button.Click());
+        screen.WaitForAssertion(() => Assert.Equal("kept", screen.Find(".request-auth-oauth-token").GetAttribute("data-state")), Patience);
+        var echoed = await SendWithAsync(screen, "OAuth2");
+
+        Assert.Equal("Bearer token-1", echoed.GetProperty("headers").GetProperty("authorization").GetString());
+    }
+
+    [Fact]
+    public async Task An_OAuth_client_without_an_id_is_refused_before_asking_and_a_wrong_secret_shows_the_provider_s_error()
+    {
+        await using var provider = await TokenServer.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, "http://127.0.0.1:9/guarded");
+        Section(screen, "auth");
+        OAuthClient(screen, provider.Address + "/token", " ", "wrong");
+
+        Do(screen, "[data-action=get-token]", button => button.Click());
+        screen.WaitForAssertion(() => Assert.Equal("Fill this in.", screen.Find(".request-auth .text-field-error").TextContent), Patience);
+        Assert.Equal(0, provider.Asked);
+        Do(screen, ".request-auth [data-field=oauth-client-id]", field => field.Input("app"));
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".request-auth .text-field-error")), Patience);
+        Do(screen, "[data-action=get-token]", button => button.Click());
+
+        screen.WaitForAssertion(() => Assert.Contains("invalid_client: Unknown client.", screen.Find(".request-auth-oauth-refusal").TextContent), Patience);
+        Assert.Equal("none", screen.Find(".request-auth-oauth-token").GetAttribute("data-state"));
+    }
+
+    [Fact]
     public async Task An_assertion_that_fails_shows_what_was_received()
     {
         await using var server = await LocalServer.StartAsync();
@@ -387,6 +430,16 @@ public sealed class RequestEditorTests
         return body.GetAttribute("value") ?? body.TextContent;
     }
 
+    /// <summary>Chooses OAuth 2.0 by client credentials with the token endpoint, client id and secret.</summary>
+    private static void OAuthClient(IRenderedComponent<CollectionScreen> screen, string endpoint, string id, string secret)
+    {
+        Do(screen, ".request-auth select", type => type.Change("OAuth2"));
+        Do(screen, () => screen.FindAll(".request-auth select")[1].Change("ClientCredentials"));
+        Do(screen, ".request-auth [data-field=oauth-token-endpoint]", field => field.Input(endpoint));
+        Do(screen, ".request-auth [data-field=oauth-client-id]", field => field.Input(id));
+        Do(screen, ".request-auth [data-field=oauth-client-secret]", field => field.Input(secret));
+    }
+
     /// <summary>Chooses the auth kind, fills its fields, sends and reads back what the echo heard.</summary>
     private static async Task<JsonElement> SendWithAsync(IRenderedComponent<CollectionScreen> screen, string kind, params (string Field, string Value)[] fields)
     {
@@ -451,4 +504,40 @@ internal sealed class DigestServer : IAsyncDisposable
         await _app.StopAsync();
         await _app.DisposeAsync();
     }
+}
+
+/// <summary>An identity provider's token endpoint on 127.0.0.1 that grants client credentials to "app" with "s3cret".</summary>
+internal sealed class TokenServer : IAsyncDisposable
+{
+    private readonly Microsoft.AspNetCore.Builder.WebApplication _app;
+    private int _asked;
+
+    private TokenServer(Microsoft.AspNetCore.Builder.WebApplication app) => _app = app;
+
+    public string Address { get; private set; } = string.Empty;
+
+    /// <summary>How many token requests came.</summary>
+    public int Asked => _asked;
+
+    public static async Task<TokenServer> StartAsync()
+    {
+        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateSlimBuilder();
+        builder.Logging.ClearProviders();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        var app = builder.Build();
+        var server = new TokenServer(app);
+        app.MapPost("/token", async (Microsoft.AspNetCore.Http.HttpContext context) =>
+        {
+            Interlocked.Increment(ref server._asked);
+            var form = await context.Request.ReadFormAsync();
+            return form["grant_type"] == "client_credentials" && form["client_id"] == "app" && form["client_secret"] == "s3cret"
+                ? Microsoft.AspNetCore.Http.Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 3600 })
+                : Microsoft.AspNetCore.Http.Results.Json(new { error = "invalid_client", error_description = "Unknown client." }, statusCode: 401);
+        });
+        await app.StartAsync();
+        server.Address = app.Urls.First();
+        return server;
+    }
+
+    public async ValueTask DisposeAsync() => await _app.DisposeAsync();
 }
