@@ -6,6 +6,7 @@ using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.Maui.Files;
 using Jalronor.Sdk.Desktop.Maui.Windows;
+using Jalronor.Sdk.Desktop.Network;
 using Jalronor.Sdk.Desktop.Storage;
 using Jalronor.Sdk.Desktop.Windows;
 using Microsoft.AspNetCore.Components.Server.Circuits;
@@ -45,6 +46,7 @@ public static class DesktopMauiMachineServiceCollectionExtensions
         services.TryAddSingleton<IDesktopWindows>(provider => provider.GetRequiredService<BrowserTabWindows>());
         services.TryAddScoped<BrowserTabWindow>();
         services.TryAddScoped<IDesktopWindow>(provider => provider.GetRequiredService<BrowserTabWindow>());
+        services.TryAddScoped<IExternalBrowser>(provider => provider.GetRequiredService<BrowserTabWindow>());
         services.TryAddEnumerable(ServiceDescriptor.Scoped<CircuitHandler, WindowCircuitHandler>());
         return services;
     }

@@ -1,14 +1,15 @@
 // Stand-in for the maker's SDK (Jalronor.Sdk.Desktop.Maui), not to be had: written from its callers.
 using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Maui.Hosting;
+using Jalronor.Sdk.Desktop.Network;
 using Jalronor.Sdk.Desktop.Windows;
 using Microsoft.JSInterop;
 
 namespace Jalronor.Sdk.Desktop.Maui.Windows;
 
 /// <summary>One window of the app: a browser tab, for as long as its scope of services lives
-/// (a page being rendered, or the tab's connection).</summary>
-internal sealed class BrowserTabWindow : IDesktopWindow, IDisposable
+/// (a page being rendered, or the tab's connection). As the external browser it shows each address in a new tab.</summary>
+internal sealed class BrowserTabWindow : IDesktopWindow, IExternalBrowser, IDisposable
 {
     private readonly BrowserTabWindows _windows;
     private readonly IJSRuntime _js;
@@ -77,6 +78,12 @@ internal sealed class BrowserTabWindow : IDesktopWindow, IDisposable
             }
         }
         return true;
+    }
+
+    public Task OpenAsync(Uri address, CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(address);
+        return OpenTabAsync(address.AbsoluteUri, cancellationToken);
     }
 
     public void Dispose() => _windows.Remove(this);
