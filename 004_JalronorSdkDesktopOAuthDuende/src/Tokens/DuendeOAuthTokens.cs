@@ -4,6 +4,7 @@ using Jalronor.Sdk.Desktop.OAuth.Duende.DependencyInjection;
 using Jalronor.Sdk.Desktop.OAuth.Settings;
 using Jalronor.Sdk.Desktop.OAuth.Tokens;
 using global::Duende.IdentityModel.Client;
+using Microsoft.Extensions.Options;
 using System;
 using System.Net.Http;
 using System.Threading;
@@ -17,13 +18,16 @@ internal sealed partial class DuendeOAuthTokens : IOAuthTokens
 {
     private readonly IHttpClientFactory _http;
     private readonly TimeProvider _clock;
+    private readonly DuendeOAuthOptions _options;
 
-    public DuendeOAuthTokens(IHttpClientFactory http, TimeProvider clock)
+    public DuendeOAuthTokens(IHttpClientFactory http, TimeProvider clock, IOptions<DuendeOAuthOptions> options)
     {
         ArgumentNullException.ThrowIfNull(http);
         ArgumentNullException.ThrowIfNull(clock);
+        ArgumentNullException.ThrowIfNull(options);
         _http = http;
         _clock = clock;
+        _options = options.Value;
     }
 
     /// <summary>
