@@ -1,0 +1,109 @@
+using System.Buffers.Text;
+using System.Security.Cryptography;
+using System.Text;
+using Jalronor.Sdk.Desktop.Network;
+using Jalronor.Sdk.Desktop.OAuth.Settings;
+using Jalronor.Sdk.Desktop.OAuth.Tokens;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Renromex.Tests.Support;
+
+namespace Renromex.Tests.Desktop;
+
+/// <summary>A token asked for in the desktop app, from <see cref="IdentityProvider"/>.</summary>
+public sealed class OAuthFlowTests
+{
+    [Fact]
+    public async Task The_authorization_code_flow_redeems_the_code_the_browser_brings_back_to_the_loopback_listener()
+    {
+        await using var app = await DesktopApp.StartAsync();
+        await using var provider = await IdentityProvider.StartAsync();
+        var browser = new Browser();
+        var settings = new OAuthClientSettings
+        {
+            Flow = OAuthFlow.AuthorizationCode,
+            AuthorizationEndpoint = provider.Address + "/authorize",
+            TokenEndpoint = provider.Address + "/token",
+            ClientId = "desk",
+            Scope = "api",
+        };
+
+        var outcome = await app.Services.GetRequiredService<IOAuthTokens>().RequestAsync(settings, new OAuthSecrets(), browser, default);
+
+        Assert.Equal("a-1", outcome.Token?.AccessToken);
+        Assert.Contains("<!doctype html>", await browser.Returned!);
+    }
+
+    /// <summary>Does a browser's part: follows the provider's redirect to the loopback return, and goes on
+    /// without waiting for that page, as the app waits for the return only once the browser is open.</summary>
+    private sealed class Browser : IExternalBrowser
+    {
+        public Task<string>? Returned { get; private set; }
+
+        public async Task OpenAsync(Uri address, CancellationToken cancellationToken)
+        {
+            using var http = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false });
+            using var answer = await http.GetAsync(address, cancellationToken);
+            Returned = ReturnAsync(answer.Headers.Location!);
+        }
+
+        private static async Task<string> ReturnAsync(Uri address)
+        {
+            using var http = new HttpClient();
+            return await http.GetStringAsync(address);
+        }
+    }
+
+    /// <summary>A small identity provider on 127.0.0.1: /authorize sends the browser back with the code c-1 and
+    /// the state, and /token gives the access token a-1 for that code and the verifier of the challenge it saw.</summary>
+    private sealed class IdentityProvider : IAsyncDisposable
+    {
+        private readonly WebApplication _app;
+
+        private IdentityProvider(WebApplication app, string address)
+        {
+            _app = app;
+            Address = address;
+        }
+
+        public string Address { get; }
+
+        public static async Task<IdentityProvider> StartAsync()
+        {
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            var app = builder.Build();
+            string? challenge = null;
+            app.MapGet("/authorize", (HttpContext context) =>
+            {
+                var query = context.Request.Query;
+                challenge = query["code_challenge_method"] == "S256" ? query["code_challenge"].ToString() : null;
+                return Results.Redirect($"{query["redirect_uri"]}?code=c-1&state={Uri.EscapeDataString(query["state"].ToString())}");
+            });
+            app.MapPost("/token", async (HttpContext context) =>
+            {
+                var form = await context.Request.ReadFormAsync();
+                string verified = Base64Url.EncodeToString(SHA256.HashData(Encoding.ASCII.GetBytes(form["code_verifier"].ToString())));
+                return form["grant_type"] == "authorization_code" && form["code"] == "c-1" && verified == challenge
+                    ? Results.Json(new { access_token = "a-1", token_type = "Bearer", expires_in = 3600, refresh_token = "r-1" })
+                    : Results.Json(new { error = "invalid_grant" }, statusCode: 400);
+            });
+            await app.StartAsync();
+            string address = app.Services.GetRequiredService<IServer>().Features.GetRequiredFeature<IServerAddressesFeature>().Addresses.First();
+            return new IdentityProvider(app, address.TrimEnd('/'));
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+    }
+}
