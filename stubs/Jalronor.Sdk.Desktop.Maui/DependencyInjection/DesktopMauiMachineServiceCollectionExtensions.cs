@@ -7,6 +7,7 @@ using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Maui.Files;
 using Jalronor.Sdk.Desktop.Maui.Windows;
+using Jalronor.Sdk.Desktop.Network;
 using Jalronor.Sdk.Desktop.Storage;
 using Jalronor.Sdk.Desktop.Windows;
 using Microsoft.AspNetCore.Components.Server.Circuits;
@@ -47,6 +48,7 @@ public static class DesktopMauiMachineServiceCollectionExtensions
         services.TryAddSingleton<IDesktopQuitting>(provider => provider.GetRequiredService<BrowserTabWindows>());
         services.TryAddScoped<BrowserTabWindow>();
         services.TryAddScoped<IDesktopWindow>(provider => provider.GetRequiredService<BrowserTabWindow>());
+        services.TryAddScoped<IExternalBrowser>(provider => provider.GetRequiredService<BrowserTabWindow>());
         services.TryAddEnumerable(ServiceDescriptor.Scoped<CircuitHandler, WindowCircuitHandler>());
         return services;
     }
