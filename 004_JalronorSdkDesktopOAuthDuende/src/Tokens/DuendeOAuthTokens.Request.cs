@@ -255,10 +255,17 @@ internal sealed partial class DuendeOAuthTokens
         return parameters;
     }
 
-    private static OAuthTokenOutcome Failed(ProtocolResponse response, string? description) =>
-        OAuthTokenOutcome.Failed(response.ErrorType == ResponseErrorType.Protocol
-            ? new OAuthTokenFailure { Refusal = OAuthRefusal.Refused, Error = response.Error, Description = description }
+    /// <summary>
+    /// A provider refuses with its JSON error, on a 400 or on another status (401 for invalid_client, RFC 6749,
+    /// §5.2); anything else is a provider that could not be reached or read.
+    /// </summary>
+    private static OAuthTokenOutcome Failed(ProtocolResponse response, string? description)
+    {
+        string? error = response.ErrorType == ResponseErrorType.Protocol ? response.Error : response.TryGet(OidcConstants.TokenResponse.Error);
+        return OAuthTokenOutcome.Failed(error is not null
+            ? new OAuthTokenFailure { Refusal = OAuthRefusal.Refused, Error = error, Description = description }
             : new OAuthTokenFailure { Refusal = OAuthRefusal.Unreachable, Description = response.Error });
+    }
 
     private OAuthTokenOutcome Outcome(TokenResponse response) =>
         response.IsError

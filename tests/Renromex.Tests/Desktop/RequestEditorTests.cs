@@ -272,7 +272,7 @@ public sealed class RequestEditorTests
         screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".request-auth .text-field-error")), Patience);
         Do(screen, "[data-action=get-token]", button => button.Click());
 
-        screen.WaitForAssertion(() => Assert.Contains("invalid_client: Unknown client.", screen.Find(".request-auth-oauth-refusal").TextContent), Patience);
+        screen.WaitForAssertion(() => Assert.Contains("invalid_client: Unknown client.", screen.Find(".request-auth [data-said=oauth-refusal]").TextContent), Patience);
         Assert.Equal("none", screen.Find(".request-auth-oauth-token").GetAttribute("data-state"));
     }
 
