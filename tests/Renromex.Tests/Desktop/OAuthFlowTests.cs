@@ -61,10 +61,12 @@ public sealed class OAuthFlowTests
     }
 
     /// <summary>A small identity provider on 127.0.0.1: /authorize sends the browser back with the code c-1 and
-    /// the state, and /token gives the access token a-1 for that code and the verifier of the challenge it saw.</summary>
-    private sealed class IdentityProvider : IAsyncDisposable
+    /// the state, and /token gives the access token a-1 for that code and the verifier of the challenge it saw,
+    /// and token-1 to the client "app" with the secret "s3cret" by client credentials.</summary>
+    internal sealed class IdentityProvider : IAsyncDisposable
     {
         private readonly WebApplication _app;
+        private int _asked;
 
         private IdentityProvider(WebApplication app, string address)
         {
@@ -74,12 +76,16 @@ public sealed class OAuthFlowTests
 
         public string Address { get; }
 
+        /// <summary>How many token requests came.</summary>
+        public int Asked => _asked;
+
         public static async Task<IdentityProvider> StartAsync()
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             var app = builder.Build();
+            IdentityProvider? provider = null;
             string? challenge = null;
             app.MapGet("/authorize", (HttpContext context) =>
             {
@@ -89,7 +95,14 @@ public sealed class OAuthFlowTests
             });
             app.MapPost("/token", async (HttpContext context) =>
             {
+                Interlocked.Increment(ref provider!._asked);
                 var form = await context.Request.ReadFormAsync();
+                if (form["grant_type"] == "client_credentials")
+                {
+                    return form["client_id"] == "app" && form["client_secret"] == "s3cret"
+                        ? Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 3600 })
+                        : Results.Json(new { error = "invalid_client", error_description = "Unknown client." }, statusCode: 401);
+                }
                 string verified = Base64Url.EncodeToString(SHA256.HashData(Encoding.ASCII.GetBytes(form["code_verifier"].ToString())));
                 return form["grant_type"] == "authorization_code" && form["code"] == "c-1" && verified == challenge
                     ? Results.Json(new { access_token = "a-1", token_type = "Bearer", expires_in = 3600, refresh_token = "r-1" })
@@ -97,7 +110,7 @@ public sealed class OAuthFlowTests
             });
             await app.StartAsync();
             string address = app.Services.GetRequiredService<IServer>().Features.GetRequiredFeature<IServerAddressesFeature>().Addresses.First();
-            return new IdentityProvider(app, address.TrimEnd('/'));
+            return provider = new IdentityProvider(app, address.TrimEnd('/'));
         }
 
         public async ValueTask DisposeAsync()

@@ -237,7 +237,7 @@ public sealed class RequestEditorTests
     public async Task An_OAuth_token_got_by_client_credentials_in_the_editor_is_kept_and_sent()
     {
         await using var server = await LocalServer.StartAsync();
-        await using var provider = await TokenServer.StartAsync();
+        await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();
         await using var app = await DesktopApp.StartAsync();
         Guid shop = await CollectionWithAsync(app, "Echo");
         await using var screens = Screens.Of(app);
@@ -256,7 +256,7 @@ public sealed class RequestEditorTests
     [Fact]
     public async Task An_OAuth_client_without_an_id_is_refused_before_asking_and_a_wrong_secret_shows_the_provider_s_error()
     {
-        await using var provider = await TokenServer.StartAsync();
+        await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();
         await using var app = await DesktopApp.StartAsync();
         Guid shop = await CollectionWithAsync(app, "Echo");
         await using var screens = Screens.Of(app);
@@ -504,40 +504,4 @@ internal sealed class DigestServer : IAsyncDisposable
         await _app.StopAsync();
         await _app.DisposeAsync();
     }
-}
-
-/// <summary>An identity provider's token endpoint on 127.0.0.1 that grants client credentials to "app" with "s3cret".</summary>
-internal sealed class TokenServer : IAsyncDisposable
-{
-    private readonly Microsoft.AspNetCore.Builder.WebApplication _app;
-    private int _asked;
-
-    private TokenServer(Microsoft.AspNetCore.Builder.WebApplication app) => _app = app;
-
-    public string Address { get; private set; } = string.Empty;
-
-    /// <summary>How many token requests came.</summary>
-    public int Asked => _asked;
-
-    public static async Task<TokenServer> StartAsync()
-    {
-        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateSlimBuilder();
-        builder.Logging.ClearProviders();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        var app = builder.Build();
-        var server = new TokenServer(app);
-        app.MapPost("/token", async (Microsoft.AspNetCore.Http.HttpContext context) =>
-        {
-            Interlocked.Increment(ref server._asked);
-            var form = await context.Request.ReadFormAsync();
-            return form["grant_type"] == "client_credentials" && form["client_id"] == "app" && form["client_secret"] == "s3cret"
-                ? Microsoft.AspNetCore.Http.Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 3600 })
-                : Microsoft.AspNetCore.Http.Results.Json(new { error = "invalid_client", error_description = "Unknown client." }, statusCode: 401);
-        });
-        await app.StartAsync();
-        server.Address = app.Urls.First();
-        return server;
-    }
-
-    public async ValueTask DisposeAsync() => await _app.DisposeAsync();
 }
