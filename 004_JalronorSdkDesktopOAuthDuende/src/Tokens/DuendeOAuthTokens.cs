@@ -61,10 +61,7 @@ internal sealed partial class DuendeOAuthTokens : IOAuthTokens
             Address = address,
             ClientId = settings.ClientId,
             ClientSecret = secrets.ClientSecret,
-            // A client with no secret is a public one, which names itself in the body.
-            ClientCredentialStyle = settings.SecretPlacement == OAuthSecretPlacement.Header && secrets.ClientSecret is not null
-                ? ClientCredentialStyle.AuthorizationHeader
-                : ClientCredentialStyle.PostBody,
+            ClientCredentialStyle = Style(settings, secrets),
             RefreshToken = token.RefreshToken,
             Scope = settings.Scope,
             Parameters = new Parameters(settings.ExtraParameters),
@@ -77,19 +74,7 @@ internal sealed partial class DuendeOAuthTokens : IOAuthTokens
                 : new OAuthTokenFailure { Refusal = OAuthRefusal.Unreachable, Description = response.Error });
         }
 
-        if (string.IsNullOrEmpty(response.AccessToken))
-        {
-            return OAuthTokenOutcome.Failed(new OAuthTokenFailure { Refusal = OAuthRefusal.Unreachable });
-        }
-
-        string? identity = response.IdentityToken ?? token.IdentityToken;
-        return OAuthTokenOutcome.Issued(new OAuthToken
-        {
-            AccessToken = response.AccessToken,
-            RefreshToken = response.RefreshToken ?? token.RefreshToken,
-            IdentityToken = identity,
-            ExpiresAt = response.ExpiresIn > 0 ? _clock.GetUtcNow().AddSeconds(response.ExpiresIn) : null,
-            Claims = identity is null ? [] : IdentityClaims.Of(identity),
-        });
+        return Issued(response.AccessToken, response.RefreshToken ?? token.RefreshToken,
+            response.IdentityToken ?? token.IdentityToken, response.ExpiresIn);
     }
 }

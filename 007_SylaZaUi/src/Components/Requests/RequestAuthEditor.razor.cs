@@ -1,6 +1,7 @@
 using System.Globalization;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Sending;
+using SylaZa.Domain.Requests;
 using SylaZa.Ui.Components.Responses;
 using Jalronor.Sdk.Desktop.Credentials;
 using Jalronor.Sdk.Desktop.Network;
@@ -114,17 +115,18 @@ public sealed partial class RequestAuthEditor : ComponentBase
 
     private string TypeLabel(AuthType type) => Text[$"RequestAuthEditor_Type_{type}"];
 
-    /// <summary>The extra parameters as a form's query: <c>name=value&amp;other=value</c>.</summary>
-    private string ParametersText => string.Join('&', Client.ExtraParameters.Select(
-        parameter => $"{Uri.EscapeDataString(parameter.Key)}={Uri.EscapeDataString(parameter.Value)}"));
+    /// <summary>The extra parameters as a query, <c>name=value&amp;other=value</c>, read and written by the
+    /// address's own rules.</summary>
+    private string ParametersText => QueryString.Write(string.Empty, Client.ExtraParameters.Select(
+        parameter => new KeyValueEntry { Name = parameter.Key, Value = parameter.Value, Enabled = true }))
+        .TrimStart('?');
 
     private static Dictionary<string, string> ParametersOf(string text)
     {
         Dictionary<string, string> parameters = [];
-        foreach (var pair in text.Split('&', StringSplitOptions.RemoveEmptyEntries))
+        foreach (var parameter in QueryString.Read("?" + text))
         {
-            var (name, value) = pair.IndexOf('=') is var at and >= 0 ? (pair[..at], pair[(at + 1)..]) : (pair, string.Empty);
-            parameters[Uri.UnescapeDataString(name)] = Uri.UnescapeDataString(value);
+            parameters[parameter.Name] = parameter.Value;
         }
         return parameters;
     }
