@@ -9,6 +9,7 @@ using Jalronor.Sdk.Desktop.Windows;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Server;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -87,6 +88,17 @@ public static class DesktopAppHostingExtensions
         DesktopAppRoot root = web.Services.GetService<DesktopAppRoot>()
             ?? throw new InvalidOperationException("UseDesktopApp names the app's root component before the app is built.");
 
+        // A stopping app takes no new request: a tab whose connection the stop ended would connect again at once,
+        // and the host would wait for that connection until its shutdown timeout.
+        web.Use((context, next) =>
+        {
+            if (!web.Lifetime.ApplicationStopping.IsCancellationRequested)
+            {
+                return next(context);
+            }
+            context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+            return Task.CompletedTask;
+        });
         web.UseAntiforgery();
         web.MapStaticAssets();
         var pages = web.MapRazorComponents<DesktopDocument>().AddInteractiveServerRenderMode();

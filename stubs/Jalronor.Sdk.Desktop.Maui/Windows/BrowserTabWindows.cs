@@ -53,7 +53,8 @@ internal sealed class BrowserTabWindows(IHostApplicationLifetime host) : IDeskto
     }
 
     /// <summary>Asks each window's close guards in turn (each shows its question in its own tab); when all allow,
-    /// the host stops, which tells the app's lifetime guards.</summary>
+    /// the host stops, which tells the app's lifetime guards. The stop is asked off the tab's own call, whose
+    /// dispatcher those guards need.</summary>
     public async Task<bool> QuitAsync(CancellationToken cancellationToken)
     {
         BrowserTabWindow[] windows;
@@ -68,7 +69,7 @@ internal sealed class BrowserTabWindows(IHostApplicationLifetime host) : IDeskto
                 return false;
             }
         }
-        host.StopApplication();
+        await Task.Run(host.StopApplication, cancellationToken).ConfigureAwait(false);
         return true;
     }
 

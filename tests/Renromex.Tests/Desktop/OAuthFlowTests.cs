@@ -62,7 +62,8 @@ public sealed class OAuthFlowTests
 
     /// <summary>A small identity provider on 127.0.0.1: /authorize sends the browser back with the code c-1 and
     /// the state, and /token gives the access token a-1 for that code and the verifier of the challenge it saw,
-    /// and token-1 to the client "app" with the secret "s3cret" by client credentials.</summary>
+    /// token-1 to the client "app" with the secret "s3cret" by client credentials (to "brief" for 30 s, with the
+    /// refresh token r-1), and token-2 for r-1.</summary>
     internal sealed class IdentityProvider : IAsyncDisposable
     {
         private readonly WebApplication _app;
@@ -99,9 +100,16 @@ public sealed class OAuthFlowTests
                 var form = await context.Request.ReadFormAsync();
                 if (form["grant_type"] == "client_credentials")
                 {
-                    return form["client_id"] == "app" && form["client_secret"] == "s3cret"
-                        ? Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 3600 })
+                    return form["client_secret"] != "s3cret" ? Results.Json(new { error = "invalid_client", error_description = "Unknown client." }, statusCode: 401)
+                        : form["client_id"] == "app" ? Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 3600 })
+                        : form["client_id"] == "brief" ? Results.Json(new { access_token = "token-1", token_type = "Bearer", expires_in = 30, refresh_token = "r-1" })
                         : Results.Json(new { error = "invalid_client", error_description = "Unknown client." }, statusCode: 401);
+                }
+                if (form["grant_type"] == "refresh_token")
+                {
+                    return form["refresh_token"] == "r-1"
+                        ? Results.Json(new { access_token = "token-2", token_type = "Bearer", expires_in = 3600 })
+                        : Results.Json(new { error = "invalid_grant" }, statusCode: 400);
                 }
                 string verified = Base64Url.EncodeToString(SHA256.HashData(Encoding.ASCII.GetBytes(form["code_verifier"].ToString())));
                 return form["grant_type"] == "authorization_code" && form["code"] == "c-1" && verified == challenge

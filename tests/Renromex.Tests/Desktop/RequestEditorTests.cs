@@ -254,6 +254,28 @@ public sealed class RequestEditorTests
     }
 
     [Fact]
+    public async Task The_kept_token_s_line_names_the_token_a_send_renewed()
+    {
+        await using var server = await LocalServer.StartAsync();
+        await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();
+        await using var app = await DesktopApp.StartAsync();
+        Guid shop = await CollectionWithAsync(app, "Echo");
+        await using var screens = Screens.Of(app);
+        var screen = OpenTheFirstRequest(screens, shop);
+        TypeTheAddress(screen, $"{server.Address}/echo/auth");
+        Section(screen, "auth");
+        OAuthClient(screen, provider.Address + "/token", "brief", "s3cret");
+        Do(screen, "[data-action=get-token]", button => button.Click());
+        screen.WaitForAssertion(() => Assert.Equal("kept", screen.Find(".request-auth-oauth-token").GetAttribute("data-state")), Patience);
+        string brief = screen.Find(".request-auth-oauth-token").TextContent;
+
+        var echoed = await SendWithAsync(screen, "OAuth2");
+
+        Assert.Equal("Bearer token-2", echoed.GetProperty("headers").GetProperty("authorization").GetString());
+        screen.WaitForAssertion(() => Assert.NotEqual(brief, screen.Find(".request-auth-oauth-token").TextContent), Patience);
+    }
+
+    [Fact]
     public async Task An_OAuth_client_without_an_id_is_refused_before_asking_and_a_wrong_secret_shows_the_provider_s_error()
     {
         await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();

@@ -63,9 +63,6 @@ public sealed partial class RequestAuthEditor : ComponentBase
     /// <summary>The client's settings refused when a token was last asked for; a field's refusal goes once it is edited.</summary>
     private IReadOnlyList<OAuthFieldRefusal> _refused = [];
 
-    /// <summary>The helpers whose slot <see cref="_kept"/> was read from.</summary>
-    private OAuthAssists? _keptOf;
-
     private OAuthToken? _kept;
 
     private bool _getting;
@@ -149,12 +146,12 @@ public sealed partial class RequestAuthEditor : ComponentBase
         _ => Text["RequestAuthEditor_OAuthToken"],
     };
 
-    /// <summary>Reads the token kept for the request once its OAuth helpers are known.</summary>
+    /// <summary>Reads the token kept for the request each time the editor is drawn again, so a token a send
+    /// renewed is the one shown.</summary>
     protected override async Task OnParametersSetAsync()
     {
-        if (Auth.Type == AuthType.OAuth2 && OAuth is { } oauth && !ReferenceEquals(oauth, _keptOf))
+        if (Auth.Type == AuthType.OAuth2 && OAuth is { } oauth)
         {
-            _keptOf = oauth;
             _kept = await KeptAsync(oauth);
         }
     }
