@@ -233,8 +233,12 @@ public sealed class RequestEditorTests
         Assert.Equal([false, true], server.Answered);
     }
 
-    [Fact]
-    public async Task An_OAuth_token_got_by_client_credentials_in_the_editor_is_kept_and_sent()
+    /// <summary>"brief" gets a token good for 30 s, so the send renews it first.</summary>
+    [Theory]
+    [InlineData("app", "Bearer token-1", false)]
+    [InlineData("brief", "Bearer token-2", true)]
+    public async Task An_OAuth_token_got_by_client_credentials_in_the_editor_is_kept_and_sent_and_its_line_names_the_token_a_send_renewed(
+        string client, string sent, bool renewed)
     {
         await using var server = await LocalServer.StartAsync();
         await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();
@@ -244,35 +248,15 @@ public sealed class RequestEditorTests
         var screen = OpenTheFirstRequest(screens, shop);
         TypeTheAddress(screen, $"{server.Address}/echo/auth");
         Section(screen, "auth");
-        OAuthClient(screen, provider.Address + "/token", "app", "s3cret");
+        OAuthClient(screen, provider.Address + "/token", client, "s3cret");
 
         Do(screen, "[data-action=get-token]", button => button.Click());
         screen.WaitForAssertion(() => Assert.Equal("kept", screen.Find(".request-auth-oauth-token").GetAttribute("data-state")), Patience);
+        string got = screen.Find(".request-auth-oauth-token").TextContent;
         var echoed = await SendWithAsync(screen, "OAuth2");
 
-        Assert.Equal("Bearer token-1", echoed.GetProperty("headers").GetProperty("authorization").GetString());
-    }
-
-    [Fact]
-    public async Task The_kept_token_s_line_names_the_token_a_send_renewed()
-    {
-        await using var server = await LocalServer.StartAsync();
-        await using var provider = await OAuthFlowTests.IdentityProvider.StartAsync();
-        await using var app = await DesktopApp.StartAsync();
-        Guid shop = await CollectionWithAsync(app, "Echo");
-        await using var screens = Screens.Of(app);
-        var screen = OpenTheFirstRequest(screens, shop);
-        TypeTheAddress(screen, $"{server.Address}/echo/auth");
-        Section(screen, "auth");
-        OAuthClient(screen, provider.Address + "/token", "brief", "s3cret");
-        Do(screen, "[data-action=get-token]", button => button.Click());
-        screen.WaitForAssertion(() => Assert.Equal("kept", screen.Find(".request-auth-oauth-token").GetAttribute("data-state")), Patience);
-        string brief = screen.Find(".request-auth-oauth-token").TextContent;
-
-        var echoed = await SendWithAsync(screen, "OAuth2");
-
-        Assert.Equal("Bearer token-2", echoed.GetProperty("headers").GetProperty("authorization").GetString());
-        screen.WaitForAssertion(() => Assert.NotEqual(brief, screen.Find(".request-auth-oauth-token").TextContent), Patience);
+        Assert.Equal(sent, echoed.GetProperty("headers").GetProperty("authorization").GetString());
+        screen.WaitForAssertion(() => Assert.Equal(renewed, got != screen.Find(".request-auth-oauth-token").TextContent), Patience);
     }
 
     [Fact]
