@@ -306,9 +306,9 @@ public static class GraphQlCompletions
                 case GraphQlTokenKind.Name when _previous?.Kind == GraphQlTokenKind.At:
                     _directive = schema.Directive(token.Value);
                     break;
-                // Aliases, the name after a colon, and fragment spreads do not change the current
-                // field.
-                case GraphQlTokenKind.Name when _previous?.Kind is GraphQlTokenKind.Spread or GraphQlTokenKind.Colon ||
+                // Aliases and fragment spreads do not change the current field; the name after an
+                // alias's colon does.
+                case GraphQlTokenKind.Name when _previous?.Kind == GraphQlTokenKind.Spread ||
                                                  next?.Kind == GraphQlTokenKind.Colon:
                     break;
                 case GraphQlTokenKind.Name:
