@@ -191,7 +191,7 @@ public static class CurlParser
 					break;
 				case "--json":
 					_json = true;
-					_data.Add(new Piece(value));
+					_data.Add(value.StartsWith('@') ? new Piece(value, value[1..]) : new Piece(value));
 					break;
 				case "--data-urlencode":
 					_data.Add(new Piece(UrlEncoded(value)));
