@@ -209,6 +209,19 @@ internal static partial class CurlWords
                 }
             }
 
+            // \nnn takes one to three octal digits and, like \x, gives a byte.
+            if (next is >= '0' and <= '7')
+            {
+                var octal = next - '0';
+                for (var n = 0; n < 2 && at < text.Length && text[at] is >= '0' and <= '7'; n++, at++)
+                {
+                    octal = (octal * 8) + (text[at] - '0');
+                }
+
+                bytes.Add((byte)(octal & 0xFF));
+                continue;
+            }
+
             // The bytes are flushed before any other escape so that gathered bytes stay ahead of
             // what follows.
             Flush();
@@ -217,9 +230,15 @@ internal static partial class CurlWords
                 var digits = Hex(text, at, next == 'u' ? 4 : 8);
                 if (digits > 0)
                 {
-                    word.Append(char.ConvertFromUtf32(int.Parse(text.AsSpan(at, digits), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture)));
-                    at += digits;
-                    continue;
+                    var code = int.Parse(text.AsSpan(at, digits), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
+                    // A single UTF-16 unit, surrogates included, is appended as is so that a pair
+                    // written as two escapes joins; a value past the Unicode range is kept literally.
+                    if ((uint)code <= 0xFFFF || Rune.IsValid(code))
+                    {
+                        word.Append((uint)code <= 0xFFFF ? ((char)code).ToString() : char.ConvertFromUtf32(code));
+                        at += digits;
+                        continue;
+                    }
                 }
             }
 
