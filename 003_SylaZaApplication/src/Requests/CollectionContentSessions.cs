@@ -49,6 +49,11 @@ public sealed class CollectionContentSessions : ICollectionContentRepository
 
             var stored = await _inner.ReadAsync(collection, cancellationToken).ConfigureAwait(false);
 
+            if (stored is null)
+            {
+                return null;
+            }
+
             // The kept copy and the returned copy are separate, so a caller changing its result
             // cannot alter what later readers get.
             session.Kept = Copied(stored);
