@@ -110,13 +110,13 @@ internal sealed class TreeLayout
         var places = new Dictionary<Guid, TreePlace>();
         foreach (Guid key in items)
         {
-            if (!_items.ContainsKey(key))
+            if (!_items.ContainsKey(key) || !ChainHeld(key))
             {
                 continue;
             }
 
-            // AncestorsOf reads every container through _items, so a chain through a folder the
-            // content does not hold throws.
+            // AncestorsOf reads every container through _items, so an item whose chain runs
+            // through a folder the content does not hold is passed over above.
             Guid[] ancestors = AncestorsOf(key);
             places[key] = PlaceOf(_items[key], ancestors);
             // Entering the item itself places its whole subtree; for a request this finds no
@@ -127,8 +127,9 @@ internal sealed class TreeLayout
         foreach (Guid? folder in folders)
         {
             // Climbs from the folder to the root, stopping at the root or at the first key the
-            // content does not hold; a null folder adds nothing.
-            for (Guid? place = folder; place is { } at && _items.TryGetValue(at, out IContentItem? item);
+            // content does not hold; a null folder, or one whose chain the content does not hold
+            // whole, adds nothing.
+            for (Guid? place = folder; place is { } at && _items.TryGetValue(at, out IContentItem? item) && ChainHeld(at);
                  place = item.Container?.Value)
             {
                 places[at] = PlaceOf(item, AncestorsOf(at));
@@ -321,6 +322,19 @@ internal sealed class TreeLayout
             Method = item is ApiRequest ? MethodTranslation.ToContract(((ApiRequest)item).Method) : null,
             Url = (item as ApiRequest)?.Url,
         };
+    }
+
+    private bool ChainHeld(Guid id)
+    {
+        for (Guid? at = _items[id].Container?.Value; at is not null; at = _items[at.Value].Container?.Value)
+        {
+            if (!_items.ContainsKey(at.Value))
+            {
+                return false;
+            }
+        }
+
+        return true;
     }
 
     private Guid[] AncestorsOf(Guid id)
