@@ -98,15 +98,15 @@ internal sealed class KeptResponses
         // The body is disposed when the keep ends, whether it was kept, failed, or the keep before
         // it threw.
         await using var incoming = body.ConfigureAwait(false);
-        // An exception from the keep before is rethrown here, so this keep is skipped and the
-        // chain stays faulted for later waiters.
+        // The keep before does not throw, since each keep handles its own failure, so the chain
+        // is never left faulted for later keeps or waiters.
         await before.ConfigureAwait(false);
         try
         {
             // No token is passed, since nothing can cancel a keep that is not awaited.
             await _store.KeepAsync(collection, request, response, body, CancellationToken.None).ConfigureAwait(false);
         }
-        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
+        catch (Exception)
         {
             // The response is not kept; the send is answered all the same.
         }
