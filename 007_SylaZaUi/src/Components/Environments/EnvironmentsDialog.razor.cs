@@ -730,11 +730,20 @@ public sealed partial class EnvironmentsDialog : IAsyncDisposable {
             return;
         }
 
-        await CommitTheVariablesAsync();
-        await CheckAsync();
+        _saving = true;
+
+        try {
+            await CommitTheVariablesAsync();
+            await CheckAsync();
+        }
+        catch {
+            _saving = false;
+            throw;
+        }
 
         // The globals are checked before any set, so their refusal is shown first.
         if (_globals is not null && _check.GlobalsRefused) {
+            _saving = false;
             Reach(TheGlobals);
             StateHasChanged();
             await FocusTheFirstInvalidVariableAsync();
@@ -744,6 +753,7 @@ public sealed partial class EnvironmentsDialog : IAsyncDisposable {
         // Only the first refused set is shown and focused. Save is not called while any refusal
         // remains.
         if (_check.FirstRefused is { } refused) {
+            _saving = false;
             Reach(refused);
             StateHasChanged();
             await FocusTheRefusalAsync(refused);
@@ -751,8 +761,6 @@ public sealed partial class EnvironmentsDialog : IAsyncDisposable {
         }
 
         EnvironmentChangeAnswer answer;
-
-        _saving = true;
 
         try {
             // The globals are saved first, and only when edited. If they are refused, the sets are
