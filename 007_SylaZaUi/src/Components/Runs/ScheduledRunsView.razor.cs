@@ -16,7 +16,7 @@ namespace SylaZa.Ui.Components.Runs;
 
 /// <summary>The scheduled runs for a collection: one row per schedule on top, the picked
 /// schedule's runs and the picked run's report below.</summary>
-public sealed class ScheduledRunsView : ComponentBase
+public sealed class ScheduledRunsView : ComponentBase, IAsyncDisposable
 {
     /// <summary>How many runs one page lists.</summary>
     public const int RunsPageSize = 20;
@@ -322,6 +322,17 @@ public sealed class ScheduledRunsView : ComponentBase
         else
         {
             await Dispatcher.SendAsync(new ForgetRunShown(reportId));
+        }
+    }
+
+    /// <summary>Releases the report showing when the view goes away, so the runner does not keep
+    /// holding it.</summary>
+    public async ValueTask DisposeAsync()
+    {
+        if (_report is { } shown)
+        {
+            _report = null;
+            await Dispatcher.SendAsync(new ForgetRunShown(shown.RunId));
         }
     }
 
