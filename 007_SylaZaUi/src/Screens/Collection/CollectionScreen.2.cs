@@ -457,6 +457,12 @@ public sealed partial class CollectionScreen
     // succeeded. Otherwise the dialog is gone and the screen is redrawn to show the warnings.
     foreach (var tab in ModifiedOf(leaving)) saved &= await SaveAsync(tab.Id);
     if (saved) await GoAsync(leaving);
-    else StateHasChanged();
+    else
+    {
+      // A pending quit, sign-out or tab close is answered false, which keeps it open.
+      leaving.Closing?.TrySetResult(false);
+      Answer(false);
+      StateHasChanged();
+    }
   }
 }
