@@ -72,7 +72,16 @@ public sealed class WindowLayoutFile : IWindowLayoutRepository
                 return WindowLayout.Default;
             }
 
-            string content = await File.ReadAllTextAsync(ThePath, cancellationToken).ConfigureAwait(false);
+            string content;
+            try
+            {
+                content = await File.ReadAllTextAsync(ThePath, cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+            {
+                // A locked or inaccessible file is unreadable, so it gives the first-launch layout.
+                return WindowLayout.Default;
+            }
             // Unparsable JSON and a literal null both give the first-launch layout.
             return Parsed(content) ?? WindowLayout.Default;
         }
