@@ -162,6 +162,7 @@ public static class RunReportStoreBinding
     WriteIndented = true,
     UseStringEnumConverter = true)]
 [JsonSerializable(typeof(ScheduledRunReport))]
+[JsonSerializable(typeof(RunReportsManifest))]
 internal sealed partial class ScheduledRunReportJsonContext : JsonSerializerContext
 {
 }
