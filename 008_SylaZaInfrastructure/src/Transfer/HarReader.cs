@@ -145,7 +145,7 @@ public sealed class HarReader : ICollectionFileReader
         {
             Host = address.Authority,
             Static = IsStatic(response?.ContentType, address),
-            CarriesCredentials = headers.Any(CarriesCredential),
+            CarriesCredentials = headers.Any(CarriesCredential) || auth.Type is not AuthType.None,
             Request = new SavedRequest
             {
                 Id = Guid.Empty,
