@@ -15,6 +15,8 @@ internal sealed class ClientIdentityForEveryHost : IHttpSender
     private readonly RunSendOptions _options;
     private readonly ISecretStore _secrets;
     private readonly string? _passphrase;
+    private readonly SemaphoreSlim _gate = new(1, 1);
+    private readonly HashSet<string> _written = new(StringComparer.Ordinal);
 
     public ClientIdentityForEveryHost(IHttpSender inner, RunSendOptions options, ISecretStore secrets, string? passphrase)
     {
@@ -33,12 +35,22 @@ internal sealed class ClientIdentityForEveryHost : IHttpSender
             // The host is lowercased so the same host spelled in different case maps to one secret
             // key.
             string host = request.Address.Value.IdnHost.ToLowerInvariant();
-            // The passphrase is saved only when an identity is given, a passphrase was supplied,
-            // and the options reach this host; otherwise the request is sent without saving
-            // anything.
-            if (_options.Reach(host) && _passphrase is not null)
+            // The passphrase is saved only when an identity is given and a passphrase was
+            // supplied, once a host, until a write of it succeeds; otherwise the request is sent
+            // without saving anything. The gate holds a second request to the host until then.
+            await _gate.WaitAsync(cancellationToken).ConfigureAwait(false);
+            try
             {
-                await _secrets.WriteAsync(HostClientCertificate.PasswordKeyOf(host), _passphrase, cancellationToken).ConfigureAwait(false);
+                _options.Reach(host);
+                if (_passphrase is not null && !_written.Contains(host))
+                {
+                    await _secrets.WriteAsync(HostClientCertificate.PasswordKeyOf(host), _passphrase, cancellationToken).ConfigureAwait(false);
+                    _written.Add(host);
+                }
+            }
+            finally
+            {
+                _gate.Release();
             }
         }
 
