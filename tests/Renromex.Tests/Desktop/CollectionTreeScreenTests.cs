@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Renromex.Tests.Support;
 using SylaZa.Application.Collections;
 using SylaZa.Application.Requests;
+using SylaZa.Application.Transfer;
 using SylaZa.Contracts.Requests;
 using SylaZa.Ui.Screens.Collection;
 
@@ -305,6 +306,9 @@ public sealed class CollectionTreeScreenTests
         var request = (await app.Dispatcher.QueryAsync(new GetRequest(shop, made))).Request!;
         Assert.Equal(("POST", "https://shop.test/orders", "X-Team"), (request.Method.Name, request.Url, Assert.Single(request.Headers).Name));
         Assert.Equal([orders], tree.Places[made].Ancestors);
+
+        var read = (await app.Dispatcher.QueryAsync(new ReadCurlCommand("curl $'https://shop.test/caf\\303\\251' --json @order.json"))).Draft!;
+        Assert.Equal(("https://shop.test/café", BodyType.Binary, "order.json"), (read.Url, read.Body.Type, read.Body.BinaryPath));
     }
 
     [Fact]

@@ -108,6 +108,7 @@ public sealed class GraphQlTests
         Assert.Equal(5, answer.Schema?.TypeCount);
         Assert.Equal(["book", "books"], Labels(await Suggest("{ ")));
         Assert.Equal(["id", "title"], Labels(await Suggest("{ books { ")));
+        Assert.Equal(["id", "title"], Labels(await Suggest("{ first: book(id: 1) { ")));
         Assert.Equal("id: ", Assert.Single((await Suggest("{ book("))!.Options).Insert);
         Assert.Contains("Book", Labels(await Suggest("fragment F on ")));
         Assert.Contains("$id", Labels(await Suggest("query Book($id: ID!) { book(id: ")));
