@@ -1,4 +1,4 @@
-// Stand-in for the desktop app's Program and AppDelegate (009_SylaZaMaui/src), which need Mac Catalyst:
+// Stand-in for the desktop app's Program and AppDelegate (SylaZa.Maui/src), which need Mac Catalyst:
 // the app is composed by MauiProgram as it stands, then run on this machine until it is stopped.
 using Microsoft.Maui.Hosting;
 using SylaZa.Maui;

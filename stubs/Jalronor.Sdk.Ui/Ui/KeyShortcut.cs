@@ -1,4 +1,4 @@
-// Stand-in for the maker's UI kit (Jalronor.Sdk.Ui), not to be had: written from its callers in 007.
+// Stand-in for the maker's UI kit (Jalronor.Sdk.Ui), not to be had: written from its callers in SylaZa.Ui.
 namespace Jalronor.Sdk.Ui;
 
 /// <summary>A key with its modifiers; Command is the platform's command key (Ctrl here).</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in 007.
+// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in SylaZa.Ui.
 using Jalronor.Sdk.Ui.Components.Feedback;
 
 namespace Jalronor.Sdk.Desktop.Ui.Components.Feedback;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in 007.
+// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in SylaZa.Ui.
 using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 

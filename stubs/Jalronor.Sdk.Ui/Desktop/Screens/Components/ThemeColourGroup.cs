@@ -1,4 +1,4 @@
-// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in 007.
+// Stand-in for the maker's desktop UI kit (Jalronor.Sdk.Desktop.Ui): written from its callers in SylaZa.Ui.
 namespace Jalronor.Sdk.Desktop.Ui.Screens.Components;
 
 /// <summary>A group of an app's own colour tokens, shown in the kit catalogue.</summary>

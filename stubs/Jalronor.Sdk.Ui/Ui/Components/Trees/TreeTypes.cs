@@ -1,4 +1,4 @@
-// Stand-in for the maker's UI kit (Jalronor.Sdk.Ui), not to be had: written from its callers in 007.
+// Stand-in for the maker's UI kit (Jalronor.Sdk.Ui), not to be had: written from its callers in SylaZa.Ui.
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Microsoft.AspNetCore.Components;
 
