@@ -8,11 +8,10 @@ using Jalronor.Sdk.Application.Handlers;
 namespace SylaZa.Application.Runs;
 
 /// <summary>
-/// Creates or deletes the period schedule of the collection's runs
-/// (<c>spec/requirements/r4/schedule-runs-dto.md</c>).
+/// Creates or deletes the period schedule of the collection's runs.
 /// </summary>
 /// <remarks>
-/// Tuple arguments stay out of a feature's body (<c>spec/conventions/commands.md</c>): three of them say
+/// Tuple arguments stay out of a feature's body: three of them say
 /// nothing on a call site (which identifier goes where), so they live here and the feature passes
 /// structures instead.
 /// </remarks>
@@ -96,10 +95,7 @@ public sealed record ScheduleRuns : ICommand<ScheduleRunsAnswer>
 }
 
 /// <summary>
-/// Handles <see cref="ScheduleRuns"/>,
-/// <c>spec/requirements/r4/schedule-runs-behavior.md</c>,
-/// <c>spec/requirements/r4/schedule-runs-within.md</c>,
-/// <c>spec/requirements/r4/schedule-runs-folder.md</c>.
+/// Handles <see cref="ScheduleRuns"/>.
 /// </summary>
 internal sealed class ScheduleRunsHandler : ICommandHandler<ScheduleRuns, ScheduleRunsAnswer>
 {

@@ -9,12 +9,12 @@ namespace SylaZa.Application.Runs;
 // environment, which the caller can change at any time, so a schedule stores nothing about
 // it. The day this is wrong is the day the trigger files its run, so the system picks the
 // collection up from the same store (`ICollectionContentRepository`) in the same shape,
-// just on its own background stack (spec/requirements/r4/absolute-zero.md). That starts
+// just on its own background stack. That starts
 // under this decorator, which takes the read the scheduler always makes before it touches
 // anything of its own: while one is open, a read of that collection (the projection's
 // `ReadAsync`, which is all the scheduler reads) carries the environment the schedule was
 // written in. The scheduler names no environment on that path, so the store alone is the
-// source of truth (r4/absolute-zero Must 1).
+// source of truth.
 //
 // Keyed to the collection *and* the ambient context, never to "the schedule being built":
 // the read travels in the stage's before-run hook but the run itself (a `RunRunner` sibling)
@@ -33,28 +33,27 @@ namespace SylaZa.Application.Runs;
 
 /// <summary>
 /// The decorator that makes a scheduled proposal resolve its triggers against the environment
-/// the schedule was written in, whatever the open workspace's environment is
-/// (<c>spec/requirements/r4/absolute-zero.md</c> Must 1, "a schedule resolves the environment
-/// it was written in"). It passes every proposal the scheduler makes through to the table
-/// the catalogue reads and writes, changed only in the one row.
+/// the schedule was written in, whatever the open workspace's environment is. It passes every
+/// proposal the scheduler makes through to the table the catalogue reads and writes, changed
+/// only in the one row.
 /// </summary>
 /// <remarks>
 /// The pick is ambient for the same reason the schedule's identity is: it is decided before
 /// <see cref="RunScheduler"/> starts to reconcile it, and read back where the trigger file is
 /// built, a sibling <see cref="RunRunner"/> further down the same write. A caller scope here
-/// is two systems from the context that decides, so it travels on the scope (ADR-13).
+/// is two systems from the context that decides, so it travels on the scope.
 /// </remarks>
 public sealed class ScheduledEnvironmentContents : ICollectionContentRepository
 {
     // The open environment does not leak, and the inner store cannot stop it: its read
     // returns the live aggregate of the ambient it has, while the collection lock guards
     // only the proposal's own copy, so a doing that mutates its aggregate once the work
-    // stops would change a stored row it no longer owns (ADR-13, the collection's pick).
+    // stops would change a stored row it no longer owns (the collection's pick).
     private readonly ICollectionContentRepository _inner;
 
     /// <param name="inner">
     /// The store behind it. Under `DataDir` injected like the others
-    /// (<c>Also.cs</c>, <c>Program.cs</c>, <c>spec/requirements/r4/absolute-zero.md</c> Must 4): a second
+    /// (<c>Also.cs</c>, <c>Program.cs</c>): a second
     /// workspace would read this one's pick, because the slot is static, but only while one
     /// is open, and a scheduled run is the only thing that opens one.
     /// </param>
@@ -95,7 +94,7 @@ public sealed class ScheduledEnvironmentContents : ICollectionContentRepository
     private sealed record Chosen(SavedProjectId Collection, EnvironmentId Environment);
 
     // Per context, because the proposal's fact resolves in a satellite that task-hops from
-    // the one that wrote it (ADR-13). Null for every read outside a scheduled run.
+    // the one that wrote it. Null for every read outside a scheduled run.
     private static readonly AsyncLocal<Chosen?> Current = new();
 
     /// <summary>
@@ -154,7 +153,7 @@ public sealed class ScheduledEnvironmentContents : ICollectionContentRepository
         // The write this save answers only ever changes what this scheduled proposal reconciles
         // against, the triggers and the pending key: every other field is the caller's, and the
         // caller may have written (this handler included) while the doing ran. So the environment
-        // gets the stored value back instead of the schedule's pick (r4/5.17, r4/5.25).
+        // gets the stored value back instead of the schedule's pick.
         if (picked.SelectEnvironment(stored.Content.ActiveEnvironment).IsFailure)
         {
             // A pick that cannot be resolved is no pick at all: the trigger then fails on

@@ -4,14 +4,13 @@ using Jalronor.Sdk.Application.Handlers;
 namespace SylaZa.Application.Runs;
 
 /// <summary>
-/// Updates the trigger rows of every run under the collection's period schedules
-/// (<c>spec/requirements/r4/schedule-runs-within.md</c>).
+/// Updates the trigger rows of every run under the collection's period schedules.
 /// </summary>
 [NotCountedAsFeature]
 public sealed record SeeScheduledRuns(Guid CollectionId) : ICommand;
 
 /// <summary>
-/// Handles <see cref="SeeScheduledRuns"/>, <c>spec/requirements/r4/schedule-runs-within.md</c>.
+/// Handles <see cref="SeeScheduledRuns"/>.
 /// </summary>
 internal sealed class SeeScheduledRunsHandler : ICommandHandler<SeeScheduledRuns>
 {

@@ -4,8 +4,7 @@ using Jalronor.Sdk.Application.Queries;
 namespace SylaZa.Application.Runs;
 
 /// <summary>
-/// The last <see cref="RunSchedulesChanged"/> the collection's broker published
-/// (<c>spec/requirements/r4/schedule-runs-dto.md</c>, <c>spec/requirements/r4/run-schedule.md</c> "Watching").
+/// The last <see cref="RunSchedulesChanged"/> the collection's broker published.
 /// </summary>
 /// <remarks>
 /// A stream query is narrow on purpose: it is a stream method and a query at once, which every other query here keeps apart.

@@ -3,7 +3,7 @@ namespace SylaZa.Contracts.Requests;
 /// <summary>
 /// Opening an editable scope's shared settings — its `_folder.json`. Where no file exists yet,
 /// null fields and empty collections mean "not overridden", which is a different thing from an
-/// explicit null.
+/// explicit null.
 /// </summary>
 public sealed record ScopeSettingsAnswer
 {

@@ -4,8 +4,7 @@ namespace SylaZa.Contracts.Requests;
 
 /// <summary>
 /// Shared settings that apply when a collection or folder is selected — overridden by same-named
-/// request-level settings. and the shared-script scope in R-68, in one
-/// shape.
+/// request-level settings, in one shape.
 ///
 /// Two drafts are equal when their contents are: variables and headers element by element, the
 /// scripts compared ordinally.
@@ -21,13 +20,13 @@ public sealed record ScopeSettingsDraft
 
     public AuthDraft Auth { get; init; } = AuthDraft.None;
 
-    /// <summary>Pre-request script inherited by every request inside this scope (R-68, Story 6).</summary>
+    /// <summary>Pre-request script inherited by every request inside this scope.</summary>
     public string PreRequestScript { get; init; } = string.Empty;
 
-    /// <summary>Test script inherited by every request inside this scope (R-68, Story 6).</summary>
+    /// <summary>Test script inherited by every request inside this scope.</summary>
     public string TestScript { get; init; } = string.Empty;
 
-    /// <summary>True when an encrypted value could not be decrypted for this scope.</summary>
+    /// <summary>True when an encrypted value could not be decrypted for this scope.</summary>
     public bool SecretsUnread { get; init; }
 
     /// <summary>

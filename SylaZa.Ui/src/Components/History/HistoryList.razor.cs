@@ -17,7 +17,7 @@ namespace SylaZa.Ui.Components.History;
 public sealed partial class HistoryList : ComponentBase, IDisposable
 {
     // A query out of order would land a layout for the previous list, so the
-    // seam keeps only the latest read (hzu.6).
+    // seam keeps only the latest read.
     public static readonly TimeSpan SearchedAfter = TimeSpan.FromMilliseconds(180);
 
     // Tree menu lines. No enum round trip: each identifier is its own constant.
@@ -48,17 +48,17 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
 
     // An open row menu, or none. TreeMenuRequest is the drawn surface's request:
     // Origin is where Tree draws the popup, Key names the row a choice acts on
-    // (hzu.12) - Key is the SendEntryId the menu was opened on.
+    // Key is the SendEntryId the menu was opened on.
     private TreeMenuRequest? _menu;
 
-    // The shown entry last seen, so a change of it can move the selection (hzu.9).
+    // The shown entry last seen, so a change of it can move the selection.
     private Guid? _shown;
 
-    // The collection whose history is laid out and acted on (hzu.5): the open
+    // The collection whose history is laid out and acted on: the open
     // collection's id for the sends history.
     [Parameter, EditorRequired] public required Guid CollectionId { get; set; }
 
-    // The active request's version and label (hzu.11, hzu.12): the panel lists
+    // The active request's version and label: the panel lists
     // what that request sent over the collection's history - restore re-sends
     // into it, and only its sends are listed, so switching requests swaps the
     // panel's content.
@@ -74,7 +74,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
     [Parameter] public EventCallback<Guid> OnRestore { get; set; }
     [Parameter] public EventCallback<Guid> OnCopyCurl { get; set; }
 
-    // Per host and kind (hzu.9): the panel is mounted once and follows the
+    // Per host and kind: the panel is mounted once and follows the
     // collection, so it receives the history component's own composition rather
     // than naming one - Sends plus its collection is the sends history.
     [Inject] private IDispatcher Dispatcher { get; set; } = null!;
@@ -113,7 +113,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
         });
 
     // Reads the collection's history whenever the collection or the active
-    // request changes (hzu.5, 11, 12). A new collection clears the selection,
+    // request changes. A new collection clears the selection,
     // the search and the collapsed folders, so nothing survives it. A new shown
     // entry is selected; when the shown entry goes away, a selection still on
     // it is cleared so it cannot revert on a later Shown change.
@@ -154,7 +154,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
     public void Dispose() => _laying?.Dispose();
 
     // A query reads the persisted handle and the dropdowns' choices, so reading
-    // what the user just did names the log's writes first (hzu.9).
+    // what the user just did names the log's writes first.
     private Task ReadAsync(IReadOnlySet<string>? expanded = null)
     {
         // Before OnInitialized has run there is no seam, and the read completes without doing
@@ -187,7 +187,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
 
     private void Select(string key) => _selected = key;
 
-    // Opens the request a node names (hzu.12). The list activates the leaf it
+    // Opens the request a node names. The list activates the leaf it
     // opens - activating a folder would fire on any click - and a key that is
     // not an entry id, folder or stray, activates nothing: the panel lists no
     // entry under those, so none yet could.
@@ -201,7 +201,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
     private Task ExpandAsync(IReadOnlySet<string> keys) => ReadAsync(keys);
 
     // A row's menu opens on its own entry id - Key names the entry its request
-    // belongs to (hzu.12) - and only for one: a folder has no entry.
+    // belongs to - and only for one: a folder has no entry.
     private void OpenMenu(TreeMenuRequest request) =>
         _menu = Guid.TryParse(request.Key, out _) ? request : null;
 
@@ -234,7 +234,7 @@ public sealed partial class HistoryList : ComponentBase, IDisposable
             case ForgetLine:
                 // Keyed by the collection's scope, the stamp the log wrote:
                 // forgetting takes the entry out of the layout - the write this
-                // reads after is the persisted effect (hzu.9).
+                // reads after is the persisted effect.
                 await Dispatcher.SendAsync(new ForgetHistoryEntry("sends", RenromexHistory.ScopeOf(CollectionId), id));
 
                 // Read again after the forget so the list no longer shows the entry.

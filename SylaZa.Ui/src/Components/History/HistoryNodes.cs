@@ -8,7 +8,7 @@ using Jalronor.Sdk.Desktop.History;
 namespace SylaZa.Ui.Components.History;
 
 /// <summary>
-/// The panel's tree, kept per collection (hzu.10). A node the new layout carries
+/// The panel's tree, kept per collection. A node the new layout carries
 /// over unchanged keeps its value - the same reference - and each collection's
 /// cache survives switches, so reading it again hands the tree the values it
 /// already shows and it redraws nothing; a node that changed, or one the cache

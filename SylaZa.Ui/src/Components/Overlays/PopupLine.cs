@@ -28,7 +28,7 @@ public sealed record PopupLine
 
     /// <summary>
     /// The project's two letters, drawn inside a project colour mark. Empty means no mark: the
-    /// mark is a project thing (TASKS/10 §4), so <see cref="ProjectColor"/> alone never draws it.
+    /// mark is a project thing, so <see cref="ProjectColor"/> alone never draws it.
     /// </summary>
     public string ProjectInitials { get; init; } = "";
     /// <summary>

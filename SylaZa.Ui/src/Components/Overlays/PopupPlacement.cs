@@ -16,7 +16,7 @@ public sealed record PopupMeasure
     public required double ViewportWidth { get; init; }
     public required double ViewportHeight { get; init; }
 
-    /// <summary>Keep-away from the viewport edge. It is never a hard cap (I6).</summary>
+    /// <summary>Keep-away from the viewport edge. It is never a hard cap.</summary>
     public required double Margin { get; init; }
 
     /// <summary>

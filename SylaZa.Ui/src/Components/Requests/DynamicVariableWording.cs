@@ -4,8 +4,8 @@ using Microsoft.Extensions.Localization;
 namespace SylaZa.Ui.Components.Requests;
 
 /// <summary>
-/// The words a dynamic variable wears for the person reading its menu
-/// (US-13b FR-004): a variable the editor explains keeps that explanation, and
+/// The words a dynamic variable wears for the person reading its menu:
+/// a variable the editor explains keeps that explanation, and
 /// one it does not still says something about what it does. Split out of the
 /// suggestion panel so the source's component — which may not reference the
 /// framework's base assembly — is never the component that spells the words.
@@ -28,7 +28,7 @@ public sealed class DynamicVariableWording
 
     /// <summary>The words one variable wears, by the variable's own name. A
     /// variable whose name is not one this build knows is described by its own
-    /// description key (US-13b FR-013).</summary>
+    /// description key.</summary>
     public string DescriptionOf(DynamicVariable variable)
     {
         // A null variable throws at once instead of failing later while reading its name.

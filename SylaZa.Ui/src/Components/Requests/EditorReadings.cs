@@ -8,8 +8,8 @@ namespace SylaZa.Ui.Components.Requests;
 /// <summary>
 /// The editor's readings of what it was asked to show once, kept where more than one
 /// part of the editor may need the answer: the JSON body section and, beside it, the
-/// collection codec map the request from it (US-12 FR-007), and the Variables panel
-/// (US-13c), which both reads what the body sends and offers the way out when what
+/// collection codec map the request from it, and the Variables panel,
+/// which both reads what the body sends and offers the way out when what
 /// it names is not there. A reading lives as long as the value it was read from, so a
 /// section the collection no longer shows takes its reading with it; whoever asks must
 /// still hold that value, which the editor does — the section is the one that handed

@@ -4,7 +4,7 @@ namespace SylaZa.Ui.Components.Requests;
 
 /// <summary>
 /// The GraphQL editor's assists, each a round trip against a request the editor
-/// owns (US-14 §5): loading the schema, fetching it anew, checking an operation
+/// owns: loading the schema, fetching it anew, checking an operation
 /// against it, and offering the names the schema takes at a position.
 /// </summary>
 public sealed record GraphQlAssists
@@ -21,14 +21,14 @@ public sealed record GraphQlAssists
     public required Func<CancellationToken, Task<IntrospectionAnswer>> Fetch { get; init; }
 
     /// <summary>What the schema makes of an operation the person is writing — the
-    /// problems found in it, each with where to stand (FR-043).</summary>
+    /// problems found in it, each with where to stand.</summary>
     public required Func<string, CancellationToken, Task<IReadOnlyList<GraphQlProblem>>> Validate { get; init; }
 
     /// <summary>What the schema takes at a position in an operation — the names
-    /// finishing the place already written (FR-041/FR-043).</summary>
+    /// finishing the place already written.</summary>
     public required Func<string, GraphQlPosition, CancellationToken, Task<GraphQlSuggestions>> Suggest { get; init; }
 
     /// <summary>What the schema takes where the operation asks for variables, given
-    /// what the person has already typed into them (US-14c, FR-113).</summary>
+    /// what the person has already typed into them.</summary>
     public required Func<string, GraphQlPosition, string, CancellationToken, Task<GraphQlSuggestions>> SuggestVariables { get; init; }
 }
