@@ -149,8 +149,7 @@ internal static class LoopbackReturn
     /// </remarks>
     private static async Task WriteAsync(Stream connection, string status, byte[] page, CancellationToken cancellationToken)
     {
-        Encoding ascii = Encoding.ASCII;
-        byte[] head = ascii.GetBytes(
+        byte[] head = Encoding.ASCII.GetBytes(
             $"HTTP/1.1 {status}\r\n" +
             $"Content-Type: text/html; charset=utf-8\r\nContent-Length: {page.Length.ToString(CultureInfo.InvariantCulture)}\r\n" +
             "Cache-Control: no-store\r\nConnection: close\r\n\r\n");

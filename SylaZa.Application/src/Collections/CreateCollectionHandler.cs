@@ -27,11 +27,9 @@ internal sealed class CreateCollectionHandler : ICommandHandler<CreateCollection
 
         var stored = await _collections.ListAsync(cancellationToken).ConfigureAwait(false);
 
-        var name = command.Name;
-
         // The whole catalogue goes to the domain so it can refuse a name another collection
         // already holds; the time is read once, here, as the creation moment.
-        if (!Collection.TryCreate(name, stored.Collections, _clock.GetUtcNow(), out var created, out var error))
+        if (!Collection.TryCreate(command.Name, stored.Collections, _clock.GetUtcNow(), out var created, out var error))
         {
             return NewCollectionAnswer.Refused(CollectionTranslation.Refusal(error));
         }

@@ -70,8 +70,7 @@ public sealed class CollectionContentSessions : ICollectionContentRepository
     {
         ArgumentNullException.ThrowIfNull(content);
 
-        var id = content.Id;
-        var session = SessionOf(id);
+        var session = SessionOf(content.Id);
 
         await session.Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
 

@@ -85,10 +85,9 @@ internal sealed class EnvironmentVariables
 			return this;
 		List<Variable> cells = [];
 		cells.AddRange(row.Texts.Select(pair => new Variable { Name = pair.Key, Value = pair.Value, Secret = false }));
-		IReadOnlyList<Variable> readOnly = cells;
 		// Data cells are never secret, so this reader is never called; it returns an empty
 		// readable text only to satisfy the layer's shape.
-		Layer layer = new(VariableSource.IterationData, readOnly, _ => Task.FromResult((true, string.Empty)));
+		Layer layer = new(VariableSource.IterationData, cells, _ => Task.FromResult((true, string.Empty)));
 		IReadOnlyList<Layer> below = _layers;
 		Layer[] extended = new Layer[1 + below.Count];
 		for (int i = 0; i < below.Count; i++)

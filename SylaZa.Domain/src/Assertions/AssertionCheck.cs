@@ -27,7 +27,7 @@ public static class AssertionCheck
         // The check is the number the client recorded, the duration rounded to whole milliseconds.
         var received = assertion.Target switch
         {
-            AssertionTarget.Status => (double)response.StatusCode,
+            AssertionTarget.Status => response.StatusCode,
             AssertionTarget.Duration => Math.Round(response.Duration.TotalMilliseconds),
             _ => throw new ArgumentException("The assertion is about neither the status nor the duration.", nameof(assertion))
         };
@@ -261,8 +261,7 @@ public static class AssertionCheck
 
         // The outcome rests on all the errors, though at most the first five are kept; an empty
         // list passes.
-        var outcome = new AssertionResult { Assertion = assertion, Passed = errors.Count == 0, SchemaErrors = [.. errors.Take(MostSchemaErrors)] };
-        return outcome;
+        return new AssertionResult { Assertion = assertion, Passed = errors.Count == 0, SchemaErrors = [.. errors.Take(MostSchemaErrors)] };
     }
 
     // Where what is tested is received text: a header's values, a JSON match read as text, or the whole body. The pattern keeps the

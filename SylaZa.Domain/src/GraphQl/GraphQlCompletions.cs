@@ -264,7 +264,6 @@ public static class GraphQlCompletions
                 case GraphQlTokenKind.Name when
                     Array.IndexOf(OperationKeywords, token.Value) >= 0 && _previous?.Kind != GraphQlTokenKind.Name:
                 {
-                    GraphQlSchema schema = this.schema;
                     _root = schema.RootOf(token.Value switch
                     {
                         "mutation" => GraphQlOperationKind.Mutation,

@@ -193,16 +193,14 @@ public sealed record RequestBody
         ArgumentNullException.ThrowIfNull(fields);
         // ToList copies the fields once, so later changes to the caller's collection do not reach
         // this body.
-        var body = new RequestBody { Kind = RequestBodyKind.Form, Fields = new Reading<KeyValueEntry>(fields.ToList()) };
-        return body;
+        return new RequestBody { Kind = RequestBodyKind.Form, Fields = new Reading<KeyValueEntry>(fields.ToList()) };
     }
 
     /// <summary>A multipart body from the parts the writer listed, in order.</summary>
     public static RequestBody Multipart(IEnumerable<MultipartPart> parts)
     {
         ArgumentNullException.ThrowIfNull(parts);
-        var body = new RequestBody { Kind = RequestBodyKind.Multipart, Parts = new Reading<MultipartPart>(parts.ToList()) };
-        return body;
+        return new RequestBody { Kind = RequestBodyKind.Multipart, Parts = new Reading<MultipartPart>(parts.ToList()) };
     }
 
     /// <summary>A binary body streamed from a file, under the type the writer named (an absent type is <see cref="BinaryContentType"/>).</summary>

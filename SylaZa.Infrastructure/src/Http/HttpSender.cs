@@ -633,7 +633,7 @@ internal sealed class HttpSender : IHttpSender
             // The starting capacity is only a hint. An absent or negative length gives 0, and a
             // huge one is held to the shown cap, so a declared length cannot force a large
             // allocation.
-            var shown = new MemoryStream((int)Math.Clamp(content.Headers.ContentLength.GetValueOrDefault(), 0L, (long)options.MaximumBodyBytes));
+            var shown = new MemoryStream((int)Math.Clamp(content.Headers.ContentLength.GetValueOrDefault(), 0L, options.MaximumBodyBytes));
             var chunk = ArrayPool<byte>.Shared.Rent(81920);
             long size = 0;
             var truncated = false;

@@ -488,10 +488,8 @@ public sealed class RunReportView : ComponentBase
             builder.OpenElement(4, "li");
             builder.AddAttribute(5, "class", "run-report-check");
             builder.AddAttribute(6, "data-state", outcome.Passed ? "passed" : "failed");
-            // Enum values are boxed as objects, so the attribute is written from the value rather
-            // than chosen by overload as a number.
-            builder.AddAttribute(7, "data-subject", (object)outcome.Assertion.Subject);
-            builder.AddAttribute(8, "data-comparison", (object)outcome.Assertion.Comparison);
+            builder.AddAttribute(7, "data-subject", outcome.Assertion.Subject);
+            builder.AddAttribute(8, "data-comparison", outcome.Assertion.Comparison);
             builder.AddAttribute(9, "data-expected", outcome.Assertion.Expected);
             builder.AddAttribute(10, "data-actual", outcome.Actual);
             builder.AddAttribute(11, Scope);
