@@ -71,7 +71,7 @@ internal sealed class RenromexCommandLine {
             // code is dropped and the run returns 2.
             _ = await root.Parse(fallback).InvokeAsync(Invocation(console.Error, console.Error), cancellationToken)
                 .ConfigureAwait(false);
-            return 2;
+            return ExitCodes.UsageError;
         }
 
         // An action here means System.CommandLine handles the request itself, for example help.
@@ -83,13 +83,13 @@ internal sealed class RenromexCommandLine {
         var (arguments, readError) = run.Read(parsed, console.Color);
         if (readError is not null) {
             await console.Error.WriteLineAsync(readError).ConfigureAwait(false);
-            return 2;
+            return ExitCodes.UsageError;
         }
         // Only the first missing file is reported. It is caught before any service is composed.
         if (arguments.FilesRead.FirstOrDefault(file => !File.Exists(file)) is { } missing) {
             await console.Error.WriteLineAsync(strings["Cli_Error_FileNotFound", missing].Value)
                 .ConfigureAwait(false);
-            return 2;
+            return ExitCodes.UsageError;
         }
 
         await using var provider = Compose(arguments, configuration, arrange);

@@ -17,7 +17,7 @@ internal static class EnvironmentTranslation
     /// secret with no entry in the kept map comes out with an empty value. Refusal maps only the
     /// listed error codes and throws for any other code.
     /// </summary>
-    private const int MaxDescription = 500;
+    private const int MaxDescription = Variable.MaximumDescriptionLength;
 
     /// <summary>The draft as a domain environment, under the id it carries (a fresh one for a new environment).</summary>
     /// <param name="draft">The draft.</param>

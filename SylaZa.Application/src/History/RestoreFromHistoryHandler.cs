@@ -61,9 +61,9 @@ internal sealed class RestoreFromHistoryHandler : ICommandHandler<RestoreFromHis
         // Only the remembered name is cut, never the stamp: a 198-character name with the
         // 8-character suffix " (14:05)" is cut to 192 characters, giving exactly 200. Any name
         // that fits is left as it is.
-        if (name.Length + suffix.Length > 200)
+        if (name.Length + suffix.Length > ApiRequest.MaximumNameLength)
         {
-            name = name[..(200 - suffix.Length)];
+            name = name[..(ApiRequest.MaximumNameLength - suffix.Length)];
         }
 
         var created = await _dispatcher.SendAsync(

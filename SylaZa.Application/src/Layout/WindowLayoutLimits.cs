@@ -14,7 +14,7 @@ public static class WindowLayoutLimits
         var layout = WindowLayout.Restore(collectionWidth, responseShare);
         // With no window width yet, the maximum is the kept width but never under 180, so a kept
         // width of 120 still allows 180.
-        var maximum = Math.Max(180, layout.CollectionWidth);
+        var maximum = Math.Max(WindowLayout.MinimumCollectionWidth, layout.CollectionWidth);
         // The 300 is only a placeholder width; the collection width and maximum are set afterwards
         // so the measuring window does not clip the kept width.
         return WindowLayoutTranslation.Answer(layout, windowWidth: 300) with { CollectionWidth = maximum, MaximumCollectionWidth = maximum };
@@ -24,5 +24,5 @@ public static class WindowLayoutLimits
     public static WindowLayoutAnswer In(int windowWidth, int collectionWidth, double responseShare) => WindowLayoutTranslation.Answer(WindowLayout.Restore(collectionWidth, responseShare), windowWidth);
 
     /// <summary>The layout of a window that has never been laid out before.</summary>
-    public static WindowLayoutAnswer Default { get; } = Unmeasured(300, 0.5);
+    public static WindowLayoutAnswer Default { get; } = Unmeasured(WindowLayout.DefaultCollectionWidth, WindowLayout.DefaultResponseShare);
 }

@@ -11,13 +11,13 @@ internal static class WindowLayoutTranslation
     {
         CollectionWidth = layout.CollectionWidthIn(windowWidth),
         KeptCollectionWidth = layout.CollectionWidth,
-        MinimumCollectionWidth = 180,
+        MinimumCollectionWidth = WindowLayout.MinimumCollectionWidth,
         MaximumCollectionWidth = WindowLayout.MaximumCollectionWidthIn(windowWidth),
-        DefaultCollectionWidth = 300,
+        DefaultCollectionWidth = WindowLayout.DefaultCollectionWidth,
 
         ResponseShare = layout.ResponseShare,
-        MinimumResponseShare = 0.2,
-        MaximumResponseShare = 0.8,
-        DefaultResponseShare = 0.5,
+        MinimumResponseShare = WindowLayout.MinimumResponseShare,
+        MaximumResponseShare = WindowLayout.MaximumResponseShare,
+        DefaultResponseShare = WindowLayout.DefaultResponseShare,
     };
 }

@@ -9,7 +9,7 @@ namespace SylaZa.Application.Runs;
 /// <summary>Iteration data read through the machine files side effect.</summary>
 internal sealed class IterationDataReader
 {
-    private const long MaxFileBytes = 50L * 1024 * 1024;
+    private const long MaxFileBytes = IterationData.MaximumBytes;
 
     private readonly IMachineFiles _files;
 
@@ -102,7 +102,7 @@ internal sealed class IterationDataReader
             }
             // The count is checked before the callback, so the 10001st row is refused and never
             // reaches read; up to 10000 rows are accepted.
-            if (++rows > 10000)
+            if (++rows > IterationData.MaximumRows)
             {
                 return new IterationDataRefusal { Reason = IterationDataRefusalReason.TooManyRows };
             }

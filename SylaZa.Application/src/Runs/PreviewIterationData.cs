@@ -25,6 +25,6 @@ internal sealed class PreviewIterationDataHandler(IterationDataReader reader)
         ArgumentException.ThrowIfNullOrWhiteSpace(query.Path);
 
         // Five rows at most are previewed; a file with fewer rows returns what it has.
-        return _reader.PreviewAsync(query.Path, 5, cancellationToken);
+        return _reader.PreviewAsync(query.Path, RunLimits.PreviewDataRows, cancellationToken);
     }
 }

@@ -319,7 +319,7 @@ public sealed class RunScheduler : IDisposable
         {
             // At most 10 schedules per collection; the 11th save is refused before its plan is
             // checked.
-            if (_schedules.Count(schedule => schedule.Collection == collection) >= 10)
+            if (_schedules.Count(schedule => schedule.Collection == collection) >= RunSchedule.MaximumPerCollection)
                 return ScheduleRunsAnswer.Refused(RunScheduleRefusal.TooMany);
 
             var plan = PlanOf(command);

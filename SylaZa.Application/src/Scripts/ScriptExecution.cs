@@ -322,7 +322,7 @@ internal sealed class ScriptExecution
 
         // The sum is done in long, so the check against the 5 MiB limit (5 × 1024 × 1024 = 5242880
         // bytes) cannot overflow. For example, 3 MB of template plus 3 MB of data is refused.
-        if ((long)Encoding.UTF8.GetByteCount(template) + Encoding.UTF8.GetByteCount(data) > 5242880L)
+        if ((long)Encoding.UTF8.GetByteCount(template) + Encoding.UTF8.GetByteCount(data) > ScriptRules.MaximumVisualizationBytes)
             return "VisualizationTooLarge";
 
         _visualization = new Visualization { Template = template, Data = data };
@@ -343,7 +343,7 @@ internal sealed class ScriptExecution
         lock (_tests)
         {
             // At most 1000 tests are kept. Further ones are silently dropped.
-            if (_tests.Count < 1000) _tests.Add(test);
+            if (_tests.Count < ScriptRules.MaximumTests) _tests.Add(test);
         }
     }
 
@@ -395,7 +395,7 @@ internal sealed class ScriptExecution
         lock (_console)
         {
             // At most 1000 console lines are kept. Further ones are silently dropped.
-            if (_console.Count < 1000) _console.Add(line);
+            if (_console.Count < ScriptRules.MaximumConsoleLines) _console.Add(line);
         }
     }
 

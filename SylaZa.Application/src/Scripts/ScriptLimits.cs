@@ -12,7 +12,7 @@ public sealed record ScriptLimits
     public TimeSpan SendingDuration { get; init; } = ScriptRules.MaximumSendingDuration;
 
     /// <summary>The most requests a script is allowed to send.</summary>
-    public int Sends { get; init; } = 20;
+    public int Sends { get; init; } = ScriptRules.MaximumSends;
 
     /// <summary>The most the script is allowed to have allocated, in bytes.</summary>
     public required long MemoryBytes { get; init; }
@@ -33,11 +33,11 @@ public sealed record ScriptLimits
     public static ScriptLimits Default { get; } = new()
     {
         Duration = ScriptRules.MaximumDuration,
-        MemoryBytes = 64L * 1024 * 1024,
+        MemoryBytes = ScriptRules.MaximumMemoryBytes,
         LibraryMemoryBytes = ScriptRules.MaximumLibraryMemoryBytes,
-        Recursion = 256,
+        Recursion = ScriptRules.MaximumRecursion,
         ArrayLength = 1_000_000,
         SendingDuration = ScriptRules.MaximumSendingDuration,
-        Sends = 20,
+        Sends = ScriptRules.MaximumSends,
     };
 }

@@ -76,7 +76,7 @@ internal sealed class ScriptRequest
             case "url":
                 {
                     // An address longer than 8000 characters is refused before it is parsed.
-                    if (value.Length > 8000 ||
+                    if (value.Length > ApiRequest.MaximumAddressLength ||
                         !RequestAddress.TryParse(value, out _, out _))
                     {
                         return "InvalidAddress";
@@ -87,7 +87,7 @@ internal sealed class ScriptRequest
                 }
             case "body":
                 // The limit is 5 MiB of UTF-8 bytes, not characters: 5 * 1024 * 1024 = 5,242,880.
-                if (System.Text.Encoding.UTF8.GetByteCount(value) > 5 * 1024 * 1024)
+                if (System.Text.Encoding.UTF8.GetByteCount(value) > RequestBody.MaximumTextBytes)
                 {
                     return "BodyTooLarge";
                 }

@@ -10,6 +10,7 @@ using SylaZa.Contracts.Scripts;
 using SylaZa.Contracts.Sending;
 using SylaZa.Domain.Cookies;
 using SylaZa.Domain.Requests;
+using SylaZa.Domain.Scripts;
 using SylaZa.Domain.Sending;
 using Jalronor.Sdk.Desktop.Projects;
 
@@ -104,7 +105,7 @@ internal sealed partial class ScriptSending(
     {
         // A chain already three hops deep is refused before the collection is read, so mutually
         // sending requests cannot recurse without end.
-        if (chain is { Depth: >= 3 })
+        if (chain is { Depth: >= ScriptRules.MaximumChainDepth })
             return ScriptSent.Refused("ChainTooDeep", path);
         if (chain is null || collection is not { } collectionValue)
             return ScriptSent.Refused("RequestNotFound", path);
@@ -194,7 +195,7 @@ internal sealed partial class ScriptSending(
 
     // A text longer than 65536 characters is cut and ends in an ellipsis.
     private static string Shown(string text) =>
-        text.Length <= 65536 ? text : string.Concat(text.AsSpan(0, 65536), "…");
+        text.Length <= ScriptRules.MaximumShownSentBody ? text : string.Concat(text.AsSpan(0, ScriptRules.MaximumShownSentBody), "…");
 
     // The error message a script sees for a failed send.
     internal static string FailureMessage(string reason, string? host, int? port, string? message)

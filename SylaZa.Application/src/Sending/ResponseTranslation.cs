@@ -17,7 +17,7 @@ internal static class ResponseTranslation
 		string full = view.Text;
 		// The limit counts characters, not bytes: a text of exactly 65536 characters is carried
 		// whole and not kept.
-		bool kept = full is not null && full.Length > 65536;
+		bool kept = full is not null && full.Length > Responses.ResponseBodies.PageLength;
 		// The whole text is stored before it is cut, so the id always finds the complete body.
 		if(kept) { bodies.Keep(id, full); }
 		bool html = view.Kind == BodyKind.Html;
@@ -41,10 +41,10 @@ internal static class ResponseTranslation
 				BodyKind.Image => ResponseBodyKind.Image,
 				_ => ResponseBodyKind.Empty,
 			},
-			BodyText = kept ? full[..Responses.ResponseBodies.EndOfPage(full, 65536)] : full,
+			BodyText = kept ? full[..Responses.ResponseBodies.EndOfPage(full, Responses.ResponseBodies.PageLength)] : full,
 			BodyTextLength = kept ? full.Length : 0,
 			BodyId = kept ? id : null,
-			BodyTextPastTheMostShown = full is not null && full.Length > 1310720,
+			BodyTextPastTheMostShown = full is not null && full.Length > Responses.ResponseBodies.MostShown,
 			HtmlPreview = html && !overLimit ? Encoding.UTF8.GetBytes(Responses.HtmlPreview.Of(full ?? string.Empty)) : null,
 			HtmlPreviewOverLimit = overLimit,
 			Truncated = response.Truncated,

@@ -45,7 +45,7 @@ internal sealed class FetchImportSourceHandler(
         if (request is null) return Refused(ImportSourceRefusalReason.RefusedUnsupportedScheme);
         // The download is bounded to 20 MiB and 20 seconds.
         var download = await new DocumentDownload(_sender).GetAsync(
-            request, 20L * 1024 * 1024, 20,
+            request, FetchImportSource.MaximumBytes, 20,
             cancellationToken).ConfigureAwait(false);
         // Without content the download's own refusal is passed through unchanged.
         if (download.Content is not { } content)

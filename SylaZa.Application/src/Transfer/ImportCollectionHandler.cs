@@ -72,7 +72,7 @@ internal sealed class ImportCollectionHandler : ICommandHandler<ImportCollection
         var collections = await _collections.ReadAsync(cancellationToken).ConfigureAwait(false);
         // The name is numbered against the names of all saved projects, so the new collection does
         // not share one of them.
-        var content = ImportedContent.Numbered(name.Value, 60,
+        var content = ImportedContent.Numbered(name.Value, CollectionName.MaximumLength,
             from project in collections.Projects select project.Name.Value);
         // The id is made here so the project, its content, secrets and responses are all stored
         // under the same id.

@@ -94,8 +94,8 @@ internal sealed class ImportEnvironmentHandler : IQueryHandler<ImportEnvironment
 
     /// <summary>At most 60 characters, never splitting a pair.</summary>
     private static string Fitted(string name) =>
-        name.Length <= 60
+        name.Length <= ApiEnvironment.MaximumNameLength
             ? name
-            : name[..(char.IsHighSurrogate(name[60 - 1])
-                ? 60 - 1 : 60)].TrimEnd();
+            : name[..(char.IsHighSurrogate(name[ApiEnvironment.MaximumNameLength - 1])
+                ? ApiEnvironment.MaximumNameLength - 1 : ApiEnvironment.MaximumNameLength)].TrimEnd();
 }

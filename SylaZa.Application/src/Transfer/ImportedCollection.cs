@@ -1,4 +1,5 @@
 using SylaZa.Contracts.Transfer;
+using SylaZa.Domain.Requests;
 
 namespace SylaZa.Application.Transfer;
 
@@ -139,7 +140,7 @@ public sealed record ImportedCollection
             // twice tells the reader nothing about which execution is which, so a repeat is
             // written with a number added to its name.
             var name = Numbered(
-                ImportedContent.Fitted(call.Request.Name, 200),
+                ImportedContent.Fitted(call.Request.Name, ApiRequest.MaximumNameLength),
                 group.Names,
                 group.Next);
 
@@ -195,7 +196,7 @@ public sealed record ImportedCollection
             // The base is trimmed by the suffix's length so the numbered name still fits the
             // 200-character limit; trimming can make two long names collide, which the loop then
             // numbers further.
-            candidate = ImportedContent.Fitted(name, 200 - suffix.Length) + suffix;
+            candidate = ImportedContent.Fitted(name, ApiRequest.MaximumNameLength - suffix.Length) + suffix;
         }
 
         // Stored even when no number was needed, so the next repeat of this name starts at the

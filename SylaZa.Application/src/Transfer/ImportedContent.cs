@@ -63,7 +63,7 @@ internal sealed class ImportedContent
             {
                 case CollectionFileFolder { } nested:
                 {
-                    if (depth >= 6)
+                    if (depth >= CollectionContent.MaximumDepth)
                     {
                         // Deeper than the tree goes, so what is in it still comes: it
                         // lands in the folder the nested one would have been made in.
@@ -72,7 +72,7 @@ internal sealed class ImportedContent
                     }
 
                     var child = Identifier.New<FolderId>();
-                    Content.CreateFolder(child, Named(nested.Name, 100, Unnamed), folder);
+                    Content.CreateFolder(child, Named(nested.Name, Folder.MaximumNameLength, Unnamed), folder);
                     Settle(child, nested.Settings, isTheCollection: false);
                     Add(child, depth + 1, nested.Items);
                     break;
@@ -89,7 +89,7 @@ internal sealed class ImportedContent
     private void AddRequest(FolderId? folder, SavedRequest request, KeptResponse? response, string? operation)
     {
         var id = Identifier.New<RequestId>();
-        var name = Named(request.Name, 200, (request.Method.Name + " " + request.Url).Trim());
+        var name = Named(request.Name, ApiRequest.MaximumNameLength, (request.Method.Name + " " + request.Url).Trim());
         if (!Content.CreateRequest(id, name, folder).IsSuccess)
             return;
 
@@ -195,12 +195,12 @@ internal sealed class ImportedContent
         foreach (var environment in environments)
         {
             // An environment whose trimmed name is empty is not imported.
-            var name = Fitted(environment.Name.Trim(), 60);
+            var name = Fitted(environment.Name.Trim(), ApiEnvironment.MaximumNameLength);
             if (name.Length == 0)
                 continue;
 
             // A name an environment kept before already has is numbered.
-            name = Numbered(name, 60, kept.Select(each => each.Name));
+            name = Numbered(name, ApiEnvironment.MaximumNameLength, kept.Select(each => each.Name));
 
             var variables = Variables(environment.Variables
                 .Where(variable => variable.Enabled)
@@ -249,7 +249,7 @@ internal sealed class ImportedContent
     /// A script kept, or left out when it is too long to be one.
     /// </summary>
     private static string Fitting(string script)
-        => Encoding.UTF8.GetByteCount(script) <= 262144 ? script : string.Empty;
+        => Encoding.UTF8.GetByteCount(script) <= ApiRequest.MaximumScriptBytes ? script : string.Empty;
 
     /// <summary>
     /// The headers that can be written, and the unnamed rows among them.

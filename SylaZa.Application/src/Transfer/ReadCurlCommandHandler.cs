@@ -3,6 +3,7 @@ using Jalronor.Sdk.Desktop.Credentials;
 using SylaZa.Application.Requests;
 using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Transfer;
+using SylaZa.Domain.Requests;
 using SylaZa.Domain.Transfer;
 
 namespace SylaZa.Application.Transfer;
@@ -37,7 +38,7 @@ internal sealed class ReadCurlCommandHandler : IQueryHandler<ReadCurlCommand, Cu
         return Task.FromResult(new CurlImport
         {
             Draft = draft,
-            Name = derived.Length > 200 ? derived[..200] : derived,
+            Name = derived.Length > ApiRequest.MaximumNameLength ? derived[..ApiRequest.MaximumNameLength] : derived,
             Ignored = read.Ignored
         });
     }

@@ -135,7 +135,7 @@ internal static class SpecificationTranslation {
       switch (item) {
         // Only the outermost folder name is kept: once a folder is set, nested folders pass it on
         // unchanged, so deeper requests land in their top folder.
-        case CollectionFileFolder f: Add(requests, f.Items, folder ?? Named(f.Name, 100)); break;
+        case CollectionFileFolder f: Add(requests, f.Items, folder ?? Named(f.Name, Folder.MaximumNameLength)); break;
         // Requests without an operation key are skipped, since nothing could match them to a later
         // specification.
         case CollectionFileRequest { Operation: { } operation, Request: var r }: {
@@ -148,7 +148,7 @@ internal static class SpecificationTranslation {
           // The name falls back to "METHOD url", then "-", so it is never empty; both are trimmed
           // and cut to 200 characters.
           requests.Add(new SpecifiedRequest {
-            Key = operation, Folder = folder, Name = Named(r.Name, 200) ?? Named($"{method.Name} {r.Url}", 200) ?? "-",
+            Key = operation, Folder = folder, Name = Named(r.Name, ApiRequest.MaximumNameLength) ?? Named($"{method.Name} {r.Url}", ApiRequest.MaximumNameLength) ?? "-",
             Method = method, Url = r.Url, Parameters = RowTranslation.ToDomain(r.Parameters),
             Headers = RowTranslation.ToDomain(r.Headers.Where(header => header.Name.Length == 0 || HeaderName.IsWritable(header.Name))),
             Body = BodyTranslation.ToDomain(r.Body), Auth = AuthTranslation.ToDomain(r.Auth.Chosen, false),

@@ -4,6 +4,7 @@ using SylaZa.Application.Requests;
 using SylaZa.Application.Runs;
 using SylaZa.Application.Transfer;
 using SylaZa.Cli.Reporting;
+using SylaZa.Contracts.Collections;
 using SylaZa.Contracts.Environments;
 using SylaZa.Contracts.Runs;
 using SylaZa.Contracts.Transfer;
@@ -57,7 +58,7 @@ internal sealed class CollectionRun
 		{
 			// 2 marks a run that could not start or a report that could not be written, set apart
 			// from 1 for failed steps.
-			return 2;
+			return ExitCodes.UsageError;
 		}
 
 		if (!await UseTheEnvironmentAsync(
@@ -65,14 +66,14 @@ internal sealed class CollectionRun
 			collection.Value,
 			cancellationToken).ConfigureAwait(false))
 		{
-			return 2;
+			return ExitCodes.UsageError;
 		}
 
 		if (!await KeepTheGlobalsAsync(
 			dispatcher,
 			cancellationToken).ConfigureAwait(false))
 		{
-			return 2;
+			return ExitCodes.UsageError;
 		}
 
 		var plan = await PlanAsync(
@@ -80,7 +81,7 @@ internal sealed class CollectionRun
 			cancellationToken).ConfigureAwait(false);
 		if (plan is null)
 		{
-			return 2;
+			return ExitCodes.UsageError;
 		}
 
 		var lifetime = _services
@@ -135,7 +136,7 @@ internal sealed class CollectionRun
 			.SendAsync(
 				new ImportCollection(
 					imported,
-					title[..Math.Min(title.Length, 60)].Trim()),
+					title[..Math.Min(title.Length, CollectionNameLimits.MaximumLength)].Trim()),
 				cancellationToken)
 			.ConfigureAwait(false);
 		if (answer.CreatedId is null)
@@ -396,7 +397,7 @@ internal sealed class CollectionRun
 					"Cli_Error_DataRefused",
 					command.DataFile!,
 					Refusal(data)).ConfigureAwait(false);
-				return 2;
+				return ExitCodes.UsageError;
 			}
 
 			if (progress.Step is
@@ -472,8 +473,8 @@ internal sealed class CollectionRun
 		// 130 for an interruption wins over failures; otherwise any failed or errored step gives
 		// 1, and a clean run gives 0.
 		return interrupted
-			? 130
-			: report.Failed + report.Errors > 0 ? 1 : 0;
+			? ExitCodes.Interrupted
+			: report.Failed + report.Errors > 0 ? ExitCodes.Failed : ExitCodes.Passed;
 	}
 
 	private async Task<bool> WriteAsync(
@@ -597,7 +598,7 @@ internal sealed class CollectionRun
 		string name,
 		IReadOnlyList<EnvironmentDraft> environments)
 	{
-		var basis = name[..Math.Min(name.Length, 60)].Trim();
+		var basis = name[..Math.Min(name.Length, EnvironmentLimits.NameMaximumLength)].Trim();
 		var chosen = basis;
 		var number = 2;
 		while (environments.Any(environment =>
@@ -608,7 +609,7 @@ internal sealed class CollectionRun
 		{
 			var suffix = $" ({number})";
 			chosen = basis[
-				..Math.Min(basis.Length, 60 - suffix.Length)]
+				..Math.Min(basis.Length, EnvironmentLimits.NameMaximumLength - suffix.Length)]
 				+ suffix;
 			number++;
 		}

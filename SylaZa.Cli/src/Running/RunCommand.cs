@@ -1,5 +1,6 @@
 using System.CommandLine;
 using System.Globalization;
+using SylaZa.Contracts.Runs;
 using SylaZa.Domain.Settings;
 using Jalronor.Sdk.Desktop.Connections.Tls;
 using Microsoft.Extensions.Localization;
@@ -236,17 +237,17 @@ internal sealed class RunCommand : Command
         // The iteration count defaults to 1 and must lie in 1..100. For example, "-n 0" and "-n
         // 101" are both refused.
         var count = iterations ?? 1;
-        if (count is < 1 or > 100)
+        if (count is < RunLimits.MinimumIterations or > RunLimits.MaximumIterations)
         {
-            return Refused("Cli_Error_IterationCount", 1, 100, count);
+            return Refused("Cli_Error_IterationCount", RunLimits.MinimumIterations, RunLimits.MaximumIterations, count);
         }
 
         // The delay defaults to 0 ms, so requests run back to back. It must lie in 0..10000, for
         // example "--delay-request 10001" is refused.
         var delay = delayMilliseconds ?? 0;
-        if (delay is < 0 or > 10000)
+        if (delay is < 0 or > RunLimits.MaximumDelayMilliseconds)
         {
-            return Refused("Cli_Error_Delay", 10000, delay);
+            return Refused("Cli_Error_Delay", RunLimits.MaximumDelayMilliseconds, delay);
         }
 
         // A null timeout does not match "is < 1", so only a given value below 1 is refused. There

@@ -260,10 +260,10 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         // A taken id throws rather than failing, before the name is even checked.
         RefuseTaken(id.Value);
         // Folder names may be up to 100 characters after trimming.
-        var named = Named(name, 100);
+        var named = Named(name, Folder.MaximumNameLength);
         if (named is null)
         {
-            return Result.Failure(NameRefusal(name, 100));
+            return Result.Failure(NameRefusal(name, Folder.MaximumNameLength));
         }
         if (parent is { } folder && FolderOf(folder) is null)
         {
@@ -284,10 +284,10 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
     {
         RefuseTaken(id.Value);
         // Request names may be up to 200 characters after trimming.
-        var named = Named(name, 200);
+        var named = Named(name, ApiRequest.MaximumNameLength);
         if (named is null)
         {
-            return Result.Failure(NameRefusal(name, 200));
+            return Result.Failure(NameRefusal(name, ApiRequest.MaximumNameLength));
         }
         if (folder is { } placed && FolderOf(placed) is null)
         {
@@ -316,9 +316,9 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         {
             return Result.Failure(RequestErrors.NotFound());
         }
-        if (Named(name, 100) is not { } named)
+        if (Named(name, Folder.MaximumNameLength) is not { } named)
         {
-            return Result.Failure(NameRefusal(name, 100));
+            return Result.Failure(NameRefusal(name, Folder.MaximumNameLength));
         }
         folder.Rename(named);
         return Result.Success();
@@ -330,9 +330,9 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         {
             return Result.Failure(RequestErrors.NotFound());
         }
-        if (Named(name, 200) is not { } named)
+        if (Named(name, ApiRequest.MaximumNameLength) is not { } named)
         {
-            return Result.Failure(NameRefusal(name, 200));
+            return Result.Failure(NameRefusal(name, ApiRequest.MaximumNameLength));
         }
         request.Rename(named);
         return Result.Success();
@@ -532,9 +532,9 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
 
         // A null address is kept as empty.
         var address = url ?? string.Empty;
-        if (address.Length > 8000)
+        if (address.Length > ApiRequest.MaximumAddressLength)
         {
-            return Result.Failure(RequestErrors.AddressTooLong(8000));
+            return Result.Failure(RequestErrors.AddressTooLong(ApiRequest.MaximumAddressLength));
         }
         // Headers with an empty name are let through; only named ones must be writable.
         var invalidHeader = headers.FirstOrDefault(header =>
@@ -552,7 +552,7 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         var schema = string.IsNullOrWhiteSpace(bodySchema) ? null : bodySchema;
         // The limit is 1 MiB (1048576 bytes) of UTF-8, not characters; text outside ASCII takes
         // more than one byte per character.
-        if (schema is not null && Encoding.UTF8.GetByteCount(schema) > 1048576)
+        if (schema is not null && Encoding.UTF8.GetByteCount(schema) > ApiRequest.MaximumBodySchemaBytes)
         {
             return Result.Failure(RequestErrors.BodySchemaTooLarge());
         }
@@ -585,8 +585,8 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         var tests = testScript ?? string.Empty;
         // Both scripts are measured before either is set, so a refused pair leaves both unchanged.
         // 262144 bytes is 256 KiB.
-        if (Encoding.UTF8.GetByteCount(pre) > 262144
-            || Encoding.UTF8.GetByteCount(tests) > 262144)
+        if (Encoding.UTF8.GetByteCount(pre) > ApiRequest.MaximumScriptBytes
+            || Encoding.UTF8.GetByteCount(tests) > ApiRequest.MaximumScriptBytes)
         {
             return Result.Failure(RequestErrors.ScriptTooLarge());
         }
@@ -641,7 +641,7 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         var siblings = ChildrenOf(original.Container);
         // These are the same limits that creating and renaming apply to folders (100) and requests
         // (200).
-        var maximum = original is Folder ? 100 : 200;
+        var maximum = original is Folder ? Folder.MaximumNameLength : ApiRequest.MaximumNameLength;
         var name = CopyName(original.Name, siblings, nameOfCopy, maximum);
         // The copy goes right after the original among its siblings.
         var position = SparseOrder<IContentItem>.PlaceAfter(

@@ -146,8 +146,8 @@ public sealed record ScopeSettings
         }
 
         // Two sizes, UTF-8, each on its own.
-        return Encoding.UTF8.GetByteCount(PreRequestScript) > 262_144
-            || Encoding.UTF8.GetByteCount(TestScript) > 262_144
+        return Encoding.UTF8.GetByteCount(PreRequestScript) > ApiRequest.MaximumScriptBytes
+            || Encoding.UTF8.GetByteCount(TestScript) > ApiRequest.MaximumScriptBytes
                 ? RequestErrors.ScriptTooLarge()
                 : null;
     }

@@ -73,7 +73,7 @@ public sealed class RunPlan
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(path);
         // Each row is one iteration, so up to 10000 rows may exceed MaximumIterations.
-        if (rows < 1 || rows > 10000)
+        if (rows < 1 || rows > IterationData.MaximumRows)
             return Result.Failure(RunErrors.DataRowsOutOfRange);
         DataFile = path;
         Iterations = rows;

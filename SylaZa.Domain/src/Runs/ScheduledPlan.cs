@@ -51,7 +51,7 @@ public sealed record ScheduledPlan
     {
         // Iterations is checked before Delay, so a plan with both values out of range reports only
         // the iteration error.
-        if (this.Iterations is < 1 or > 100)
+        if (this.Iterations is < RunPlan.MinimumIterations or > RunPlan.MaximumIterations)
         {
             return RunErrors.IterationsOutOfRange;
         }

@@ -282,7 +282,7 @@ public sealed class CollectionContentFile(IAppDataFolder folder,
             // characters, so 101 characters fails the whole file.
             if (each is not { Position: int position and >= 0 } ||
                 !FolderId.TryParse(each.Id, out FolderId id) ||
-                Named(each.Name, 100) is not { } name ||
+                Named(each.Name, Folder.MaximumNameLength) is not { } name ||
                 !Holder(each.ParentId, out FolderId? parent))
             {
                 return null;
@@ -479,7 +479,7 @@ public sealed class CollectionContentFile(IAppDataFolder folder,
         // is required.
         if (each is not { Url: not null, Params: not null, Headers: not null, Position: int position and >= 0 } ||
             !RequestId.TryParse(each.Id, out RequestId id) ||
-            (nameRequired ? Named(each.Name, 200) : each.Name) is not { } name ||
+            (nameRequired ? Named(each.Name, ApiRequest.MaximumNameLength) : each.Name) is not { } name ||
             !Holder(each.FolderId, out FolderId? folder) ||
             !HttpMethod.TryParse(each.Method, out HttpMethod method, out _) ||
             Entries(each.Params) is not { } parameters ||

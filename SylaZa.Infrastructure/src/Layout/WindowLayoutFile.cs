@@ -134,7 +134,7 @@ public sealed class WindowLayoutFile : IWindowLayoutRepository
         return record is null
             ? null
             : WindowLayout.Restore(
-                record.CollectionWidth ?? 300,
-                record.ResponseShare ?? 0.5);
+                record.CollectionWidth ?? WindowLayout.DefaultCollectionWidth,
+                record.ResponseShare ?? WindowLayout.DefaultResponseShare);
     }
 }

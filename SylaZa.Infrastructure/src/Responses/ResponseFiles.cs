@@ -1,5 +1,6 @@
 using System.Linq;
 using SylaZa.Application.Responses;
+using SylaZa.Application.Sending;
 using SylaZa.Domain.Assertions;
 using SylaZa.Domain.Extraction;
 using SylaZa.Domain.Requests;
@@ -208,7 +209,7 @@ public sealed class ResponseFiles : IResponseStore
             // A file shorter than the record claims, for example 500 bytes against ShownSize 800,
             // yields an array of 500; a longer one, 2000 against 800, is cut to 800. With no
             // ShownSize the cap is 10,485,760 bytes, 10 MiB.
-            byte[] bytes = new byte[Math.Min(stream.Length, shown ?? 10_485_760)];
+            byte[] bytes = new byte[Math.Min(stream.Length, shown ?? SendOptions.DefaultMaximumBodyBytes)];
             // The length is taken from the open stream, so ReadExactlyAsync throws only if the
             // file shrinks while it is being read.
             await stream.ReadExactlyAsync(bytes, cancellationToken).ConfigureAwait(false);

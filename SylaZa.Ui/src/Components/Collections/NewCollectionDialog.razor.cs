@@ -39,7 +39,7 @@ public sealed class NewCollectionDialog : ComponentBase
     /// Counts the trimmed length, so "  Team A  " counts as 6 characters; must stay the same 60 as
     /// the limit passed to the NameTooLong message.
     /// </summary>
-    private bool TooLong => _written.Trim().Length > 60;
+    private bool TooLong => _written.Trim().Length > CollectionNameLimits.MaximumLength;
 
     /// <summary>
     /// Also false while a request is in flight, so a second click or Enter cannot send a duplicate
@@ -58,7 +58,7 @@ public sealed class NewCollectionDialog : ComponentBase
         (TooLong ? CollectionRefusal.NameTooLong : _refused) switch
         {
             CollectionRefusal.NameRequired => Text["NewCollection_NameRequired"].Value,
-            CollectionRefusal.NameTooLong => Text["NewCollection_NameTooLong", 60].Value,
+            CollectionRefusal.NameTooLong => Text["NewCollection_NameTooLong", CollectionNameLimits.MaximumLength].Value,
             CollectionRefusal.NameTaken => Text["NewCollection_NameTaken"].Value,
             _ => null,
         };

@@ -49,7 +49,7 @@ public sealed class RenameCollectionDialog : ComponentBase
     /// Counts the trimmed length against the same 60 used in the NameTooLong message; both must
     /// change together.
     /// </summary>
-    private bool TooLong => _written.Trim().Length > 60;
+    private bool TooLong => _written.Trim().Length > CollectionNameLimits.MaximumLength;
 
     /// <summary>
     /// Also false while the rename is in flight, so repeated clicks or Enter send only one
@@ -68,7 +68,7 @@ public sealed class RenameCollectionDialog : ComponentBase
         (TooLong ? CollectionRefusal.NameTooLong : _refused) switch
         {
             CollectionRefusal.NameRequired => Text["RenameCollection_NameRequired"].Value,
-            CollectionRefusal.NameTooLong => Text["RenameCollection_NameTooLong", 60].Value,
+            CollectionRefusal.NameTooLong => Text["RenameCollection_NameTooLong", CollectionNameLimits.MaximumLength].Value,
             CollectionRefusal.NameTaken => Text["RenameCollection_NameTaken"].Value,
             _ => null,
         };

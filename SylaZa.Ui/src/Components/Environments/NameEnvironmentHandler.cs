@@ -1,3 +1,4 @@
+using SylaZa.Contracts.Environments;
 using Jalronor.Sdk.Application.Handlers;
 using Microsoft.Extensions.Localization;
 
@@ -11,7 +12,7 @@ public sealed record NameEnvironment(
 
 internal sealed class NameEnvironmentHandler : IQueryHandler<NameEnvironment, string>
 {
-    private const int MaxNameLength = 60;
+    private const int MaxNameLength = EnvironmentLimits.NameMaximumLength;
 
     private readonly IStringLocalizer<EnvironmentsDialog> _text;
 

@@ -138,7 +138,7 @@ internal sealed class CheckEnvironmentsHandler : IQueryHandler<CheckEnvironments
             EnvironmentRefusal.NameRequired => new Said("EnvironmentsDialog_NameRequired"),
             EnvironmentRefusal.NameTooLong => new Said(
                 "EnvironmentsDialog_NameTooLong",
-                60),
+                EnvironmentLimits.NameMaximumLength),
             EnvironmentRefusal.NameTaken => new Said("EnvironmentsDialog_NameTaken", environment.Name.Trim()),
             _ => null
         };
@@ -249,7 +249,7 @@ internal sealed class CheckEnvironmentVariablesHandler(IStringLocalizer<Environm
             checks[index] = name.Length == 0
                 ? KeyValueCheck.None
                 : !EnvironmentChecks.IsValidVariableName(name)
-                    ? new KeyValueCheck { NameError = _text["EnvironmentsDialog_VariableInvalid", 100].Value }
+                    ? new KeyValueCheck { NameError = _text["EnvironmentsDialog_VariableInvalid", EnvironmentLimits.VariableNameMaximumLength].Value }
                     : counted[name] > 1
                         ? new KeyValueCheck { NameError = _text["EnvironmentsDialog_VariableTaken", name].Value }
                         : KeyValueCheck.None;

@@ -555,11 +555,11 @@ public sealed class RequestEditor : ComponentBase, IDisposable
     /// <summary>
     /// The same 8000 is put into the TooLong message. Change both together.
     /// </summary>
-    private bool TooLong => Url.Length > 8000;
+    private bool TooLong => Url.Length > RequestLimits.AddressMaximumLength;
 
     private string? AddressError => AddressRefusalKey switch
     {
-        "RequestEditor_Address_TooLong" => Text["RequestEditor_Address_TooLong", 8000].Value,
+        "RequestEditor_Address_TooLong" => Text["RequestEditor_Address_TooLong", RequestLimits.AddressMaximumLength].Value,
         "RequestEditor_Address_Required" => Text["RequestEditor_Address_Required"].Value,
         "RequestEditor_Address_UnsupportedScheme" => Text["RequestEditor_Address_UnsupportedScheme"].Value,
         "RequestEditor_Address_Invalid" => Text["RequestEditor_Address_Invalid"].Value,
@@ -760,7 +760,7 @@ public sealed class RequestEditor : ComponentBase, IDisposable
     private string? MethodError => RequestMethods.RefusalOf(Shown) switch
     {
         MethodRefusal.Invalid => Text["RequestEditor_Method_Invalid"].Value,
-        MethodRefusal.TooLong => Text["RequestEditor_Method_TooLong", 24].Value,
+        MethodRefusal.TooLong => Text["RequestEditor_Method_TooLong", RequestLimits.MethodMaximumLength].Value,
         _ => null
     };
 

@@ -1,5 +1,6 @@
 using System.Globalization;
 using SylaZa.Application.Extraction;
+using SylaZa.Contracts.Environments;
 using SylaZa.Contracts.Extraction;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Ui;
@@ -196,7 +197,7 @@ public sealed class RequestExtractionsEditor : ComponentBase, IDisposable
 
     /// <returns>The sentence the Variable cell bears, or none where the name is allowed for this row.</returns>
     private string? VariableError(int at) => at < _section.VariableRefused.Count && _section.VariableRefused[at]
-        ? Text["RequestExtractions_Variable_Invalid", 100].Value
+        ? Text["RequestExtractions_Variable_Invalid", EnvironmentLimits.VariableNameMaximumLength].Value
         : null;
 
     /// <summary>Where the focus lands when a request is added: the trailing row's own origin.</summary>

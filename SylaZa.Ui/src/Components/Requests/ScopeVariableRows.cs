@@ -75,7 +75,7 @@ internal static class ScopeVariableRows {
             // A duplicate's message quotes the row's own name, while an invalid name is reported
             // with the fixed argument 100.
             result[index] = refusal switch {
-                ScopeVariableRefusal.Invalid => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableInvalid", 100]},
+                ScopeVariableRefusal.Invalid => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableInvalid", EnvironmentLimits.VariableNameMaximumLength]},
                 ScopeVariableRefusal.Taken => new KeyValueCheck {NameError = text["ScopeSettingsEditor_VariableTaken", rows[index].Name]},
 
                 _ => KeyValueCheck.None

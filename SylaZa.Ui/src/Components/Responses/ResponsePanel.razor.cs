@@ -162,7 +162,7 @@ public sealed partial class ResponsePanel : ComponentBase, IAsyncDisposable
     /// <summary>
     /// This is 10,485,760 bytes, named in the note for an image that could not be shown.
     /// </summary>
-    const long ImageMostBytes = 10 * 1024 * 1024;
+    const long ImageMostBytes = GetResponseImage.MostBytes;
 
     string _view = BodyView;
     IReadOnlyList<HeaderTabItem> _views = [];

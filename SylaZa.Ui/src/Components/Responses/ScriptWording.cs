@@ -1,5 +1,7 @@
 using SylaZa.Application.Scripts;
+using SylaZa.Contracts.Requests;
 using SylaZa.Contracts.Scripts;
+using SylaZa.Domain.Scripts;
 using Microsoft.Extensions.Localization;
 
 namespace SylaZa.Ui.Components.Responses;
@@ -74,10 +76,10 @@ public sealed class ScriptWording
     private static Said? Saying(ScriptProblem problem) => problem.Kind switch
     {
         ScriptProblemKind.Syntax => new Said("ScriptWording_Syntax", problem.Line ?? 1, problem.Message),
-        ScriptProblemKind.Timeout => new Said("ScriptWording_Timeout", 5),
-        ScriptProblemKind.SendingTimeout => new Said("ScriptWording_SendingTimeout", 60),
-        ScriptProblemKind.Memory => new Said("ScriptWording_Memory", 64),
-        ScriptProblemKind.Recursion => new Said("ScriptWording_Recursion", 256),
+        ScriptProblemKind.Timeout => new Said("ScriptWording_Timeout", ScriptRules.MaximumSeconds),
+        ScriptProblemKind.SendingTimeout => new Said("ScriptWording_SendingTimeout", ScriptRules.MaximumSendingSeconds),
+        ScriptProblemKind.Memory => new Said("ScriptWording_Memory", ScriptRules.MaximumMemoryMegabytes),
+        ScriptProblemKind.Recursion => new Said("ScriptWording_Recursion", ScriptRules.MaximumRecursion),
         ScriptProblemKind.Unsupported when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", UnsupportedOf(problem), at),
         ScriptProblemKind.Unsupported => UnsupportedOf(problem),
         ScriptProblemKind.Refused when problem.Line is { } at => new Said("ScriptWording_ThrownAtLine", ChangeRefusalOf(problem), at),
@@ -103,17 +105,17 @@ public sealed class ScriptWording
             ScriptChangeRefusal.InvalidAddress => new Said("ScriptWording_Refusal_InvalidAddress", action),
             ScriptChangeRefusal.InvalidHeaderName => new Said("ScriptWording_Refusal_InvalidHeaderName", action),
             ScriptChangeRefusal.HeaderLineBreak => new Said("ScriptWording_Refusal_HeaderLineBreak", action),
-            ScriptChangeRefusal.BodyTooLarge => new Said("ScriptWording_Refusal_BodyTooLarge", 5),
+            ScriptChangeRefusal.BodyTooLarge => new Said("ScriptWording_Refusal_BodyTooLarge", RequestLimits.BodyMaximumMegabytes),
             ScriptChangeRefusal.NotLatin1 => new Said("ScriptWording_Refusal_NotLatin1"),
             ScriptChangeRefusal.NotBase64 => new Said("ScriptWording_Refusal_NotBase64"),
-            ScriptChangeRefusal.TooManyRequests => new Said("ScriptWording_Refusal_TooManyRequests", 20),
+            ScriptChangeRefusal.TooManyRequests => new Said("ScriptWording_Refusal_TooManyRequests", ScriptRules.MaximumSends),
             ScriptChangeRefusal.RequestNotFound => new Said("ScriptWording_Refusal_RequestNotFound", action),
-            ScriptChangeRefusal.ChainTooDeep => new Said("ScriptWording_Refusal_ChainTooDeep", 3),
+            ScriptChangeRefusal.ChainTooDeep => new Said("ScriptWording_Refusal_ChainTooDeep", ScriptRules.MaximumChainDepth),
             ScriptChangeRefusal.SendFailed => new Said("ScriptWording_Refusal_SendFailed", action),
             ScriptChangeRefusal.RequestRefused => new Said("ScriptWording_Refusal_RequestRefused", action),
             ScriptChangeRefusal.ModuleNotAvailable => new Said("ScriptWording_Refusal_ModuleNotAvailable", action, string.Join(", ", ScriptModules.Available)),
             ScriptChangeRefusal.VisualizerBeforeResponse => new Said("ScriptWording_Refusal_VisualizerBeforeResponse"),
-            ScriptChangeRefusal.VisualizationTooLarge => new Said("ScriptWording_Refusal_VisualizationTooLarge", 5),
+            ScriptChangeRefusal.VisualizationTooLarge => new Said("ScriptWording_Refusal_VisualizationTooLarge", ScriptRules.MaximumVisualizationMegabytes),
             _ => new Said("ScriptWording_Refusal_NoRequest"),
         };
     }

@@ -56,7 +56,7 @@ public sealed class IterationDataWording
             IterationDataRefusalReason.TooLarge =>
                 ("IterationDataWording_TooLarge", [50L.ToString(CultureInfo.CurrentCulture)]),
             IterationDataRefusalReason.TooManyRows =>
-                ("IterationDataWording_TooManyRows", [10000.ToString("N0", CultureInfo.CurrentCulture)]),
+                ("IterationDataWording_TooManyRows", [RunLimits.MaximumDataRows.ToString("N0", CultureInfo.CurrentCulture)]),
             IterationDataRefusalReason.Empty =>
                 ("IterationDataWording_Empty", []),
             IterationDataRefusalReason.InvalidRecord =>

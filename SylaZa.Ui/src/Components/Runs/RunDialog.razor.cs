@@ -107,7 +107,7 @@ public sealed partial class RunDialog : ComponentBase, IDisposable
             // non-numeric entry gives null.
             if (_dataFile is null)
                 return int.TryParse(_iterations, NumberStyles.Integer, CultureInfo.CurrentCulture, out var value)
-                    && value is >= 1 and <= 100 ? value : null;
+                    && value is >= RunLimits.MinimumIterations and <= RunLimits.MaximumIterations ? value : null;
             // With a data file the row count is the iteration count; a refused, empty or
             // still-loading file yields no count and so blocks submission.
             return _preview is { Refusal: null, Count: > 0 } accepted ? accepted.Count : null;
@@ -119,16 +119,16 @@ public sealed partial class RunDialog : ComponentBase, IDisposable
     /// DelayError.
     /// </summary>
     private int? Delay => int.TryParse(_delay, NumberStyles.Integer, CultureInfo.CurrentCulture, out var value)
-        && value is >= 0 and <= 10000 ? value : null;
+        && value is >= 0 and <= RunLimits.MaximumDelayMilliseconds ? value : null;
     /// <summary>
     /// No iterations error is shown while a data file drives the count, since the field is
     /// read-only then and the data error explains any refusal.
     /// </summary>
     private string IterationsError => Iterations is null && _dataFile is null
-        ? Text["RunDialog_Iterations_Invalid", 1, 100].Value
+        ? Text["RunDialog_Iterations_Invalid", RunLimits.MinimumIterations, RunLimits.MaximumIterations].Value
         : null;
     private string DelayError => Delay is null
-        ? Text["RunDialog_Delay_Invalid", 10000.ToString("N0", CultureInfo.CurrentCulture)].Value
+        ? Text["RunDialog_Delay_Invalid", RunLimits.MaximumDelayMilliseconds.ToString("N0", CultureInfo.CurrentCulture)].Value
         : null;
     private string Title => Scheduling switch
     {

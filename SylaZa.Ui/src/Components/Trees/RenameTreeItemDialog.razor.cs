@@ -59,7 +59,7 @@ public sealed class RenameTreeItemDialog : ComponentBase
 
     /// <summary>The name length cap for <see cref="Item"/>'s own kind — re-derived rather than stored, one
     /// source of truth per fact.</summary>
-    private int Maximum => Item.Kind == TreeItemKind.Folder ? 100 : 200;
+    private int Maximum => Item.Kind == TreeItemKind.Folder ? TreeItemLimits.FolderNameMaximumLength : TreeItemLimits.RequestNameMaximumLength;
 
     /// <summary>The typed name, seeded with <see cref="Item"/>'s own current name (<see cref="OnInitialized"/>);
     /// every edit arrives through <see cref="Write"/>.</summary>

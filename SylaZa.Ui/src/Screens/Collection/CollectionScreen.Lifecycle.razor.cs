@@ -509,7 +509,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
             return;
         }
         _namingRefusal = answer.Refusal == RequestRefusal.TooDeep
-            ? new Said("Collection_TooDeep", [6])
+            ? new Said("Collection_TooDeep", [TreeItemLimits.MaximumDepth])
             : NameRefusalOf(answer.Refusal, naming.Kind);
     }
 

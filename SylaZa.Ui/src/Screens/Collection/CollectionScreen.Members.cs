@@ -141,7 +141,7 @@ public sealed partial class CollectionScreen
     }
 
     /// <summary>A folder's name has at most 100 characters, a request's 200, as the collection keeps them.</summary>
-    private static int MaximumNameOf(TreeItemKind kind) => kind == TreeItemKind.Folder ? 100 : 200;
+    private static int MaximumNameOf(TreeItemKind kind) => kind == TreeItemKind.Folder ? TreeItemLimits.FolderNameMaximumLength : TreeItemLimits.RequestNameMaximumLength;
 
     /// <summary>What a refused name says; null for no refusal.</summary>
     private static Said? NameRefusalOf(RequestRefusal? refusal, TreeItemKind kind) => refusal switch

@@ -243,7 +243,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
     private void RefuseTheBody(string title)
     {
         // The 5 is passed to the localized text as its argument.
-        Warn(title, new Said("Collection_BodyTooLarge", 5));
+        Warn(title, new Said("Collection_BodyTooLarge", RequestLimits.BodyMaximumMegabytes));
     }
 
     /// <summary>

@@ -299,7 +299,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         // below. Gone gets its own title, and every other refusal uses the caller's title.
         if (answer.Refusal is { } refusal) {
             var said = refusal switch {
-                RequestRefusal.TooDeep => new Said("Collection_TooDeep", 6),
+                RequestRefusal.TooDeep => new Said("Collection_TooDeep", TreeItemLimits.MaximumDepth),
                 RequestRefusal.SecretStoreRefused => new Said("Collection_SecretsNotCopied"),
                 RequestRefusal.IntoItself => new Said("Collection_IntoItself"),
                 _ => new Said("Collection_Gone_Text")
@@ -390,7 +390,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         var why = refused switch {
             { InvalidMethod: true } => new Said("Collection_InvalidMethod", draft.Method.Name),
             { InvalidHeaderName: { } header } => new Said("Collection_InvalidHeaderName", header),
-            { BodyTooLarge: true } => new Said("Collection_BodyTooLarge", 5),
+            { BodyTooLarge: true } => new Said("Collection_BodyTooLarge", RequestLimits.BodyMaximumMegabytes),
             { InvalidGraphQlVariables: { } at } => new Said("Collection_InvalidGraphQlVariables", at.Line, at.Column),
             { File: { } file } => FileRefusalSaying(file),
             { InvalidBasicUser: true } => new Said("Collection_InvalidBasicUser"),

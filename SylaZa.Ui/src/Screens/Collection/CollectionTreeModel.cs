@@ -173,7 +173,7 @@ internal sealed class CollectionTreeModel
         TreePlace? destination = Find(target);
         return destination is not null
                && !IsIn(target, id)
-               && destination.Depth + 1 + place.Height <= 6;
+               && destination.Depth + 1 + place.Height <= TreeItemLimits.MaximumDepth;
     }
 
     private static Guid KeyOf(Guid? folder) => folder ?? Guid.Empty;
