@@ -7,11 +7,11 @@ namespace SylaZa.Maui;
 
 public sealed class App : Application
 {
-	private IStringLocalizer<Ui.App> ex;
+	private IStringLocalizer<Ui.App> _text;
 
 	public App(IStringLocalizer<Ui.App> text)
 	{
-		ex = text;
+		_text = text;
 	}
 
 	private static readonly Size TheOpening = new(1280, 800);
@@ -26,23 +26,23 @@ public sealed class App : Application
 		{
 			// Unsubscribing first keeps this to one run per window.
 			window.Created -= created;
-            if (window.Handler?.PlatformView is UIWindow d && d.WindowScene is { } scene)
+            if (window.Handler?.PlatformView is UIWindow platformWindow && platformWindow.WindowScene is { } scene)
             {
                 var asked = 0;
                 IDisposable? watch = null;
                 // Initial fires the callback at once, so the first request needs no frame change.
                 watch = scene.AddObserver(TheGeometry, NSKeyValueObservingOptions.New | NSKeyValueObservingOptions.Initial, change =>
                 {
-                    var v = scene.EffectiveGeometry.SystemFrame;
+                    var frame = scene.EffectiveGeometry.SystemFrame;
                     // Stops on an exact size match, or after five requests.
-                    if ((double)v.Width == size.Width && (double)v.Height == size.Height || asked == TheAttempts)
+                    if ((double)frame.Width == size.Width && (double)frame.Height == size.Height || asked == TheAttempts)
                     {
                         watch?.Dispose();
                         return;
                     }
                     asked++;
                     // Keeps the current origin; only width and height change.
-                    scene.RequestGeometryUpdate(new UIWindowSceneGeometryPreferencesMac(new CGRect(v.X, v.Y, size.Width, size.Height)), error => { });
+                    scene.RequestGeometryUpdate(new UIWindowSceneGeometryPreferencesMac(new CGRect(frame.X, frame.Y, size.Width, size.Height)), error => { });
                 });
             }
         };

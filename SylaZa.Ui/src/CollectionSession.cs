@@ -100,19 +100,19 @@ public sealed class CollectionSession
     /// <summary>Reads the start once - true only the first time, and only if nothing was opened before.</summary>
     public bool TakeStartup()
     {
-        bool started = !_started;
+        bool first = !_started;
         _started = true;
 
-        return started;
+        return first;
     }
 
     /// <summary>Reads the return once, resetting it.</summary>
     public CollectionReturn TakeReturn()
     {
-        CollectionReturn ended = _return;
+        CollectionReturn taken = _return;
         _return = new CollectionReturn();
 
-        return ended;
+        return taken;
     }
 
     /// <summary>Sets what is shown and raises <see cref="Changed"/> when it differs.</summary>

@@ -59,9 +59,9 @@ internal sealed class DuplicateCollectionHandler : ICommandHandler<DuplicateColl
         {
             // The content is read by the original's identifier and saved under the copy's, so the
             // original's stored content is never changed here.
-            var what = await _contents.ReadAsync(new(command.Id), cancellationToken).ConfigureAwait(false);
+            var original = await _contents.ReadAsync(new(command.Id), cancellationToken).ConfigureAwait(false);
 
-            await _contents.SaveAsync(what.Content.CopiedAs(copy.Id), cancellationToken).ConfigureAwait(false);
+            await _contents.SaveAsync(original.Content.CopiedAs(copy.Id), cancellationToken).ConfigureAwait(false);
         }
         catch (Exception)
         {

@@ -133,7 +133,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
         // The whole set is saved, so every environment is resent; non-active ones are marked
         // unread so the save keeps their stored sealed values rather than treating them as
         // plaintext.
-        var respelled = secretRead.Environments
+        var environments = secretRead.Environments
             .Select( environment => environment.Id == active.Id
                 ? environment with { Variables = variables, SecretsUnread = !withSecrets || environment.SecretsUnread }
                 : environment with { SecretsUnread = true } )
@@ -142,7 +142,7 @@ internal sealed class ExtractionSaving( IDispatcher dispatcher) {
             .SendAsync(
                 new SaveEnvironments( collection,
                     (IReadOnlyList<EnvironmentDraft>)[
-                        ..respelled
+                        ..environments
                     ] ),
                 CancellationToken.None )
             .ConfigureAwait( false );

@@ -1,6 +1,6 @@
 using SylaZa.Application.Schemas;
-using ContractsGithub = SylaZa.Contracts.GraphQl;
-using DomainGithub = SylaZa.Domain.GraphQl;
+using ContractsGraphQl = SylaZa.Contracts.GraphQl;
+using DomainGraphQl = SylaZa.Domain.GraphQl;
 
 namespace SylaZa.Application.GraphQl;
 
@@ -14,7 +14,7 @@ internal static class GraphQlTranslation
     /// </summary>
     /// <param name="kept">The kept schema.</param>
     /// <returns>The summary.</returns>
-    public static ContractsGithub.GraphQlSchemaSummary Summary(KeptSchema kept) =>
+    public static ContractsGraphQl.GraphQlSchemaSummary Summary(KeptSchema kept) =>
         new()
         {
             FetchedAt = kept.FetchedAt,
@@ -27,31 +27,31 @@ internal static class GraphQlTranslation
     /// <param name="diagnostic">The finding.</param>
     /// <param name="text">The body the finding's position is in.</param>
     /// <returns>The JSON-friendly finding.</returns>
-    public static ContractsGithub.GraphQlProblem ToContract(
-        DomainGithub.GraphQlDiagnostic diagnostic, JsonText text
+    public static ContractsGraphQl.GraphQlProblem ToContract(
+        DomainGraphQl.GraphQlDiagnostic diagnostic, JsonText text
     ) =>
         new()
         {
             Kind = diagnostic.Kind switch
             {
-                DomainGithub.GraphQlDiagnosticKind.Syntax => ContractsGithub.GraphQlProblemKind.Syntax,
-                DomainGithub.GraphQlDiagnosticKind.UnknownType => ContractsGithub.GraphQlProblemKind.UnknownType,
-                DomainGithub.GraphQlDiagnosticKind.UnknownField => ContractsGithub.GraphQlProblemKind.UnknownField,
-                DomainGithub.GraphQlDiagnosticKind.UnknownArgument => ContractsGithub.GraphQlProblemKind.UnknownArgument,
-                DomainGithub.GraphQlDiagnosticKind.MissingArgument => ContractsGithub.GraphQlProblemKind.MissingArgument,
-                DomainGithub.GraphQlDiagnosticKind.IncompatibleFragment => ContractsGithub.GraphQlProblemKind.IncompatibleFragment,
-                DomainGithub.GraphQlDiagnosticKind.SelectionOnLeaf => ContractsGithub.GraphQlProblemKind.SelectionOnLeaf,
-                DomainGithub.GraphQlDiagnosticKind.MissingSelection => ContractsGithub.GraphQlProblemKind.MissingSelection,
-                DomainGithub.GraphQlDiagnosticKind.Deprecated => ContractsGithub.GraphQlProblemKind.Deprecated,
-                DomainGithub.GraphQlDiagnosticKind.UndeclaredVariable => ContractsGithub.GraphQlProblemKind.UndeclaredVariable,
-                _ => ContractsGithub.GraphQlProblemKind.UnknownFragment,
+                DomainGraphQl.GraphQlDiagnosticKind.Syntax => ContractsGraphQl.GraphQlProblemKind.Syntax,
+                DomainGraphQl.GraphQlDiagnosticKind.UnknownType => ContractsGraphQl.GraphQlProblemKind.UnknownType,
+                DomainGraphQl.GraphQlDiagnosticKind.UnknownField => ContractsGraphQl.GraphQlProblemKind.UnknownField,
+                DomainGraphQl.GraphQlDiagnosticKind.UnknownArgument => ContractsGraphQl.GraphQlProblemKind.UnknownArgument,
+                DomainGraphQl.GraphQlDiagnosticKind.MissingArgument => ContractsGraphQl.GraphQlProblemKind.MissingArgument,
+                DomainGraphQl.GraphQlDiagnosticKind.IncompatibleFragment => ContractsGraphQl.GraphQlProblemKind.IncompatibleFragment,
+                DomainGraphQl.GraphQlDiagnosticKind.SelectionOnLeaf => ContractsGraphQl.GraphQlProblemKind.SelectionOnLeaf,
+                DomainGraphQl.GraphQlDiagnosticKind.MissingSelection => ContractsGraphQl.GraphQlProblemKind.MissingSelection,
+                DomainGraphQl.GraphQlDiagnosticKind.Deprecated => ContractsGraphQl.GraphQlProblemKind.Deprecated,
+                DomainGraphQl.GraphQlDiagnosticKind.UndeclaredVariable => ContractsGraphQl.GraphQlProblemKind.UndeclaredVariable,
+                _ => ContractsGraphQl.GraphQlProblemKind.UnknownFragment,
             },
             Subjects = diagnostic.Subjects,
             Start = GraphQlPlaces.PositionOf(text, diagnostic.Span.Start),
             End = GraphQlPlaces.PositionOf(
                 text, Math.Max(diagnostic.Span.End, diagnostic.Span.Start + 1)
             ),
-            IsWarning = diagnostic.Severity == DomainGithub.GraphQlSeverity.Warning,
+            IsWarning = diagnostic.Severity == DomainGraphQl.GraphQlSeverity.Warning,
         };
 
     /// <summary>
@@ -59,18 +59,18 @@ internal static class GraphQlTranslation
     /// </summary>
     /// <param name="option">The completion.</param>
     /// <returns>The JSON-friendly completion.</returns>
-    public static ContractsGithub.GraphQlSuggestion ToContract(DomainGithub.GraphQlCompletionOption option) =>
+    public static ContractsGraphQl.GraphQlSuggestion ToContract(DomainGraphQl.GraphQlCompletionOption option) =>
         new()
         {
             Label = option.Label,
             Insert = option.Insert,
             Kind = option.Kind switch
             {
-                DomainGithub.GraphQlCompletionKind.Field => ContractsGithub.GraphQlSuggestionKind.Field,
-                DomainGithub.GraphQlCompletionKind.Type => ContractsGithub.GraphQlSuggestionKind.Type,
-                DomainGithub.GraphQlCompletionKind.Value => ContractsGithub.GraphQlSuggestionKind.Value,
-                DomainGithub.GraphQlCompletionKind.Argument => ContractsGithub.GraphQlSuggestionKind.Argument,
-                _ => ContractsGithub.GraphQlSuggestionKind.Variable,
+                DomainGraphQl.GraphQlCompletionKind.Field => ContractsGraphQl.GraphQlSuggestionKind.Field,
+                DomainGraphQl.GraphQlCompletionKind.Type => ContractsGraphQl.GraphQlSuggestionKind.Type,
+                DomainGraphQl.GraphQlCompletionKind.Value => ContractsGraphQl.GraphQlSuggestionKind.Value,
+                DomainGraphQl.GraphQlCompletionKind.Argument => ContractsGraphQl.GraphQlSuggestionKind.Argument,
+                _ => ContractsGraphQl.GraphQlSuggestionKind.Variable,
             },
             Type = option.Type,
             Description = option.Description,

@@ -10,10 +10,10 @@ internal sealed class FormatJsonBodyHandler : IQueryHandler<FormatJsonBody, stri
 
         // Text that cannot be formatted comes back unchanged, so callers can always use the
         // result.
-        string id = RequestBodies.Read(query.Json).CanFormat
+        string json = RequestBodies.Read(query.Json).CanFormat
             ? RequestBodies.FormatJson(query.Json)
             : query.Json;
 
-        return Task.FromResult(id);
+        return Task.FromResult(json);
     }
 }

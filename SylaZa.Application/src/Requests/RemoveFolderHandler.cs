@@ -40,18 +40,18 @@ internal sealed class RemoveFolderHandler(
         return _change.MakeAsync(command.CollectionId,content=>{
             // Snapshots are taken before removal because the removed folders' settings and
             // requests can't be read afterwards.
-            List<RequestId> before=[..from request in content.Requests select request.Id];
+            List<RequestId> requestsBefore=[..from request in content.Requests select request.Id];
             List<RequestId> tokens=[..from request in content.Requests where request.Auth.Kind==RequestAuthKind.OAuth2 select request.Id];
             List<FolderId> hasSecrets=[..from folder in content.Folders where folder.Settings.HasSecrets select folder.Id];
             List<FolderId> hasAuth=[..from folder in content.Folders where folder.Settings.HasAuthSecret select folder.Id];
             List<FolderId> oauth=[..from folder in content.Folders where folder.Settings.Auth.Kind==RequestAuthKind.OAuth2 select folder.Id];
-            List<FolderId> before_=[..from folder in content.Folders select folder.Id];
+            List<FolderId> foldersBefore=[..from folder in content.Folders select folder.Id];
             Result result=content.RemoveFolder(new FolderId(command.FolderId));
             // Removed items are found by comparing ids before and after, so nested folders and
             // requests deleted with the target are included. If removal changes nothing, every
             // list stays empty and nothing is deleted.
-            folders.AddRange(from folder in before_ where !content.Folders.Any(remaining=>remaining.Id==folder) select folder.Value);
-            removed.AddRange(from request in before where !content.Requests.Any(remaining=>remaining.Id==request) select request);
+            folders.AddRange(from folder in foldersBefore where !content.Folders.Any(remaining=>remaining.Id==folder) select folder.Value);
+            removed.AddRange(from request in requestsBefore where !content.Requests.Any(remaining=>remaining.Id==request) select request);
             // Only requests that both used OAuth2 and were removed have a token secret to delete.
             withToken.AddRange(tokens.Intersect(removed));
             configured.AddRange(from folder in hasSecrets where !content.Folders.Any(remaining=>remaining.Id==folder) select folder);

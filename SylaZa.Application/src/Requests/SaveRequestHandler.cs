@@ -44,7 +44,7 @@ internal sealed class SaveRequestHandler(
 
         // An unread secret leaves the store untouched and reports success. Otherwise a kept
         // credential writes its secret and one not kept deletes it.
-        Func<CancellationToken, Task<bool>> stuffing = auth.SecretUnread
+        Func<CancellationToken, Task<bool>> settleTheSecret = auth.SecretUnread
             ? _ => Task.FromResult(true)
             : kept
                 ? cancelling => SecretAccess.WriteAsync(_secrets, collection, name, auth.Secret, cancelling)
@@ -67,7 +67,7 @@ internal sealed class SaveRequestHandler(
                 return Edited(content, id, command.Draft, auth, kept);
             },
             created: null,
-            beforeSaving: stuffing,
+            beforeSaving: settleTheSecret,
             afterSaving: auth.Type == SylaZa.Contracts.Requests.AuthType.OAuth2 ? null : cancelling => wasOAuth2 ? ForgetTheTokenAsync(command, cancelling) : Task.CompletedTask,
             cancellationToken: cancellationToken);
     }

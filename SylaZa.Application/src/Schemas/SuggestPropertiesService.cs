@@ -111,8 +111,8 @@ internal sealed class SuggestPropertiesHandler(BodySchemas schemas) : IQueryHand
             .Where(name => !cursor.Written.Contains(name))
             .Select(name =>
             {
-                IReadOnlyList<JsonElement> subschemas = own.TryGetValue(name, out List<JsonElement> own_)
-                    ? own_
+                IReadOnlyList<JsonElement> subschemas = own.TryGetValue(name, out List<JsonElement> ownSubschemas)
+                    ? ownSubschemas
                     : [];
                 return new BodySuggestion
                 {

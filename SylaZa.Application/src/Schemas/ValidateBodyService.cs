@@ -90,8 +90,8 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
             return [];
         }
 
-        JsonText text_ = new(body);
-        IReadOnlyDictionary<string, (int Start, int End)> spans = text_.SpansOf(
+        JsonText bodyText = new(body);
+        IReadOnlyDictionary<string, (int Start, int End)> spans = bodyText.SpansOf(
             failures.Select(failure => failure.Location)
                 .ToHashSet(StringComparer.Ordinal));
         return failures
@@ -102,7 +102,7 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
             .OrderBy(each => each.span.Start)
             .ThenBy(each => each.span.End)
             .Take(MostDiagnostics)
-            .Select(each => Diagnostic(each.failure, text_, each.span, instance.RootElement, root)).ToArray();
+            .Select(each => Diagnostic(each.failure, bodyText, each.span, instance.RootElement, root)).ToArray();
     }
 
     /// <summary>
@@ -127,16 +127,14 @@ internal sealed class ValidateBodyHandler(BodySchemas schemas) : IQueryHandler<V
     /// </summary>
     private static (JsonPosition Start, JsonPosition End) Marked(JsonText text, string pointer)
     {
-        JsonText reads = text;
-        JsonText marks = text;
         HashSet<string> pointers = new(StringComparer.Ordinal)
         {
             pointer
         };
-        (int Start, int End) start = reads.SpansOf(pointers).TryGetValue(pointer, out (int Start, int End) span)
+        (int Start, int End) start = text.SpansOf(pointers).TryGetValue(pointer, out (int Start, int End) span)
             ? span
             : (0, 0);
-        return Marked(marks, start);
+        return Marked(text, start);
     }
 
     /// <summary>

@@ -36,8 +36,8 @@ internal sealed partial class ScriptSending(
         var line = new ScriptSentRequest { Method = method, Url = Resolve(url) };
         // The method is checked as written, before placeholders; the URL is checked after they are
         // resolved.
-        if (working.Set("method", method) is { } verb) return ScriptSent.Refused(verb, method, line);
-        if (working.Set("url", line.Url) is { } address) return ScriptSent.Refused(address, line.Url, line);
+        if (working.Set("method", method) is { } methodRefusal) return ScriptSent.Refused(methodRefusal, method, line);
+        if (working.Set("url", line.Url) is { } urlRefusal) return ScriptSent.Refused(urlRefusal, line.Url, line);
         foreach (var (name, value) in rows)
         {
             var resolved = Resolve(name);
@@ -109,8 +109,8 @@ internal sealed partial class ScriptSending(
             return ScriptSent.Refused("ChainTooDeep", path);
         if (chain is null || collection is not { } collectionValue)
             return ScriptSent.Refused("RequestNotFound", path);
-        StoredContent response = await contents.ReadAsync(new SavedProjectId(collectionValue), cancellationToken).ConfigureAwait(false);
-        if (response.Content is not { } found || Find(found, path) is not { } request)
+        StoredContent stored = await contents.ReadAsync(new SavedProjectId(collectionValue), cancellationToken).ConfigureAwait(false);
+        if (stored.Content is not { } found || Find(found, path) is not { } request)
             return ScriptSent.Refused("RequestNotFound", path);
         var saved = PathOf(found, request);
         ChainedSend chained = await chain.Run(request.Id.Value, cancellationToken).ConfigureAwait(false);
@@ -120,8 +120,8 @@ internal sealed partial class ScriptSending(
             : LineOf(sent, saved);
         // A response counts only when both the answer and the chain carry one; otherwise a failure
         // is reported, and with neither, the saved request is shown as refused.
-        if (chained.Answer.Response is not null && chained.Response is { } met)
-            return ScriptSent.Answered(met, Answered(line, met), chained.Secrets);
+        if (chained.Answer.Response is not null && chained.Response is { } received)
+            return ScriptSent.Answered(received, Answered(line, received), chained.Secrets);
         if (chained.Answer.Failure is { } gone)
             return new ScriptSent { Refusal = "SendFailed", Subject = FailureText(gone.Reason.ToString(), gone.Host, gone.Port, gone.Message ?? gone.Detail), Message = FailureMessage(gone.Reason.ToString(), gone.Host, gone.Port, gone.Message ?? gone.Detail), Line = line with { Failure = gone }, Secrets = chained.Secrets };
         return new ScriptSent

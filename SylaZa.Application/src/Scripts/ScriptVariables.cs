@@ -103,10 +103,10 @@ internal sealed class ScriptVariables(
 
         // The folders are added in the order FoldersAround yields them; Read walks them reversed,
         // so the last one added is searched first.
-        foreach (Folder ribbon in content.Content.FoldersAround(folder))
+        foreach (Folder enclosing in content.Content.FoldersAround(folder))
         {
             ScopeSettingsDraft? draft = (await GetScopeSettingsHandler
-                .AnswerAsync(content.Content, ribbon.Id, false, readings.Secrets, cancellationToken)
+                .AnswerAsync(content.Content, enclosing.Id, false, readings.Secrets, cancellationToken)
                 .ConfigureAwait(false)).Settings;
             folders.Add(new Scope(draft?.Variables ?? []));
         }

@@ -412,9 +412,9 @@ internal sealed class SendRequestHandler : ICommandHandler<SendRequest, SendAnsw
         var content = (await readings.Contents.ReadAsync(new SavedProjectId(collection), CancellationToken.None).ConfigureAwait(false)).Content;
         var requestId = new RequestId(request);
         var saved = content?.Requests.FirstOrDefault(each => each.Id == requestId);
-        var tabParameters = SentDraftTranslation.ToDomain(requestId, saved?.Name ?? string.Empty, saved?.Folder, command.Draft);
+        var sentRequest = SentDraftTranslation.ToDomain(requestId, saved?.Name ?? string.Empty, saved?.Folder, command.Draft);
         // When the draft cannot be translated, no history is kept and the entry is null.
-        if (tabParameters is null)
+        if (sentRequest is null)
         {
             return null;
         }
@@ -423,8 +423,8 @@ internal sealed class SendRequestHandler : ICommandHandler<SendRequest, SendAnsw
             ? content.Environments.FirstOrDefault(each => each.Id == id)
             : null;
         var entry = response is not null
-            ? SentRequest.Answered(tabParameters, active?.Id, active?.Name, response, secrets)
-            : SentRequest.Failed(tabParameters, active?.Id, active?.Name, failure!, secrets);
+            ? SentRequest.Answered(sentRequest, active?.Id, active?.Name, response, secrets)
+            : SentRequest.Failed(sentRequest, active?.Id, active?.Name, failure!, secrets);
         // The body travels beside the entry rather than inside it.
         var recorded = entry.Response?.Body.ToArray();
         // The entry is stored with an empty body so the body is written only once, as the separate

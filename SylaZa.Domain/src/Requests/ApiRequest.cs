@@ -227,26 +227,26 @@ public sealed class ApiRequest : Entity<RequestId>, IContentItem, IOrdered
         // The input sequences are copied into new lists below, so later changes to the caller's
         // collections do not reach the request.
         var request = new ApiRequest { Id = id, Name = name, Folder = folder, Method = method, Url = url };
-        var kept = new List<KeyValueEntry>();
-        kept.AddRange(parameters);
-        request.Parameters = kept;
-        var retained = new List<KeyValueEntry>();
-        retained.AddRange(headers);
-        request.Headers = retained;
+        var copiedParameters = new List<KeyValueEntry>();
+        copiedParameters.AddRange(parameters);
+        request.Parameters = copiedParameters;
+        var copiedHeaders = new List<KeyValueEntry>();
+        copiedHeaders.AddRange(headers);
+        request.Headers = copiedHeaders;
         request.Body = body;
         request.Auth = auth;
         var rules = new List<Assertion>();
         rules.AddRange(assertions);
         request.Assertions = rules;
-        var path = new List<PathValue>();
-        path.AddRange(pathValues);
-        request.PathValues = path;
+        var copiedPathValues = new List<PathValue>();
+        copiedPathValues.AddRange(pathValues);
+        request.PathValues = copiedPathValues;
         // A blank or whitespace-only schema is stored as null, so callers can treat null as the
         // only "no schema" state.
         request.BodySchema = string.IsNullOrWhiteSpace(bodySchema) ? null : bodySchema;
-        var spots = new List<ResponseExtraction>();
-        spots.AddRange(extractions);
-        request.Extractions = spots;
+        var copiedExtractions = new List<ResponseExtraction>();
+        copiedExtractions.AddRange(extractions);
+        request.Extractions = copiedExtractions;
         // Null scripts become empty strings, which the properties treat as "no script".
         request.PreRequestScript = preRequestScript ?? string.Empty;
         request.TestScript = testScript ?? string.Empty;

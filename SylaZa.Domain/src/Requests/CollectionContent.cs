@@ -677,9 +677,9 @@ public sealed class CollectionContent : AggregateRoot<SavedProjectId>
         {
             onto.Place(folder, order);
         }
-        else if (of is ApiRequest onream)
+        else if (of is ApiRequest request)
         {
-            onream.Place(folder, order);
+            request.Place(folder, order);
         }
         return Result.Success();
     }

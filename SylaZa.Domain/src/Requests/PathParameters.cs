@@ -32,15 +32,15 @@ public static partial class PathParameters
         var (path, question, query) = QueryString.Split(url);
         // Segments that aren't parameters pass through unchanged, and joining on '/' again keeps
         // empty segments, so doubled or trailing slashes survive.
-        var out_ = path.Split('/').Select(segment =>
+        var segments = path.Split('/').Select(segment =>
         {
             var name = NameOf(segment);
             return name == null ? segment : replacement(name);
         });
         // A null question means the address had no '?', and none is added back; an empty one still
         // restores a bare '?'.
-        var id = question == null ? string.Empty : "?" + question;
-        return string.Join('/', out_) + id + query;
+        var queryPart = question == null ? string.Empty : "?" + question;
+        return string.Join('/', segments) + queryPart + query;
     }
 
     /// <summary>The name of a ":name" segment, null for any other.</summary>

@@ -28,21 +28,21 @@ internal static partial class CurlWords
         var at = 0;
         while (at < text.Length)
         {
-            var char_ = text[at];
-            if (char.IsWhiteSpace(char_))
+            var character = text[at];
+            if (char.IsWhiteSpace(character))
             {
                 Close(words, ref word);
                 at++;
                 continue;
             }
 
-            if (char_ == '\\')
+            if (character == '\\')
             {
                 at = Escaped(text, at, ref word);
                 continue;
             }
 
-            if (char_ == '\'')
+            if (character == '\'')
             {
                 // Single quotes allow no escapes, so the word runs to the next quote; with no
                 // closing quote the whole text is unreadable.
@@ -59,7 +59,7 @@ internal static partial class CurlWords
 
             // A lone $ is an ordinary character; only $' starts ANSI-C quoting, and AnsiC begins
             // past both.
-            if (char_ == '$' && at + 1 < text.Length && text[at + 1] == '\'')
+            if (character == '$' && at + 1 < text.Length && text[at + 1] == '\'')
             {
                 // ANSI-C quoting: $'\n', $'\033', $'\u2192' -- how browsers write line
                 // breaks, tabs, escapes and non-ASCII in a single quoted word
@@ -73,7 +73,7 @@ internal static partial class CurlWords
                 continue;
             }
 
-            if (char_ == '"')
+            if (character == '"')
             {
                 // The word is made before reading so that "" still yields an empty word.
                 word ??= new();
@@ -86,7 +86,7 @@ internal static partial class CurlWords
                 continue;
             }
 
-            (word ??= new()).Append(char_);
+            (word ??= new()).Append(character);
             at++;
         }
 
@@ -125,13 +125,13 @@ internal static partial class CurlWords
     {
         while (at < text.Length)
         {
-            var char_ = text[at];
-            if (char_ == '"')
+            var character = text[at];
+            if (character == '"')
             {
                 return at + 1;
             }
 
-            var escaped = char_ == '\\' && at + 1 < text.Length;
+            var escaped = character == '\\' && at + 1 < text.Length;
             if (escaped)
             {
                 var next = text[at + 1];
@@ -151,7 +151,7 @@ internal static partial class CurlWords
                 continue;
             }
 
-            word.Append(char_);
+            word.Append(character);
             at++;
         }
 
@@ -179,18 +179,18 @@ internal static partial class CurlWords
 
         while (at < text.Length)
         {
-            var char_ = text[at];
-            if (char_ == '\'')
+            var character = text[at];
+            if (character == '\'')
             {
                 Flush();
                 return at + 1;
             }
 
-            if (char_ != '\\' || at + 1 >= text.Length)
+            if (character != '\\' || at + 1 >= text.Length)
             {
                 ////! a backslash at the very end reads itself
                 Flush();
-                word.Append(char_);
+                word.Append(character);
                 at++;
                 continue;
             }
@@ -285,10 +285,10 @@ internal static partial class CurlWords
         var literal = new List<bool>(text.Length);
         for (var p = 0; p < text.Length; p++)
         {
-            var char_ = text[p];
-            if (char_ != '^' || p + 1 >= text.Length)
+            var character = text[p];
+            if (character != '^' || p + 1 >= text.Length)
             {
-                parts.Append(char_);
+                parts.Append(character);
                 literal.Add(false);
                 continue;
             }
@@ -322,9 +322,9 @@ internal static partial class CurlWords
         var quoted = false;
         for (var at = 0; at < text.Length; at++)
         {
-            var char_ = text[at];
+            var character = text[at];
             // Only \" and \\ collapse; other backslashes, as in Windows paths, stay.
-            if (char_ == '\\' && at + 1 < text.Length && text[at + 1] is '"' or '\\')
+            if (character == '\\' && at + 1 < text.Length && text[at + 1] is '"' or '\\')
             {
                 ////! the host runtime's rule, not cmd.exe's
                 (word ??= new()).Append(text[at + 1]);
@@ -332,7 +332,7 @@ internal static partial class CurlWords
                 continue;
             }
 
-            if (char_ == '"')
+            if (character == '"')
             {
                 ////! an empty quoted string is still a word
                 word ??= new();
@@ -341,13 +341,13 @@ internal static partial class CurlWords
             }
 
             // Whitespace splits only outside quotes, and never at a kept line break.
-            if (char.IsWhiteSpace(char_) && !quoted && !literal[at])
+            if (char.IsWhiteSpace(character) && !quoted && !literal[at])
             {
                 Close(words, ref word);
                 continue;
             }
 
-            (word ??= new()).Append(char_);
+            (word ??= new()).Append(character);
         }
 
         // An unclosed quote makes the text unreadable.

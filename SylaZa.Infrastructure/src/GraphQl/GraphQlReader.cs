@@ -160,11 +160,11 @@ public sealed class GraphQlReader : IGraphQlReader
         // to offset 3.
         for (var line = 1; line < location.Line && offset < text.Length; line++)
         {
-            var break0 = text.IndexOf('\n', offset);
+            var lineEnd = text.IndexOf('\n', offset);
             // A location that names a line past the last break is clamped to the end of the text.
-            if (break0 < 0)
+            if (lineEnd < 0)
                 return text.Length;
-            offset = break0 + 1;
+            offset = lineEnd + 1;
         }
         // The column is 1-based, and the result never exceeds the text length, so an error
         // reported at the end of the input points just past its last character.

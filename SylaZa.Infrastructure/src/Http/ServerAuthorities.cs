@@ -36,9 +36,9 @@ internal sealed class ServerAuthorities(TlsMaterial material)
 
         TlsMaterialReading<System.Net.Security.RemoteCertificateValidationCallback> validate =
             await material.ServerValidationAsync(authorities, cancellationToken).ConfigureAwait(false);
-        if (validate.Refusal is { } load)
+        if (validate.Refusal is { } validationRefusal)
         {
-            return (null, SendFailure.Authority(load, validate.File));
+            return (null, SendFailure.Authority(validationRefusal, validate.File));
         }
 
         // The mode leads the key so that the same files under "only" and "beside" get different

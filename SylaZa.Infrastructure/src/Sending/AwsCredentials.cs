@@ -35,13 +35,13 @@ internal sealed class AwsCredentials : IAwsCredentials
 
         // Empty strings become null so the resolver treats a blank field as absent rather than as
         // a supplied empty secret.
-        var personal = new AwsAccessKeySecrets()
+        var accessKeySecrets = new AwsAccessKeySecrets()
         {
             SecretKey = secretKey.Length > 0 ? secretKey : null,
             SessionToken = sessionToken.Length > 0 ? sessionToken : null,
         };
         var resolved = await _resolver
-            .ResolveAsync(settings, personal, regionRequired: true, cancellationToken)
+            .ResolveAsync(settings, accessKeySecrets, regionRequired: true, cancellationToken)
             .ConfigureAwait(false);
         // The SDK's refusals keep their meaning; any other refusal is reported as Unavailable,
         // with the resolver's detail passed through.

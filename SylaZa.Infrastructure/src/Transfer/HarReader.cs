@@ -224,16 +224,16 @@ public sealed class HarReader : ICollectionFileReader
         // lower-cased, so the comparisons below are exact and ordinal.
         var media = (PostmanJson.Text(posted, "mimeType") ?? string.Empty).Split(';', 2)[0].Trim().ToLowerInvariant();
         var text = PostmanJson.Text(posted, "text") ?? string.Empty;
-        var params_ = PostmanJson.Array(posted, "params").ToList();
+        var parameters = PostmanJson.Array(posted, "params").ToList();
         if (media is "application/x-www-form-urlencoded")
-            return new BodyDraft { Type = BodyType.Form, Form = params_.Count > 0 ? Rows(posted, "params") : Form(text) };
+            return new BodyDraft { Type = BodyType.Form, Form = parameters.Count > 0 ? Rows(posted, "params") : Form(text) };
 
         // Uploaded file parts are left out; only named text fields become multipart rows.
         if (media.StartsWith("multipart/form-data", StringComparison.Ordinal))
             return new BodyDraft
             {
                 Type = BodyType.Multipart,
-                Multipart = new List<MultipartRow>(params_.Where(IsField).Select(part => new MultipartRow
+                Multipart = new List<MultipartRow>(parameters.Where(IsField).Select(part => new MultipartRow
                 {
                     Name = PostmanJson.Text(part, "name"),
                     Value = PostmanJson.Text(part, "value") ?? string.Empty,

@@ -262,7 +262,7 @@ internal static class OpenApiSchemas
             // override same-named members from the composition; a non-object typed result is
             // dropped and only the merged members are returned.
             var typed = Typed(schema, visiting, depth);
-            return typed is JsonObject object_ ? Merged(merged, object_) : merged;
+            return typed is JsonObject typedObject ? Merged(merged, typedObject) : merged;
         }
 
         // When both are present, oneOf takes precedence and anyAf is ignored; only the first

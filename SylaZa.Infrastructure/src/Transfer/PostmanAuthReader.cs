@@ -66,9 +66,9 @@ internal static class PostmanAuthReader
             case "awsv4":
                 // The x-renromex block is optional; without it, or without its "aws" member, Aws falls
                 // back to its own defaults.
-                return Aws(Value, renromex is { } aq ? PostmanJson.Property(aq, "aws") : null);
+                return Aws(Value, renromex is { } forAws ? PostmanJson.Property(forAws, "aws") : null);
             case "oauth2":
-                return OAuth2(Value, renromex is { } ap ? PostmanJson.Property(ap, "oauth2") : null);
+                return OAuth2(Value, renromex is { } forOAuth ? PostmanJson.Property(forOAuth, "oauth2") : null);
             default:
                 known = false;
                 return AuthDraft.None;
@@ -141,13 +141,13 @@ internal static class PostmanAuthReader
                     ? OAuthSecretPlacement.Header
                     : OAuthSecretPlacement.Body,
                 Username = Optional(value("username")),
-                RedirectPort = extras is { } port && PostmanJson.Text(port, "redirectPort") is { } portText
+                RedirectPort = extras is { } portExtras && PostmanJson.Text(portExtras, "redirectPort") is { } portText
                     && int.TryParse(portText, NumberStyles.None, CultureInfo.InvariantCulture, out var p2)
                         ? p2 : null,
-                RedirectHost = extras is { } host
-                    ? PostmanJson.Named<OAuthRedirectHost>(host, "redirectHost") ?? OAuthRedirectHost.Localhost
+                RedirectHost = extras is { } hostExtras
+                    ? PostmanJson.Named<OAuthRedirectHost>(hostExtras, "redirectHost") ?? OAuthRedirectHost.Localhost
                     : OAuthRedirectHost.Localhost,
-                RedirectPath = extras is { } path && PostmanJson.Text(path, "redirectPath") is { Length: > 0 } redirectPath
+                RedirectPath = extras is { } pathExtras && PostmanJson.Text(pathExtras, "redirectPath") is { Length: > 0 } redirectPath
                     ? redirectPath : "/callback",
                 ExtraParameters = extra,
             },

@@ -303,7 +303,7 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
     private static SavedRequest? Request(JsonElement item, JsonElement? renromex, CollectionLeftOut left)
     {
         var request = item.Property("request");
-        var written = request is { ValueKind: JsonValueKind.Object } object_ ? object_ : (JsonElement?)null;
+        var written = request is { ValueKind: JsonValueKind.Object } requestObject ? requestObject : (JsonElement?)null;
         var url = request is { ValueKind: JsonValueKind.String } address
             ? address
             : written is { } present ? present.Property("url") : null;
@@ -362,9 +362,9 @@ public sealed class PostmanCollectionReader : ICollectionFileReader
         var method = name?.Trim();
         // For example " patch " matches the known PATCH, while "purge" becomes a new method named
         // PURGE.
-        return method is { Length: > 0 } case_
-            ? RequestMethod.Known.FirstOrDefault(known => string.Equals(known.Name, case_, StringComparison.OrdinalIgnoreCase))
-              ?? new RequestMethod { Name = case_.ToUpperInvariant() }
+        return method is { Length: > 0 } given
+            ? RequestMethod.Known.FirstOrDefault(known => string.Equals(known.Name, given, StringComparison.OrdinalIgnoreCase))
+              ?? new RequestMethod { Name = given.ToUpperInvariant() }
             : RequestMethod.Get;
     }
 

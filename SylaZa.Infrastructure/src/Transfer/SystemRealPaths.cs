@@ -41,16 +41,16 @@ public sealed class SystemRealPaths : IRealPaths
             Path.DirectorySeparatorChar,
             StringSplitOptions.RemoveEmptyEntries
         );
-        var checked_ = root;
+        var walked = root;
         for (var index = 0; index < rest.Length; index++)
         {
-            checked_ = Path.Combine(checked_, rest[index]);
-            FileSystemInfo part = Directory.Exists(checked_)
-                ? new DirectoryInfo(checked_)
-                : new FileInfo(checked_);
+            walked = Path.Combine(walked, rest[index]);
+            FileSystemInfo part = Directory.Exists(walked)
+                ? new DirectoryInfo(walked)
+                : new FileInfo(walked);
             // A missing component that is not a dangling link ends the walk; the path is returned
             // as is.
-            if (!part.Exists && part is FileInfo && !IsLink(checked_))
+            if (!part.Exists && part is FileInfo && !IsLink(walked))
             {
                 return null;
             }
@@ -59,7 +59,7 @@ public sealed class SystemRealPaths : IRealPaths
             {
                 // Relative link targets are resolved against the link's own directory, not the
                 // working directory.
-                var resolved = Path.GetFullPath(target, Path.GetDirectoryName(checked_) ?? root);
+                var resolved = Path.GetFullPath(target, Path.GetDirectoryName(walked) ?? root);
                 // The unresolved tail is appended after the target so later components are checked
                 // on the next pass.
                 return Path.Combine([resolved, .. rest[(index + 1)..]]);

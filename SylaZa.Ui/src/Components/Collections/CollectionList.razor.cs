@@ -159,7 +159,7 @@ public sealed class CollectionList : ComponentBase, IAsyncDisposable
 
         // The list is copied to find the index; -1 when nothing is chosen or the chosen one is not
         // listed.
-        var at = Selected is { } chosen0 ? Items.ToList().FindIndex(item => item.Id == chosen0) : -1;
+        var at = Selected is { } current ? Items.ToList().FindIndex(item => item.Id == current) : -1;
         // From no known row, either arrow chooses the first; otherwise the move stops at the ends,
         // so with three rows Up on index 0 stays at 0.
         var to = at < 0 ? 0 : Math.Clamp(at + forward, 0, Items.Count - 1);

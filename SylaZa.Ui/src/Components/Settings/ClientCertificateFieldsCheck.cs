@@ -50,7 +50,7 @@ internal sealed class CheckClientCertificateFieldsHandler : IQueryHandler<CheckC
         var needsPassword = connectionTls?.NeedsPassword ?? query.Tls.NeedsPassword;
         // The password refusal goes last, so FirstRefused names a construction refusal whenever
         // there is one; it is added only when PasswordGiven is exactly false.
-        IReadOnlyList<TlsRefusal> gate = needsPassword && query.PasswordGiven is false
+        IReadOnlyList<TlsRefusal> refusals = needsPassword && query.PasswordGiven is false
             ? [.. refused, new TlsRefusal { Field = TlsField.Password, Reason = TlsRefusalReason.Required }]
             : [.. refused];
 
@@ -60,8 +60,8 @@ internal sealed class CheckClientCertificateFieldsHandler : IQueryHandler<CheckC
         {
             HostRefusal = CheckCertificateHostHandler.RefusalOf(query.Host, query.Hosts, query.Editing),
             Tls = connectionTls,
-            Refused = gate,
-            FirstRefused = gate.Count > 0 ? gate[0].Field : null
+            Refused = refusals,
+            FirstRefused = refusals.Count > 0 ? refusals[0].Field : null
         };
 
         // The work is synchronous; the task is completed already and the token is never consulted.

@@ -107,17 +107,17 @@ public sealed class CollectionImportDialog : ComponentBase
     {
         get
         {
-            List<DropdownOption> books = [];
+            List<DropdownOption> options = [];
             // The option value is the workspace's position in the file, as invariant text, so it
             // parses back to the same index in LayOutAsync.
-            books.AddRange(
+            options.AddRange(
                 Read.Workspaces.Select(
                     new Func<ImportedCollection, int, DropdownOption>(static (workspace, index) => new DropdownOption
                     {
                         Value = index.ToString(CultureInfo.InvariantCulture),
                         Label = workspace.Collection.Name
                     })));
-            return books;
+            return options;
         }
     }
 

@@ -26,25 +26,25 @@ namespace SylaZa.Ui.Screens.Collection;
 /// </summary>
 public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 {
-	private static OpenRequest TheEditorFrame(OpenRequest request)
+	private static OpenRequest WithoutPreview(OpenRequest request)
 		=> request with { Preview = null };
 
-	private static OpenRequest ShowInputs(OpenRequest tab)
+	private static OpenRequest AskingForTheAuth(OpenRequest tab)
 		=> tab with { SectionAsked = new ScopeSectionAsk { Section = "auth" } };
 
-	private static OpenRequest TheAuthTab(OpenRequest request)
+	private static OpenRequest WithTheAuthRefused(OpenRequest request)
 		=> request with { AuthRefused = true };
 
-	private static OpenRequest BeginAVisit(OpenRequest request)
+	private static OpenRequest SendingStarted(OpenRequest request)
 		=> request with { Sending = true, Refusal = null };
 
-	private static OpenRequest TheSuggestions(OpenRequest request)
+	private static OpenRequest SendingEnded(OpenRequest request)
 		=> request with { Sending = false };
 
-	private static OpenRequest TheOpenedTab(OpenRequest request)
+	private static OpenRequest RefusingTheAuth(OpenRequest request)
 		=> request with { AuthRefused = true };
 
-	private static OpenRequest BelowBackdrop(OpenRequest request)
+	private static OpenRequest NotFromHistory(OpenRequest request)
 		=> request with { FromHistory = null };
 
 	/// <summary>
@@ -122,7 +122,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 			? tab with { Saved = saved, SpecificationChanged = true }
 			: tab with { Saved = saved, Draft = saved, SpecificationChanged = false };
 
-	private static ScheduleEnvironment SolidStates(EnvironmentDraft environment) => new(environment.Id, environment.Name);
+	private static ScheduleEnvironment ScheduleEnvironmentOf(EnvironmentDraft environment) => new(environment.Id, environment.Name);
 
 	/// <summary>Project icon of a collection.</summary>
 	private static RenderFragment Logo(CollectionSummary collection) => builder =>

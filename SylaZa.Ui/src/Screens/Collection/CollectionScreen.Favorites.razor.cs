@@ -717,6 +717,6 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
     internal void BackToTheLast(Guid id)
     {
-        Update(id, BelowBackdrop);
+        Update(id, NotFromHistory);
     }
 }

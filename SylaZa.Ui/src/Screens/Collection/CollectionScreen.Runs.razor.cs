@@ -663,9 +663,9 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
 
         // The editor lists its groups in order and a group lists its tabs in order, both as the
         // user left them: walking them appends what the user's own.
-        foreach (var arm in _workspace.Groups)
+        foreach (var group in _workspace.Groups)
         {
-            foreach (var tab in arm.Tabs)
+            foreach (var tab in group.Tabs)
             {
                 // Add is false for a tab already in the restored groups, so only tabs opened
                 // meanwhile are appended, each once.

@@ -150,7 +150,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         // editor, so the user enters the secrets again.
         if (answer.SecretRefused)
         {
-            Update(id, TheAuthTab);
+            Update(id, WithTheAuthRefused);
             ShowTheAuth(id);
             return;
         }

@@ -331,7 +331,7 @@ public sealed partial class CollectionScreen : ComponentBase, IAsyncDisposable
         await OpenSettingsAsync(folder);
         // Runs after the open, so the tab is there whether it was just made or was already open;
         // the collection itself is keyed by Id when folder is null.
-        Update(folder ?? Id, ShowInputs);
+        Update(folder ?? Id, AskingForTheAuth);
     }
 
     private OpenRequest SettingsTab(Guid? folder, ScopeSettingsDraft settings, ScopeSettingsDraft? kept = null)
