@@ -117,23 +117,26 @@ public sealed class WelcomeTests
     public async Task Recolouring_a_collection_from_its_menu_draws_and_keeps_the_chosen_colour()
     {
         string folder = DesktopApp.NewFolder();
+        IdentityColor chosen;
         await using (var app = await DesktopApp.StartAsync(folder))
         {
             await app.Dispatcher.CreateCollectionAsync("Shop", default);
+            // A collection with no chosen colour is drawn in one worked out from its id, which may be Ocean.
+            chosen = Assert.Single((await app.Dispatcher.ListCollectionsAsync(default)).Collections).Color == IdentityColor.Ocean ? IdentityColor.Sky : IdentityColor.Ocean;
             await using var screens = Screens.Of(app);
             var welcome = RenderTheList(screens);
             string before = welcome.Find("li[role=option] > span").GetAttribute("style")!;
 
             await ChooseAsync(welcome, "color");
-            await Screens.RetryAsync(() => welcome.Find("[data-key='color:Ocean']").ClickAsync(new()));
+            await Screens.RetryAsync(() => welcome.Find($"[data-key='color:{chosen}']").ClickAsync(new()));
 
             welcome.WaitForAssertion(() => Assert.NotEqual(before, welcome.Find("li[role=option] > span").GetAttribute("style")), Patience);
             Assert.Empty(welcome.FindAll("[role=menu]"));
             await ChooseAsync(welcome, "color");
-            Assert.Equal("true", welcome.Find("[data-key='color:Ocean']").GetAttribute("aria-checked"));
+            Assert.Equal("true", welcome.Find($"[data-key='color:{chosen}']").GetAttribute("aria-checked"));
         }
 
-        Assert.Equal(IdentityColor.Ocean, Assert.Single(await SavedAfterARestartAsync(folder)).ChosenColor);
+        Assert.Equal(chosen, Assert.Single(await SavedAfterARestartAsync(folder)).ChosenColor);
     }
 
     [Fact]

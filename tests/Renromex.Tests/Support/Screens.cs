@@ -7,6 +7,11 @@ namespace Renromex.Tests.Support;
 /// does not give itself (navigation, the JS runtime) comes from one window's services of <see cref="DesktopApp"/>.</summary>
 internal static partial class Screens
 {
+    /// <summary>The app reads and redraws on its own; with the whole suite running, that takes longer than bUnit's
+    /// one second, so every screen's waits allow ten.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void WaitLonger() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     public static BunitContext Of(DesktopApp app)
     {
         var context = new BunitContext();
