@@ -135,6 +135,27 @@ public sealed class TransferTests
     }
 
     [Fact]
+    public async Task A_recorded_call_whose_authorization_header_becomes_its_auth_is_still_laid_out_as_carrying_credentials()
+    {
+        await using var app = await DesktopApp.StartAsync();
+        string file = await WriteAsync(app, "signed.har", """
+            { "log": { "version": "1.2", "creator": { "name": "browser", "version": "1" }, "entries": [
+              { "startedDateTime": "2024-01-01T00:00:00Z", "time": 1,
+                "request": { "method": "GET", "url": "https://shop.test/orders", "httpVersion": "HTTP/1.1",
+                  "headers": [ { "name": "Authorization", "value": "Bearer t-123" } ], "queryString": [], "cookies": [], "headersSize": -1, "bodySize": 0 },
+                "response": { "status": 200, "statusText": "OK", "httpVersion": "HTTP/1.1", "headers": [], "cookies": [],
+                  "content": { "size": 2, "mimeType": "application/json", "text": "[]" }, "redirectURL": "", "headersSize": -1, "bodySize": 2 },
+                "cache": {}, "timings": { "send": 0, "wait": 1, "receive": 0 } } ] } }
+            """);
+
+        var reading = await app.Dispatcher.QueryAsync(new ReadCollectionFile(file));
+        var layout = await app.Dispatcher.QueryAsync(new SylaZa.Ui.Components.Transfer.LayOutCollectionImport(reading.Collection!));
+
+        Assert.Equal(AuthType.Bearer, Assert.Single(reading.Collection!.Calls).Request.Auth.Type);
+        Assert.True(layout.CarriesCredentials);
+    }
+
+    [Fact]
     public async Task An_OpenAPI_document_reads_the_schemas_and_paths_it_references_beside_it_and_names_the_file_it_cannot_find()
     {
         await using var app = await DesktopApp.StartAsync();
