@@ -110,14 +110,13 @@ internal sealed class TreeLayout
         var places = new Dictionary<Guid, TreePlace>();
         foreach (Guid key in items)
         {
-            if (!_items.ContainsKey(key) || !ChainHeld(key))
+            // An item whose chain runs through a folder the content does not hold has no
+            // ancestors, and is passed over.
+            if (!_items.ContainsKey(key) || AncestorsOf(key) is not { } ancestors)
             {
                 continue;
             }
 
-            // AncestorsOf reads every container through _items, so an item whose chain runs
-            // through a folder the content does not hold is passed over above.
-            Guid[] ancestors = AncestorsOf(key);
             places[key] = PlaceOf(_items[key], ancestors);
             // Entering the item itself places its whole subtree; for a request this finds no
             // children and adds nothing.
@@ -129,10 +128,10 @@ internal sealed class TreeLayout
             // Climbs from the folder to the root, stopping at the root or at the first key the
             // content does not hold; a null folder, or one whose chain the content does not hold
             // whole, adds nothing.
-            for (Guid? place = folder; place is { } at && _items.TryGetValue(at, out IContentItem? item) && ChainHeld(at);
+            for (Guid? place = folder; place is { } at && _items.TryGetValue(at, out IContentItem? item) && AncestorsOf(at) is { } ancestors;
                  place = item.Container?.Value)
             {
-                places[at] = PlaceOf(item, AncestorsOf(at));
+                places[at] = PlaceOf(item, ancestors);
             }
         }
 
@@ -324,25 +323,19 @@ internal sealed class TreeLayout
         };
     }
 
-    private bool ChainHeld(Guid id)
-    {
-        for (Guid? at = _items[id].Container?.Value; at is not null; at = _items[at.Value].Container?.Value)
-        {
-            if (!_items.ContainsKey(at.Value))
-            {
-                return false;
-            }
-        }
-
-        return true;
-    }
-
-    private Guid[] AncestorsOf(Guid id)
+    /// <summary>The folders above an item, outermost first; none when one of them is a folder the
+    /// content does not hold.</summary>
+    private Guid[]? AncestorsOf(Guid id)
     {
         var ancestors = new List<Guid>();
         // Walks up from the item's container; the item itself is never in the list.
         for (Guid? at = _items[id].Container?.Value; at is not null; at = _items[at.Value].Container?.Value)
         {
+            if (!_items.ContainsKey(at.Value))
+            {
+                return null;
+            }
+
             ancestors.Add(at.Value);
         }
 
