@@ -121,7 +121,7 @@ internal sealed record CookieJarRecord
         return new CookieJar
         {
             Enabled = Enabled,
-            Cookies = [.. (Cookies ?? []).Where(cookie => cookie is not null).Select(cookie => cookie.ToDomain()).Where(converted => converted is not null).Select(converted => converted!)],
+            Cookies = [.. (Cookies ?? []).Where(cookie => cookie is not null).Select(cookie => cookie.ToDomain()).OfType<StoredCookie>()],
         };
     }
 }
