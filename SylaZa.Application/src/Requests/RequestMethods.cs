@@ -25,6 +25,6 @@ public static class RequestMethods
         // Null means the name parses as a method and nothing stops it.
         return HttpMethod.TryParse(method.Name, out _, out _)
             ? null
-            : HttpMethod.IsToken(method.Name) ? MethodRefusal.Invalid : MethodRefusal.TooLong;
+            : HttpMethod.IsToken(method.Name) ? MethodRefusal.TooLong : MethodRefusal.Invalid;
     }
 }

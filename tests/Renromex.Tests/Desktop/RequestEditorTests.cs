@@ -124,12 +124,17 @@ public sealed class RequestEditorTests
     }
 
     [Fact]
-    public async Task A_header_name_that_cannot_be_sent_is_marked_with_why()
+    public async Task A_method_or_header_name_that_cannot_be_sent_is_marked_with_why()
     {
         await using var app = await DesktopApp.StartAsync();
         Guid shop = await CollectionWithAsync(app, "Echo");
         await using var screens = Screens.Of(app);
         var screen = OpenTheFirstRequest(screens, shop);
+        foreach (var (method, refusal) in new[] { ("BAD METHOD", "RequestEditor_Method_Invalid"), (new string('A', RequestLimits.MethodMaximumLength + 1), "RequestEditor_Method_TooLong") })
+        {
+            Do(screen, ".request-line-method input", field => field.Change(method));
+            screen.WaitForAssertion(() => Assert.Equal(refusal, screen.Find(".request-line-method").GetAttribute("data-refusal")), Patience);
+        }
         Section(screen, "headers");
 
         Do(screen, ".key-value-table-new .key-value-table-name", name => name.Input("Accépt"));
