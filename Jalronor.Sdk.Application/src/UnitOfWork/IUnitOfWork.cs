@@ -9,7 +9,7 @@ namespace Jalronor.Sdk.Application.UnitOfWork;
 /// atomically. One instance spans a single command dispatch; the dispatcher is
 /// scope-bound, so nested dispatches share the outer unit rather than forking a second one.
 /// </summary>
-public interface IUnitOfWork
+public interface IUnitOfWork : IAsyncDisposable
 {
     /// <summary>
     /// Persists every buffered change in a single atomic write. Idempotent: a clean unit is a
